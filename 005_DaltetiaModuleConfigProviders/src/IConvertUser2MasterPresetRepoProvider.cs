@@ -1,0 +1,11 @@
+namespace Daltetia.ModuleConfig.Providers
+{
+    /// <summary>
+    /// Declares no members. The conversion is reached through
+    /// IConvertPresetRepoProvider.Convert(string).
+    /// </summary>
+    public interface IConvertUser2MasterPresetRepoProvider
+    {
+      
+    }
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Windows.Input;
+using Prism.Events;
+using Daltetia.Diagnostics;
+using Daltetia.NetworkConfig.Explorer.Module.Model;
+using Daltetia.Host.Infrastructure;
+using Daltetia.NetworkConfig.Explorer.Module.Comparers;
+using System.Net.Sockets;
+
+namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
+{
+    /// <summary>
+    /// One network adapter and one of its addresses, with the commands that act on it.
+    /// </summary>
+    sealed class ConnectableNetworkViewModel : ToggleSelectedViewModel
+    {
+        private readonly ICommand _connectCommand;
+        private readonly ICommand _ignoreCommand;
+
+        /// <summary>
+        /// Fixed values: this type never holds devices; the WithDevices wrapper keeps the real
+        /// list.
+        /// </summary>
+        public bool HasDevices => true;
+        /// <summary>
+        /// A new empty list is returned on each read, so items added to it are lost.
+        /// </summary>
+        public List<DiscoveredDeviceViewModel> Devices => new List<DiscoveredDeviceViewModel>();
+
+        private readonly NetworkInterface _nic;
+        private readonly IPAddress _ipAddress;
+
+        public ConnectableNetworkViewModel(NetworkInterface nic, IPAddress ipAddress, ICommand connectCommand, ICommand ignoreCommand)
+        {
+            _nic = nic;
+            _ipAddress = ipAddress;
+            _connectCommand = connectCommand;
+            _ignoreCommand = ignoreCommand;
+        }
+
+        public string Name => _nic.Name;
+        
+        public IPAddress Address => _ipAddress;
+
+        public bool ConnectEnabled => _connectCommand.CanExecute(null);
+
+        public bool IgnoreEnabled => _ignoreCommand.CanExecute(null);
+
+        public ICommand Connect => _connectCommand;
+
+        public ICommand Ignore => _ignoreCommand;
+    }
+}

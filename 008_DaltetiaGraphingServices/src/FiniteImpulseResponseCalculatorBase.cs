@@ -1,0 +1,32 @@
+using System;
+using Daltetia.Math;
+
+namespace Daltetia.Graphing.Services {
+  public abstract class FiniteImpulseResponseCalculatorBase {
+    protected ResponseFreqRangeCollection Range;
+    /// <summary>
+    /// complexResponse needs at least Range.Steps entries.
+    /// </summary>
+    protected double[] Calc(Complex[] complexResponse) {
+      var result = new double[Range.Steps];
+      for (var j = 0; j < Range.Steps; j++) {
+        result[j] = FirMagnitude(complexResponse[j]);
+      }
+      return result;
+    }
+    double FirMagnitude(Complex complexResponse) {
+      var aCast = new Complex(1, 0);
+      aCast *= complexResponse;
+      // The result is clamped to ±1000 dB, so a zero magnitude (log of 0 is −∞) stays finite.
+      var num = 20 * System.Math.Log10(aCast.Modulus);
+      if (num < -1000)
+        num = -1000;
+      if (num > 1000)
+        num = 1000;
+      return num;
+    }
+    protected FiniteImpulseResponseCalculatorBase(ResponseFreqRangeCollection range) {
+      Range = range;
+    }
+  }
+}

@@ -1,0 +1,12 @@
+using Prism.Events;
+using Daltetia.ModuleConfig;
+
+namespace Daltetia.UserModulePreset.Features.Module.Events
+{
+    /// <summary>
+    /// Carries the Folder that was deleted.
+    /// </summary>
+    sealed class FolderDeletedEvent : PubSubEvent<Folder>
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace Daltetia.Data.Providers
+{
+    using System;
+    using System.Diagnostics;
+
+
+    /// <summary>
+    /// Models the relationship between an low shelf equalisation curve and its associated members
+    /// </summary>
+    [Serializable]
+    [DebuggerDisplay("Low shelf Logical Map - Index: {Index,nq}, Member count: {Items.Count,nq}")]
+    public sealed class LowShelfEqCurveParamsLogicalMap : LogicalMapBase
+    {
+
+    }
+}

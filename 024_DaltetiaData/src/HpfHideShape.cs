@@ -1,0 +1,58 @@
+using System;
+using System.Runtime.Serialization;
+using System.Diagnostics;
+
+namespace Daltetia.Data
+{
+    /// <summary>
+    /// Holds an int with a public setter, carried by the scalar bindings with no conversion.
+    /// </summary>
+    [DataContract(Namespace = "Daltetia.Data")]
+    [DebuggerDisplay("{Value}  HpfHideShape (Obj.Method.Layer):({ObjectNumber} . {MethodNumber} . {LayerNumber}), Index:{Index}")]
+    [Serializable]
+    public sealed class HpfHideShape : EntityBase
+    {
+        [NonSerialized]
+        [IgnoreDataMember]
+        private InboundBindingScalarConvNone _inboundBinding;
+
+        [DataMember]
+        public override InboundBindingBase InboundBinding
+        {
+            get { return _inboundBinding; }
+            set
+            {
+                // The cast rejects every other binding type with InvalidCastException.
+                _inboundBinding = (InboundBindingScalarConvNone)value;
+                _inboundBinding.ReceiveConvertedValue = (garsanixValue, convertedValue) =>
+                {
+                    // Identical readings are dropped and do not raise a change notice.
+                    if (_value == convertedValue) return;
+                    _value = convertedValue;
+                    GarsanixScalarValue = garsanixValue;
+                    NotifyPropertyChanged("Value");     
+                };
+            }
+        }
+        [NonSerialized]
+        [IgnoreDataMember]
+        private OutboundBindingScalarConvNone _outboundBinding;
+
+        public override OutboundBindingBase OutboundBinding
+        {
+            get { return _outboundBinding; }
+            set { _outboundBinding = (OutboundBindingScalarConvNone)value; }
+        }
+        [NonSerialized]
+        [IgnoreDataMember]
+        private int _value;
+
+        [DataMember]
+        public int Value { get { return _value; } set { 
+            
+            if (_value == value) return;
+            _value = value;
+            // Listeners are notified before the outbound binding parses the value.
+            NotifyPropertyChanged("Value"); _outboundBinding?.Parse(value, ObjectNumber, MethodNumber, MethodDataType, LayerNumber, (garsanixValue) => GarsanixScalarValue = garsanixValue);} }
+    }
+}

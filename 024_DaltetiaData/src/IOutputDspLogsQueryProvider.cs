@@ -1,0 +1,10 @@
+namespace Daltetia.Data
+{
+   /// <summary>
+   /// Tells whether an output DSP can supply logs.
+   /// </summary>
+   public interface IOutputDspLogsQueryProvider
+   {
+      bool SupportsLog(IOutputDspModel dsp);
+   }
+}

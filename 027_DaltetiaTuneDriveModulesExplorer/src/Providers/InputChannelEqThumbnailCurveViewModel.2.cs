@@ -1,0 +1,33 @@
+using CountlyAnalytics;
+using Daltetia.Host.Infrastructure;
+using Daltetia.Tune.Charting;
+using Daltetia.Tune.Charting.Curves;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace Daltetia.TuneDriveModules.Explorer.Module.Providers {
+
+    [CountlyAnalyticsIgnore]
+    internal sealed class InputChannelEqThumbnailCurveViewModel : IDisposable { // The aggregated model for fetching all input+eq curves
+
+        private bool _isDisposed;
+
+        internal InputChannelEqThumbnailCurveViewModel(ObservableCollection<ThumbnailResponseCurveBase> curves, ThumbnailChartStyleInfo chartStyle) {
+            Curves = curves;
+            ChartStyle = chartStyle;
+        }
+
+        public ThumbnailChartStyleInfo ChartStyle { get; set; }
+
+        public ObservableCollection<ThumbnailResponseCurveBase> Curves { get; set; }
+
+        public void Dispose() {
+
+            if (_isDisposed) return;
+
+            Curves.ToList().ForEach(i => i.DisposeOf());
+            _isDisposed = true;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using CountlyAnalytics;
+using Daltetia.Host.Infrastructure;
+using Daltetia.Tune.Charting;
+using Daltetia.Tune.Charting.Curves;
+using Daltetia.Tune.Thumbnails;
+using Daltetia.TuneDriveModules.Explorer.Module.ViewModel;
+using System;
+using System.Collections.ObjectModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+
+namespace Daltetia.TuneDriveModules.Explorer.Module.Providers {
+
+    [ExcludeFromCodeCoverage]
+    [CountlyAnalyticsIgnore]
+    internal sealed class OutputChannelXoverThumbnailCurveViewModel : IDisposable {
+
+        private bool _isDisposed;
+        private readonly IThumbnailFrequencyResponseCalculator _hp;
+        private readonly IThumbnailFrequencyResponseCalculator _lp;
+
+        internal OutputChannelXoverThumbnailCurveViewModel(
+            OutputDspViewModelBase channel,
+            ObservableCollection<ThumbnailResponseCurveBase> curves,
+            ThumbnailChartStyleInfo chartStyle,
+            IThumbnailFrequencyResponseCalculator hp,
+            IThumbnailFrequencyResponseCalculator lp) {
+            
+            Channel = channel;
+            Curves = curves;
+            ChartStyle = chartStyle;
+            _hp = hp;
+            _lp = lp;
+        }
+
+        public ThumbnailChartStyleInfo ChartStyle { get; set; }
+
+        public OutputDspViewModelBase Channel { get; }
+
+        public ObservableCollection<ThumbnailResponseCurveBase> Curves { get; set; }
+
+        public void Dispose() {
+
+            if (_isDisposed) return;
+
+            Curves.ToList().ForEach(i => i.DisposeOf());
+            _lp.DisposeOf();
+            _hp.DisposeOf();
+            _isDisposed = true;
+        }
+    }
+}

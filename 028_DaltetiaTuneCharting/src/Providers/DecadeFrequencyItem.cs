@@ -1,0 +1,17 @@
+using MoreLinq;
+using Daltetia.Core.Resources;
+using System.Windows;
+using System.Windows.Controls;
+using Daltetia.Math;
+
+namespace Daltetia.Tune.Charting.Providers
+{
+    /// <summary>
+    /// Pairs a decade index with a frequency inside that decade.
+    /// </summary>
+    internal struct DecadeFrequencyItem
+    {
+        public int Decade;
+        public int DecadeFrequency;
+    }
+}

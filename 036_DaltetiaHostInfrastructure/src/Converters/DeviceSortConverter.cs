@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Data;
+
+namespace Daltetia.Host.Infrastructure.Converters
+{
+    /// <summary>
+    /// Maps a drive module sort mode to an icon kind name for display.
+    /// </summary>
+    public class DeviceSortConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // We're expecting a value of type PrepareDriveModuleSortTypeEnum.
+            if (value is Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum p) {
+                // Non-enum values and unmapped modes both yield an empty string, never null.
+                if (_sortOrderToIconKind.TryGetValue(p, out string result)) {
+                    return result;
+                }
+            }
+
+            return string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // One-way only: a two-way binding will throw when it writes back.
+            throw new NotSupportedException();
+        }
+
+        //It stores an enum type -> string IconKind entries.
+        private static Dictionary<Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum, string> _sortOrderToIconKind =
+            new Dictionary<Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum, string>()
+        {
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.None, "ArrowDownUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.AlphaAscending, "SortAlphaUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.AlphaDescending, "SortAlphaDown" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NumberAscending, "SortNumericUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NumberDescending, "SortNumericDown" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.PresetDefined, "SortUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.PresetDefinedReverse, "SortDown" }
+        };
+    }
+}

@@ -1,0 +1,12 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// No payload; it signals that every group was returned to the pool.
+    /// </summary>
+    public sealed class AllGroupsReturnedToPoolEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// Carries the DeviceViewFunctions value that was called.
+    /// </summary>
+    public sealed class DeviceViewFunctionCalledEvent : PubSubEvent<DeviceViewFunctions>
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// Carries the newly chosen DriveModuleDisplayChoice to every subscriber.
+    /// </summary>
+    public sealed class DriveModuleDisplayChoiceChangedEvent : PubSubEvent<DriveModuleDisplayChoice>
+    {
+
+    }
+}

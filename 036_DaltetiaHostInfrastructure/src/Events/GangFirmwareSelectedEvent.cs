@@ -1,0 +1,13 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+using Daltetia.IO;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// No payload; subscribers learn only that the event occurred.
+    /// </summary>
+    public sealed class GangFirmwareSelectedEvent : PubSubEvent
+    {
+    }
+}

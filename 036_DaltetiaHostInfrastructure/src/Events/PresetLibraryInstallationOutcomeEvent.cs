@@ -1,0 +1,12 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// Carries the outcome through its IPresetLibraryInstallationOutcome interface.
+    /// </summary>
+    public sealed class PresetLibraryInstallationOutcomeEvent : PubSubEvent<IPresetLibraryInstallationOutcome>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Prism.Events;
+using Daltetia.ComponentName;
+
+namespace Daltetia.Host.Infrastructure.Events
+{
+    /// <summary>
+    /// No payload; it signals only that session positions were applied.
+    /// </summary>
+    public class SessionPositionsAppliedEvent : PubSubEvent
+    {
+    }
+}

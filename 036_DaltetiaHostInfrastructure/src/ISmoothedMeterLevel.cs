@@ -1,0 +1,12 @@
+namespace Daltetia.Host.Infrastructure;
+
+using System;
+
+/// <summary>
+/// Changed carries the smoothed level; PeakHoldChanged the held peak.
+/// </summary>
+public interface ISmoothedMeterLevel
+{
+    event EventHandler<SmoothedValueChangedEventArgs> Changed;
+    event EventHandler<SmoothedValueChangedEventArgs> PeakHoldChanged;
+}

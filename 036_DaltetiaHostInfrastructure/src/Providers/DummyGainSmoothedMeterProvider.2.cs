@@ -1,0 +1,13 @@
+using System;
+
+namespace Daltetia.Host.Infrastructure.Providers
+{
+    /// <summary>
+    /// Both events are declared but never raised.
+    /// </summary>
+    internal sealed class DummyGainSmoothedMeterProvider : ISmoothedMeterLevel
+    {
+        public event EventHandler<SmoothedValueChangedEventArgs> Changed;
+        public event EventHandler<SmoothedValueChangedEventArgs> PeakHoldChanged;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daltetia.Host.Infrastructure.Providers
+{
+
+   
+    public abstract class GroupCurveParamsBase
+    {
+        public string Title { get; set; }
+
+        public int Index { get; internal set;}
+    }
+
+}

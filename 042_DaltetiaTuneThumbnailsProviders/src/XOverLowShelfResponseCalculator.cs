@@ -1,0 +1,87 @@
+using System;
+using System.ComponentModel;
+using Daltetia.Data;
+using Daltetia.Graphing.Services;
+namespace Daltetia.Tune.Thumbnails.Providers
+{
+  /// <summary>
+  /// Crossover low-pass thumbnail. Every change, including the hide inputs, recomputes
+  /// synchronously on the raising thread.
+  /// </summary>
+  internal sealed class XOverLowShelfResponseCalculator : IThumbnailFrequencyResponseCalculator
+  {
+    private readonly double _outFrequency;
+    private readonly ResponseFreqRangeCollection _freqRange;
+    private readonly FrequencyResponseCollection _response;
+    private readonly XoverCoefficientsCalculator _calculator;
+    private readonly LpfFrequency _frequency;
+    private readonly LpfHideFrequency _hideFrequency;
+    private bool disposedValue;
+    private readonly LpfShape _shape;
+    private readonly LpfHideShape _hideShape;
+
+    public string Name => _response.Name;
+    public FrequencyResponseCollection FrequencyResponse => _response;
+
+    public XOverLowShelfResponseCalculator(LpfFrequency frequency, LpfHideFrequency hideFrequency, LpfShape shape, LpfHideShape hideShape, double outFrequency, FrequencyResponseCollection response, ResponseFreqRangeCollection freqRange, XoverCoefficientsCalculator calculator)
+    {
+      _outFrequency = outFrequency;
+      _freqRange = freqRange;
+      _response = response;
+      _calculator = calculator;
+
+      _frequency = frequency;
+      _hideFrequency = hideFrequency;
+      _shape = shape;
+      _hideShape = hideShape;
+      // Called before subscribing so the curve is drawn once at construction. The null sender and
+      // args are unused.
+      ParamsChanged(null, null);
+      _frequency.PropertyChanged += ParamsChanged;
+      _hideFrequency.PropertyChanged += ParamsChanged;
+      _shape.PropertyChanged += ParamsChanged;
+      _hideShape.PropertyChanged += ParamsChanged;
+    }
+
+    private void ParamsChanged(object sender, PropertyChangedEventArgs e)
+    {
+      var freq = _freqRange.FindAfterOrDefault(_frequency.Value);
+      // This is the mirror of the high side: the curve is flat when the range entry's frequency is
+      // at or above outFrequency. For example, with 20000 and 20000 the curve is flat.
+      var isOut= freq.Frequency >= _outFrequency;
+      // Coefficients are evaluated only when isOut is false, so a drawn curve always comes from
+      // isHighPass false. Butterworth is not set.
+      Biquad[] coef = _calculator.Calc(
+  shape: (XoverShape)_shape.Value,
+  setButterworth: false,
+  isHighPass: isOut,
+  frequency: freq.Frequency,
+  resonance: 0
+  );
+      if (isOut)
+        _response.Flatten();
+      else
+        _response.Evaluate(coef);
+    }
+   private void Dispose(bool disposing)
+    {
+      if (!disposedValue)
+      {
+        if (disposing)
+        {
+          _frequency.PropertyChanged -= ParamsChanged;
+          _hideFrequency.PropertyChanged -= ParamsChanged;
+          _shape.PropertyChanged -= ParamsChanged;
+          _hideShape.PropertyChanged -= ParamsChanged;
+        }
+        disposedValue = true;
+      }
+    }
+    public void Dispose()
+    {
+      // DO NOT ALTER THIS CODE
+      Dispose(disposing: true);
+      GC.SuppressFinalize(this);
+    }
+  }
+}

@@ -1,0 +1,96 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Daltetia.Host.Model.Base;
+
+namespace Daltetia.Host.Views;
+
+/// <summary>
+/// Interaction logic for GroupAddIcon.xaml
+/// </summary>
+public partial class GroupAddIcon : UserControl, INotifyPropertyChanged
+{
+    public event PropertyChangedEventHandler PropertyChanged;
+
+
+    /// <summary>
+    /// Transparent black is the reset marker; setters replace it with the part's grey.
+    /// </summary>
+    private static readonly Color _nullColor = (Color)ColorConverter.ConvertFromString("#00000000");
+    public Color DefaultColour { get { return _nullColor; } }
+    public static readonly DependencyProperty MasterColourProperty =
+        DependencyProperty.Register(
+           "MasterColour",
+           typeof(Color),
+           typeof(GroupAddIcon),
+           new PropertyMetadata(default(Color), OnMasterColourChanged));
+    public Color MasterColour
+    {
+        get => (Color)GetValue(MasterColourProperty);
+        set => SetValue(MasterColourProperty, value);
+    }
+
+    /// <summary>
+    /// This icon has only border and text parts, so only those two follow MasterColour.
+    /// </summary>
+    private static void OnMasterColourChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+        if (d is GroupAddIcon sc)
+        {
+            var newColor = e.NewValue is SolidColorBrush brush
+                ? brush.Color
+                : (Color)e.NewValue;
+
+            sc.BorderColour = newColor;
+            sc.TextColour   = newColor;
+        }
+    }
+    public Color BorderColour
+    {
+        get { return _borderBrush; }
+        set
+        {
+            // For example, #00000000 becomes #ffbebebe, matching the field's start value.
+            if (value == _nullColor)
+            {
+                value = (Color)ColorConverter.ConvertFromString("#ffbebebe");
+            }
+            _borderBrush = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(BorderColour)));
+        }
+    }
+
+    public Color TextColour
+    {
+        get { return _textColour; }
+        set
+        {
+            if (value == _nullColor)
+            {
+                value = (Color)ColorConverter.ConvertFromString("#ffc1c1c1");
+            }
+            _textColour = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextColour)));
+        }
+    }
+    /// <summary>
+    /// Keep in step with the setter fallbacks so a reset restores the initial look.
+    /// </summary>
+    private Color _borderBrush = (Color)ColorConverter.ConvertFromString("#ffbebebe");
+    private Color _textColour = (Color)ColorConverter.ConvertFromString("#ffc1c1c1");
+
+    public GroupAddIcon()
+    {
+        InitializeComponent();
+
+        // Bindings in the XAML read the colour properties of this control itself.
+        DataContext = this;
+    }
+
+
+    protected void OnPropertyChanged(string propertyName)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}
