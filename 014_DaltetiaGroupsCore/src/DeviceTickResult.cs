@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Daltetia.Groups.Core;
 
 /// <summary>1 装置 1 周の記録。装置が落ちてもこれが残るので test の根拠になる。</summary>

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
-using Daltetia.Data.InboundBindings;
-using Daltetia.Data.OutboundBindings;
 
 namespace Daltetia.Data
 {
@@ -45,7 +43,7 @@ namespace Daltetia.Data
 	        /// before Value is restored.
 	        /// </summary>
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -84,7 +82,7 @@ namespace Daltetia.Data
 		    /// Not a data member. After data-contract deserialization this stays null until
 		    /// reassigned, and Value changes made in that window produce no wire value.
 		    /// </summary>
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    // Accepts only OutboundBindingEnumSelect or null. Null is allowed here and simply
@@ -144,7 +142,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -176,7 +174,7 @@ namespace Daltetia.Data
 		    /// Not a data member, so it is null after data-contract deserialization until set
 		    /// again.
 		    /// </summary>
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingScalarConvNone)value; }
@@ -232,7 +230,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -261,7 +259,7 @@ namespace Daltetia.Data
 		    /// <summary>
 		    /// Not a data member. Null turns off outbound conversion.
 		    /// </summary>
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingScalarConvNone)value; }
@@ -317,7 +315,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -349,7 +347,7 @@ namespace Daltetia.Data
 		    /// <summary>
 		    /// Not a data member. Null turns off outbound conversion.
 		    /// </summary>
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryConvNone)value; }
@@ -410,7 +408,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -437,7 +435,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryConvNone)value; }
@@ -496,7 +494,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -524,7 +522,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingLog)value; }
@@ -582,7 +580,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -610,7 +608,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryString)value; }
@@ -667,7 +665,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -693,7 +691,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingDecibels)value; }
@@ -748,7 +746,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -772,7 +770,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryConvNone)value; }
@@ -830,7 +828,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -854,7 +852,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryString)value; }
@@ -910,7 +908,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -935,7 +933,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingPercent)value; }
@@ -992,7 +990,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -1016,7 +1014,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBinaryString)value; }
@@ -1072,7 +1070,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -1095,7 +1093,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingScalarConvNone)value; }
@@ -1151,7 +1149,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -1176,7 +1174,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingBool)value; }
@@ -1233,7 +1231,7 @@ namespace Daltetia.Data
 
             #region Properties
 	        [DataMember]
-	        public override Daltetia.Data.InboundBindings.InboundBindingBase InboundBinding {
+	        public override InboundBindingBase InboundBinding {
                 get { return _inboundBinding; }
                 set
                 {
@@ -1258,7 +1256,7 @@ namespace Daltetia.Data
                 }
             }
 
-		    public override Daltetia.Data.OutboundBindings.OutboundBindingBase OutboundBinding
+		    public override OutboundBindingBase OutboundBinding
 		    {
 			    get { return _outboundBinding; }
 			    set { _outboundBinding = (OutboundBindingScalarConvNone)value; }

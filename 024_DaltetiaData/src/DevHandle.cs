@@ -1,4 +1,3 @@
-using Daltetia.Diagnostics;
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -3,7 +3,6 @@ namespace Daltetia.Data
     using System;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using Daltetia.Common;
 
     /// <summary>
     /// Text value carried as binary; it updates GarsanixBinaryValue rather than GarsanixScalarValue.

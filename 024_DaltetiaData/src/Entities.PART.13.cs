@@ -3,7 +3,6 @@ namespace Daltetia.Data
     using System;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using Daltetia.Common;
 
     /// <summary>
     /// Integer passed through the ScalarConvNone bindings; any caller may set it.

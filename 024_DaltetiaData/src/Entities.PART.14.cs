@@ -3,7 +3,6 @@ namespace Daltetia.Data
     using System;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using Daltetia.Common;
 
     /// <summary>
     /// Integer carried by the ScalarConvNone binding pair with a public setter.

@@ -3,7 +3,6 @@ namespace Daltetia.Data
     using System;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using Daltetia.Common;
 
     /// <summary>
     /// Boolean carried by the Bool binding pair; the setter is public.

@@ -1,4 +1,3 @@
-using Daltetia.Master;
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -283,6 +283,18 @@ namespace Almevio.NET {
         }
         
         /// <summary>
+        /// The connection under this handle is gone (DisconnectCallback), so its entries are
+        /// forgotten until the device announces itself again.
+        /// </summary>
+        internal void NotifyDeviceConnectionLost(int garsanixHandle)
+        {
+            lock (_discoveredDevicesLock)
+            {
+                ForgetReleased(_discoveredDevices.Where(a => a.GarsanixHandle == garsanixHandle).ToList());
+            }
+        }
+
+        /// <summary>
         /// Converts the DeviceConnectionDetails from the native format to C#
         /// format. It should not modify the DeviceConnectionDetails in any way
         /// as it is executed in the callback thread.
