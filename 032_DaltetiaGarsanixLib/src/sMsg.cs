@@ -33,8 +33,8 @@ namespace Daltetia.GarsanixLib
           int nLayer,
           eMethodCodes methodCode,
           DataTypes dataType,
-          short nParameter,
-          int nBlobSize
+          short nParameter = 0,
+          int nBlobSize = 0
         )
         {
             this.Source = uSource;

@@ -20,7 +20,7 @@ namespace Daltetia.PodConst
             var lineLength = textStartPosition + bytesPerLine + Environment.NewLine.Length;
             // One reusable line buffer; every column is overwritten on each pass, so no clearing
             // is needed between lines.
-            var line = (new string(' ', lineLength - 2) + Environment.NewLine).ToCharArray();
+            var line = (new string(' ', lineLength - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
             // Rounds up, so 17 bytes give 2 lines; only sizes the builder.
             var expectedLines = (length + bytesPerLine - 1) / bytesPerLine;
             var builder = new StringBuilder(expectedLines * lineLength);
@@ -68,16 +68,14 @@ namespace Daltetia.PodConst
                     k++;
                 }
                 builder.Append(line);
-                // A maxLines of zero means no limit.
-                if (maxLines == 0) continue;
-                // The check runs after appending, so maxLines + 1 lines are written before the
-                // truncation message.
-                if(lineCount >= maxLines)
+                lineCount++;
+                // A maxLines of zero means no limit. The truncation message follows the
+                // maxLines-th line only when bytes are left unshown.
+                if (maxLines != 0 && lineCount >= maxLines && i + bytesPerLine < length)
                 {
                     builder.Append(Resources.MaxLinesTruncatedMsg);
                     break;
                 }
-                lineCount++;
             }
             return builder.ToString();
         }

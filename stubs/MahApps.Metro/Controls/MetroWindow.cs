@@ -1,6 +1,5 @@
 // Stand-in for MahApps.Metro 1.x (not served by NuGet here): only the members this program calls.
 using System.Windows;
-using System.Windows.Controls;
 using MahApps.Metro.Controls.Dialogs;
 
 namespace MahApps.Metro.Controls

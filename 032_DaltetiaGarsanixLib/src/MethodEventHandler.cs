@@ -1,0 +1,4 @@
+namespace Daltetia.GarsanixLib
+{
+    public delegate void MethodEventHandler(object sender, RouteMessageEventArgs e);
+}

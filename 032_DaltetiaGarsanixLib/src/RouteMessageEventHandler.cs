@@ -1,0 +1,4 @@
+namespace Daltetia.GarsanixLib
+{
+    public delegate void RouteMessageEventHandler(object sender, RouteMessageEventArgs e);
+}
