@@ -29,21 +29,21 @@ namespace Daltetia.Data.Providers
 
             switch (policy)
             {
-                case FindNearestQuantisedValuePolicy.NearestAbove:
+                case FindNearestQuantisedValuePolicy.EqualOrJustAbove:
                     return new NearestAboveProvider
                     {
                         _quantisedSequence = sequence.Select(i => (IQuantisedDoubleValue)i).ToList().AsReadOnly(),
                         _minValue = (IQuantisedDoubleValue)sequence.First(),
                         _maxValue = (IQuantisedDoubleValue)sequence.Last(),
                     };
-                case FindNearestQuantisedValuePolicy.NearestBelow:
+                case FindNearestQuantisedValuePolicy.EqualOrJustBelow:
                     return new NearestBelowProvider
                     {
                         _quantisedSequence = sequence.Select(i => (IQuantisedDoubleValue)i).ToList(),
                         _minValue = (IQuantisedDoubleValue)sequence.First(),
                         _maxValue = (IQuantisedDoubleValue)sequence.Last(),
                     };
-                case FindNearestQuantisedValuePolicy.Closest:
+                case FindNearestQuantisedValuePolicy.EqualOrClosest:
                     return new ClosestProvider
                     {
                         _quantisedSequence = sequence.Select(i => (IQuantisedDoubleValue)i).ToList(),

@@ -109,7 +109,7 @@ namespace Daltetia.Data.Providers
             channelLayers.EqCurves.OfType<BellEqCurveParamsLogicalMap>().ToList().ForEach(
                 i =>
                 {
-                    var p = new BellEqParameters(index: i.Index, gainFlatEntity: parser.Select(i.Items));
+                    var p = new BellEqParameters(index: i.Index, values: parser.Select(i.Items));
                     eqCurves.Add(p);
                 }
             );
@@ -117,7 +117,7 @@ namespace Daltetia.Data.Providers
             channelLayers.EqCurves.OfType<FirHighShelfEqCurveParamsLogicalMap>().ToList().ForEach(
                 i =>
                 {
-                    var p = new FirHighShelfEqParameters(index: i.Index, gainFlatEntity: parser.Select(i.Items));
+                    var p = new FirHighShelfEqParameters(index: i.Index, values: parser.Select(i.Items));
                     eqCurves.Add(p);
                 }
             );
@@ -125,7 +125,7 @@ namespace Daltetia.Data.Providers
             channelLayers.EqCurves.OfType<LowShelfEqCurveParamsLogicalMap>().ToList().ForEach(
                 i =>
                 {
-                    eqCurves.Add(new LowShelfEqParameters(index: i.Index, gainFlatEntity: parser.Select(i.Items)));
+                    eqCurves.Add(new LowShelfEqParameters(index: i.Index, values: parser.Select(i.Items)));
                 }
             );
 
@@ -180,7 +180,7 @@ namespace Daltetia.Data.Providers
                                           .Select((IQuantisedDoubleValue v, int index) => new DoubleQuantizedItem
                                           {
                                               Index = index,
-                                              GarsanixValue = v.GarsanixValue,
+                                              GarsanixValue = ((IQuantisedItem)v).GarsanixValue,
                                               Value = v.Value,
                                           })
                                           .ToList()
@@ -193,7 +193,7 @@ namespace Daltetia.Data.Providers
         /// </summary>
         private static bool IsAllPassFilterMarker(IQuantisedDoubleValue v)
         {
-            return AllPassFilterMarker.Is(v);
+            return AllPassFilterMarker.Is(v as IQuantisedItem);
         }
 
         private void MakeInboundBindingsUseUseQuantizedValues(IReadOnlyList<EntityBase> entities)

@@ -49,5 +49,16 @@ namespace Daltetia.Configuration
             get { return Convert.ToInt32(this["layerSyncProviderLifeTime"], CultureInfo.InvariantCulture); }
             set { this["layerSyncProviderLifeTime"] = value; }
         }
+
+        /// <summary>
+        /// Whether the groups runtime writes its reconciler ticks to the console; off unless the
+        /// "logReconciler" attribute says true.
+        /// </summary>
+        [ConfigurationProperty("logReconciler", IsRequired = false, DefaultValue = false)]
+        public bool LogReconciler
+        {
+            get { return Convert.ToBoolean(this["logReconciler"], CultureInfo.InvariantCulture); }
+            set { this["logReconciler"] = value; }
+        }
     }
 }

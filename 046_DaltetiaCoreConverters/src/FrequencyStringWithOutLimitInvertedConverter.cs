@@ -34,9 +34,9 @@ namespace Daltetia.Core.Converters
         {
             if (((string)value)?.ToLower() == "out")
             {
-                // "Out" also maps back to double.MinValue here, although this converter shows
-                // "Out" only at or above the limit.
-                return new object[] { double.MinValue };
+                // "Out" maps back to double.MaxValue, which always sits at or above any limit, so
+                // it shows as "Out" again.
+                return new object[] { double.MaxValue };
             }
 
             // Unparseable text yields an unset value in the single-element result.

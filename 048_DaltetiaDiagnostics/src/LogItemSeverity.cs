@@ -21,6 +21,12 @@ namespace Daltetia.Diagnostics
         Exception,
         
         [Description("Important information to help technicians")]
-        Information
+        Information,
+
+        [Description("A fatal problem has been detected requiring Software Developer's attention")]
+        Fatal,
+
+        [Description("Detailed information to help Software Developers")]
+        Debug
     }
 }
