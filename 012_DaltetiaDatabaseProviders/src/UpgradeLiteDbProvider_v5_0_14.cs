@@ -216,7 +216,7 @@ namespace Daltetia.Database.Providers
                             throw new InvalidOperationException(
                                 string.Format(
                                     Resources.UpgradeNotAppliedExMsg,
-                                    tempWorkingFile.FullName, Resources.v5_0_14_VersionInfo));
+                                    tempWorkingFile.FullName, "engine", Resources.v5_0_14_VersionInfo));
                         }
                     }
                 }

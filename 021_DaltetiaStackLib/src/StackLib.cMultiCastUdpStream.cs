@@ -47,11 +47,13 @@ namespace Daltetia.StackLib
                 {
                     SrcPort += 49152; // IANA port assignment recommendation  
                 }
+                // A unicast destination (discovery pointed at this machine) has no group to join.
+                var joinGroup = (byDestAdd[0] & 0xF0) == 0xE0;
 
                 // now need to join the multicast group and start receiving
                 _multiCastClientTx = new UdpClient(new IPEndPoint(SourceIp, SrcPort));
                 // Loopback is off, so this host does not receive its own discovery datagrams.
-                _multiCastClientTx.JoinMulticastGroup(MulticastIp, sourceipaddress);
+                if (joinGroup) _multiCastClientTx.JoinMulticastGroup(MulticastIp, sourceipaddress);
                 _multiCastClientTx.MulticastLoopback = false;
 
                 _multicastEndpointTx = new IPEndPoint(MulticastIp, Port);
@@ -63,7 +65,7 @@ namespace Daltetia.StackLib
                 _multiCastClientRx.Client.ExclusiveAddressUse = false;
                 _multiCastClientRx.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 _multiCastClientRx.Client.Bind(_multicastEndpointRx);
-                _multiCastClientRx.JoinMulticastGroup(MulticastIp, _sourceipadd);
+                if (joinGroup) _multiCastClientRx.JoinMulticastGroup(MulticastIp, _sourceipadd);
                 _multiCastClientRx.Client.MulticastLoopback = false;
 
                 // The client is passed as state because ReceiveAsync reads it back and re-arms on

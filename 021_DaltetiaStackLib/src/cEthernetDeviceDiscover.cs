@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -21,12 +22,20 @@ namespace Daltetia.StackLib
         /// </summary>
         private const string Delim = "$DDP";
         private const string MulticastAddress = "239.254.10.2";
+        /// <summary>
+        /// appSettings keys that point discovery at another address and ports (e.g. 127.0.0.1 to stay
+        /// on this machine); without them MulticastAddress and the ports in StartContinuousDiscovery
+        /// are used.
+        /// </summary>
+        private const string AddressSetting = "StackLib.DiscoveryAddress";
+        private const string PortsSetting = "StackLib.DiscoveryPorts";
         private const string StrCommand = "CMD";
         private const string StrQueryWhoisUnConnected = "WUC";
         private const string StrResponseIAmHere = "IAH";
 
         private readonly Dictionary<string, EthernetNode> _ethernetNodes = new Dictionary<string, EthernetNode>();
         private readonly string _networkType;
+        private readonly System.Net.IPAddress _multicastAddress;
 
         private readonly byte[] _delimBytes;
         private readonly int _delimBytesLen;
@@ -79,6 +88,7 @@ namespace Daltetia.StackLib
             _whoisUnConnectedBytesLen = _whoisUnConnectedBytes.Length;
 
             _staleTimeSpan = TimeSpan.FromSeconds(15);
+            _multicastAddress = System.Net.IPAddress.Parse(ConfigurationManager.AppSettings[AddressSetting] ?? MulticastAddress);
         }
 
         private static void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
@@ -251,7 +261,13 @@ namespace Daltetia.StackLib
             // Ports are tried in this order per adapter; only the last one is opened with the port
             // clash check.
             var ports = new ushort[] { 6002, 54077 };
-            var discoveryType = DiscoveryTypes.GarsanixEthernetType;
+            var portsSetting = ConfigurationManager.AppSettings[PortsSetting];
+            if (portsSetting != null)
+            {
+                ports = portsSetting.Split(',').Select(p => ushort.Parse(p.Trim())).ToArray();
+            }
+            // The Garsanix discovery type is the extended one: replies carry the device fields.
+            var discoveryType = DiscoveryTypes.Extended;
             _multicastStreamList = new List<cMultiCastUdpStream>();
             var port = CreateStreams(ports, discoveryType, true);
             if (port == 0)
@@ -389,7 +405,7 @@ namespace Daltetia.StackLib
         {
             var stream = new cMultiCastUdpStream();
 
-            var success = stream.CreateStream(port, System.Net.IPAddress.Parse(MulticastAddress), ipAddress, checkPortClash);
+            var success = stream.CreateStream(port, _multicastAddress, ipAddress, checkPortClash);
             if (success)
             {
                 stream.OnRxBytes += OnRxBytes;
@@ -501,7 +517,7 @@ namespace Daltetia.StackLib
                     msgType = MessageType.MsgQueryWhoIsUnConnected;
                 else if (messageTypeStr == StrResponseIAmHere) msgType = MessageType.MsgResponseIAmHere;
 
-                var isGarsanixDiscoveryType = discoveryType == DiscoveryTypes.GarsanixEthernetType;
+                var isGarsanixDiscoveryType = discoveryType == DiscoveryTypes.Extended;
 
                 ushort port = 0;
 

@@ -200,7 +200,7 @@ namespace Daltetia.Tests
 
         sealed class BlobReversed : ISnapshotBlobPresetSlotRemapper
         {
-            public byte[] Remap(byte[] blob, IReadOnlyCollection<EntityBase> sourceEntities, IDevice destination) => blob.Reverse().ToArray();
+            public byte[] Remap(byte[] blob, IReadOnlyCollection<EntityBase> sourceEntities, IDevice destination) => Enumerable.Reverse(blob).ToArray();
         }
 
         [Fact]

@@ -1,0 +1,9 @@
+namespace Daltetia.Database
+{
+    /// <summary>
+    /// An entry of the update log kept in a database (LiteDbUpdateLogItem).
+    /// </summary>
+    public interface IDatabaseUpdateLogItem
+    {
+    }
+}
