@@ -147,7 +147,7 @@ namespace Daltetia.Firmware.Update.Providers
         public bool HasMinimumFirmwareVersion(IDevice device)
         {
             //Skip FW validation for non-handheld devices
-            if (device.DeviceInfo.Architecture != Branding.DeviceArchitecture.Handheld)
+            if (device.DeviceInfo.Architecture != Branding.DeviceArchitecture.Stamp)
                 return true;
 
             // Strictly greater: a handheld reporting exactly 1527 still goes through the FTP

@@ -308,7 +308,7 @@ namespace Daltetia.Firmware.Update.Providers
                 case 3644:
                 case 3688:
                 case 3967:
-                    return DeviceArchitecture.Handheld;
+                    return DeviceArchitecture.Stamp;
 
                 case 2746:
                 case 3522:
@@ -316,7 +316,7 @@ namespace Daltetia.Firmware.Update.Providers
                 case 4010:
                 case 4014:
                 case 4018:
-                    return DeviceArchitecture.Rfid;
+                    return DeviceArchitecture.Asc;
                 // Models not listed here are rejected instead of being given a default
                 // architecture.
                 default:
