@@ -13,7 +13,7 @@ namespace Daltetia.Graphing.Services {
         var w = System.Math.PI * frequency / Range.SampleRate;
         var sum = new Complex();
         // Accumulates h[i]·e^(−j·i·w).
-        for (var i = 0; i < firCoeffs.Length - 1; i++) {
+        for (var i = 0; i < firCoeffs.Length; i++) {
           var complex1 = new Complex(firCoeffs[i], 0);
           var angle = i * w;
           var complex2 = new Complex(System.Math.Cos(angle), -System.Math.Sin(angle));

@@ -20,7 +20,7 @@ internal sealed class BrandingBootstrapperProvider : IBrandingBootstrapper
     public void Execute()
     {
         var supportedDevices = _providerFactory.Fetch();
-        if(supportedDevices.Count(i => i.OemType == OemType.Evtalin) != 1)
+        if(supportedDevices.Count(i => i.OemType == OemType.Default) != 1)
             throw new InvalidOperationException(Resources.DefaultOemExpectedExMsg);
         // Ids are compared with ordinal, case-sensitive string equality, so ids that differ only
         // in case are not duplicates.

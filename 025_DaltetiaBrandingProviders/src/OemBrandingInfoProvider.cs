@@ -27,7 +27,7 @@ internal sealed class OemBrandingInfoProvider : IOemBrandingInfoProvider
     public OemBrandingInfoProvider()
     {
         var devices = this.Fetch();
-        this.DefaultOem = devices.First(i => i.OemType == OemType.Evtalin);
+        this.DefaultOem = devices.First(i => i.OemType == OemType.Default);
     }
 
     public IEnumerable<IOemInfo> Fetch()
@@ -79,7 +79,7 @@ internal sealed class OemBrandingInfoProvider : IOemBrandingInfoProvider
                 {
                     Id = $"Evtalin.DevUser",
                     OemName = "Evtalin.DevUser",
-                    OemType = OemType.Own,
+                    OemType = OemType.Pseudo,
                     SupportedModels = list.First(i => i.Id == "evtalin.ownbrand").SupportedModels
                 });
             }
