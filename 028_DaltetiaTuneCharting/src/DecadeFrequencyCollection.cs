@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Daltetia.Tune.Charting.Providers;
 
 namespace Daltetia.Tune.Charting
 {

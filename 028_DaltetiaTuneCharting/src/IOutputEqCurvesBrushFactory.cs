@@ -1,4 +1,3 @@
-using Daltetia.Core.Properties;
 using Daltetia.Graphing.Services;
 using Daltetia.Math;
 using Daltetia.Xml;

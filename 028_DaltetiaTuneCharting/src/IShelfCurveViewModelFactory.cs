@@ -1,11 +1,9 @@
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
 using Daltetia.Math;
-using Daltetia.Session.Interfaces.Services;
 using Daltetia.Tune.Charting.Curves;
 using Daltetia.Xml;
 using System.Collections.Generic;
-using MoreLinq;
 
 namespace Daltetia.Tune.Charting
 {

@@ -1,4 +1,3 @@
-using Daltetia.Core.Services;
 using Daltetia.Diagnostics;
 using Daltetia.Math;
 using Daltetia.Xml;

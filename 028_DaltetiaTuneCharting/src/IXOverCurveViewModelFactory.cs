@@ -1,8 +1,6 @@
-using MoreLinq;
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
 using Daltetia.Math;
-using Daltetia.Session.Interfaces.Services;
 using Daltetia.Tune.Charting.Curves;
 using Daltetia.Xml;
 using System.Collections.Generic;

@@ -36,7 +36,6 @@ namespace Daltetia.Tests
             // 11 taps padded to 12, convolved with the 12-point window to 24, then doubled.
             Assert.Equal(48, doubled.Length);
             Assert.Equal(taps.Sum(), doubled.Sum(), 9);
-            Assert.Equal(11, taps.Length);
 
             var longTaps = Enumerable.Range(0, 40).Select(i => i == 20 ? 1.0 : 0.01).ToArray();
             Assert.Equal(64, upSampler.Parse(longTaps, 2, 64).Length);

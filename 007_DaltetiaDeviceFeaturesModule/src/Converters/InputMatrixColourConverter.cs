@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using Dante;
 using Daltetia.Device.Features.Module.ResourceModels;
 
 namespace Daltetia.Device.Features.Module.Converters

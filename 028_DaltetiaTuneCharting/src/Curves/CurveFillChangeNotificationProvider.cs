@@ -1,5 +1,4 @@
 using System;
-using Daltetia.ApplicationLayer.Types;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

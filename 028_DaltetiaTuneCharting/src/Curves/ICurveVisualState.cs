@@ -3,7 +3,6 @@ using Daltetia.Session;
 using Daltetia.Graphing.Services;
 using Daltetia.Diagnostics;
 using Daltetia.Xml;
-using static Daltetia.Tune.Charting.Curves.AlignmentCurveViewModel;
 using System.Windows;
 using Daltetia.Data;
 

@@ -73,9 +73,9 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 // All three filters use the same snapping policy, so gain, width and frequency
                 // snap to the quant lists the same way.
-                var gainFilter      = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.LessThanAndLessOrEqToUpper, gainQuants);
-                var widthFilter     = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.LessThanAndLessOrEqToUpper, widthQuants);
-                var frequencyFilter = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.LessThanAndLessOrEqToUpper, freqQuants);
+                var gainFilter      = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.EqualOrJustAbove, gainQuants);
+                var widthFilter     = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.EqualOrJustAbove, widthQuants);
+                var frequencyFilter = quantisedFactory.Value.Create(FindNearestQuantisedValuePolicy.EqualOrJustAbove, freqQuants);
                 var responseCollection = new FrequencyResponseCollection(name, responseRange);
 
                 // Every curve gets its own calculator instance.

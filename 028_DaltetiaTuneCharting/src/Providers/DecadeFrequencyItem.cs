@@ -1,5 +1,3 @@
-using MoreLinq;
-using Daltetia.Core.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using Daltetia.Math;

@@ -63,11 +63,11 @@ namespace Daltetia.Tune.Charting.Providers
 			using (var factory = _findNearestQantDblFact.CreateExport())
 			{
 				findNearestFreq = factory.Value.Create(
-					FindNearestQuantisedValuePolicy.Mean,
+					FindNearestQuantisedValuePolicy.EqualOrClosest,
 					freqQuants);
 			}
 
-			// Snaps the requested frequency onto the nearest quantised step using the mean policy.
+			// Snaps the requested frequency onto the nearest quantised step using the closest policy.
 			var actualFrequency = findNearestFreq.Parse(initialFrequency);
 
 			var frequencyResponse = new FrequencyResponseCollection(

@@ -56,11 +56,11 @@ namespace Daltetia.Tune.Charting.Providers
 
             using (var rfProvider = _findNearestQantDblFact.CreateExport())
             {
-                // RoundToClosest snaps every value to the nearest entry of its step list, so a
+                // EqualOrClosest snaps every value to the nearest entry of its step list, so a
                 // start value between steps lands on a step the dials can show.
-                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, gainQuants);
-                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, slopeQuants);
-                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, freqQuants);
+                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, gainQuants);
+                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, slopeQuants);
+                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, freqQuants);
 
                 var freqResponse = new FrequencyResponseCollection(name, responseRange);
 
@@ -143,9 +143,9 @@ namespace Daltetia.Tune.Charting.Providers
 
             using (var rfProvider = _findNearestQantDblFact.CreateExport())
             {
-                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, gainQuants);
-                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, slopeQuants);
-                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, freqQuants);
+                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, gainQuants);
+                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, slopeQuants);
+                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, freqQuants);
 
                 var freqResponse = new FrequencyResponseCollection(name, responseRange);
 
@@ -214,9 +214,9 @@ namespace Daltetia.Tune.Charting.Providers
 
             using (var rfProvider = _findNearestQantDblFact.CreateExport())
             {
-                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, gainQuants);
-                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, slopeQuants);
-                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.RoundToClosest, freqQuants);
+                var gainFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, gainQuants);
+                var slopeFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, slopeQuants);
+                var frequencyFilter = rfProvider.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, freqQuants);
 
                 var freqResponse = new FrequencyResponseCollection(name, responseRange);
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Shapes;
 using Prism.Events;
-using Daltetia.ApplicationLayer.Types;
 using Daltetia.Core.Behaviors;
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
@@ -96,7 +95,7 @@ namespace Daltetia.Tune.Charting.Providers
 
 			using ( var excf = _findNearestQuantDblFact.CreateExport( ) )
 			{
-				var frequencyFilter = excf.Value.Create( FindNearestQuantisedValuePolicy.Closest, FreqQuants );
+				var frequencyFilter = excf.Value.Create( FindNearestQuantisedValuePolicy.EqualOrClosest, FreqQuants );
 				// Snaps the initial frequency to the closest quantised item. Its Index seeds the
 				// frequency dial below.
 				var frequency = frequencyFilter.Parse( initialFrequency );
@@ -175,7 +174,7 @@ namespace Daltetia.Tune.Charting.Providers
 
 			using ( var excf = _findNearestQuantDblFact.CreateExport( ) )
 			{
-				var frequencyFilter = excf.Value.Create( FindNearestQuantisedValuePolicy.Closest, FreqQuants );
+				var frequencyFilter = excf.Value.Create( FindNearestQuantisedValuePolicy.EqualOrClosest, FreqQuants );
 				var frequency = frequencyFilter.Parse( initialFrequency );
 				var filter = filters.First( );
 				foreach ( var f in filters )
