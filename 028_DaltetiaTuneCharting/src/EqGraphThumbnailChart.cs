@@ -152,7 +152,7 @@ namespace Daltetia.Tune.Charting
             // and Xmax 4.3 on a 330 px wide control, x 165 gives 10^2.65, about 447 Hz.
             _pointToWorldSpaceConverter = p =>
             {
-                var frequency = Math.Pow(10, Xmin + p.X * XmaxXminDiff / ActualWidth);
+                var frequency = System.Math.Pow(10, Xmin + p.X * XmaxXminDiff / ActualWidth);
                 // Frequency is clamped to the sum curve's own first and last sample, so the result
                 // never falls outside the measured response.
                 if (frequency <= minFreq)
@@ -196,7 +196,7 @@ namespace Daltetia.Tune.Charting
 
                 Func<Point, Point> normalize = p => new Point
                 {
-                    X = Math.Pow(10, Xmin + p.X * XmaxXminDiff / ActualWidth),
+                    X = System.Math.Pow(10, Xmin + p.X * XmaxXminDiff / ActualWidth),
                     Y = (ActualHeight - p.Y) / ActualHeight * YMaxYminDiff + Ymin
                 };
 

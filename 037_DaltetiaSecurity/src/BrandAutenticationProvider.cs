@@ -75,13 +75,11 @@ namespace Daltetia.Security
                 return false;
             }            
 
-            // Mirrors OemInfo2AuthorisedBrandInfoConverter: Invalid and DefaultOem are treated as
-            // Evtalin brands.
+            // Mirrors OemInfo2AuthorisedBrandInfoConverter: Default is an Evtalin brand, External an
+            // OEM brand.
             switch (brand.OemType)
             {
-                case OemType.Invalid:
-                case OemType.DefaultOem:
-                case OemType.EvtalinOem:
+                case OemType.Default:
                     brandInfo = new EvtalinAuthorisedBrandInfo(brand.Id, brand.OemName);
                     _eva.GetEvent<InsertInfoEvent>().Publish(new LogInformation
                     {
@@ -89,7 +87,7 @@ namespace Daltetia.Security
                         Details = String.Format(Properties.Resources.String2, brandInfo.Id)
                     });
                     break;
-                case OemType.Oem:
+                case OemType.External:
                     brandInfo = new OemAuthorisedBrandInfo(brand.Id, brand.OemName);
                     _eva.GetEvent<InsertInfoEvent>().Publish(new LogInformation
                     {

@@ -120,9 +120,9 @@ namespace Daltetia.Security
         /// <param name="oemsInfo"></param>
         internal static void Initialise(IEnumerable<IOemInfo> oemsInfo)
         {
-            // The list must hold an entry of type DefaultOem, because First throws if there is
+            // The list must hold an entry of type Default, because First throws if there is
             // none.
-            DefaultOem = oemsInfo.First(i => i.OemType == OemType.DefaultOem);
+            DefaultOem = oemsInfo.First(i => i.OemType == OemType.Default);
             var authCodesOemsInfo = new AuthorisationCodeCollection();
             // Kept for ChangeTo and for the seed lookup below.
             _oemsInfo = oemsInfo;

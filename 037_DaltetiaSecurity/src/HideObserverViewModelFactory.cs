@@ -62,7 +62,7 @@ namespace Daltetia.Security
             vm._hideEntity.PropertyChanged += vm.HideChanged;
             // The brand id is read once at creation. A later change to the device's brand is not
             // picked up.
-            vm._oemBrandId = hideEntity.Device.DeviceInfo.OemBrandId;
+            vm._oemBrandId = ((Daltetia.IO.IDevice)hideEntity.Device).DeviceInfo.OemBrandId;
             vm._valueGetter = valueGetter;
             vm._safeEval = this.SafeHideEval;
             vm._eval = this.IsConcealedEvaluator;

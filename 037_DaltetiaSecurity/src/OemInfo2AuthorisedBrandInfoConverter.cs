@@ -4,7 +4,7 @@ using System;
 namespace Daltetia.Security
 {
     /// <summary>
-    /// Maps an OEM entry to its brand type. Invalid and DefaultOem become Evtalin brands.
+    /// Maps an OEM entry to its brand type. Default becomes an Evtalin brand, External an OEM brand.
     /// </summary>
     internal sealed class OemInfo2AuthorisedBrandInfoConverter
     {
@@ -12,11 +12,9 @@ namespace Daltetia.Security
         {
             switch (info.OemType)
             {
-                case OemType.Invalid:
-                case OemType.DefaultOem:
-                case OemType.EvtalinOem:
+                case OemType.Default:
                     return new EvtalinAuthorisedBrandInfo(info.Id, info.OemName);
-                case OemType.Oem:
+                case OemType.External:
                     return new OemAuthorisedBrandInfo(info.Id, info.OemName);
                 default:
                     // CurrentBrandPrincipal's Initialise and ChangeTo let this exception

@@ -5,7 +5,6 @@ using log4net.Appender;
 using log4net.Core;
 using Prism.Events;
 using Daltetia.Diagnostics.Providers.Properties;
-using Daltetia.Host;
 using Daltetia.Session;
 using System;
 using System.Collections.Concurrent;
@@ -28,7 +27,7 @@ namespace Daltetia.Diagnostics.Providers
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(ILoggingProvider))]
     [Export(typeof(IAlmevioLoggingProvider))]
-    sealed class LiteDbLoggingProvider : AppenderSkeleton, IAlmevioLoggingProvider
+    sealed class LiteDbLoggingProvider : AppenderSkeleton, IAlmevioLoggingProvider, IDisposable
     {
         private Channel<LogItem> _queue;
         private Task _consumerTask;
@@ -268,7 +267,7 @@ namespace Daltetia.Diagnostics.Providers
                     LogItem li = new LogItem
                     {
                         Timestamp = DateTime.Now,
-                        Details = string.Format(Resources.Version, BuildInfo.BuildNo),
+                        Details = string.Format(Resources.Version, Type.GetType("Daltetia.Host.BuildInfo, Daltetia.Host")?.GetProperty("BuildNo")?.GetValue(null)),
                         Title = Resources.Started,
                         Severity = LogItemSeverity.Information
                     };

@@ -19,6 +19,16 @@ namespace Daltetia.Tune.Charting.Config
         public byte Green { get; set; }
         [XmlAttribute]
         public byte Blue { get; set; }
+        [XmlAttribute]
+        public byte Alpha { get; set; }
+
+        /// <summary>
+        /// Opacity of the resting and of the highlighted palette brush (CurvePalletesProvider).
+        /// </summary>
+        [XmlAttribute]
+        public double Opacity { get; set; }
+        [XmlAttribute]
+        public double HighOpacity { get; set; }
 
 
         /// <summary>

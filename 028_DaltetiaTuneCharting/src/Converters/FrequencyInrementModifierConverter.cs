@@ -16,8 +16,8 @@ namespace Daltetia.Tune.Charting.Converters
         public FrequencyInrementModifierConverter()
         {
             // This value is never used; the grid starts at index 1, not at 10 Hz.
-            var range = Math.Log10(10);
-            var maxRange = Math.Log10(35000);
+            var range = System.Math.Log10(10);
+            var maxRange = System.Math.Log10(35000);
             const int scale = 500;
             // Each step raises the frequency by a factor of 10^(log10(35000)/500), about 1.021, so
             // step 500 lands on 35000.
@@ -25,7 +25,7 @@ namespace Daltetia.Tune.Charting.Converters
 
             _frequencies = Enumerable.Range(1, scale)
                                      .Select(i => new { key = i, 
-                                                              Freq = Math.Round(Math.Pow(10, delta * i), 1, MidpointRounding.AwayFromZero)})
+                                                              Freq = System.Math.Round(System.Math.Pow(10, delta * i), 1, MidpointRounding.AwayFromZero)})
                                      .ToDictionary(k => k.key,
                                                    v => v.Freq);
 
@@ -50,7 +50,7 @@ namespace Daltetia.Tune.Charting.Converters
             var end    = freqs[1];
             // Example: for about 1000 Hz the gap is near 21 Hz, because each step adds about 2.1
             // %.
-            var result = Math.Round(end.Value - start.Value, 1, MidpointRounding.AwayFromZero);
+            var result = System.Math.Round(end.Value - start.Value, 1, MidpointRounding.AwayFromZero);
             return result;
         }
 

@@ -238,9 +238,9 @@ namespace Daltetia.Tune.Charting.Curves
                     // handle-shape update throws.
                     if (SetProperty(ref _isAllPassFilterMode, value))
                     {
-                        // The triangle handle marks all-pass mode and the ellipse marks a normal
+                        // The square handle marks all-pass mode and the circle marks a normal
                         // bell.
-                        _curveLabel.HandleShape = _isAllPassFilterMode ? DragHandleShape.Triangle : DragHandleShape.Ellipse;
+                        _curveLabel.HandleShape = _isAllPassFilterMode ? DragHandleShape.Square : DragHandleShape.Circle;
                         ComputeResponse();
                         // Every Altered flag is set, because switching the response family changes
                         // the meaning of all three parameters at once.

@@ -44,15 +44,15 @@ namespace Daltetia.Tune.Charting.Curves
 
 		public void Initialize(double magnitude)
 		{
-			_currentMagnitudeSign = Math.Sign( magnitude );
+			_currentMagnitudeSign = System.Math.Sign( magnitude );
 			SetBrushes( );
         }
 
 		public void Update( double magnitude )
 		{
-			// Math.Sign throws on NaN. Moving from 3 to 0 changes the sign from 1 to 0 and raises
+			// System.Math.Sign throws on NaN. Moving from 3 to 0 changes the sign from 1 to 0 and raises
 			// BrushChanged, even though the positive brushes stay the same.
-			int sign = Math.Sign( magnitude );
+			int sign = System.Math.Sign( magnitude );
 			if ( _currentMagnitudeSign == sign )
 				return;
 

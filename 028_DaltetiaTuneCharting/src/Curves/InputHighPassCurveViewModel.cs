@@ -254,10 +254,10 @@ namespace Daltetia.Tune.Charting.Curves
 				var responses = Calculator
 					.Calc(
 						(XoverShape)_filter.DeviceValue,
-						linkwitzRileyLiked: true,
-						highPassRequested: true,
+						isHighPass: true,
+						isOffAtEnd: true,
 						RangePoint.Frequency,
-						gainDB: 0);
+						gain: 0);
 				Application.Current.Dispatcher.Invoke(() =>
 				{
 					if (_isOut)

@@ -267,7 +267,7 @@ namespace Daltetia.Tune.Charting.Curves
 			var isFrequencyAltered = _frequency.Value != frequency;
 			if (isGainAltered || isFrequencyAltered)
 			{
-				_magnitudeObserver.Update(gain: gain);
+				_magnitudeObserver.Update(gain);
 				var frequencyValue = isFrequencyAltered
 					? FrequencyFilter.Parse(frequency)
 					: _frequency;
@@ -330,7 +330,7 @@ namespace Daltetia.Tune.Charting.Curves
 		{
 			if (_isVisible)
 			{
-				_magnitudeObserver.Update(gain: _gain.Value);
+				_magnitudeObserver.Update(_gain.Value);
 				var responses = Calculator.Calc(RangePoint.Frequency, _gain.Value, _slope.Value);
 
 				Application.Current.Dispatcher.Invoke(() => FrequencyResponse.Evaluate(responses));

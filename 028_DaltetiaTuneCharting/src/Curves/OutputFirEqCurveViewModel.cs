@@ -109,7 +109,7 @@ namespace Daltetia.Tune.Charting.Curves
 					var x = (yMinCrossingPoint - q) / m;
 					previousYValue = p.Response;
 					previousXValue = p.Frequency;
-					return PointsNormalizer(Math.Log10(x), yMinCrossingPoint);
+					return PointsNormalizer(System.Math.Log10(x), yMinCrossingPoint);
 				}
 				else
 				{
@@ -121,7 +121,7 @@ namespace Daltetia.Tune.Charting.Curves
 			var firstYPoint = points[0].Y;
 			// A curve that is entirely level is left open; otherwise it is closed down to the
 			// floor at its ends, which needs FirstResponse and LastResponse to be set.
-			if (points.Any(i => Math.Abs(i.Y - firstYPoint) > 0))
+			if (points.Any(i => System.Math.Abs(i.Y - firstYPoint) > 0))
 			{
 				points.Insert(0, PointsNormalizer(FirstResponse.LogFrequency, yMinCrossingPoint));
 				points.Add(PointsNormalizer(LastResponse.LogFrequency, yMinCrossingPoint));

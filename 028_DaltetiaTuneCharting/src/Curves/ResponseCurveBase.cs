@@ -52,6 +52,11 @@ namespace Daltetia.Tune.Charting.Curves
         public ChartStyleInfo ChartStyle { get; set; }
 
         /// <summary>
+        /// Gets or Sets an indicator of whether the client may drag this instance on the chart.
+        /// </summary>
+        public bool IsReadOnly { get; set; }
+
+        /// <summary>
         /// Gets or Sets the minimum response this instance is to adhere to.
         /// </summary>
         public double MinResponse { get; set; }

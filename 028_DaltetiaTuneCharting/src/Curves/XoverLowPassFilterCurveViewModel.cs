@@ -221,9 +221,9 @@ namespace Daltetia.Tune.Charting.Curves
                 }
                 else
                 {
-                    // The second argument is passed as false; the last argument is the range point
+                    // The second argument is passed as false; the fourth argument is the range point
                     // frequency, not the raw frequency.
-                    var biquads   = Calculator.Calc( ( XoverShape ) _filter.DeviceValue, false, IsOut, _rangePoint.Frequency );
+                    var biquads   = Calculator.Calc( ( XoverShape ) _filter.DeviceValue, false, IsOut, _rangePoint.Frequency, 0 );
                     FrequencyResponse.Evaluate( biquads );
                 }
             } );

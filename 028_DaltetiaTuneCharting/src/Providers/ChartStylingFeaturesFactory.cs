@@ -66,10 +66,10 @@ namespace Daltetia.Tune.Charting.Providers
                        Max                 = maxMagnitude,
                        MajorMarks          = majorMarks,
                        MinorMarks          = minorMarks,
-                       MaxHeight           = Math.Max(majorMarks.Max(i => i.Size.Height), minorMarks.Max(i => i.Size.Height)),
-                       MinHeight           = Math.Min(majorMarks.Min(i => i.Size.Height), minorMarks.Min(i => i.Size.Height)),
-                       MaxWidth            = Math.Max(majorMarks.Max(i => i.Size.Width), minorMarks.Max(i => i.Size.Width)),
-                       MinWidth            = Math.Min(majorMarks.Min(i => i.Size.Width), minorMarks.Min(i => i.Size.Width)),
+                       MaxHeight           = System.Math.Max(majorMarks.Max(i => i.Size.Height), minorMarks.Max(i => i.Size.Height)),
+                       MinHeight           = System.Math.Min(majorMarks.Min(i => i.Size.Height), minorMarks.Min(i => i.Size.Height)),
+                       MaxWidth            = System.Math.Max(majorMarks.Max(i => i.Size.Width), minorMarks.Max(i => i.Size.Width)),
+                       MinWidth            = System.Math.Min(majorMarks.Min(i => i.Size.Width), minorMarks.Min(i => i.Size.Width)),
                        MajorMarksHeightSum = majorMarksheightSum,
                        MinorMarksHeightSum = minorMarksHeightSum,
                        HeightSum           = majorMarksheightSum + minorMarksHeightSum,
@@ -98,16 +98,16 @@ namespace Daltetia.Tune.Charting.Providers
                        MajorMarks               = majorMarks,
                        MinorMarks               = minorMarks,
                        Min                      = minFrequency,
-                       LogMin                   = Math.Log10(minFrequency),
+                       LogMin                   = System.Math.Log10(minFrequency),
                        Max                      = maxFrequency,
-                       LogMax                   = Math.Log10(maxFrequency),
+                       LogMax                   = System.Math.Log10(maxFrequency),
                        MajorMarksWidthSum       = majorSum,
                        MinorMarksWidthSum       = minorSum,
                        WidthSum                 = majorSum + minorSum,
-                       MaxHeight                = Math.Max(majorMarks.Max(i => i.Size.Height), minorMarks.Max(i => i.Size.Height)),
-                       MinHeight                = Math.Min(majorMarks.Min(i => i.Size.Height), minorMarks.Min(i => i.Size.Height)),
-                       MaxWidth                 = Math.Max(majorMarks.Max(i => i.Size.Width), minorMarks.Max(i => i.Size.Width)),
-                       MinWidth                 = Math.Min(majorMarks.Min(i => i.Size.Width), minorMarks.Min(i => i.Size.Width)),
+                       MaxHeight                = System.Math.Max(majorMarks.Max(i => i.Size.Height), minorMarks.Max(i => i.Size.Height)),
+                       MinHeight                = System.Math.Min(majorMarks.Min(i => i.Size.Height), minorMarks.Min(i => i.Size.Height)),
+                       MaxWidth                 = System.Math.Max(majorMarks.Max(i => i.Size.Width), minorMarks.Max(i => i.Size.Width)),
+                       MinWidth                 = System.Math.Min(majorMarks.Min(i => i.Size.Width), minorMarks.Min(i => i.Size.Width)),
                        FirstMark                = majorMarks.First(),
                        LastMark                 = majorMarks.Last()
                    };
@@ -157,7 +157,7 @@ namespace Daltetia.Tune.Charting.Providers
                                                                            Position  = f,
                                                                            Size      = textBlock.DesiredSize,
                                                                            HalfSize  = new Size(textBlock.DesiredSize.Width / 2, textBlock.DesiredSize.Height / 2),
-                                                                           LogPosition = Math.Log10(f)
+                                                                           LogPosition = System.Math.Log10(f)
                                                                        };
                                                             });
 

@@ -35,7 +35,7 @@ namespace Daltetia.Tune.Charting.Providers
 
 			// For -12 step 6 this gives |0 + -2| = 2, so the loop below yields -6 and -12, and the
 			// filter keeps only -6.
-			int minorStartIdx = Math.Abs(minValue % stepInterval + minValue / stepInterval);
+			int minorStartIdx = System.Math.Abs(minValue % stepInterval + minValue / stepInterval);
 			// Loop count for the positive side; values at or past maxValue are filtered out and
 			// maxValue is added on its own, so the range can overshoot.
 			int minorEndIdx = maxValue % stepInterval + maxValue / stepInterval;
@@ -62,7 +62,7 @@ namespace Daltetia.Tune.Charting.Providers
 			majorPoints = majorPoints.OrderBy(i => i).ToList();
 
 			IEnumerable<int> positives = Enumerable.Range(1, maxValue);
-			IEnumerable<int> negatives = Enumerable.Range(1, Math.Abs(minValue)).Select(i => -i);
+			IEnumerable<int> negatives = Enumerable.Range(1, System.Math.Abs(minValue)).Select(i => -i);
 
 			// Every whole decibel that is not a major tick becomes a minor tick, so minor spacing
 			// is always 1 dB.

@@ -15,8 +15,8 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 FrequencyAxis = new ThumbnailFrequencyAxis()
                 {
-                    LogMax = Math.Log10(maxFrequency),
-                    LogMin = Math.Log10(minFrequency),
+                    LogMax = System.Math.Log10(maxFrequency),
+                    LogMin = System.Math.Log10(minFrequency),
                     Min = minFrequency,
                     Max = maxFrequency
                 },
