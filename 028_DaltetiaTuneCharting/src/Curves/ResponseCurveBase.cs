@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Media;
 using System.Windows.Shapes;
 
 using BindableBase = Prism.Mvvm.BindableBase;
@@ -15,8 +14,6 @@ namespace Daltetia.Tune.Charting.Curves
     {
         private static int _nextId; //Ensure uniqueness of the 'this.Id'
         private readonly int _id;
-        private Brush _selectedOutlineBrush;
-        private int _zIndex;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ResponseCurveBase"/> class.
@@ -35,16 +32,6 @@ namespace Daltetia.Tune.Charting.Curves
         /// Gets or Sets the FriendlyName associated with the current instance.
         /// </summary>
         public string Name { get; set; }
-
-        /// <summary>
-        /// Gets the Z-Index of the curve.
-        /// </summary>
-        public int ZIndex { get => _zIndex; set => SetProperty(ref _zIndex, value); }
-
-        /// <summary>
-        /// Gets or Sets the unique-brush used in creating the underlying outline of this instance, when it is in focus.
-        /// </summary>
-        public Brush SelectedOutlineBrush { get => _selectedOutlineBrush; set => SetProperty(ref _selectedOutlineBrush, value); }
 
         /// <summary>
         /// Gets or Sets the chart style this instance is drawn with.
