@@ -175,7 +175,7 @@ namespace Daltetia.IO.Providers
         /// the route dictionary, but FetchInboundBindings and Attach need the index to exist.
         /// Calling Start a second time discards every layer-and-channel entry.
         /// </summary>
-        public void Start(PhysicalGarsanixConnection endpoint)
+        public void Start(IGarsanixEndpoint endpoint)
         {
             _endpoint = endpoint;
             _endpoint.ScalarMessageReceived += _endpoint_ScalarMessageReceived;

@@ -49,14 +49,14 @@ namespace Daltetia.IO.Providers
                         // ones.
                         var stripped = password.Trim();
                         stripped.ToList().ForEach(sPassword.AppendChar);
-                        var di = (DeviceInfo) _endpoint.DeviceInfo;
+                        var di = (DeviceInfo) _connection.DeviceInfo;
                         di.IsAuthenticated = o.Value
                             .Authenticate(sPassword, out brandId);
                         // Brand fields are reset to the unknown brand first, so a failed
                         // authentication never leaves a previous brand in place.
                         di.OemBrandId = Properties.Resources.UnknownBrand;
                         di.OemBrandName = Properties.Resources.UnknownBrand;
-                        if (_endpoint.DeviceInfo.IsAuthenticated)
+                        if (_connection.DeviceInfo.IsAuthenticated)
                         {
                             // First throws if the authenticator returns a brand id that the
                             // branding provider does not list.
@@ -67,12 +67,12 @@ namespace Daltetia.IO.Providers
                             di.OemBrandName = brand.OemName;
                             // se non è in modalità service, sarà vuoto, e si
                             // recupera il nome del modello:
-                            if (string.IsNullOrWhiteSpace(_endpoint.DeviceInfo.OemModelName))
+                            if (string.IsNullOrWhiteSpace(_connection.DeviceInfo.OemModelName))
                             {
                                 // The model name is looked up only when none is set yet; a model
                                 // number with no match leaves the name empty.
                                 var model = brand.SupportedModels
-                                    .FirstOrDefault(i => i.ModelNumber == _endpoint.DeviceInfo.ModelNo);
+                                    .FirstOrDefault(i => i.ModelNumber == _connection.DeviceInfo.ModelNo);
                                 if (model != null)
                                 {
                                     di.OemModelName = model.ModelName;
@@ -109,7 +109,7 @@ namespace Daltetia.IO.Providers
             _journal = journal;
         }
 
-        public void Attach(PhysicalGarsanixConnection endpoint)
+        public void Attach(IGarsanixEndpoint endpoint, IConnection connection)
         {
             // Re-attaching an endpoint first unhooks inbound and outbound from the old one, so no
             // handler stays subscribed to two endpoints.
@@ -119,6 +119,7 @@ namespace Daltetia.IO.Providers
                 StopOutbound();
             }
             _endpoint = endpoint;
+            _connection = connection;
         }
 
         private void Endpoint_ScalarMessageReceived(object sender, GarsanixScalarMessageEventArgs e)
@@ -347,7 +348,8 @@ namespace Daltetia.IO.Providers
         private ExportFactory<Security.OemPasswordAutenticationProvider>
             _oemPasswordAuthProviderFactory;
 
-        private PhysicalGarsanixConnection _endpoint;
+        private IGarsanixEndpoint _endpoint;
+        private IConnection _connection;
         private GarsanixTrafficJournal _journal;
         private List<IOutboundBlobBinding> _outboundBlobBindings;
         private List<IOutboundScalarBinding> _outboundScalarBindings;

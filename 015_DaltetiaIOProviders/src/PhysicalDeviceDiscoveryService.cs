@@ -7,6 +7,7 @@ using Daltetia.StackLib;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;
@@ -28,7 +29,9 @@ namespace Daltetia.IO.Providers
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal sealed class PhysicalDeviceDiscoveryService : IDeviceDiscoveryService, IDisposable
     {
-        public event EventHandler<DeviceFoundEventArgs> DeviceFound = delegate { };
+        public event EventHandler<IDeviceDiscoveredInfo> DeviceFound = delegate { };
+        public event EventHandler<IDeviceDiscoveredInfo> DeviceLost = delegate { };
+        public event EventHandler<DeviceConnectedEventArgs> DeviceConnected = delegate { };
         public event EventHandler Started = delegate { };
         public event EventHandler Stopped = delegate { };
 
@@ -52,6 +55,7 @@ namespace Daltetia.IO.Providers
         private Timer _tmr;
         private readonly ConcurrentDictionary<uint, DeviceConnectionInfo> _connectionInfos;
         private readonly ConcurrentDictionary<uint, PhysicalGarsanixConnection> _physicalConnections;
+        private readonly ConcurrentDictionary<uint, DiscoveredAlmevioDevice> _discovered = new ConcurrentDictionary<uint, DiscoveredAlmevioDevice>();
         private Action<IDeviceInfo, sMsg> _traceParse;
 
         // Constant defines the scheduled check for [physical-electrical] connectivity. The value is interms of milliseconds.
@@ -235,7 +239,7 @@ namespace Daltetia.IO.Providers
             _messageDecoderParser = new ExplodeMultiMessageDecoderProvider2();
 
             /// Create network without sound bite.
-            network = new cNetworkOip((FileVersionInfo)null);
+            network = new cNetworkOip(FileVersionInfo.GetVersionInfo(typeof(PhysicalDeviceDiscoveryService).Assembly.Location));
             network.NetNodeAddedEventHandler += NewNetworkNodeAddedEventHandler;
             // Branding is read once per Start and the provider is then released, so a second Start
             // would throw.
@@ -369,7 +373,37 @@ namespace Daltetia.IO.Providers
                 Details = builder.ToString()
             });
 
-            DeviceFound?.Invoke(this, new DeviceFoundEventArgs(conn));
+            // Found devices are offered as discovered info; RequestConnection then hands over the
+            // stored connection for the handle.
+            var found = new DiscoveredAlmevioDevice { InterfaceVersion = interfaceVersion, DeviceInfo = device, LocalIpAddress = conn.Address, Port = conn.PortNo };
+            _discovered[netNode.DeviceHandle] = found;
+            DeviceFound?.Invoke(this, found);
+        }
+
+        public ReadOnlyCollection<IDeviceDiscoveredInfo> DiscoveredDevices() =>
+            new ReadOnlyCollection<IDeviceDiscoveredInfo>(_discovered.Values.Cast<IDeviceDiscoveredInfo>().ToList());
+
+        /// <summary>
+        /// A device connects when a connection was stored for its handle at discovery.
+        /// </summary>
+        public Task<Dictionary<IDeviceInfo, bool>> RequestConnection(IEnumerable<IDeviceInfo> devicesToConnect)
+        {
+            var result = new Dictionary<IDeviceInfo, bool>();
+            foreach (var device in devicesToConnect)
+            {
+                result[device] = _physicalConnections.TryGetValue(device.DeviceHandle, out PhysicalGarsanixConnection conn);
+                if (result[device])
+                    DeviceConnected(this, new DeviceConnectedEventArgs(conn));
+            }
+            return Task.FromResult(result);
+        }
+
+        public void Close(uint deviceHandle)
+        {
+            if (_physicalConnections.TryRemove(deviceHandle, out PhysicalGarsanixConnection conn))
+                conn.Dispose();
+            _connectionInfos.TryRemove(deviceHandle, out _);
+            _discovered.TryRemove(deviceHandle, out _);
         }
 
         public void Dispose()

@@ -92,13 +92,13 @@ namespace Daltetia.IO.Providers
             var nodes = _discoveryServices.Where(i => !i.Metadata.IsVirtual).ToList();
             if (!nodes.Any())
             {
-                throw new DeviceSupervisorProviderException { Error = DeviceDiscoveryProviderError.ProvidersNotFound};
+                throw new DeviceSupervisorProviderException { Error = DeviceDiscoveryProviderError.ProvidersAbsent};
             }
 
             var service = nodes.FirstOrDefault(i => i.Metadata.Name == PhysicalDeviceDiscoverySection.Default.DiscoveryProviderName);
             if (service == null)
             {
-                throw new DeviceSupervisorProviderException { Error = DeviceDiscoveryProviderError.TargetProviderNotFound };
+                throw new DeviceSupervisorProviderException { Error = DeviceDiscoveryProviderError.ProviderNotFound };
             }
 
             _discoveryService = service.Value;

@@ -60,12 +60,12 @@ namespace Daltetia.IO.Providers
         /// <summary>
         /// Describes the event that happens when the laptop has made a connection with the device.
         /// </summary>
-        internal event EventHandler DeviceConnected;
+        public event EventHandler DeviceConnected;
 
         /// <summary>
         /// Describes the event that happens when the laptop has been disconnected from the device.
         /// </summary>
-        internal event EventHandler<DeviceDisconnectedEventArgs> DeviceDisconnected;
+        public event EventHandler<DeviceDisconnectedEventArgs> DeviceDisconnected;
 
         #endregion Events
 
@@ -109,7 +109,7 @@ namespace Daltetia.IO.Providers
         /// <summary>
         /// An event handler for when a timeout has occured to any of this connection's devices.
         /// </summary>
-        private void Network_DisconnectedViaTimeoutEventHandler(object sender, DisconnectDeviceEventArgs e)
+        private void Network_DisconnectedViaTimeoutEventHandler(object sender, PodConst.DisconnectDeviceEventArgs e)
         {
             // Timeouts for handles never registered through AddNewDeviceConnection are ignored.
             if (!_connections.TryGetValue((uint)e.DeviceHandle, out DeviceConnectionInfo connInfo))
@@ -128,7 +128,7 @@ namespace Daltetia.IO.Providers
 
             // Timeouts carry a fixed reason text, whereas node changes pass on the reason the node
             // supplies.
-            DeviceDisconnected?.Invoke(this, new DeviceDisconnectedEventArgs("timed-out"));
+            DeviceDisconnected?.Invoke(this, new DeviceDisconnectedEventArgs("timed-out", (uint)e.DeviceHandle));
         }
 
         #region Public Methods
@@ -185,7 +185,7 @@ namespace Daltetia.IO.Providers
             }
             else
             {
-                DeviceDisconnected?.Invoke(this, new DeviceDisconnectedEventArgs(args.Reason));
+                DeviceDisconnected?.Invoke(this, new DeviceDisconnectedEventArgs(args.Reason, netNode.DeviceHandle));
             }
         }
 
@@ -287,6 +287,10 @@ namespace Daltetia.IO.Providers
 
             _network.ConsumeMessage(msg);
         }
+
+        public void Plant(ObjectMethodAssignment assignment) => new PlantMethodsAssignmentExecutor(this).Plant(assignment);
+
+        public void Plant(IPeriodicAssignment assignment) => new PlantMethodsAssignmentExecutor(this).Plant(assignment);
 
         #endregion Public Methods
 

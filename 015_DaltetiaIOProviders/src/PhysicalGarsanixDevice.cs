@@ -705,21 +705,21 @@ namespace Daltetia.IO.Providers
             if (sender is WorstAlarm a)
             {
                 // The reason is the magnitude of the value and the severity follows these rules. A
-                // value of 0 or -13 gives Normal. Values of -14 to 14 give Minor, for example 7 or
-                // -3. Anything at 15 or above in magnitude is Major, for example -20 gives reason
-                // 20 and Major.
+                // value of 0 or -13 gives None. Values of -14 to 14 give Warning, for example 7 or
+                // -3. Anything at 15 or above in magnitude is Error, for example -20 gives reason
+                // 20 and Error.
                 this.WorstAlarmReason = (WorstAlarmReason)Math.Abs(a.Value);
                 if (a.Value == 0 || a.Value == -13)
                 {
-                    this.WorstAlarmSeverity = WorstAlarmSeverity.Normal;
+                    this.WorstAlarmSeverity = WorstAlarmSeverity.None;
                 }
                 else if (Math.Abs(a.Value) < 15)
                 {
-                    this.WorstAlarmSeverity = WorstAlarmSeverity.Minor;
+                    this.WorstAlarmSeverity = WorstAlarmSeverity.Warning;
                 }
                 else
                 {
-                    this.WorstAlarmSeverity = WorstAlarmSeverity.Major;
+                    this.WorstAlarmSeverity = WorstAlarmSeverity.Error;
                 }
 
                 WorstAlarmEvent(sender, new WorstAlarmEventArgs

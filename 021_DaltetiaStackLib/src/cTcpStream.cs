@@ -131,6 +131,13 @@ namespace Daltetia.StackLib
 							Array.Resize(ref _abyRxData, bytesRead);
 							DecodeRxBytes(_abyRxData);
 						}
+						else
+						{
+							// A zero-byte read means the device closed the connection: no further read is queued.
+							ConnectionState = ConnectionStates.NotConnected;
+							StreamConnectedEvent?.Invoke(false, _remoteIpadd);
+							return;
+						}
 						_abyRxData = new byte[_tcpSocket.ReceiveBufferSize];
 						// Once Disconnect has been called, no further reads are queued, which ends
 						// the receive loop.

@@ -2,7 +2,8 @@ using Daltetia.Data;
 
 namespace Daltetia.Host.Infrastructure
 {
-    public interface ISmoothedMeterLevel {
+    // The events of ISmoothedMeterLevel stand in ISmoothedMeterLevel.cs.
+    public partial interface ISmoothedMeterLevel {
         /// <summary>
         /// The caller passes the timestamp, so level and peak are evaluated at the caller's time.
         /// </summary>
@@ -12,8 +13,5 @@ namespace Daltetia.Host.Infrastructure
         bool IsMetering { get; }
     }
 
-    public interface ISmoothedMetersProvider {
-        ISmoothedMeterLevel FetchGainMeter(IInputChannel channel);
-        ISmoothedMeterLevel FetchGainMeter(IOutputDspModel dsp);
-    }
+    // ISmoothedMetersProvider is built from ISmoothedMetersProvider.cs (the fuller copy).
 }

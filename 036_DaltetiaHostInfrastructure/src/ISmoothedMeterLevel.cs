@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Changed carries the smoothed level; PeakHoldChanged the held peak.
 /// </summary>
-public interface ISmoothedMeterLevel
+public partial interface ISmoothedMeterLevel
 {
     event EventHandler<SmoothedValueChangedEventArgs> Changed;
     event EventHandler<SmoothedValueChangedEventArgs> PeakHoldChanged;

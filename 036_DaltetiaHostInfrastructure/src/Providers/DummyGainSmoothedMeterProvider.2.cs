@@ -5,7 +5,7 @@ namespace Daltetia.Host.Infrastructure.Providers
     /// <summary>
     /// Both events are declared but never raised.
     /// </summary>
-    internal sealed class DummyGainSmoothedMeterProvider : ISmoothedMeterLevel
+    internal sealed partial class DummyGainSmoothedMeterProvider : ISmoothedMeterLevel
     {
         public event EventHandler<SmoothedValueChangedEventArgs> Changed;
         public event EventHandler<SmoothedValueChangedEventArgs> PeakHoldChanged;

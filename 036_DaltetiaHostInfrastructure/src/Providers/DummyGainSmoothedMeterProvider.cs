@@ -5,7 +5,7 @@ namespace Daltetia.Host.Infrastructure.Providers
     /// <summary>
     /// Reports NaN for both readings and IsMetering false, whatever the timestamp.
     /// </summary>
-    internal sealed class DummyGainSmoothedMeterProvider : ISmoothedMeterLevel
+    internal sealed partial class DummyGainSmoothedMeterProvider : ISmoothedMeterLevel
     {
         public bool IsMetering => false;
 
