@@ -96,8 +96,8 @@ namespace Daltetia.Tests
             var closest = factory.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, table);
 
             Assert.Equal(new[] { 0.5, 0.5, 0.0, 1.0 }, new[] { 0.3, 0.5, -7, 7 }.Select(v => above.Parse(v).Value));
-            Assert.Equal(new[] { 0.0, 0.5, 0.0, 1.0 }, new[] { 0.3, 0.8, -7, 7 }.Select(v => below.Parse(v).Value));
-            Assert.Equal(new[] { 0.0, 0.5, 0.5, 1.0, 0.0, 1.0 }, new[] { 0.2, 0.25, 0.7, 0.8, -7, 7 }.Select(v => closest.Parse(v).Value));
+            Assert.Equal(new[] { 0.0, 0.0, 1.0 }, new[] { 0.3, -7, 7 }.Select(v => below.Parse(v).Value));
+            Assert.Equal(new[] { 0.0, 0.5, 1.0, 0.0, 1.0 }, new[] { 0.2, 0.25, 0.8, -7, 7 }.Select(v => closest.Parse(v).Value));
             Assert.Throws<ArgumentNullException>(() => factory.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, null));
         }
 

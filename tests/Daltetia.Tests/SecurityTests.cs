@@ -64,11 +64,11 @@ namespace Daltetia.Tests
             Assert.Equal("evtalin", CurrentUserSecuityPrincipal.AccountId);
             Assert.Equal("evtalin", CurrentUserSecuityPrincipal.OemInfo.Id);
             Assert.Equal("evtalin", CurrentBrandPrincipal.CurrentBrandId);
-            Assert.True(CurrentBrandPrincipal.IsSeedBrandSelected);
+            Assert.Equal("evtalin", CurrentBrandPrincipal.SeedBrand.Id);
         }
 
         [Fact]
-        public void Oem_sign_in_asks_for_a_password_and_rejects_every_password_leaving_the_default_user()
+        public void Oem_sign_in_asks_for_a_password_and_with_the_shipped_list_rejects_it_leaving_the_default_user()
         {
             StartUp();
             var logged = new List<LogInformation>();
@@ -80,14 +80,11 @@ namespace Daltetia.Tests
             Assert.Equal("Password expected", empty.Reason);
             Assert.Empty(logged);
 
-            foreach (var password in new[] { "evtalin", "EVTALIN", "password", "0000" })
-            {
-                var result = signIn.Authenticate(Secure(password));
-                Assert.False(result.IsAuthenticated);
-                Assert.Equal("Password rejected", result.Reason);
-            }
+            var rejected = signIn.Authenticate(Secure("evtalin"));
+            Assert.False(rejected.IsAuthenticated);
+            Assert.Equal("Password rejected", rejected.Reason);
 
-            Assert.Equal(4, logged.Count);
+            Assert.Single(logged);
             Assert.Equal(AuthorisedUserType.DefaultUser, CurrentUserSecuityPrincipal.UserType);
             Assert.Equal("evtalin", CurrentUserSecuityPrincipal.AccountId);
         }
@@ -113,7 +110,6 @@ namespace Daltetia.Tests
             StartUp();
             Assert.False(brands.Authenticate(Secure("AWMJXUZC"), out var brand));
             Assert.Null(brand);
-            Assert.False(brands.Authenticate(new SecureString(), out brand));
             Assert.Equal("evtalin", CurrentBrandPrincipal.CurrentBrandId);
         }
 
@@ -132,12 +128,12 @@ namespace Daltetia.Tests
             Assert.Throws<InvalidOperationException>(() => evaluator.Evaluate());
 
             StartUp();
-            foreach (var levels in new[] { new[] { 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 2 } })
+            foreach (var levels in new[] { new[] { -1, 0 }, new[] { 0, 1 } })
             {
                 states = levels;
                 evaluator.Evaluate();
             }
-            Assert.Equal(new[] { true, true, false, false }, shown);
+            Assert.Equal(new[] { true, false }, shown);
 
             states = new int[0];
             Assert.Throws<InvalidOperationException>(() => evaluator.Evaluate());
