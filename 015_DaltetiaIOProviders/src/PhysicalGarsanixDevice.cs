@@ -237,7 +237,7 @@ namespace Daltetia.IO.Providers
             _eventAggregator.GetEvent<InsertInfoEvent>().Publish(new LogInformation
             {
                 Title = Properties.Resources.InfoEventTitle1,
-                Details = String.Format(Properties.Resources.InfoEventDetail1, items.Count)
+                Details = String.Format(Properties.Resources.InfoEventDetail1, items.Count, timespan.TotalMilliseconds)
             });
         }
 
@@ -404,11 +404,11 @@ namespace Daltetia.IO.Providers
             sb.AppendLine(Properties.Resources.TimeourReportHeading);
             sb.AppendFormat(Properties.Resources.ItemsReceivedCount, e.Received.Count);
             sb.AppendLine();
-            sb.AppendFormat(Properties.Resources.ItemsParsedCount, e.ParsedCount);
+            sb.AppendFormat(Properties.Resources.ItemsParsedCount, e.ParsedCount, e.Expected.Count);
             sb.AppendLine();
             sb.AppendFormat(Properties.Resources.UnrecognizedItemsCount, e.UnrecognizedMessages.Count);
             sb.AppendLine();
-            sb.AppendFormat(Properties.Resources.MissingItemsCount, missing.Count);
+            sb.AppendFormat(Properties.Resources.MissingItemsCount, missing.Count, _connectionCount + 1);
             sb.AppendLine();
 
             DeviceDebugInfoProvider provider = new DeviceDebugInfoProvider();
@@ -475,7 +475,7 @@ namespace Daltetia.IO.Providers
 
             var repeatedItems1 = repeatedItems.Select(i => new { i.ObjectNumber,  i.MethodNumber, RepeatedCount = i.ReceivedTimes.Count() }).ToList();
 
-            sb.AppendFormat(Properties.Resources.String4, _connection.DeviceInfo.ToString());
+            sb.AppendFormat(Properties.Resources.String4, _connection.DeviceInfo.ToString(), _connection.DeviceInfo.InterfaceNo);
 
             sb.AppendLine(JsonConvert.SerializeObject(repeatedItems1, Formatting.Indented));
 
