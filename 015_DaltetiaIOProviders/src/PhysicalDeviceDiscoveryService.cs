@@ -346,7 +346,7 @@ namespace Daltetia.IO.Providers
             };
 
             // A connection is built on every call, but only the first one for each handle is
-            // stored. Later ones exist only in the DeviceFound event.
+            // stored; later ones are not used.
             var conn = new PhysicalGarsanixConnection(device, network, netNode);
             conn.AddNewDeviceConnection(netNode);
 

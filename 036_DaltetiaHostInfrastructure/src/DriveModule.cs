@@ -107,19 +107,19 @@ namespace Daltetia.Host.Infrastructure
                 // that would otherwise be authorised.
                 if (preset.OutputChannels.Count() != _outputs.Count)
                 {
-                    reason = DriveModulePresetApplicationReason.DriveModuleHadDifferentNumerOfOutputChannels;
+                    reason = DriveModulePresetApplicationReason.OutputChannelsMismatched;
                     return false;
                 }
             }
 
-            // The first passing check returns Authorised. Checks run in this order: the device
+            // The first passing check returns OperationAllowed. Checks run in this order: the device
             // brand among the preset account's OEM secondary accounts, then a debugger or debug
             // session, then a direct account and brand match.
             if (CurrentUserSecuityPrincipal.OemSecondaryAccountIds.TryGetValue(preset.Authorisation.AccountId, out IEnumerable<string> oemSecondaryAccountIds))
             {
                 if (oemSecondaryAccountIds.Contains(SourceDevice.DeviceInfo.OemBrandId))
                 {
-                    reason = DriveModulePresetApplicationReason.Authorised;
+                    reason = DriveModulePresetApplicationReason.OperationAllowed;
                     return true;
                 }
             }
@@ -128,17 +128,17 @@ namespace Daltetia.Host.Infrastructure
             // is authorised.
             if (Debugger.IsAttached || CurrentSessionConfiguration.IsDebugMode)
             {
-                reason = DriveModulePresetApplicationReason.Authorised;
+                reason = DriveModulePresetApplicationReason.OperationAllowed;
                 return true;
             }
 
             if (preset.Authorisation.AccountId != SourceDevice.DeviceInfo.OemBrandId)
             {
-                reason = DriveModulePresetApplicationReason.UnauthorisedAccountId;
+                reason = DriveModulePresetApplicationReason.OemMismatched;
                 return false;
             }
 
-            reason = DriveModulePresetApplicationReason.Authorised;
+            reason = DriveModulePresetApplicationReason.OperationAllowed;
             return true;
         }
 

@@ -70,7 +70,7 @@ namespace Daltetia.Host.Infrastructure
 
         /// <summary>Gets the worst alarm reason currently communicated by the device.</summary>
         /// <value>The worst alarm reason.</value>
-        public WorstAlarmReason WorstAlarmReason => WorstAlarmReason.None;
+        public WorstAlarmReason WorstAlarmReason => WorstAlarmReason.No_Alarm;
 
         /// <summary>Builds the report.</summary>
         /// <returns>A report of device health</returns>

@@ -14,6 +14,31 @@ namespace Daltetia.Host {
 
     private void StartUpException(Exception exception) {
     }
+
+    /// <summary>
+    /// Applies the saved theme, shows the splash and runs the bootstrapper, which shows the shell
+    /// and closes the splash. The exception handlers are registered once it has run, when the
+    /// EventAggregator they publish to exists.
+    /// </summary>
+    protected override void OnStartup(StartupEventArgs e) {
+      base.OnStartup(e);
+      new Providers.RestoreThemeProvider().Apply();
+      Views.SplashWindow.ShowSplash();
+      _bootstrapper = new Bootstrapper();
+      _bootstrapper.Run();
+      AppDomain.CurrentDomain.UnhandledException += OnAppDomainUnhandledException;
+      DispatcherUnhandledException += OnDispatcherUnhandledException;
+      TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
+    }
+
+    /// <summary>
+    /// Called by the shell just before it shuts the application down.
+    /// </summary>
+    internal void DeregisterExceptionHandlers() {
+      AppDomain.CurrentDomain.UnhandledException -= OnAppDomainUnhandledException;
+      DispatcherUnhandledException -= OnDispatcherUnhandledException;
+      TaskScheduler.UnobservedTaskException -= OnUnobservedTaskException;
+    }
     /// <summary>
     /// Errors from Dispose are swallowed so base.OnExit always runs.
     /// </summary>
@@ -24,6 +49,7 @@ namespace Daltetia.Host {
         }
         catch (Exception) {
         }
+        CountlyAnalytics.CountlySdkSetup.Shutdown();
       }
       finally {
         base.OnExit(e);

@@ -32,13 +32,13 @@ namespace Daltetia.Host.Infrastructure.Converters
         private static Dictionary<Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum, string> _sortOrderToIconKind =
             new Dictionary<Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum, string>()
         {
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.None, "ArrowDownUp" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.AlphaAscending, "SortAlphaUp" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.AlphaDescending, "SortAlphaDown" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NumberAscending, "SortNumericUp" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NumberDescending, "SortNumericDown" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.PresetDefined, "SortUp" },
-            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.PresetDefinedReverse, "SortDown" }
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.Unsorted, "ArrowDownUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameAscending, "SortAlphaUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameDescending, "SortAlphaDown" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAscending, "SortNumericUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpDescending, "SortNumericDown" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAscending, "SortUp" },
+            { Session.CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackDescending, "SortDown" }
         };
     }
 }

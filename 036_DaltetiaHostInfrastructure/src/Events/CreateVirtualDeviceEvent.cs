@@ -1,6 +1,5 @@
 using Prism.Events;
 using Daltetia.Branding;
-using Daltetia.ComponentName;
 
 namespace Daltetia.Host.Infrastructure.Events
 {

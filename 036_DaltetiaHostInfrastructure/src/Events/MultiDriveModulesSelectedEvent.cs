@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Prism.Events;
 using Daltetia.ModuleConfig;
-using Daltetia.ComponentName;
 
 namespace Daltetia.Host.Infrastructure.Events
 {

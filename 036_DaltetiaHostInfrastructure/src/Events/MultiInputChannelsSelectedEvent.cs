@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Prism.Events;
 using Daltetia.Data;
-using Daltetia.Tune;
 using Daltetia.ModuleConfig;
 
 namespace Daltetia.Host.Infrastructure.Events

@@ -1,5 +1,4 @@
 using Prism.Events;
-using Daltetia.ComponentName;
 
 namespace Daltetia.Host.Infrastructure.Events
 {

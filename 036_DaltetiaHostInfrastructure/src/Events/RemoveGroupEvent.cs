@@ -1,5 +1,4 @@
 using Prism.Events;
-using Daltetia.ComponentName;
 using Daltetia.Host.Infrastructure.Providers;
 
 namespace Daltetia.Host.Infrastructure.Events

@@ -2,6 +2,7 @@ using System.ComponentModel.Composition;
 using Daltetia.Data;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.ModuleConfig;
+using Daltetia.Host.Infrastructure.IoC;
 
 namespace Daltetia.Host.Infrastructure.Policies
 {

@@ -5,7 +5,6 @@ using System.ComponentModel.Composition;
 
 using Daltetia.Data;
 using Daltetia.ModuleConfig;
-using Daltetia.Session.Modules;
 using Daltetia.Host.Infrastructure.IoC;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Host.Infrastructure.Properties;

@@ -5,6 +5,7 @@ using Daltetia.Data;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Host.Infrastructure.Properties;
 using Daltetia.ModuleConfig;
+using Daltetia.Host.Infrastructure.IoC;
 
 namespace Daltetia.Host.Infrastructure.Policies
 {

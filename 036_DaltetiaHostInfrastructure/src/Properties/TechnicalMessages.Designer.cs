@@ -47,6 +47,12 @@ namespace Daltetia.Host.Infrastructure.Properties {
             }
         }
         
+        internal static string AlreadyMemberOfGroupExMsg {
+            get {
+                return ResourceManager.GetString("AlreadyMemberOfGroupExMsg", resourceCulture);
+            }
+        }
+        
         internal static string CannotAddChannelToOfflineGroupExMsg {
             get {
                 return ResourceManager.GetString("CannotAddChannelToOfflineGroupExMsg", resourceCulture);

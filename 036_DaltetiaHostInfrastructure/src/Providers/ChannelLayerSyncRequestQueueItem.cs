@@ -1,5 +1,6 @@
 using System;
 using Daltetia.Data;
+using Daltetia.Host.Infrastructure.Providers.Groups;
 using Daltetia.IO;
 
 namespace Daltetia.Host.Infrastructure.Providers

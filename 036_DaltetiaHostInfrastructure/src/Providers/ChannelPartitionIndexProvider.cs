@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 
 using Daltetia.Data;
+using Daltetia.Host.Infrastructure.Providers.Groups;
 
 using static Daltetia.Host.Infrastructure.Properties.TechnicalMessages;
 

@@ -1,5 +1,4 @@
 namespace Daltetia.Host.Infrastructure.Providers {
-    using Daltetia.Host.Infrastructure.Providers.Contracts;
 
     using GongSolutions.Wpf.DragDrop;
 

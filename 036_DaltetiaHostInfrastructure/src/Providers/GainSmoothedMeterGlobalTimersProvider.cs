@@ -31,6 +31,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         private EventHandler<SmoothedValueChangedEventArgs> _changed;
         private EventHandler<SmoothedValueChangedEventArgs> _changedPeak;
         private bool _listening;
+        private bool _polled;
 
         internal GainSmoothedMeterGlobalTimersProvider(MeterLevel meter, MasterDecayTimer decayTimer, MasterDecayTimer peakHoldDecayTimer)
         {
@@ -54,7 +55,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         {
             if (this._meter == null) return "(o, m, l) = > null";
             return string.Format("[{0}] (o, m, l) = > {1} {2} {3}",
-                this._meter.Device.DeviceInfo.ToString(),
+                ((IDevice)this._meter.Device).DeviceInfo.ToString(),
                 this._meter.ObjectNumber,
                 this._meter.MethodNumber,
                 this._meter.LayerNumber);
@@ -68,7 +69,8 @@ namespace Daltetia.Host.Infrastructure.Providers
 
             // The meter and both timers are hooked only while at least one real subscriber exists
             // on either event, and are unhooked when the last one leaves.
-            bool changed = changedCounter > 0 || peakChangedCounter > 0;
+            // A reader that polls GetLevel/GetPeak keeps them hooked too, until Dispose.
+            bool changed = changedCounter > 0 || peakChangedCounter > 0 || this._polled;
             if (!this._listening && changed)
             {
                 this._listening = true;
@@ -84,6 +86,33 @@ namespace Daltetia.Host.Infrastructure.Providers
                 this._peakHoldDecayTimer.Tick -= PeakHoldDecayTimer_Tick;
             }
         }
+        public bool IsMetering => true;
+
+        /// <summary>
+        /// The level as the decay ticks left it; the timers advance it, so the timestamp is not needed.
+        /// </summary>
+        public double GetLevel(long timestamp)
+        {
+            this.StartPolling();
+            return this._meterValue;
+        }
+
+        public double GetPeak(long timestamp)
+        {
+            this.StartPolling();
+            return this._peakMeterValue;
+        }
+
+        private void StartPolling()
+        {
+            if (this._polled || this._isDisposed) return;
+            lock (this._syncObject)
+            {
+                this._polled = true;
+                this.CheckObserve();
+            }
+        }
+
         public event EventHandler<SmoothedValueChangedEventArgs> Changed
         {
             add
@@ -164,8 +193,8 @@ namespace Daltetia.Host.Infrastructure.Providers
             // falling; a negative delta means it is rising.
             double delta = this._meterValue - value;
             double peakDelta = this._peakMeterValue - value;
-            var deltaSign = Math.Sign(delta);
-            var peakDeltaSign = Math.Sign(peakDelta);
+            var deltaSign = System.Math.Sign(delta);
+            var peakDeltaSign = System.Math.Sign(peakDelta);
             switch (deltaSign)
             {
                 case -1:

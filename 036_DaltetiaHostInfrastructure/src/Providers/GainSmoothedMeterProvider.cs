@@ -88,6 +88,13 @@ namespace Daltetia.Host.Infrastructure.Providers
         public double GetLevel(long timestamp) => EvalLevel(Volatile.Read(ref _state), timestamp);
 
         public double GetPeak(long timestamp) => EvalPeak(Volatile.Read(ref _state), timestamp);
+
+        /// <summary>
+        /// Raised on each meter change with the level and the held peak at that moment.
+        /// </summary>
+        public event EventHandler<SmoothedValueChangedEventArgs> Changed;
+
+        public event EventHandler<SmoothedValueChangedEventArgs> PeakHoldChanged;
         #endregion
 
         #region Methods
@@ -100,7 +107,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             }
 
             var format = "[{0}] (o, m, l) = > {1} {2} {3}";
-            return string.Format(format, _meter.Device.DeviceInfo.ToString(), _meter.ObjectNumber, _meter.MethodNumber, _meter.LayerNumber);
+            return string.Format(format, ((IDevice)_meter.Device).DeviceInfo.ToString(), _meter.ObjectNumber, _meter.MethodNumber, _meter.LayerNumber);
         }
 
         // value(t) = target + (v0 - target) * exp(-(t - t0) / tau), with t converted to milliseconds for the time constant.
@@ -114,7 +121,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 return s.LevelV0;
             }
 
-            return s.Target + (s.LevelV0 - s.Target) * Math.Exp(-elapsedMs / s.LevelTauMs);
+            return s.Target + (s.LevelV0 - s.Target) * System.Math.Exp(-elapsedMs / s.LevelTauMs);
         }
 
         private static double EvalPeak(State s, long t)
@@ -127,7 +134,7 @@ namespace Daltetia.Host.Infrastructure.Providers
 
             var elapsedMs = (t - s.PeakReleaseStart) * MsPerTick;
             // After the hold, the peak decays toward the current target, not toward the level.
-            return s.Target + (s.PeakV0 - s.Target) * Math.Exp(-elapsedMs / PeakHoldReleaseTimeConstantMs);
+            return s.Target + (s.PeakV0 - s.Target) * System.Math.Exp(-elapsedMs / PeakHoldReleaseTimeConstantMs);
         }
 
         // Rebuilds the envelope from the meter's current value.
@@ -171,11 +178,13 @@ namespace Daltetia.Host.Infrastructure.Providers
                 peakV0 = peakNow;
                 // A hold still pending keeps its end time. One already releasing restarts its
                 // decay from the current peak value at now.
-                peakReleaseStart = Math.Max(now, state.PeakReleaseStart);
+                peakReleaseStart = System.Math.Max(now, state.PeakReleaseStart);
             }
 
             // Readers see either the old or the new State, never a mix.
             Volatile.Write(ref _state, new State(target, levelNow, now, levelTauMs, peakV0, peakReleaseStart));
+            Changed?.Invoke(this, new SmoothedValueChangedEventArgs { Value = levelNow });
+            PeakHoldChanged?.Invoke(this, new SmoothedValueChangedEventArgs { Value = peakV0 });
         }
         #endregion
 

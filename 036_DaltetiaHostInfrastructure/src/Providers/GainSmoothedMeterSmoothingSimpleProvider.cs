@@ -1,4 +1,3 @@
-using Daltetia.Core.Events;
 using Daltetia.Data;
 using Daltetia.Diagnostics;
 using Daltetia.Graphing.Services;
@@ -95,6 +94,18 @@ namespace Daltetia.Host.Infrastructure.Providers
         }
         object _syncObject;
         object _peakHoldSyncObject;
+
+        /// <summary>
+        /// Metering between Start and the last requestor's Stop.
+        /// </summary>
+        public bool IsMetering => Volatile.Read(ref this._observationState) != IDLE;
+
+        /// <summary>
+        /// The level as the decay timer left it; the timer advances it, so the timestamp is not needed.
+        /// </summary>
+        public double GetLevel(long timestamp) => this._meterValue;
+
+        public double GetPeak(long timestamp) => this._peakMeterValue;
 
         internal void SetDecayInterval(int decayInterval)
         {

@@ -17,7 +17,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         {
             MaximizeCommand = new DelegateCommand(() => Placement = GridSplitterPlacement.Maximized);
             MinimizeCommand = new DelegateCommand(() => Placement = GridSplitterPlacement.Minimized);
-            RestoreCommand = new DelegateCommand(() => Placement = GridSplitterPlacement.Default);
+            RestoreCommand = new DelegateCommand(() => Placement = GridSplitterPlacement.Between);
         }
 
         private GridSplitterPlacement _placement;
@@ -40,16 +40,16 @@ namespace Daltetia.Host.Infrastructure.Providers
         public IUserSessionStateProvider Provider { get; protected set; }
 
         /// <summary>
-        /// Each button is hidden in the state it would produce: Restore in Default, Maximize in
+        /// Each button is hidden in the state it would produce: Restore in Between, Maximize in
         /// Maximized and Minimize in Minimized.
         /// </summary>
         public Boolean IsRestoreVisible => _placement == GridSplitterPlacement.Minimized ||
                                            _placement == GridSplitterPlacement.Maximized;
 
-        public Boolean IsMaximizeVisible => _placement == GridSplitterPlacement.Default ||
+        public Boolean IsMaximizeVisible => _placement == GridSplitterPlacement.Between ||
                                             _placement == GridSplitterPlacement.Minimized;
 
-        public Boolean IsMinimizeVisible => _placement == GridSplitterPlacement.Default ||
+        public Boolean IsMinimizeVisible => _placement == GridSplitterPlacement.Between ||
                                             _placement == GridSplitterPlacement.Maximized;
 
         public ICommand MaximizeCommand { get; }

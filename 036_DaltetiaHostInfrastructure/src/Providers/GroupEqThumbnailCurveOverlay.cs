@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Daltetia.Tune.Charting.Curves;
 using Daltetia.Tune.Charting.Providers;
-using Daltetia.System;
 
 namespace Daltetia.Host.Infrastructure.Providers
 {

@@ -20,9 +20,9 @@ namespace Daltetia.Host.Infrastructure.Providers
         /// </summary>
         public double Frequency
         {
-            get => Read(OverlayParam.HighShelfFirFreq);
+            get => Read(OverlayParam.HighShelfFreq);
             // Writes are stored as given; no filter policy is applied in this setter.
-            set => Write(OverlayParam.HighShelfFirFreq, value);
+            set => Write(OverlayParam.HighShelfFreq, value);
         }
 
         public event EventHandler GainChanged;
@@ -32,8 +32,8 @@ namespace Daltetia.Host.Infrastructure.Providers
         /// </summary>
         public double Gain
         {
-            get => Read(OverlayParam.HighShelfFirGain);
-            set => Write(OverlayParam.HighShelfFirGain, value);
+            get => Read(OverlayParam.HighShelfGain);
+            set => Write(OverlayParam.HighShelfGain, value);
         }
 
         public IReadOnlyList<IQuantisedItem> GainQuantisedValues { get; internal set; }
@@ -62,11 +62,11 @@ namespace Daltetia.Host.Infrastructure.Providers
             // Keys other than the two high-shelf ones are ignored.
             switch (param)
             {
-                case OverlayParam.HighShelfFirFreq:
+                case OverlayParam.HighShelfFreq:
                     Eval();
                     FrequencyChanged?.Invoke(this, EventArgs.Empty);
                     break;
-                case OverlayParam.HighShelfFirGain:
+                case OverlayParam.HighShelfGain:
                     Eval();
                     GainChanged?.Invoke(this, EventArgs.Empty);
                     break;

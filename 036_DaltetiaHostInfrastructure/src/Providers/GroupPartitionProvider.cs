@@ -1,4 +1,5 @@
 using Daltetia.Data;
+using Daltetia.Host.Infrastructure.Providers.Groups;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Linq;

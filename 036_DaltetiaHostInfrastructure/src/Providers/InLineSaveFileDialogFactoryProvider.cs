@@ -1,6 +1,5 @@
 namespace Daltetia.Host.Infrastructure.Providers {
 
-    using Daltetia.Host.Infrastructure.Providers.Contracts;
 
     using Microsoft.Win32;
 

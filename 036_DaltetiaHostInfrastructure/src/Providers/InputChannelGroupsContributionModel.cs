@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Prism.Events;
 using Daltetia.Data;
-using Daltetia.System;
 using Daltetia.Tune.Charting.Providers;
 
 namespace Daltetia.Host.Infrastructure.Providers

@@ -14,12 +14,12 @@ namespace Daltetia.Host.Infrastructure.Providers
 
             var length = input != null ? input.Length : 0;
 
-            var paddedLength = length == 0 ? blockSize : (int)(Math.Ceiling((Double)length / blockSize) * blockSize);
+            var paddedLength = length == 0 ? blockSize : (int)(System.Math.Ceiling((Double)length / blockSize) * blockSize);
 
             var paddedArray = new Byte[paddedLength];
 
             if (input != null && length > 0) {
-                Array.Copy(input, paddedArray, Math.Min(length, paddedLength));
+                Array.Copy(input, paddedArray, System.Math.Min(length, paddedLength));
             }
 
             return paddedArray;

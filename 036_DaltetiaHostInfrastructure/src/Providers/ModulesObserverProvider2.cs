@@ -1,4 +1,3 @@
-using Daltetia.Core.Groups;
 using Daltetia.Data;
 using Daltetia.IO;
 using Daltetia.Session;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using Microsoft.Win32;
-using Daltetia.Host.Infrastructure.Providers.Contracts;
 
 namespace Daltetia.Host.Infrastructure.Providers
 {

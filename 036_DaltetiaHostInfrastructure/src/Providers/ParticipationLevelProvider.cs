@@ -41,19 +41,19 @@ namespace Daltetia.Host.Infrastructure.Providers
         }
 
         /// <summary>
-        /// Any immobilized member makes the level one of the immobilized levels. Otherwise the
-        /// level is WithMembers when at least one member is active, and None when none are.
+        /// Any immobilized member makes the level Partial (with active members) or Imobilized. Otherwise the
+        /// level is Full when at least one member is active, and None when none are.
         /// </summary>
         void Resolve()
         {
             if (_imobilizedMembers.Any())
             {
-                Level = _activatedMembers.Any() ? GroupParticipationLevel.ImobilizedWithMembers :
-                                                  GroupParticipationLevel.ImobliziedWithoutMembers;
+                Level = _activatedMembers.Any() ? GroupParticipationLevel.Partial :
+                                                  GroupParticipationLevel.Imobilized;
             }
             else
             {
-                Level = _activatedMembers.Any() ? GroupParticipationLevel.WithMembers:
+                Level = _activatedMembers.Any() ? GroupParticipationLevel.Full:
                                                   GroupParticipationLevel.None;
             }
         }

@@ -173,16 +173,16 @@ namespace Daltetia.Host.Infrastructure.Providers
         /// </summary>
         private void Resolve()
         {
-            // Level table: immobilized plus active gives Mixed, only immobilized gives
-            // Invalidated, only active gives Valid, neither gives None. For example, 2 active and
-            // 1 immobilized give Mixed.
+            // Level table: immobilized plus active gives Partial, only immobilized gives
+            // Imobilized, only active gives Full, neither gives None. For example, 2 active and
+            // 1 immobilized give Partial.
             if (_imobilizedMembers.Any())
             {
-                this.Level = _activatedMembers.Any() ? GroupParticipationLevel.Mixed : GroupParticipationLevel.Invalidated;
+                this.Level = _activatedMembers.Any() ? GroupParticipationLevel.Partial : GroupParticipationLevel.Imobilized;
             }
             else
             {
-                this.Level = _activatedMembers.Any() ? GroupParticipationLevel.Valid : GroupParticipationLevel.None;
+                this.Level = _activatedMembers.Any() ? GroupParticipationLevel.Full : GroupParticipationLevel.None;
             }
         }
         #endregion

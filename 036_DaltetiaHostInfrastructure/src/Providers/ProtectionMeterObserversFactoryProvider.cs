@@ -257,7 +257,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             /// With a range of -24 and a level of -6, the ratio is 0.25. Abs makes the sign of the
             /// range irrelevant.
             /// </summary>
-            protected override double CalculateRatio(double meterLevel) => Math.Round(Math.Abs(meterLevel / _range), 4);
+            protected override double CalculateRatio(double meterLevel) => System.Math.Round(System.Math.Abs(meterLevel / _range), 4);
         }
 
         private sealed class BooleanCalculator<T> : ProtectionCalculatorBase<T>
@@ -330,8 +330,9 @@ namespace Daltetia.Host.Infrastructure.Providers
         private static IProtectionMeterObserver CreateLimiterObserver<T>(T meter, DeviceArchitecture architecture, Func<T, double> getValue)
             where T : EntityBase
         {
-            // On C02Bc7Series, limiter values are treated as on/off instead of scaled.
-            if (architecture == DeviceArchitecture.C02Bc7Series)
+            // On C02Bc7Series (040's Asc, whose output views show the limiters), limiter values
+            // are treated as on/off instead of scaled.
+            if (architecture == DeviceArchitecture.Asc)
             {
                 var calculator = new BooleanCalculator<T>(meter, getValue);
                 return new ProtectionObserver(calculator);

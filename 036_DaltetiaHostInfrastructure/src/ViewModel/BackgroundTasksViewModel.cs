@@ -142,6 +142,8 @@ namespace Daltetia.Host.Infrastructure.ViewModel
             task.Completed = () => Completed();
             task.Failed = () => Failed();
             task.Start(_cancellationTokenSource.Token);
+            // DelegateCommand does not requery by itself: the new token makes the task cancellable.
+            CancelTaskCommand.RaiseCanExecuteChanged();
 
             //fix for execute tasks on the ribbon not showing up when gui is used from the older MP1 or MG3
             SafeGuiInvoker.TryInvoke(() =>
@@ -222,6 +224,8 @@ namespace Daltetia.Host.Infrastructure.ViewModel
         {
             lock(_taskExecPadlock)
             {
+                // The finished task's token no longer cancels anything.
+                _cancellationTokenSource = null;
                 if (_pendingSequentialTasks.Any())
                 {
                     // The wrapper is read before the removal is dispatched, because that removal
@@ -236,6 +240,7 @@ namespace Daltetia.Host.Infrastructure.ViewModel
                 {
                     RaisePropertyChanged(nameof(IsExecutingTasks));
                 });
+                CancelTaskCommand.RaiseCanExecuteChanged();
             }
         }
 

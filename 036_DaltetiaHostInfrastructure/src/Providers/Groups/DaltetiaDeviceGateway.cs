@@ -69,7 +69,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
         /// an empty layout gives 0. Gaps still count, so a key below this count may have no
         /// channel.
         /// </summary>
-        public int LayeredChannelCount => Math.Min(Channels.Select(c => c.DeviceChannelNo + 1).DefaultIfEmpty(0).Max(), 8);
+        public int LayeredChannelCount => System.Math.Min(Channels.Select(c => c.DeviceChannelNo + 1).DefaultIfEmpty(0).Max(), 8);
         public System.Collections.Generic.IReadOnlyCollection<LayerKey> AttachedSlots => _slots.Keys.ToList();
         internal LayerGroupPartition PartitionFor(LayerKey key) => _slots.TryGetValue(key, out var s) ? s.Partition : null;
 
@@ -101,8 +101,8 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
                 int channels = LayeredChannelCount;
                 var present = new System.Collections.Generic.HashSet<int>(Channels.Select(c => c.DeviceChannelNo));
 
-                // CacheOnly sends nothing to the device and reports only slots already read.
-                if (scope.Mode == ObserveScope.Kind.CacheOnly)
+                // Cached sends nothing to the device and reports only slots already read.
+                if (scope.Mode == ObserveScope.Kind.Cached)
                     return ObserveCached(blobKnown, bits, channels);
 
                 // Named set: membership bits ∪ attached slots.
@@ -117,13 +117,13 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
                 var namedOrAttached = new System.Collections.Generic.HashSet<LayerKey>(wanted);
                 var windowProbes = new System.Collections.Generic.HashSet<LayerKey>();
                 int total = channels * GroupId.All.Length;
-                if (scope.Mode == ObserveScope.Kind.SweepAll || _options.SweepAllSlots)
+                if (scope.Mode == ObserveScope.Kind.Full || _options.SweepAllSlots)
                 {
                     foreach (var layer in GroupId.All)
                         for (int ch = 0; ch < channels; ch++)
                             wanted.Add(new LayerKey(ch, layer));
                 }
-                else if (scope.Mode == ObserveScope.Kind.AuditWindow && total > 0)
+                else if (scope.Mode == ObserveScope.Kind.Window && total > 0)
                 {
                     for (int i = 0; i < scope.WindowCount; i++)
                     {
@@ -140,7 +140,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
 
                 var values = ImmutableDictionary.CreateBuilder<LayerKey, GroupValues>();
                 var observed = ImmutableHashSet.CreateBuilder<LayerKey>();
-                bool isAudit = scope.Mode == ObserveScope.Kind.AuditWindow;
+                bool isAudit = scope.Mode == ObserveScope.Kind.Window;
                 var readTimeout = isAudit ? _options.AuditLayerReadTimeout : _options.LayerReadTimeout;
                 var auditClock = Stopwatch.StartNew();
                 // Named slots never read come first, then named slots read before, then unnamed
@@ -334,7 +334,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
             try
             {
                 // Value is converted to device units before writing.
-                LayerEntityWriter.Write(entity, _defaults.ToUnits(param, value), markDirty: true);
+                LayerEntityWriter.Write(entity, _defaults.ToUnits(param, value), force: true);
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
                 // its failure is ignored. The slot is detached only if all writes succeed; on
                 // error it stays attached.
                 foreach (var (param, entity) in OverlayParamMap.All(slot.Partition))
-                    LayerEntityWriter.Write(entity, _defaults.DefaultUnits(param), markDirty: true);
+                    LayerEntityWriter.Write(entity, _defaults.DefaultUnits(param), force: true);
 
                 // Explicit firmware clear is opt-in.
                 if (_options.RequestFirmwareFlush)

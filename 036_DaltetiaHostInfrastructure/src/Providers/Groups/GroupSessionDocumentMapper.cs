@@ -34,12 +34,12 @@ internal static class GroupSessionDocumentMapper
       // A 30-character name keeps only its first 25 characters.
       if(name.Length > 25) name = name.Substring(0, 25);
       var presentation = new GroupPresentation(
-          name: name,
-          color: info.Color ?? GroupPresentation.DefaultFor(number).Color,
-          x: info.X,
-          y: info.Y,
-          mixerPosition: info.MixerPosition,
-          isVisible: info.IsVisible || members.Count > 0); // a populated slot still draws
+          Name: name,
+          Color: info.Color ?? GroupPresentation.DefaultFor(number).Color,
+          X: info.X,
+          Y: info.Y,
+          MixerPosition: info.MixerPosition,
+          IsVisible: info.IsVisible || members.Count > 0); // a populated slot still draws
       specs.Add(new GroupSpec(number, members.ToImmutable(), ReadValues(info, defaults), presentation));
     }
     return GroupsDocument.Empty.ReplaceAll(specs);
@@ -49,9 +49,9 @@ internal static class GroupSessionDocumentMapper
   public static GroupValues ReadValues(IGroupSessionInfo info, OverlayDefaults defaults) {
     // Missing gain, delay or mute read as 0, 0 and unmuted.
     var kv = new List<KeyValuePair<OverlayParam, double>> {
-      new(OverlayParam.MasterLevel, info.MasterGain.GetValueOrDefault()),
-      new(OverlayParam.MasterDelay, defaults.ToDocument(OverlayParam.MasterDelay, info.MasterDelayTime.GetValueOrDefault())),
-      new(OverlayParam.MasterMute,  info.IsMasterMuted.GetValueOrDefault() ? 1 : 0),
+      new(OverlayParam.Gain, info.MasterGain.GetValueOrDefault()),
+      new(OverlayParam.Delay, defaults.ToDocument(OverlayParam.Delay, info.MasterDelayTime.GetValueOrDefault())),
+      new(OverlayParam.Mute,  info.IsMasterMuted.GetValueOrDefault() ? 1 : 0),
     };
     foreach (var b in info.BellCurves ?? new List<GroupBellCurveParamsState>()) {
       // Curve indexes are zero-based, parameter names one-based: Index 0 maps to "Bell1Gain".
@@ -99,7 +99,7 @@ internal static class GroupSessionDocumentMapper
       if(info.MixerPosition != spec.Presentation.MixerPosition) info.MixerPosition = spec.Presentation.MixerPosition;
       if(info.IsVisible != spec.IsActivated)          info.IsVisible      = spec.IsActivated;
 
-      var delayUnits = defaults.ToUnits(OverlayParam.MasterDelay, values.Delay);
+      var delayUnits = defaults.ToUnits(OverlayParam.Delay, values.Delay);
       // The three strip values go in one call, so a difference in any one rewrites all three.
       if(info.MasterGain != values.Gain || info.MasterDelayTime != delayUnits || info.IsMasterMuted != values.IsMuted)
         info.SetStripState(values.Gain, delayUnits, values.IsMuted);

@@ -322,7 +322,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
                     var deviceKey = DaltetiaDeviceKey.Of(device);
                     // Only channels 0 to 7 are kept because each group's membership is one byte,
                     // one bit per channel.
-                    var channels = device.Layout?.InputChannels?.OfType<IInputDspModel>()
+                    var channels = device.Layout?.InputChannels?.OfType<IInputDspModel>().OfType<IInputChannel>()
                         .Select(c => c.DeviceChannelNo)
                         .Where(n => n >= 0 && n < 8).ToList() ?? new List<int>();
                     var bits = MembershipBlob.Decode(cloneMembership);
@@ -674,13 +674,13 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
             // Both minimums keep the window count at least 1, so an audit window is never taken
             // for VerifyScope. For example, 8 channels and 12 groups give 96 slots: with 8 per
             // pass, windows start at 0, 8, through 88, then wrap.
-            var perPass = Math.Max(1, AuditSlotsPerPass);
+            var perPass = System.Math.Max(1, AuditSlotsPerPass);
             var channels = GatewayFor(deviceKey)?.LayeredChannelCount ?? 8;
-            var slots = Math.Max(1, channels * GroupId.All.Length);
+            var slots = System.Math.Max(1, channels * GroupId.All.Length);
             // The modulo lets the cursor survive a change in channel count between passes.
             var start = _auditCursor.GetOrAdd(deviceKey, 0) % slots;
             _auditCursor[deviceKey] = (start + perPass) % slots;
-            return ObserveScope.Window(start, Math.Min(perPass, slots));
+            return ObserveScope.Window(start, System.Math.Min(perPass, slots));
         }
 
         private void Schedule(ref CancellationTokenSource slot, Action action)
@@ -767,7 +767,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
                 // The converged message is logged once per device for the life of this runtime.
                 if (LogTicks && result.Intents.Count == 0 && _quietLogged.TryAdd(deviceKey, 0))
                     Console.WriteLine($"[Groups] {deviceKey} rev {Store.Document.Revision}: converged, nothing to apply (ready={result.Observed.IsReady}); {Timing()}");
-                else if (LogTicks && result.Intents.Count == 0 && result.Observed.Source == ObservationSource.Device && result.Observed.ObservedLayers.Count > 0)
+                else if (LogTicks && result.Intents.Count == 0 && result.Observed.Source == ObservationSource.Wire && result.Observed.ObservedLayers.Count > 0)
                     Console.WriteLine($"[Groups] {deviceKey} rev {Store.Document.Revision}: quiet; {Timing()}");
                 if (LogTicks && result.Intents.Count > 0)
                 {
@@ -857,7 +857,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
             var attempt = _retryCount.AddOrUpdate(deviceKey, 1, (_, c) => c + 1);
             if (attempt > MaxImmediateRetries) return;
             var cap = TimeSpan.FromSeconds(30).Ticks;
-            var delay = TimeSpan.FromTicks(Math.Min(RetryBackoffBase.Ticks * (1L << (attempt - 1)), cap));
+            var delay = TimeSpan.FromTicks(System.Math.Min(RetryBackoffBase.Ticks * (1L << (attempt - 1)), cap));
             Task.Delay(delay).ContinueWith(t =>
             {
                 if (!_disposed) _ = TickDeviceAsync(deviceKey);

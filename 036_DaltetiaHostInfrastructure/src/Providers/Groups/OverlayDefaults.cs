@@ -50,7 +50,7 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
       if (GroupValues.AreEqual(units, currentDefault)) return 0; // canonicalized away
       // A delay below its default is stored as 0, so it reads back as the default. With a default
       // of 5, a delay of 3 reads back as 5.
-      if (param == OverlayParam.AudioDelay && units <= currentDefault) return 0;
+      if (param == OverlayParam.Delay && units <= currentDefault) return 0;
       return units;
     }
 
@@ -80,9 +80,9 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
         // params use the 0-based index from Decompose.
         switch (param)
         {
-          case OverlayParam.AudioDelay:
+          case OverlayParam.Delay:
             return defaults.GetFirst<InputDelayTime>()?.Value ?? 0;
-          case OverlayParam.HighShelfFrequency:
+          case OverlayParam.HighShelfFreq:
             return defaults.GetFirst<EqHighShelfFirFrequencyInput>()?.Value ?? 0;
         }
 

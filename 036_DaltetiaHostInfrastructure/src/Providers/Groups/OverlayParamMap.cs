@@ -32,11 +32,11 @@ namespace Daltetia.Host.Infrastructure.Providers.Groups
     {
       switch (param)
       {
-        case OverlayParam.InputGain: return partition.Gain;
-        case OverlayParam.AudioDelay: return partition.DelayTime;
+        case OverlayParam.Gain: return partition.Gain;
+        case OverlayParam.Delay: return partition.DelayTime;
         case OverlayParam.Mute: return partition.Mute;
         case OverlayParam.HighShelfGain: return partition.HighShelf?.Gain;
-        case OverlayParam.HighShelfFrequency: return partition.HighShelf?.Frequency;
+        case OverlayParam.HighShelfFreq: return partition.HighShelf?.Frequency;
       }
 
       (string kind, int index, string suffix) = Decompose(param);
