@@ -26,7 +26,7 @@ public sealed class PixelAlignedShapesProvider
         return new(
             bounds.Left + (pixelSizeX / 2),
             bounds.Top + (pixelSizeY / 2),
-            Math.Max(0.0D, bounds.Width - (pixelSizeX / 2)),
-            Math.Max(0.0D, bounds.Height - (pixelSizeY / 2)));
+            System.Math.Max(0.0D, bounds.Width - (pixelSizeX / 2)),
+            System.Math.Max(0.0D, bounds.Height - (pixelSizeY / 2)));
     }
 }

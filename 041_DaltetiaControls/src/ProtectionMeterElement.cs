@@ -205,7 +205,7 @@ public sealed class ProtectionMeterElement : FrameworkElement
         _ = Dispatcher.BeginInvoke(new Action(() =>
         {
             // Height 100 and Ratio 0.35 give a bar 35 tall. A negative Ratio clamps to zero.
-            var height = Math.Max(0, _rectangle.Height * e.Ratio);
+            var height = System.Math.Max(0, _rectangle.Height * e.Ratio);
 
             using DrawingContext ctx = _meterLevelVisual.RenderOpen();
 

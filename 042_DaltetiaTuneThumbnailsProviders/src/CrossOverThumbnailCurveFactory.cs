@@ -1,6 +1,7 @@
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
 using Daltetia.Host.Infrastructure.Providers;
+using Daltetia.Tune.Charting;
 using Daltetia.Tune.Charting.Curves;
 using Daltetia.Tune.Charting.Providers;
 using System;

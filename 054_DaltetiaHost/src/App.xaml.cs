@@ -39,6 +39,7 @@ namespace Daltetia.Host {
       DispatcherUnhandledException -= OnDispatcherUnhandledException;
       TaskScheduler.UnobservedTaskException -= OnUnobservedTaskException;
     }
+
     /// <summary>
     /// Errors from Dispose are swallowed so base.OnExit always runs.
     /// </summary>

@@ -48,6 +48,7 @@ namespace Daltetia.Host
         IEventAggregator _eventAggregator;
         IDaltetiaSparkleUpdate _sparkle;
         IDeviceConnectionWatcher _networkEventsWatcher;
+        IGarsanixTraceListener _garsanixTraceListener;
         bool _isDisposed;
         const int LegacyMeterIntervalDefault = 10;
 
@@ -143,6 +144,15 @@ namespace Daltetia.Host
 
         protected override void InitializeShell()
         {
+            // The shell's view model has set IsDebugMode by now, which picks the analytics key.
+            CountlyAnalytics.CountlySdkSetup.Initialise(BuildInfo.BuildNo, BuildInfo.IsPublic);
+
+            // The listener is created only when tracing is enabled; otherwise the field stays null.
+            if (PhysicalDeviceDiscoverySection.Default.TracingEnabled)
+            {
+                _garsanixTraceListener = Container.GetExportedValue<IGarsanixTraceListener>();
+            }
+
             MigrateLegacyMeterIntervalDefaults();
 
             var startDeviceDiscovery = Container.GetExportedValue<IStartDeviceDiscoveryServicesExecutor>();

@@ -8,6 +8,7 @@ using Daltetia.NetworkConfig.Explorer.Module.Model;
 using Daltetia.Host.Infrastructure;
 using Daltetia.NetworkConfig.Explorer.Module.Comparers;
 using System.Net.Sockets;
+using Daltetia.IO;
 
 namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 {
@@ -31,6 +32,8 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 
         private readonly NetworkInterface _nic;
         private readonly IPAddress _ipAddress;
+        private readonly LocalNetworkAdapter _adapter;
+        private readonly LocalIpv4Network _network;
 
         public ConnectableNetworkViewModel(NetworkInterface nic, IPAddress ipAddress, ICommand connectCommand, ICommand ignoreCommand)
         {
@@ -40,7 +43,35 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
             _ignoreCommand = ignoreCommand;
         }
 
-        public string Name => _nic.Name;
+        /// <summary>
+        /// One IPv4 network of an adapter snapshot; a null network stands for the unknown adapter.
+        /// </summary>
+        public ConnectableNetworkViewModel(LocalNetworkAdapter adapter, LocalIpv4Network network, ICommand connectCommand, ICommand ignoreCommand)
+        {
+            _adapter = adapter;
+            _network = network;
+            _ipAddress = network?.Address ?? NetworkPlacement.UnknownAdapter;
+            _connectCommand = connectCommand;
+            _ignoreCommand = ignoreCommand;
+        }
+
+        /// <summary>
+        /// The row for devices placed on no local adapter (NetworkPlacement.UnknownAdapter).
+        /// </summary>
+        public static ConnectableNetworkViewModel UnknownAdapter(ICommand connectCommand, ICommand ignoreCommand)
+            => new ConnectableNetworkViewModel(
+                new LocalNetworkAdapter(null, NetworkIssues.UnknownAdapterName, 0, NetworkInterfaceType.Unknown, 0, null),
+                null, connectCommand, ignoreCommand);
+
+        public string Name => _adapter?.Name ?? _nic.Name;
+
+        public LocalNetworkAdapter Adapter => _adapter;
+
+        public LocalIpv4Network Network => _network;
+
+        public bool IsUnknownAdapter => _ipAddress.Equals(NetworkPlacement.UnknownAdapter);
+
+        public string AddressText => _network?.ToString() ?? string.Empty;
         
         public IPAddress Address => _ipAddress;
 

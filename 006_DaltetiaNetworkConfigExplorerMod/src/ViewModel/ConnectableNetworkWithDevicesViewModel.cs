@@ -1,8 +1,8 @@
 using Prism.Events;
 using Daltetia.Diagnostics;
+using Daltetia.Host.Infrastructure;
 using Daltetia.IO;
 using Daltetia.NetworkConfig.Explorer.Module.Comparers;
-using Daltetia.NetworkConfig.Explorer.Module.Events;
 using Daltetia.NetworkConfig.Explorer.Module.Model;
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,40 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
         private NetworkIssue _adapterWarning;
         private readonly CollectionViewSource _devicesViewSrc;
         private static readonly IEqualityComparer<DiscoveredDeviceViewModel> _deviceComparer = new DiscoveredDeviceViewModelComparer();
+
+        /// <summary>
+        /// probeTcp adds a TCP connection to each new device's diagnosis; adapters is read when a
+        /// diagnosis finishes. invokeOnGui and diagnose default to the GUI dispatcher and
+        /// DiscoveryTcpDiagnostics.
+        /// </summary>
+        internal ConnectableNetworkWithDevicesViewModel(
+            ConnectableNetworkViewModel connectableNetworkVm,
+            CollectionFilter collectionFilter,
+            Action<bool> updateAllSelected,
+            IEventAggregator eventAggregator,
+            bool probeTcp,
+            Func<IReadOnlyList<LocalNetworkAdapter>> adapters,
+            Func<Action, Task> invokeOnGui = null,
+            Func<DiscoveredDeviceViewModel, CancellationToken, Task<DiscoveryTcpDiagnostics.ConnectivityDiagnosis>> diagnose = null)
+        {
+            _devices = new System.Collections.ObjectModel.ObservableCollection<DiscoveredDeviceViewModel>();
+            _connectableNetworkVm = connectableNetworkVm;
+            _collectionFilter = collectionFilter;
+            _updateAllSelected = updateAllSelected;
+            _eventAggregator = eventAggregator;
+            _probeTcp = probeTcp;
+            _adapters = adapters;
+            _invokeOnGui = invokeOnGui ?? (action => SafeGuiInvoker.InvokeAsync(action));
+            _diagnose = diagnose ?? Diagnose;
+
+            _devicesViewSrc = new CollectionViewSource { Source = _devices };
+            Devices = _devicesViewSrc.View;
+            Devices.Filter = FilterDevices;
+            Devices.SortDescriptions.Add(new SortDescription(nameof(DiscoveredDeviceViewModel.LocalIpAddressLong), ListSortDirection.Ascending));
+
+            collectionFilter.PropertyChanged += CollectionFilter_PropertyChanged;
+            PropertyChanged += ConnectableNetworkWithDevicesViewModel_PropertyChanged;
+        }
 
         public bool HasDevices
         {

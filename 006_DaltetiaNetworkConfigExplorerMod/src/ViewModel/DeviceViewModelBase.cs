@@ -62,8 +62,8 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 
         public MuteState MuteState => 
             _mutleyAll.Value 
-            ? MuteState.Muted_Device
-            : MuteState.Audible;
+            ? MuteState.MuteAll
+            : MuteState.StandardMuteOff;
 
         protected DeviceViewModelBase( IDevice device, IEventAggregator eventAggregator )
         {

@@ -26,6 +26,10 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 
         private DiscoveryTcpDiagnostics.ConnectivityDiagnosis _connectivity;
 
+        private ObservedNetworkSource _observedSource;
+        private string _connectedViaAdapterName;
+        private NetworkIssue _networkIssue;
+
         internal DiscoveredDeviceViewModel(IDeviceDiscoveredInfo deviceInfo, ICommand connectCommand, ICommand amberCommand, ICommand ignoreCommand, Action<bool> selectChanged)
         {
             DeviceInfo = deviceInfo;
@@ -76,6 +80,36 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
             _connectivity = result;
             RaisePropertyChanged(nameof(ShowConnectivityIssues));
             RaisePropertyChanged(nameof(ConnectivityIssueMessage));
+        }
+
+        /// <summary>
+        /// How the adapter the device is listed under was identified.
+        /// </summary>
+        public ObservedNetworkSource ObservedSource
+        {
+            get => _observedSource;
+            set => SetProperty(ref _observedSource, value);
+        }
+
+        /// <summary>
+        /// The adapter the device is connected through when it is not the one it is listed under;
+        /// otherwise null.
+        /// </summary>
+        public string ConnectedViaAdapterName
+        {
+            get => _connectedViaAdapterName;
+            set => SetProperty(ref _connectedViaAdapterName, value);
+        }
+
+        /// <summary>
+        /// What must change on the network for this device to work; null when nothing.
+        /// </summary>
+        public NetworkIssue NetworkIssue => _networkIssue;
+
+        internal void SetNetworkIssue(NetworkIssue issue)
+        {
+            _networkIssue = issue;
+            RaisePropertyChanged(nameof(NetworkIssue));
         }
 
         public string DeviceName => DeviceInfo?.DeviceName ?? "Offline";

@@ -723,14 +723,14 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 
             // The order of the checks sets precedence: green wins over red, and red wins over
             // amber. A handle on both the green and red lists is therefore treated as green. A
-            // device on no list goes green when the mode is DefaultAccept and amber otherwise.
+            // device on no list goes green when the mode is GreenByDefault and amber otherwise.
             var items = discoveredDevicesCopy.ToLookup(a => greenHash.Contains(a.DeviceHandle)
                             ? ConnectionChoice.Green
                             : redHash.Contains(a.DeviceHandle)
                                 ? ConnectionChoice.Red
                                 : amberHash.Contains(a.DeviceHandle)
                                     ? ConnectionChoice.Amber
-                                    : mode == DefaultConnectionMode.DefaultAccept
+                                    : mode == DefaultConnectionMode.GreenByDefault
                                         ? ConnectionChoice.Green
                                         : ConnectionChoice.Amber);
 

@@ -38,7 +38,7 @@ namespace Daltetia.Devices.Explorer.Module.Commands
             PhysicalDeviceViewModel deviceVm = (PhysicalDeviceViewModel)parameter;
             if (deviceVm == null) return;
 
-            if (!deviceVm.Device.IsReady)
+            if (!deviceVm.IsReady)
             {
                 //When the device is not ready (opened) this command is skipped.
                 return;
@@ -46,7 +46,7 @@ namespace Daltetia.Devices.Explorer.Module.Commands
 
             // Only the first OverlayFlush entity is used; a device without one gets no dialog and
             // nothing changes.
-            OverlayFlush flusher = deviceVm.Device.Layout.UncategorizedEntities.OfType<OverlayFlush>().FirstOrDefault();
+            OverlayFlush flusher = deviceVm.UncategorizedEntities<OverlayFlush>().FirstOrDefault();
             //First determine if the device has the ability to flush overlays.
             if (flusher != null)
             {

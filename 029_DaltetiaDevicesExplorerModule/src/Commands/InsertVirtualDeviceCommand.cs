@@ -7,10 +7,6 @@ using System.Windows.Input;
 using Daltetia.Devices.Explorer.Module.Providers;
 using Prism.Events;
 using Daltetia.Host.Infrastructure.Events;
-using Daltetia.Session.Architectures;
-using Daltetia.Session.Models;
-using Daltetia.Session.Providers;
-using Daltetia.Session.Services;
 
 namespace Daltetia.Devices.Explorer.Module.Commands
 {

@@ -36,14 +36,14 @@ namespace Daltetia.Devices.Explorer.Module.Commands
             PhysicalDeviceViewModel deviceVm = (PhysicalDeviceViewModel)parameter;
             if (deviceVm == null) return;
 
-            if (!deviceVm.Device.IsReady)
+            if (!deviceVm.IsReady)
             {
                 //When the device is not ready (opened) this command is skipped.
                 return;
             }
 
             // Only the first Restart entity is used; a device without one gets no dialog.
-            Restart restarter = deviceVm.Device.Layout.UncategorizedEntities.OfType<Restart>().FirstOrDefault();
+            Restart restarter = deviceVm.UncategorizedEntities<Restart>().FirstOrDefault();
             //First determine if the device has the ability to be restarted.
             if (restarter != null)
             {

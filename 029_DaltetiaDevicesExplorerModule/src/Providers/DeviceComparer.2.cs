@@ -35,14 +35,14 @@ internal class DeviceComparer : IComparer
                 return x.DeviceName.CompareTo(y.DeviceName);
             case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameDescending:
                 return y.DeviceName.CompareTo(x.DeviceName);
-            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAddressAscending:
+            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAscending:
                 return CompareIpAddress(x, y);
-            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAddressDescending:
+            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpDescending:
                 return CompareIpAddress(y, x);
             // Ascending and Descending sort by rack location, then by position within the rack.
-            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.Ascending:
+            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAscending:
                 return CompareRack(x, y);
-            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.Descending:
+            case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackDescending:
                 return CompareRack(y, x);
 
             default:

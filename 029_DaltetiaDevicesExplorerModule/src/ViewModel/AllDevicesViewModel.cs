@@ -201,7 +201,8 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
             ShowSetupCommand = new DelegateCommand<DeviceViewModelBase>(Select);
             // The bool is written straight into each device's setting Value. Wake writes false and
-            // Sleep writes true, while Unmute writes true and Mute writes false.
+            // Sleep writes true, while Mute writes true and Unmute writes false (MuteState reads a
+            // true Muteall as muted).
             eventAggregator.GetEvent<DeviceViewFunctionCalledEvent>().Subscribe(v =>
             {
                 switch (v)
@@ -209,17 +210,17 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     case DeviceViewFunctions.Sort:
                         CurrentSessionConfiguration.StepSortAlgorithm();
                         break;
-                    case DeviceViewFunctions.Wake:
+                    case DeviceViewFunctions.WakeAll:
                         this.SetSleepAll(false);
                         break;
-                    case DeviceViewFunctions.Sleep:
+                    case DeviceViewFunctions.SleepAll:
                         this.SetSleepAll(true);
                         break;
-                    case DeviceViewFunctions.Unmute:
-                        this.SetMuteAll(true);
-                        break;
-                    case DeviceViewFunctions.Mute:
+                    case DeviceViewFunctions.UnmuteAll:
                         this.SetMuteAll(false);
+                        break;
+                    case DeviceViewFunctions.MuteAll:
+                        this.SetMuteAll(true);
                         break;
                     default:
                         break;
@@ -820,7 +821,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             });
             // The connection is recorded on every call, even when the existing vm is kept and even
             // for the non-selectable placeholders added from the constructor.
-            DeviceConnection.RecordConnection(CountlyConnectionEvent.Connected, device);
+            DeviceConnection.RecordConnection(CountlyConnectionEvent.DeviceConnected, device);
 
         }
         private PhysicalDeviceViewModel GetMatchingAndUpdate(IDevice device, bool canSelect, out bool wasDiscoveredOnly)
@@ -1039,7 +1040,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     MakeCurrent(RackLocationIsDefault(vm) ? UnlocatedDevices : LocatedDevices, vm);
                 }
             }, true);
-            DeviceConnection.RecordConnection(CountlyConnectionEvent.Connected, device);
+            DeviceConnection.RecordConnection(CountlyConnectionEvent.DeviceConnected, device);
         }
 
         private void VirtualSupervisor_NewDeviceFound(object sender, NewDeviceFoundEventArgs e)

@@ -304,7 +304,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
         public string ModelName => _modelName;
 
-        public MuteState MuteState => _mutleyAll?.Value == true ? MuteState.On : MuteState.Off;
+        public MuteState MuteState => _mutleyAll?.Value == true ? MuteState.StandardMuteOn : MuteState.StandardMuteOff;
 
         /// <summary>
         /// Public setter, protected getter: callers hand in a device but read it back only through
@@ -538,7 +538,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             Console.WriteLine($"Device_Unavailable {Device.DeviceInfo.DeviceHandle:x}");
             SafeGuiInvoker.InvokeAsync(() => { State = DeviceViewState.Unavailable; });
 
-            DeviceConnection.RecordConnection(CountlyConnectionEvent.ConnectionEnd, Device);
+            DeviceConnection.RecordConnection(CountlyConnectionEvent.DeviceUnavailable, Device);
         }
 
         /// <summary>
@@ -549,7 +549,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             Console.WriteLine($"Device_Disconnected {e.DeviceHandle:x}");
             SafeGuiInvoker.InvokeAsync(() => { State = DeviceViewState.Unavailable; });
 
-            DeviceConnection.RecordConnection(CountlyConnectionEvent.ConnectionAbnormalEnd, Device);
+            DeviceConnection.RecordConnection(CountlyConnectionEvent.DeviceDisconnected, Device);
         }
 
         /// <summary>
@@ -560,7 +560,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             Console.WriteLine($"Device_Terminated {Device.DeviceInfo.DeviceHandle:x}");
             SafeGuiInvoker.InvokeAsync(() => { State = DeviceViewState.Busy; });
 
-            DeviceConnection.RecordConnection(CountlyConnectionEvent.ConnectionNormalEnd, Device);
+            DeviceConnection.RecordConnection(CountlyConnectionEvent.DeviceTerminated, Device);
         }
 
         private void Device_Ready(object sender, EventArgs e)
@@ -674,7 +674,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
         private void BlackBoxData_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Other property changes on the entity are ignored; only a new Value is logged.
-            if (e.PropertyName == nameof(Data.BlackboxBase.Value))
+            if (e.PropertyName == nameof(Data.Blackbox.Value))
             {
                 var blackboxEntity = (Blackbox)sender;
                 DeviceConnection.LogDeviceUsageStats(Device, blackboxEntity);

@@ -257,7 +257,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
                     // IsEmpty reflects the new filter, so the state switches between NoResults and
                     // ItemsFound immediately.
-                    View = (Items.IsEmpty) ? VirtualDevicesSelectionViewState.NoResults : VirtualDevicesSelectionViewState.ItemsFound;
+                    View = (Items.IsEmpty) ? VirtualDevicesSelectionViewState.NoItemsFound : VirtualDevicesSelectionViewState.ItemsFound;
                 }
             }
         }

@@ -62,7 +62,7 @@ sealed class ThemesInitializer
               .Select(a => new Model.AccentColor()
               {
                   Name = a.Name,
-                  ColorBrush = a.Resources["BlackColorBrush"] as Brush
+                  ColorBrush = a.Resources["AccentColorBrush"] as Brush
               }).ToList();
 
         var areDefaultsStored = false;

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
+{
+    internal static class CollectionExtensions
+    {
+        /// <summary>
+        /// Adds the items one by one, so an observable collection raises one change per item.
+        /// </summary>
+        internal static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                collection.Add(item);
+        }
+    }
+}
