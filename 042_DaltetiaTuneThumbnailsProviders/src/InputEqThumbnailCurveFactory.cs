@@ -61,10 +61,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
             _findNearestQantDblLtc = findNearestQantDblAutoFact.CreateExport();
 
             // The FIR high shelf slope is fixed: the quantised value nearest 12.0 under the
-            // NotLetOver policy, resolved once and passed to every high-shelf calculator this
+            // EqualOrJustBelow policy, resolved once and passed to every high-shelf calculator this
             // factory builds.
             var qFirHighShelfSlope = quantizedSeqProvider.Fetch(typeof(EqLowShelfSlopeInput));
-            var provider = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.NotLetOver, qFirHighShelfSlope);
+            var provider = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.EqualOrJustBelow, qFirHighShelfSlope);
             _firHighShelfSlope = provider.Parse(12.0);
         }
 
@@ -103,12 +103,12 @@ namespace Daltetia.Tune.Thumbnails.Providers
             // The curve takes its values from the summed response; the plot range is ±15, the same
             // as for the group curve.
             var curve = _curveBuilder.CreateThumbnailSumCurve(
-                baseAssetPath: "Tune/Input/Sum.curve/" + module.LogicalName,
-                name: "Sum Curve",
-                brush: _brushFactory.CreateSigmaLineBrush(),
-                provider: response,
-                minY:-15.0,
-                maxY: 15.0
+                name: "Tune/Input/Sum.curve/" + module.LogicalName,
+                label: "Sum Curve",
+                lineBrush: _brushFactory.CreateSigmaLineBrush(),
+                responses: response,
+                minResponse: -15.0,
+                maxResponse: 15.0
                 );
 
             // GroupCurve is null when the module has no group contribution; callers must allow for
@@ -140,12 +140,12 @@ namespace Daltetia.Tune.Thumbnails.Providers
                 var frequencyResponse = new SummedFrequencyResponseCollection("input.eq.group.sum.response/" + module.LogicalName, _eventAggregator);
                 module.GroupContribution.Attach(frequencyResponse);
                 curve = _curveBuilder.CreateThumbnailSumCurve(
-                   baseAssetPath: "Tune/Input/Group/Sum.curve/" + module.LogicalName,
-                   name: "Group Sum Curve",
-                   brush: _brushFactory.CreateGroupSigmaLineBrush(),
-                   provider: frequencyResponse,
-                   minY: -15.0,
-                   maxY: 15.0
+                   name: "Tune/Input/Group/Sum.curve/" + module.LogicalName,
+                   label: "Group Sum Curve",
+                   lineBrush: _brushFactory.CreateGroupSigmaLineBrush(),
+                   responses: frequencyResponse,
+                   minResponse: -15.0,
+                   maxResponse: 15.0
                    );
             }
 
@@ -259,9 +259,9 @@ namespace Daltetia.Tune.Thumbnails.Providers
             var qhpfDetune = (IQuantisedDoubleValue)qfreq.QuantisedValues.Skip(1).First();
             bool isDetuneActive = qfreq.Value <= ((IQuantisedDoubleValue)qhpfDetune).Value;
 
-            // Snaps the current frequency to the nearest quantised value under NotLetOver, using
+            // Snaps the current frequency to the quantised value under EqualOrJustBelow, using
             // the factory held for this instance's lifetime.
-            var findNearestQantDblFact = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.NotLetOver, qfreq.QuantisedValues);
+            var findNearestQantDblFact = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.EqualOrJustBelow, qfreq.QuantisedValues);
             var fHz = findNearestQantDblFact.Parse(qfreq.Value);
             var freqRange = (ResponseFreqRangeCollection)_config.EqResponseRange.Clone();
             var frequencyResponse = new FrequencyResponseCollection("HPF", freqRange);

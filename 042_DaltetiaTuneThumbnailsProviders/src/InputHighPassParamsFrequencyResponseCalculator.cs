@@ -35,7 +35,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
 
     public InputHighPassParamsFrequencyResponseCalculator(HpfFrequency frequency, HpfHideFrequency frequencyHide,HpfShape filter, HpfHideShape hideFilter, XoverCoefficientsCalculator calculator, ResponseFreqRangeCollection responseRange, FrequencyResponseCollection response, IQuantisedDoubleValue frequencyOutLimit)
     {
-      var devInfo = filter.Device.Connection.DeviceInfo;
+      var devInfo = ((IDevice)filter.Device).Connection.DeviceInfo;
       Name = devInfo.DeviceName + "/Input High Pass/";
       _frequencyOutLimit = frequencyOutLimit;
       _response = response;
@@ -95,8 +95,8 @@ namespace Daltetia.Tune.Thumbnails.Providers
         // The curve is drawn at the range entry's Frequency, not at the raw frequency value.
         var f= _responseRange.FindAfterOrDefault(_frequency.Value); 
         // The shape value is cast straight to XoverShape, so its numbering must match that enum.
-        // Butterworth is forced and resonance is 0.
-        var range = _calculator.Calc(shape: (XoverShape)_filter.Value, setButterworth: true, isHighPass: true, frequency: f.Frequency, resonance: 0); 
+        // High-pass, muted at the top end of the range, with gain 0.
+        var range = _calculator.Calc(shape: (XoverShape)_filter.Value, isHighPass: true, isOffAtEnd: true, freq: f.Frequency, gain: 0); 
         if (_isOut)
         {
          _response.Flatten();

@@ -52,7 +52,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       // This factory owns the lifetime context returned here.
       _findNearestQantDblLtc = findNearestQantDblAutoFact.CreateExport();
       var slopeQuantizedValues = quantizedSeqProvider.Fetch(typeof(EqLowShelfSlopeOutput));
-      var nearestSlopeQntDblProvider = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.AlwaysRightOnHalf, slopeQuantizedValues);
+      var nearestSlopeQntDblProvider = _findNearestQantDblLtc.Value.Create(FindNearestQuantisedValuePolicy.EqualOrClosest, slopeQuantizedValues);
     }
 
     public IOutputEqThumbnailCurveResult Create(IOutputDspModel channel)

@@ -49,13 +49,13 @@ namespace Daltetia.Tune.Thumbnails.Providers
       // The test is inclusive and uses the range entry's frequency: with outFrequency 20 and an
       // entry of 20 the curve is flat.
       var isOut = freq.Frequency <= _outFrequency;
-      // Always high-pass with Butterworth set.
+      // Always high-pass, muted at the top end of the range.
       Biquad[] coef = _calculator.Calc(
   shape: (XoverShape)_shape.Value,
-  setButterworth: true,
   isHighPass: true,
-  frequency: freq.Frequency,
-  resonance: 0
+  isOffAtEnd: true,
+  freq: freq.Frequency,
+  gain: 0
   );
       if (isOut)
         _response.Flatten();

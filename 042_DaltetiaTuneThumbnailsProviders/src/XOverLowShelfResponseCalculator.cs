@@ -50,13 +50,13 @@ namespace Daltetia.Tune.Thumbnails.Providers
       // at or above outFrequency. For example, with 20000 and 20000 the curve is flat.
       var isOut= freq.Frequency >= _outFrequency;
       // Coefficients are evaluated only when isOut is false, so a drawn curve always comes from
-      // isHighPass false. Butterworth is not set.
+      // isOffAtEnd false.
       Biquad[] coef = _calculator.Calc(
   shape: (XoverShape)_shape.Value,
-  setButterworth: false,
-  isHighPass: isOut,
-  frequency: freq.Frequency,
-  resonance: 0
+  isHighPass: false,
+  isOffAtEnd: isOut,
+  freq: freq.Frequency,
+  gain: 0
   );
       if (isOut)
         _response.Flatten();

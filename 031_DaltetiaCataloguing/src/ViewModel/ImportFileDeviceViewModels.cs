@@ -134,7 +134,7 @@ namespace Daltetia.Cataloguing.ViewModel
         /// <summary>
         /// Virtual devices always report OK alarm severity and are never unavailable.
         /// </summary>
-        public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.OK;
+        public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.None;
 
         public bool IsUnavailable => false;
         [ImportingConstructor]

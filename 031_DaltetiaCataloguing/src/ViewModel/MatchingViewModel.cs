@@ -929,18 +929,18 @@ namespace Daltetia.Cataloguing.ViewModel
         {
             switch (result.Status)
             {
-                case ComparisonStatus.IdenticalToSession:
+                case ComparisonStatus.Success:
                     matchStatus.ValidationStatus = "Validated";
                     matchStatus.ValidationLevel = StatusLevel.Success;
                     matchStatus.ValidationTooltip = result.StatusMessage ?? "All values match the session file.";
                     break;
-                case ComparisonStatus.Mismatch:
+                case ComparisonStatus.PartialMatch:
                     matchStatus.ValidationStatus = $"Mismatches: {result.MismatchCount}";
                     matchStatus.ValidationLevel = StatusLevel.Warning;
                     matchStatus.ValidationTooltip = $"{result.MismatchCount} value(s) differ between the session file and the device. " +
                                                   "Click for details.";
                     break;
-                case ComparisonStatus.Timeout:
+                case ComparisonStatus.TimedOut:
                     // Only a timeout caused by a disconnect counts as applied-but-unverified. A
                     // plain timeout means the device did not answer.
                     matchStatus.ValidationStatus = result.IsDisconnected ? "Applied (not verified)" : "Timed Out";

@@ -16,14 +16,12 @@ using LiteDB;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Daltetia.Data.UtilityClasses;
 using Daltetia.Diagnostics;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Comparison;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
-using Daltetia.Models;
 using Daltetia.Security;
 using Daltetia.Session;
 

@@ -159,7 +159,7 @@ namespace Daltetia.Cataloguing.ViewModel
         {
             // Reads _mutleyAll without a null check; it is meaningful only after a Device with a
             // Muteall entity has been assigned.
-            get => _mutleyAll.Value ? MuteState.Muted : MuteState.Unmuted;
+            get => _mutleyAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using GongSolutions.Wpf.DragDrop;
 using Prism.Mvvm;
-using Daltetia.Cataloguing.ViewModel.ImageDisplay;
 using System;
 using System.Windows;
 

@@ -6,7 +6,6 @@ using Daltetia.Data;
 using Daltetia.Diagnostics;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
-using Daltetia.Host.Infrastructure.Extensions;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
 using Daltetia.Security;

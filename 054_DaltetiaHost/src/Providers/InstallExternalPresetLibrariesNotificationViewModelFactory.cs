@@ -19,7 +19,7 @@ namespace Daltetia.Host.Providers {
         public object Create(IPresetLibraryInstallationOutcome report) {
 
             switch (report.Outcome) {
-                case InstallLibraryResult.Success:
+                case InstallLibraryResult.Installed:
                     return new PresetLibraryInstalledNotification {
                         Title = TitleFrom(report.RootFolder),
                         SourceFileInfo = report.Source,
@@ -27,7 +27,7 @@ namespace Daltetia.Host.Providers {
                         InstalledOn = report.CompletedOn,
                         Duration = ToUserFriendlyMesssage(report.CompletedOn.Subtract(report.StartedOn))
                     };
-                case InstallLibraryResult.Failure:
+                case InstallLibraryResult.Failed:
                     return new PresetLibraryInstallationFailedNotification {
                         SourceFileInfo = report.Source,
                         ActionedOn = report.StartedOn
@@ -37,21 +37,21 @@ namespace Daltetia.Host.Providers {
                         SourceFileInfo = report.Source,
                         ActionedOn = report.StartedOn
                     };
-                case InstallLibraryResult.FileMissing:
+                case InstallLibraryResult.FileNotFound:
                     return new PresetLibraryInstallationFileMissingNotification {
                         SourceFileInfo = report.Source,
                         ActionedOn = report.StartedOn
                     };
                 // These three share one notification; Reason carries the outcome-specific text.
-                case InstallLibraryResult.AccessDenied:
-                case InstallLibraryResult.FileInUse:
-                case InstallLibraryResult.FileReadOnly:
+                case InstallLibraryResult.Denied:
+                case InstallLibraryResult.InUseByAnotherProcess:
+                case InstallLibraryResult.UnauthorizedFileAccess:
                     return new PresetLibraryInstallationSecurityIssueNotification {
                         SourceFileInfo = report.Source,
                         ActionedOn = report.StartedOn,
                         Reason = ToUserFriendlyMesssage(report.Outcome)
                     };
-                case InstallLibraryResult.Cancel:
+                case InstallLibraryResult.Canceled:
                     return new PresetLibraryInstallationCanceledNotification {
                         SourceFileInfo = report.Source,
                         ActionedOn = report.StartedOn
@@ -98,21 +98,21 @@ namespace Daltetia.Host.Providers {
         /// </summary>
         string ToUserFriendlyMesssage(InstallLibraryResult value) {
             switch (value) {
-                case InstallLibraryResult.Success:
+                case InstallLibraryResult.Installed:
                     return Properties.Resources.PresetLibraryInstallationOutcome_success;
-                case InstallLibraryResult.Failure:
+                case InstallLibraryResult.Failed:
                     return "File could not be installed.  Contact technical support for further help";
                 case InstallLibraryResult.NotSupported:
                     return "File format not supported";
-                case InstallLibraryResult.FileMissing:
+                case InstallLibraryResult.FileNotFound:
                     return "File not found";
-                case InstallLibraryResult.Cancel:
+                case InstallLibraryResult.Canceled:
                     return "Operation canceled";
-                case InstallLibraryResult.AccessDenied:
+                case InstallLibraryResult.Denied:
                     return "You dont have sufficient rights to install it";
-                case InstallLibraryResult.FileInUse:
+                case InstallLibraryResult.InUseByAnotherProcess:
                     return "File is in use by another process";
-                case InstallLibraryResult.FileReadOnly:
+                case InstallLibraryResult.UnauthorizedFileAccess:
                     return "File is read-only or your file security system is denying access to it.";
                 default:
                     return value.ToString();

@@ -97,11 +97,11 @@ namespace Daltetia.Host.ViewModel
                     // Any other OemType is skipped and gets no entry.
                     switch (rb.OemType)
                     {
-                        case OemType.Evtalin:
-                        case OemType.Protege:
+                        case OemType.Default:
+                        case OemType.Internal:
                             Items.Add((new EvtalinBrand { Name = rb.OemName, Id = rb.Id, Index = _currentIndex++ }));
                             break;
-                        case OemType.Oem:
+                        case OemType.External:
                             Items.Add((new OemBrand { Name = rb.OemName, Id = rb.Id, Index = _currentIndex++ }));
                             break;
                     }
@@ -197,8 +197,8 @@ namespace Daltetia.Host.ViewModel
                 {
                     switch (b.OemType)
                     {
-                        case OemType.Evtalin:
-                        case OemType.Protege:
+                        case OemType.Default:
+                        case OemType.Internal:
                             AddSeedBrand();
                             lock (Items)
                             {
@@ -206,7 +206,7 @@ namespace Daltetia.Host.ViewModel
                             }
                             _register.Add(b.Id);
                             break;
-                        case OemType.Oem:
+                        case OemType.External:
                             AddSeedBrand();
                             lock (Items)
                             {

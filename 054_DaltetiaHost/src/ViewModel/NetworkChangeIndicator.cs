@@ -18,7 +18,7 @@ namespace Daltetia.Host.ViewModel
             var countChanged = deviceCount != _lastKnownDeviceCount;
             _lastKnownDeviceCount = deviceCount;
 
-            if (currentView == ShellViews.NetworkOverview)
+            if (currentView == ShellViews.Network)
             {
                 HasUnseenChanges = false;
             }

@@ -283,7 +283,7 @@ namespace Daltetia.Host.ViewModel
                     var notification = outcome.Value.Create(report);
                     switch (report.Outcome)
                     {
-                        case InstallLibraryResult.Success:
+                        case InstallLibraryResult.Installed:
                             // Successful installs are kept together. A new success goes just
                             // before the first existing one, so with [error, A, B] a new success C
                             // lands at index 1, giving [error, C, A, B]. With no success yet it
@@ -304,13 +304,13 @@ namespace Daltetia.Host.ViewModel
 
                         // Every failure outcome goes to the top. An outcome not listed here adds
                         // nothing.
-                        case InstallLibraryResult.NotAPresetLibrary:
-                        case InstallLibraryResult.InvalidPath:
-                        case InstallLibraryResult.Duplicate:
-                        case InstallLibraryResult.FailedQuick:
-                        case InstallLibraryResult.FailedFull:
-                        case InstallLibraryResult.NotLicensed:
-                        case InstallLibraryResult.NotAFactoryPresetLibrary:
+                        case InstallLibraryResult.Failed:
+                        case InstallLibraryResult.Denied:
+                        case InstallLibraryResult.NotSupported:
+                        case InstallLibraryResult.FileNotFound:
+                        case InstallLibraryResult.InUseByAnotherProcess:
+                        case InstallLibraryResult.UnauthorizedFileAccess:
+                        case InstallLibraryResult.Canceled:
                             Items.Insert(0, notification);
                             break;
                     }

@@ -64,7 +64,7 @@ namespace Daltetia.Host.ViewModel
             _connectionSessionInfoProvider.SessionChanged += OnSessionChanged;
 
             // Guests get the sign-in form and everyone else gets the user view.
-            _signInView = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Guest
+            _signInView = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.DefaultUser
                            ? SignInViews.SignIn
                            : SignInViews.User;
 
@@ -123,15 +123,15 @@ namespace Daltetia.Host.ViewModel
         private void OnUserSessionChanged(object sender, SecuityPrincipalChangeEventArgs e)
         {
             // This is recomputed on every principal change, including sign-out.
-            SignInView = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Guest
+            SignInView = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.DefaultUser
                            ? SignInViews.SignIn
                            : SignInViews.User;
 
             _signOutCommand.RaiseCanExecuteChanged();
 
             // The constructor selects the brand only for IsPowerUser, but here the check is on the
-            // new user's type being Registered.
-            if (e.ToUser.UserType == AuthorisedUserType.Registered)
+            // new user's type being Oem.
+            if (e.ToUser.UserType == AuthorisedUserType.Oem)
             {
                 SelectBrand(CurrentUserSecuityPrincipal.AccountId);
             }
@@ -331,13 +331,13 @@ namespace Daltetia.Host.ViewModel
 
         public bool ConnectNewDevicesByDefault
         {
-            // Only Guided reads as true. Setting false always writes Manual.
-            get => _connectionSessionInfo.ConnectionMode == DefaultConnectionMode.Guided;
+            // Only GreenByDefault reads as true. Setting false always writes AmberFirst.
+            get => _connectionSessionInfo.ConnectionMode == DefaultConnectionMode.GreenByDefault;
             set
             {
                 _connectionSessionInfo.ConnectionMode = value
-                                                        ? DefaultConnectionMode.Guided
-                                                        : DefaultConnectionMode.Manual;
+                                                        ? DefaultConnectionMode.GreenByDefault
+                                                        : DefaultConnectionMode.AmberFirst;
                 RaisePropertyChanged(nameof(ConnectNewDevicesByDefault));
             }
         }

@@ -145,8 +145,8 @@ namespace Daltetia.Host.ViewModel
             CurrentUserSecuityPrincipal.SessionChanged += CurrentUserSecuityPrincipal_SessionChanged;
             // The fields are set directly, bypassing the property setters, so the starting view
             // and sub-view are published explicitly for subscribers.
-            _view = ShellViews.SetupView;
-            _tuneSubView = TuneSubViews.Tune;
+            _view = ShellViews.Setup;
+            _tuneSubView = TuneSubViews.ChannelEq;
             _shellViewChangedEvent = _eventAggregator.GetEvent<ShellViewChangedEvent>();
             _shellViewChangedEvent.Publish(_view);
             _tuneSubViewChangedEvent = _eventAggregator.GetEvent<TuneSubViewChangedEvent>();
@@ -298,7 +298,7 @@ namespace Daltetia.Host.ViewModel
         private void ShowSessionsView()
         {
             _regionManager.RequestNavigate(RegionNames.SessionsRegion, new Uri("Sessions.Module.Workspace", UriKind.Relative));
-            View = ShellViews.SessionsView;
+            View = ShellViews.Sessions;
             CountlyAnalytics.ButtonPress.ViewButtonPress("Sessions");
         }
 
@@ -329,12 +329,12 @@ namespace Daltetia.Host.ViewModel
 
         private void CurrentUserSecuityPrincipal_SessionChanged(object sender, SecuityPrincipalChangeEventArgs e)
         {
-            // Signing in as no user, or as a Vendor, while the OEM presets screen is showing moves
+            // Signing in as no user, or as a Contractor, while the OEM presets screen is showing moves
             // away from that screen. It goes to user presets when debugging, otherwise to device
             // setup.
-            if (View == ShellViews.OemPresetsView &&
-                (e.ToUser.UserType == AuthorisedUserType.None ||
-                e.ToUser.UserType == AuthorisedUserType.Vendor))
+            if (View == ShellViews.OemPresets &&
+                (e.ToUser.UserType == AuthorisedUserType.DefaultUser ||
+                e.ToUser.UserType == AuthorisedUserType.Contractor))
             {
                 if (Debugger.IsAttached || CurrentSessionConfiguration.IsDebugMode)
                 {
@@ -405,7 +405,7 @@ namespace Daltetia.Host.ViewModel
                 // clears the unseen-changes flag before ShellViewChangedEvent goes out.
                 if (SetProperty(ref _view, value))
                 {
-                    if (_view == ShellViews.NetworkSettingsView)
+                    if (_view == ShellViews.Network)
                     {
                         AcknowledgeNetworkChanges();
                     }
@@ -429,8 +429,8 @@ namespace Daltetia.Host.ViewModel
         //ShellViews Property used by user preset visiblity bindings
         public bool IsUserSignIn
         {
-            // Any signed-in user type other than None counts as signed in, Vendor included.
-            get => CurrentUserSecuityPrincipal.UserType != AuthorisedUserType.None;
+            // Any signed-in user type other than DefaultUser counts as signed in, Contractor included.
+            get => CurrentUserSecuityPrincipal.UserType != AuthorisedUserType.DefaultUser;
         }
 
         #region Commands
@@ -491,13 +491,13 @@ namespace Daltetia.Host.ViewModel
                         return "Sort by name ascending";
                     case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameDescending:
                         return "Sort by name descending";
-                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IPAddressAscending:
+                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAscending:
                         return "Sort by ip address ascending";
-                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IPAddressDescending:
+                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpDescending:
                         return "Sort by ip address descending";
-                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAndPositionAscending:
+                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAscending:
                         return "Sort by rack and position ascending";
-                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAndPositionDescending:
+                    case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackDescending:
                         return "Sort by rack and position descending";
                     // Any sort order not listed above falls back to the generic text.
                     default:
@@ -525,13 +525,13 @@ namespace Daltetia.Host.ViewModel
 
             ShowGroupsView();
             _eventAggregator.GetEvent<AddNewGroupRequestEvent>().Publish();
-            View = ShellViews.TuneView;
+            View = ShellViews.Tune;
             CountlyAnalytics.ButtonPress.LogButtonPress("AddGroup", "Add group in tune view");
         }
 
         void ShowSetupDeviceView()
         {
-            View = ShellViews.SetupView;
+            View = ShellViews.Setup;
 
             // populate setup view - first make sure setup view is visible
             // then notify everyone that the device selection has been made
@@ -548,7 +548,7 @@ namespace Daltetia.Host.ViewModel
             _regionManager.RequestNavigate(RegionNames.MultiDeviceFirmwareUpdateRegion, new Uri("Multi.Device.Firmware.Update.Workspace", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.DevicesExplorerRegion, new Uri("AllDevicesView", UriKind.Relative));
 
-            View = ShellViews.SetupView;
+            View = ShellViews.Setup;
             CountlyAnalytics.ButtonPress.LogButtonPress("MultiDeviceFirmwareUpdate", "Show Multi Device Firmware Update View");
         }
 
@@ -558,21 +558,21 @@ namespace Daltetia.Host.ViewModel
         /// </summary>
         void ShowGroupsView()
         {
-            TuneSubView = TuneSubViews.Groups;
+            TuneSubView = TuneSubViews.GroupChannelEq;
             _regionManager.RequestNavigate(RegionNames.TuneFeatureDetailRegion, new Uri("Tune.Module.Workspace", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.TuneGroupDetailRegion, new Uri("Tune.Groups.Workspace", UriKind.Relative));
-            View = ShellViews.TuneView;
+            View = ShellViews.Tune;
             CountlyAnalytics.ButtonPress.LogButtonPress("GroupView", "Show Groups View");
         }
 
         void ShowGroupMixer()
         {
-            TuneSubView = TuneSubViews.Groups;
+            TuneSubView = TuneSubViews.GroupChannelEq;
             _regionManager.RequestNavigate(RegionNames.TuneGroupDetailRegion, new Uri("Tune.Groups.Workspace", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.TuneExplorerRegion, new Uri("Tune.Modules.Explorer", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.TuneExplorerFloatingCommandsRegion, new Uri("Tune.Modules.Explorer.Floating.Commands", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.MenuBarCanvasCommandsRegion, new Uri("Tune.MenuBar.Canvas.Commands", UriKind.Relative));
-            View = ShellViews.TuneView;
+            View = ShellViews.Tune;
             _eventAggregator.GetEvent<ShowGroupMixerEvent>().Publish();
             CountlyAnalytics.ButtonPress.LogButtonPress("GroupMixer", "Show Group Mixer View");
         }
@@ -583,12 +583,12 @@ namespace Daltetia.Host.ViewModel
         /// </summary>
         void ShowTuneView()
         {
-            TuneSubView = TuneSubViews.Tune;
+            TuneSubView = TuneSubViews.ChannelEq;
             _regionManager.RequestNavigate(RegionNames.TuneFeatureDetailRegion, new Uri("Tune.Module.Workspace", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.TuneExplorerRegion, new Uri("Tune.Modules.Explorer", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.TuneExplorerFloatingCommandsRegion, new Uri("Tune.Modules.Explorer.Floating.Commands", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.MenuBarCanvasCommandsRegion, new Uri("Tune.MenuBar.Canvas.Commands", UriKind.Relative));
-            View = ShellViews.TuneView;
+            View = ShellViews.Tune;
             CountlyAnalytics.ButtonPress.ViewButtonPress("Tune View");
         }
 
@@ -600,7 +600,7 @@ namespace Daltetia.Host.ViewModel
             _regionManager.RequestNavigate(RegionNames.ModulePresetsFeatureDetailRegion,
                                            new Uri("OemModulePreset.Workspace.View", UriKind.Relative));
 
-            View = ShellViews.OemPresetsView;
+            View = ShellViews.OemPresets;
             CountlyAnalytics.ButtonPress.ViewButtonPress("Oem Module Presets");
         }
 
@@ -612,7 +612,7 @@ namespace Daltetia.Host.ViewModel
             _regionManager.RequestNavigate(RegionNames.ModulePresetsFeatureDetailRegion,
                                            new Uri("UserModulePreset.Workspace.View", UriKind.Relative));
 
-            View = ShellViews.UserPresetsView;
+            View = ShellViews.UserPresets;
             CountlyAnalytics.ButtonPress.ViewButtonPress("User Module Presets");
         }
 
@@ -620,7 +620,7 @@ namespace Daltetia.Host.ViewModel
         {
             _regionManager.RequestNavigate(RegionNames.NetworksExplorerRegion,
                                            new Uri("NetworkConfig.Explorer.View", UriKind.Relative));
-            View = ShellViews.NetworkSettingsView;
+            View = ShellViews.Network;
             CountlyAnalytics.ButtonPress.ViewButtonPress("Network view");
         }
 
@@ -635,14 +635,14 @@ namespace Daltetia.Host.ViewModel
 
             // The old module presets screen and the new user presets screen share the
             // UserPresetsView value.
-            View = ShellViews.UserPresetsView;
+            View = ShellViews.UserPresets;
             CountlyAnalytics.ButtonPress.ViewButtonPress("OLD User Module Presets");
         }
 
         
         void ShowUserPresetsViews()
         {
-            View = ShellViews.UserPresetsView;
+            View = ShellViews.UserPresets;
             CountlyAnalytics.ButtonPress.ViewButtonPress("OLD User Presets");
         }
 
@@ -657,7 +657,7 @@ namespace Daltetia.Host.ViewModel
         {
             _regionManager.RequestNavigate(RegionNames.DrivesExplorerRegion, new Uri("DriveModulesExplorer", UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.DriveFeatureDetailRegion, new Uri("DriveModulesWorkspace", UriKind.Relative));
-            View = ShellViews.PerformView;
+            View = ShellViews.Perform;
             CountlyAnalytics.ButtonPress.ViewButtonPress("Perform View");
         }
 
@@ -665,7 +665,7 @@ namespace Daltetia.Host.ViewModel
         {
             
             _regionManager.RequestNavigate(RegionNames.FullModeRegion, new Uri("FullModeView", UriKind.Relative));
-            View = ShellViews.FullModeView;
+            View = ShellViews.FullMode;
             CountlyAnalytics.ButtonPress.ViewButtonPress("FullMode");
         }
 
@@ -786,14 +786,14 @@ namespace Daltetia.Host.ViewModel
 
         /// <summary>
         /// Full mode is granted if this machine is in the service list or the signed-in account
-        /// qualifies. The account must be an AuthorisedUser, and its AccountId must match a listed
+        /// qualifies. The account must be an Oem user, and its AccountId must match a listed
         /// name exactly, including case. This reruns on every sign-in change, so signing out drops
         /// account-based access but keeps machine-based access.
         /// </summary>
         private void UpdateFullModeStatus()
         {
             string[] autharisedUsers = {"Alnevan Audio"};
-            var userHasFullModeAcccess = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.AuthorisedUser
+            var userHasFullModeAcccess = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Oem
                                          && autharisedUsers.Contains(CurrentUserSecuityPrincipal.AccountId);
 
             CurrentSessionConfiguration.IsFullMode = _hasFullModeMachineAccess || userHasFullModeAcccess;

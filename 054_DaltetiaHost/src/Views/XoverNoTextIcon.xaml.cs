@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Daltetia.Host.Model.Base;
 
 namespace Daltetia.Host.Views;
 

@@ -19,6 +19,9 @@ namespace Daltetia.Host.Views
             Daltetia.Host.Infrastructure.Providers.DialogProvider dialogProvider)
         {
             this.InitializeComponent();
+            // The view model finishes its set-up (event handles, first screen, UI scale) once the
+            // window is loaded; MEF has set it as DataContext by then.
+            this.Loaded += (s, e) => ((ShellViewModel)this.DataContext).InitializeCommand.Execute(null);
             // Cancel is set before the first await, because the Closing event is over once the
             // handler returns at that await. Window state is saved on every close attempt, even if
             // the user answers No.
