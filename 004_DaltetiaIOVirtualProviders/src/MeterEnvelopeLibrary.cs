@@ -86,14 +86,15 @@ namespace Daltetia.IO.Virtual.Providers
                                        .Where(t => t != null)
                                        .ToList();
                 }
+
+                settings?.RegisterAvailableTracks(_tracks.Select(t => t.Name).ToList());
             }
             catch (Exception exception)
             {
-                // An unreadable folder leaves the library empty: meters then move randomly.
+                // An unreadable folder leaves the library empty: meters then move randomly. The
+                // load itself never fails, so WaitForLoad does not throw.
                 Trace.WriteLine(exception.ToString());
             }
-
-            settings?.RegisterAvailableTracks(_tracks.Select(t => t.Name).ToList());
         }
 
         /// <summary>

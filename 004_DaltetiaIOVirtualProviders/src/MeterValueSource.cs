@@ -99,11 +99,11 @@ namespace Daltetia.IO.Virtual.Providers
         {
             double sample = _player.Next();
             // Math.Pow is skipped for the default gamma of 1.
-            double shaped = _gamma == 1.0 ? sample : Math.Pow(sample, _gamma);
+            double shaped = _gamma == 1.0 ? sample : System.Math.Pow(sample, _gamma);
             double visibleDb = _visibleMinDb + shaped * (_visibleMaxDb - _visibleMinDb) + _settings.GainDb;
             // 200 garsanix per dB. With sample 0.5, range -60..0 and gain 0, this gives -30 dB, which
             // is -6000 garsanix.
-            int garsanix = (int)Math.Round(visibleDb * GarsanixPerDb);
+            int garsanix = (int)System.Math.Round(visibleDb * GarsanixPerDb);
             // The clamp keeps the result inside the meter range, so the short cast cannot wrap
             // when min and max fit a short.
             if (garsanix < min) garsanix = min;

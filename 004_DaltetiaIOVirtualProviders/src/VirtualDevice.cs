@@ -112,7 +112,7 @@ namespace Daltetia.IO.Virtual.Providers
         public bool IsReady { get; internal set; }
         public bool IsUnavailable { get; internal set; }
         public bool RequiresFirmwareUpdate => false;
-        public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.NonDangerous;
+        public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.None;
         public WorstAlarmReason WorstAlarmReason => default;
 
         /// <summary>

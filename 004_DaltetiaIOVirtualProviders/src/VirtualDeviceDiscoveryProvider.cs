@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
+using System.Linq;
+using System.Threading.Tasks;
 
 using Daltetia.IO.Virtual.Providers.Properties;
 
@@ -16,7 +19,7 @@ namespace Daltetia.IO.Virtual.Providers
     /// </summary>
     [Export(typeof(IDeviceDiscoveryService))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [DeviceDiscoveryServiceMetaData("virtual.device.discovery.1", false)]
+    [DeviceDiscoveryServiceMetaData("virtual.device.discovery.1", true)]
     internal sealed class VirtualDeviceDiscoveryProvider : IDeviceDiscoveryService, IDisposable
     {
         /// <summary>
@@ -89,6 +92,22 @@ namespace Daltetia.IO.Virtual.Providers
         {
             // A read-only view over the live collection, so later changes show through it.
             return new ReadOnlyCollection<IDeviceDiscoveredInfo>(_discoveredDevices);
+        }
+
+        /// <summary>
+        /// A virtual device is connected when it is created, never found first, so there is
+        /// nothing to connect on request: each device is reported as not connected.
+        /// </summary>
+        public Task<Dictionary<IDeviceInfo, bool>> RequestConnection(IEnumerable<IDeviceInfo> devicesToConnect)
+        {
+            return Task.FromResult(devicesToConnect.Distinct().ToDictionary(d => d, d => false));
+        }
+
+        /// <summary>
+        /// A virtual connection holds nothing to close.
+        /// </summary>
+        public void Close(uint deviceHandle)
+        {
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ namespace Daltetia.Cataloguing
     {
         public string Name { get; set; }
         public object Data { get; set; }
+        public DateTime Created { get; set; }
         public DateTime LastEdited { get; set; }
 
         /// <summary>

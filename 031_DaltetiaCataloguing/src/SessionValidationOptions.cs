@@ -1,4 +1,3 @@
-using System;
 using Daltetia.Data;
 
 namespace Daltetia.Cataloguing
@@ -28,7 +27,6 @@ namespace Daltetia.Cataloguing
         /// </summary>
         public bool ShouldValidateEntity(EntityBase entity)
         {
-            if (entity == null) throw new ArgumentNullException(nameof(entity));
             return !IsGroupEntity(entity)
                 && (IncludePresets || !IsPresetEntity(entity))
                 && (IncludeSnapshots || !IsSnapshotEntity(entity))

@@ -157,11 +157,11 @@ public abstract class ExportPresetLibraryCommand : ICommand, IDisposable
 				};
 				ltc.Value.Initialize(
 					title: $"Exporting {rf.Name}",
-					description: $"Exporting entire preset library",
-					source: library,
+					initialSummary: $"Exporting entire preset library",
+					sourceLibrary: library,
 					pba
 				);
-				_tasks.Enqueue(ltc.Value);
+				_tasks.Enqueue((ISequentialBackgroundTask)ltc.Value);
 				break;
 			}
 			case Folder f:
@@ -183,12 +183,12 @@ public abstract class ExportPresetLibraryCommand : ICommand, IDisposable
 				// passes only the library.
 				ltc.Value.Initialize(
 					title: $"Exporting folder {f.Name}",
-					description: $"Exporting a folder from preset library {f.Root.Name}",
-					source: f,
-					library: library,
+					initialSummary: $"Exporting a folder from preset library {f.Root.Name}",
+					targetNode: f,
+					sourceLibrary: library,
 					pba
 				);
-				_tasks.Enqueue(ltc.Value);
+				_tasks.Enqueue((ISequentialBackgroundTask)ltc.Value);
 				break;
 			}
 		}

@@ -61,7 +61,7 @@ public abstract class ImportPresetLibraryCommand : ICommand
 			{
 				File.Copy(filename, newName);
 			}
-			catch (UnauthorizedAccessException)
+			catch (System.UnauthorizedAccessException)
 			{
 				await DialogProvider.ShowMessageAsync(UnableToCreateLib, TryAgainSoon);
 			}

@@ -1,3 +1,4 @@
+using System;
 using Daltetia.Host.Infrastructure;
 
 namespace Daltetia.ModulePreset.Infrastructure.Exceptions;

@@ -421,7 +421,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
         /// <returns>A input channel preset entity.</returns>
         private InputDspConfig CreateInputChannel(DriveModule driveModule)
         {
-            var inputDsp = driveModule.Input;
+            var inputDsp = (IInputDspModel)driveModule.Input;
 
             // First throws unless the input has FIR high-shelf and high-pass parameter blocks;
             // lowShelfs and bells may be empty.
@@ -479,7 +479,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
                     });
             }
 
-            var entites = new EntityPickerProvider(driveModule.Input.Values);
+            var entites = new EntityPickerProvider(inputDsp.Values);
             var input = new InputDspConfig
                 {
                     Name = string.IsNullOrWhiteSpace(entites.FetchOne<BandInfoPath>().Value.Trim()) ? Resources.InputChannelNameFallBackIfEmpty : entites.FetchOne<BandInfoPath>().Value.Trim(),

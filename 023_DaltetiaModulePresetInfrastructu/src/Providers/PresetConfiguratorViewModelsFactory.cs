@@ -22,6 +22,7 @@ using Daltetia.Tune.Charting.Curves;
 using Daltetia.Tune.Charting.Providers;
 using OutputBell = Daltetia.ModulePreset.Infrastructure.ViewModel.OutputBellResponseCurveParamViewModel;
 using Prism.Mvvm;
+using ChartTypes = Daltetia.Tune.Charting.ChartTypes;
 
 namespace Daltetia.ModulePreset.Infrastructure.Providers
 {
@@ -113,9 +114,9 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
             result.StateChangedTrackers = sharedLists.StateChangedTrackers.AsReadOnly();
             result.OutputDspChannels = sharedLists.OutputDspChannels.AsReadOnly();
 
-            // This restores the pane the user last had open. If the stored pane is None, nothing
+            // This restores the pane the user last had open. If the stored pane is All, nothing
             // is preselected.
-            if (CurrentSessionConfiguration.LastSelectedPresetChannel.SelectedPane == Pane.None)
+            if (CurrentSessionConfiguration.LastSelectedPresetChannel.SelectedPane == Pane.All)
             {
                 
             }
@@ -157,7 +158,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
                 // stops the whole preset from opening.
                 switch (item.PresetType)
                 {
-                    case PresetAttachmentType.Note:
+                    case PresetAttachmentType.TextNote:
                         viewModels.Add(new PresetNoteAttachmentViewModel(item));
                         break;
                     default:
@@ -832,7 +833,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
                 .ToList().AsReadOnly();
             palette.HardmanFilters = supportedFilters.Where(i => i.Group == SupportedFilterGroup.Hardman).ToList()
                 .AsReadOnly();
-            palette.MiscFilters = supportedFilters.Where(i => i.Group == SupportedFilterGroup.Other).ToList()
+            palette.MiscFilters = supportedFilters.Where(i => i.Group == SupportedFilterGroup.Miscellaneous).ToList()
                 .AsReadOnly();
             palette.AllFilters = supportedFilters.AsReadOnly();
         }
@@ -1295,7 +1296,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
             }
 
             public string Id { get; }
-            public OemType OemType => OemType.Custom;
+            public OemType OemType => OemType.Pseudo;
             public string Notes => Resources.UnknownOemNotes;
             public string OemName => Resources.UnknownOemUpdateRequiredMsg;
 

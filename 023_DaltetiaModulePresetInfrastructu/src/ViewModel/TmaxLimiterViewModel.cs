@@ -88,7 +88,7 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
         {
             // Rounded to one decimal only for display, while Subject.Threshold gets the unrounded
             // parsed value.
-            get => Math.Round(this._threshold, 1);
+            get => System.Math.Round(this._threshold, 1);
             set
             {
                 // Parse runs before SetProperty, so a value that parses to the stored one raises
@@ -121,7 +121,7 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
         {
             // Attack is shown to two decimals, for example 0.125 reads as 0.13 with
             // round-half-to-even, but Subject keeps 0.125.
-            get => Math.Round(this._attack, 2);
+            get => System.Math.Round(this._attack, 2);
             set
             {
                 double newValue = AttackFilterPolicy.Parse(value);
@@ -149,7 +149,7 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
 
         public double Release
         {
-            get => Math.Round(this._release, 1);
+            get => System.Math.Round(this._release, 1);
             set
             {
                 double newValue = ReleaseFilterPolicy.Parse(value);

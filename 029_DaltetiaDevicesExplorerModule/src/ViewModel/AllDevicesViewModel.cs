@@ -182,6 +182,11 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             UnlocatedDevices.CurrentChanged += LocatedSelectedDeviceChanged;
             LocatedDevices.CurrentChanged += UnlocatedSelectedDeviceChanged;
             _startCommand = new DelegateCommand(this.StartUp, () => !_started);
+            _sortCommand = new DelegateCommand(() =>
+            {
+                CurrentSessionConfiguration.StepSortAlgorithm();
+                this.ApplySortOrder();
+            });
             _removeVirtualDeviceCommand = new DelegateCommand<VirtualDeviceViewModel>(vm =>
             {
                 vm.TerminateDevice();
@@ -208,7 +213,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                 switch (v)
                 {
                     case DeviceViewFunctions.Sort:
-                        CurrentSessionConfiguration.StepSortAlgorithm();
+                        _sortCommand.Execute();
                         break;
                     case DeviceViewFunctions.WakeAll:
                         this.SetSleepAll(false);
@@ -543,6 +548,20 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
         public ICommand SortCommand => _sortCommand;
 
         public CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum SortType { get; private set; }
+
+        /// <summary>
+        /// Orders both views by the session's current sort order; a custom sort replaces the
+        /// rack location and position sort descriptions.
+        /// </summary>
+        private void ApplySortOrder()
+        {
+            SortType = CurrentSessionConfiguration.CurrentSortOrder;
+            var comparer = new DeviceComparer(SortType);
+            foreach (var view in new[] { UnlocatedDevices, LocatedDevices }.OfType<ListCollectionView>())
+            {
+                view.CustomSort = comparer;
+            }
+        }
 
         private void LocatedSelectedDeviceChanged(object sender, EventArgs e)
         {

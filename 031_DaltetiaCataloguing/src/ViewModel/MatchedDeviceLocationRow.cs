@@ -446,7 +446,7 @@ public sealed class MatchedDeviceLocationRow : BindableBase, IDropTarget, IDispo
                 .DefaultIfEmpty(0)
                 .Max();
 
-            return Math.Max(1, maxNumeric + 1);
+            return System.Math.Max(1, maxNumeric + 1);
         }
     }
 

@@ -566,7 +566,7 @@ namespace Daltetia.Cataloguing.ViewModel
                     // Example: the destination holds "01" and "03", so max = 3, and two moved
                     // devices with default positions get "04" and "05". An empty destination
                     // starts at "01".
-                    int nextPosition = Math.Max(1, maxExistingPosition + 1);
+                    int nextPosition = System.Math.Max(1, maxExistingPosition + 1);
 
                     foreach (var device in devicesToUpdate)
                     {
@@ -651,8 +651,8 @@ namespace Daltetia.Cataloguing.ViewModel
 
             // Example: 2048×512 gives scale 0.5 and 1024×256, while 300×200 keeps scale 1 and is
             // unchanged. Sizes are truncated but never below 1, so 4000×1 gives 1024×1.
-            double scale = Math.Min(1.0, (double)MaxScreenshotSide / Math.Max(width, height));
-            return ((int)Math.Max(1, (int)(width * scale)), (int)Math.Max(1, (int)(height * scale)));
+            double scale = System.Math.Min(1.0, (double)MaxScreenshotSide / System.Math.Max(width, height));
+            return ((int)System.Math.Max(1, (int)(width * scale)), (int)System.Math.Max(1, (int)(height * scale)));
         }
 
         internal void SessionFileSelected(SessionModel model)

@@ -120,7 +120,8 @@ namespace Daltetia.Cataloguing.ViewModel
             OpenFileDialogFactoryProvider openFileDialogProvider,
             ExportFactory<FileNamingStrategyProvider> fileNamingFactory,
             IDriveModuleSessionInfoProvider driveModuleSessionInfoProvider,
-            DialogProvider dialogProvider)
+            DialogProvider dialogProvider,
+            Daltetia.Host.Infrastructure.Providers.Groups.ISessionDeviceGroupsApplier sessionGroups)
         {
             _dialogProvider = dialogProvider;
 
@@ -170,7 +171,7 @@ namespace Daltetia.Cataloguing.ViewModel
                 eventAggregator, supervisors, physicalDeviceViewModelFactory, this,
                 gatherer, sessionFileReader, deviceSessionUpdateAdapterFactoryProvider,
                 deviceSessionProvider, rackLocationNameMapProvider, rackPositionCoordinator,
-                sessionValidationProvider, driveModuleSessionInfoProvider, dialogProvider);
+                sessionValidationProvider, driveModuleSessionInfoProvider, dialogProvider, sessionGroups);
             _currentViewModel = _sessionBrowseViewModel;
 
             // The remove-virtual-device command terminates the device. The supervisor event that
@@ -314,6 +315,7 @@ namespace Daltetia.Cataloguing.ViewModel
                 // The new tree replaces the old one by reference. Selection below is then resolved
                 // against objects from this new tree.
                 AllSessions = result.loadedSessions;
+                RebuildParentReferences();
                 RaisePropertyChanged(nameof(AllSessions));
 
                 // Rewiring the handlers is not awaited. Renames made in the moment before it
@@ -849,6 +851,8 @@ namespace Daltetia.Cataloguing.ViewModel
             else
             {
                 session.ParentFolder.Items.Remove(session);
+                // The session is stored inside its folder's tree, so the folder is saved without it.
+                _sessionFileWriter.Save(session.ParentFolder);
                 RaisePropertyChanged(nameof(AllSessions));
             }
         }
@@ -1105,6 +1109,7 @@ namespace Daltetia.Cataloguing.ViewModel
                 // Update collection on UI thread (just the reference, not the full subscription)
                 var newSessions = tree;
                 AllSessions = newSessions;
+                RebuildParentReferences();
                 RaisePropertyChanged(nameof(AllSessions));
 
                 // Do subscription in background to avoid blocking UI
@@ -1495,14 +1500,14 @@ namespace Daltetia.Cataloguing.ViewModel
                         insertIndex++;
 
                     // Ensure insertIndex is valid
-                    insertIndex = Math.Max(0, Math.Min(insertIndex, targetFolder.Items.Count));
+                    insertIndex = System.Math.Max(0, System.Math.Min(insertIndex, targetFolder.Items.Count));
                 }
                 else
                 {
                     insertIndex = AllSessions.IndexOf(treeItem);
                     if (dropInfo.InsertPosition.HasFlag(RelativeInsertPosition.AfterTargetItem))
                         insertIndex++;
-                    insertIndex = Math.Max(0, Math.Min(insertIndex, AllSessions.Count));
+                    insertIndex = System.Math.Max(0, System.Math.Min(insertIndex, AllSessions.Count));
                 }
             }
 

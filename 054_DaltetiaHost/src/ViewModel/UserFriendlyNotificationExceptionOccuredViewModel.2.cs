@@ -1,6 +1,5 @@
 using System.Threading.Channels;
 using Daltetia.Host.Events;
-using Daltetia.Host.Infrastructure.Base;
 using Daltetia.Host.Views;
 using log4net;
 using Prism.Events;
