@@ -43,12 +43,7 @@ namespace Daltetia.Cataloguing
             get => base.Name;
             set
             {
-                if (ValidateNameFunc != null && !ValidateNameFunc(value))
-                {
-                    // Raised so a bound editor shows the kept name again.
-                    RaisePropertyChanged();
-                    return;
-                }
+                if (ValidateNameFunc != null && !ValidateNameFunc(value)) return;
                 base.Name = value;
             }
         }

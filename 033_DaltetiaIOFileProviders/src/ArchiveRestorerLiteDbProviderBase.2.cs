@@ -6,7 +6,6 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using LiteDB;
 using Daltetia.Session;
-using Daltetia.Session.Common;
 using Daltetia.Data;
 using Daltetia.Database;
 using Daltetia.IO;
@@ -352,7 +351,7 @@ namespace Daltetia.IO.File.Providers {
             using (var upgradeProvider = _upgradeFormatFactory.CreateExport()) {
                 // The upgrade runs on a thread-pool thread so the caller's thread is not blocked.
                 var upgradResult = await Task.Run(() => upgradeProvider.Value.Upgrade(filePath, feedback => {
-                    if (feedback.Step == UpgradeStep.PostUpgrade) {
+                    if (feedback.Step == UpgradeStep.CopyToOriginalSource) {
                         // Written only after the upgrade step, next to the file the feedback
                         // names. CreateText overwrites an earlier readme of the same name.
                         using(var tw = System.IO.File.CreateText(feedback.Filename + ".readme.txt"))
@@ -374,7 +373,7 @@ namespace Daltetia.IO.File.Providers {
             }
         } catch(Exception) {
             return new Result {
-                    ContentType = ArchiveContentType.None,
+                    ContentType = ArchiveContentType.Unknown,
                     Provider = null
                 };
         }
@@ -390,7 +389,7 @@ namespace Daltetia.IO.File.Providers {
         if (result is null) {
             provider.Dispose();
             return new Result {
-                ContentType = ArchiveContentType.None,
+                ContentType = ArchiveContentType.Unknown,
                 Provider = null
             };
 
@@ -400,7 +399,7 @@ namespace Daltetia.IO.File.Providers {
         // provider, with ContentType None, and the caller owns it.
         var intent = provider.FileIntentCollection.FindById(1);
 
-        var ct = ArchiveContentType.None;
+        var ct = ArchiveContentType.Unknown;
         var clone = intent as DeviceCloneSettingsIntentionLiteDb;
 
         if (clone != null) {
@@ -416,7 +415,7 @@ namespace Daltetia.IO.File.Providers {
                 } else {
                     var diagnostics = intent as DeviceDiagnosticsIntentionLiteDb;
                     if (diagnostics != null) {
-                        ct = ArchiveContentType.DeviceDiagnostics;
+                        ct = ArchiveContentType.Diagnostics;
                     }
                 }
                 
@@ -650,7 +649,7 @@ namespace Daltetia.IO.File.Providers {
                 violations.Add(Resources.RestoreStateAuthorizationProviderFailedMsg);
             }
             
-            return new RestoreDeviceStateAuthorizationPolicyResult {
+            return new RestoreDeviceStatePolicyResult {
                 Violations = violations,
                 Warnings = warnings,
                 SourceOemBrandId = sourceDevice?.OemBrandId

@@ -51,7 +51,7 @@ namespace Daltetia.IO.File.Providers
 				// covers A,B,C,D and E,F are surplus.
 				List<char> sourceChannels = Enumerable.Range(0, modelInfo.Inputs).Select(i => (char)(65 + i)).ToList();
 
-				List<char> surplusChannels = Enumerable.Range(modelInfo.Inputs, Math.Abs(inputGeometryDelta)).Select(i => (char)(65 + i)).ToList();
+				List<char> surplusChannels = Enumerable.Range(modelInfo.Inputs, System.Math.Abs(inputGeometryDelta)).Select(i => (char)(65 + i)).ToList();
 
 				warnings.Add(Properties.Resources.SourceDeviceHasFewerInputChannels);
 
@@ -70,7 +70,7 @@ namespace Daltetia.IO.File.Providers
 				// E,F.
 				List<char> destinationChannels = Enumerable.Range(0, destinationDevice.DeviceInfo.InputChannelCount).Select(i => (char)(65 + i)).ToList();
 
-				List<char> surplusChannels = Enumerable.Range(destinationDevice.DeviceInfo.InputChannelCount, Math.Abs(inputGeometryDelta)).Select(i => (char)(65 + i)).ToList();
+				List<char> surplusChannels = Enumerable.Range(destinationDevice.DeviceInfo.InputChannelCount, System.Math.Abs(inputGeometryDelta)).Select(i => (char)(65 + i)).ToList();
 
 				warnings.Add(Properties.Resources.SourceDeviceHasMoreInputChannels);
 
@@ -89,7 +89,7 @@ namespace Daltetia.IO.File.Providers
 				// outputs, this lists 1,2 with surplus 3,4.
 				List<string> sourceChannels = Enumerable.Range(1, modelInfo.Outputs).Select(i => i.ToString()).ToList();
 
-				List<string> surplusChannels = Enumerable.Range(modelInfo.Outputs + 1, Math.Abs(outputGeometryDelta)).Select(i => i.ToString()).ToList();
+				List<string> surplusChannels = Enumerable.Range(modelInfo.Outputs + 1, System.Math.Abs(outputGeometryDelta)).Select(i => i.ToString()).ToList();
 
 				warnings.Add(Properties.Resources.SourceDeviceHasFewerOutputChannels);
 
@@ -104,7 +104,7 @@ namespace Daltetia.IO.File.Providers
 				List<string> sourceChannels = Enumerable.Range(1, destinationDevice.DeviceInfo.OutputChannelCount).Select(i => i.ToString()).ToList();
 
 				List<string> surplusChannels = Enumerable
-					.Range(destinationDevice.DeviceInfo.OutputChannelCount + 1, Math.Abs(outputGeometryDelta))
+					.Range(destinationDevice.DeviceInfo.OutputChannelCount + 1, System.Math.Abs(outputGeometryDelta))
 					.Select(i => i.ToString())
 					.ToList();
 

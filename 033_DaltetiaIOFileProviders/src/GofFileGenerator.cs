@@ -30,6 +30,11 @@ namespace Daltetia.IO.File.Providers
         }
 
         /// <summary>
+        /// IGofFileGenerator's form: the file is stamped as created by the signed-in account.
+        /// </summary>
+        public string Create(IEnumerable<EntityBase> entities) => Create(entities, Security.CurrentUserSecuityPrincipal.AccountName);
+
+        /// <summary>
         /// The device comes from the first entity, so an empty sequence makes First throw. Every
         /// entity is written under that one device.
         /// </summary>

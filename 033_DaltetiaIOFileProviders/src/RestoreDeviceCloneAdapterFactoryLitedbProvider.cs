@@ -13,11 +13,11 @@ using System.Runtime.Serialization;
 namespace Daltetia.IO.File.Providers
 {
     /// <summary>
-    /// Registered for whole-device archives (ArchiveContentType.Entire).
+    /// Registered for device clone archives (ArchiveContentType.DeviceClone).
     /// </summary>
     [Export(typeof(IDeviceBulkUpdateAdapterFactoryProvider))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    [DeviceBulkUpdateAdapterFactoryProviderMetadata(ArchiveContentType.Entire)]
+    [DeviceBulkUpdateAdapterFactoryProviderMetadata(ArchiveContentType.DeviceClone)]
     internal sealed class RestoreDeviceCloneAdapterFactoryLiteDbProvider : IDeviceBulkUpdateAdapterFactoryProvider
     {
         private readonly ExportFactory<IDataContractSerializerEntityTypesProvider> _typesProviderFactory;

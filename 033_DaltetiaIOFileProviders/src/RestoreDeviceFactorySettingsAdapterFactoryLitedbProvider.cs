@@ -10,11 +10,11 @@ using LiteDB;
 namespace Daltetia.IO.File.Providers
 {
     /// <summary>
-    /// Registered for settings archives (ArchiveContentType.Settings).
+    /// Registered for factory settings archives (ArchiveContentType.DeviceFactorySettings).
     /// </summary>
     [Export(typeof(IDeviceBulkUpdateAdapterFactoryProvider))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    [DeviceBulkUpdateAdapterFactoryProviderMetadata(ArchiveContentType.Settings)]
+    [DeviceBulkUpdateAdapterFactoryProviderMetadata(ArchiveContentType.DeviceFactorySettings)]
     internal sealed class RestoreDeviceFactorySettingsAdapterFactoryLiteDbProvider : ArchiveRestorerLiteDbProviderBase, IDeviceBulkUpdateAdapterFactoryProvider
     {
         private readonly IDeviceFactorySettingsArchiveParseMetadataProvider _deviceMembersProvider;

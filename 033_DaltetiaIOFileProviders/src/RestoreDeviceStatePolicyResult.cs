@@ -11,5 +11,7 @@ namespace Daltetia.IO.File.Providers
         public IReadOnlyList<string> Violations { get; internal set; }
 
         public IReadOnlyList<string> Warnings { get; internal set; }
+
+        public string SourceOemBrandId { get; internal set; }
     }
 }

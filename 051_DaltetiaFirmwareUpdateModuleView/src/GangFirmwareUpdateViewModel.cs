@@ -622,7 +622,7 @@ namespace Daltetia.Firmware.Update.Module.ViewModel
             {
                 try
                 {
-                    if (!ProcessFirmwareFile(firmwareReader, file))
+                    if (!ProcessFirmwareFile(firmwareReader, validationExport.Value, file))
                     {
                         skippedFiles.Add(file);
                     }
@@ -653,13 +653,13 @@ namespace Daltetia.Firmware.Update.Module.ViewModel
             }
         }
 
-        private bool ProcessFirmwareFile(IFirmwareFileReader firmwareFileReader, String filePath)
+        private bool ProcessFirmwareFile(IFirmwareFileReader firmwareFileReader, IFirmwareFileValidation firmwareFileValidation, String filePath)
         {
             try
             {
                 var firmwareFile = firmwareFileReader.ReadFile(filePath);
 
-                if (!firmwareFile.IsSuccess)
+                if (!firmwareFile.IsSuccess || !firmwareFileValidation.IsValid(firmwareFile, _deviceModelNumber))
                 {
                     return false;
                 }

@@ -556,6 +556,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
         private void ApplySortOrder()
         {
             SortType = CurrentSessionConfiguration.CurrentSortOrder;
+            RaisePropertyChanged(nameof(SortType));
             var comparer = new DeviceComparer(SortType);
             foreach (var view in new[] { UnlocatedDevices, LocatedDevices }.OfType<ListCollectionView>())
             {

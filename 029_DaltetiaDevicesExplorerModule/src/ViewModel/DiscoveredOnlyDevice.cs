@@ -13,7 +13,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
     {
         public DiscoveredOnlyDevice(IDeviceDiscoveredInfo discoveredInfo)
         {
-            DeviceInfo = discoveredInfo ?? throw new ArgumentNullException(nameof(discoveredInfo));
+            DeviceInfo = discoveredInfo;
         }
 
         public IDeviceInfo DeviceInfo { get; }

@@ -3,10 +3,8 @@ namespace Daltetia.Host.Infrastructure
     /// <summary>
     /// Text forms of rack locations and positions. Devices store them as text ("3", "03", or "03"
     /// padded with '\0'), so they are compared in a normalised two-digit form.
-    /// (Its callers in other parts name it in Daltetia.Host.Infrastructure; 036 has none, so this
-    /// part carries the members it calls.)
     /// </summary>
-    internal static class RackFormatter
+    public static class RackFormatter
     {
         private const string DefaultPosition = "00";
 
@@ -16,8 +14,24 @@ namespace Daltetia.Host.Infrastructure
         /// </summary>
         public static string NormalizeToTwoDigits(string value)
         {
-            var trimmed = (value ?? string.Empty).Trim().Trim('\0').Trim();
+            var trimmed = CleanEntityString(value);
             return int.TryParse(trimmed, out var number) ? number.ToString("D2") : trimmed;
+        }
+
+        /// <summary>
+        /// Device text with its blanks and '\0' padding trimmed; null gives "".
+        /// </summary>
+        public static string CleanEntityString(string value)
+        {
+            return (value ?? string.Empty).Trim().Trim('\0').Trim();
+        }
+
+        /// <summary>
+        /// A rack location is unset when it is blank or zero ("", "0", "00").
+        /// </summary>
+        public static bool IsDefaultRackLocation(string location)
+        {
+            return IsDefaultPosition(location);
         }
 
         /// <summary>
