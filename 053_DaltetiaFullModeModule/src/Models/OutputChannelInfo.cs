@@ -485,7 +485,7 @@ namespace Daltetia.FullMode.Module.Models
         {
             // Rounding absorbs small conversion error, so 6.98 shows as code 6. Codes outside
             // 0..10 show as Unknown with the number.
-            int code = (int)Math.Round(reasonCode);
+            int code = (int)System.Math.Round(reasonCode);
             return code switch
             {
                 10 => "DT - DSP Temperature",

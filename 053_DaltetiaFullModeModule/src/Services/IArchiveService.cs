@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Daltetia.FullMode.Module.Models;
-using Daltetia.Session.Models;
 
 #nullable disable
 

@@ -116,7 +116,7 @@ namespace Daltetia.FullMode.Module.DdnProviders.Factories
                     else if (field.FieldType == typeof(int))
                     {
                         // Math.Round uses banker's rounding, so 2.5 becomes 2 and 3.5 becomes 4.
-                        SetEntityValue(entity, (int)Math.Round(value));
+                        SetEntityValue(entity, (int)System.Math.Round(value));
                     }
                     else if (field.FieldType == typeof(float))
                     {
@@ -252,7 +252,7 @@ namespace Daltetia.FullMode.Module.DdnProviders.Factories
                 case ConversionType.Type1Log:
                     // Logarithmic scale of 4000 steps per decade: a value of 4000 gives 10, 0
                     // gives 1, and -4000 gives 0.1. The result is always positive.
-                    return Math.Pow(10, garsanixValue / 4000.0);
+                    return System.Math.Pow(10, garsanixValue / 4000.0);
 
                 case ConversionType.Type2Linear:
                     // Linear scale of 200 steps per unit: 5000 gives 25.0, and -200 gives -1.0.
@@ -275,10 +275,10 @@ namespace Daltetia.FullMode.Module.DdnProviders.Factories
         {
             // Same log curve centred on 1000 Hz: 0 gives 1000 Hz, 4000 gives 10000 Hz, and -8000
             // gives 10 Hz.
-            double hertz = 1000.0 * Math.Pow(10, garsanixValue / 4000.0);
+            double hertz = 1000.0 * System.Math.Pow(10, garsanixValue / 4000.0);
             // Values below 100 Hz keep one decimal place (10.0); values from 100 Hz up are rounded
             // to whole hertz.
-            return hertz < 100 ? Math.Round(hertz, 1) : Math.Round(hertz);
+            return hertz < 100 ? System.Math.Round(hertz, 1) : System.Math.Round(hertz);
         }
 
         #endregion
