@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LiteDB;
-using Daltetia.Session.Services;
 
 namespace Daltetia.Session.Providers
 {

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
-using Daltetia.Host.Infrastructure.Database;
-using Daltetia.Session.Services;
 
 namespace Daltetia.Session.Providers
 {

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Linq;
 using Daltetia.Cataloguing;
 using Daltetia.Diagnostics;
-using Daltetia.Diagnostics.Abstraction;
 using Daltetia.Session;
 using Daltetia.Xml;
 

@@ -7,7 +7,6 @@ using LiteDB;
 using Daltetia.Database;
 using Daltetia.Diagnostics;
 using Prism.Events;
-using Daltetia.PartShared;
 
 namespace Daltetia.Session.Providers
 {

@@ -8,7 +8,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Daltetia.Diagnostics;
-using Daltetia.Diagnostics.Abstraction;
 
 using LiteDB;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Daltetia.PartShared;
 
 namespace Daltetia.Session.Providers
 {

@@ -116,7 +116,7 @@ namespace Daltetia.Cataloguing.Providers
                     if (!device.IsConnected())
                     {
                         return new EntityComparisonResult(
-                            ComparisonStatus.Error,
+                            ComparisonStatus.Failed,
                             "Device disconnected before validation could start",
                             null,
                             null,
@@ -171,7 +171,7 @@ namespace Daltetia.Cataloguing.Providers
                         if (!syncSucceeded)
                         {
                             return new EntityComparisonResult(
-                                ComparisonStatus.Timeout,
+                                ComparisonStatus.TimedOut,
                                 disconnectedDuringSync
                                     ? "Device disconnected during validation"
                                     : "Device sync timed out while reading values",
@@ -198,7 +198,7 @@ namespace Daltetia.Cataloguing.Providers
                     // Devices that cannot synchronise entities are never compared, because
                     // comparing them would use stale layout values.
                     return new EntityComparisonResult(
-                        ComparisonStatus.Error,
+                        ComparisonStatus.Failed,
                         "Device does not support entity synchronization");
                 }
 
@@ -283,7 +283,7 @@ namespace Daltetia.Cataloguing.Providers
 
                 // 5. Return result
                 return new EntityComparisonResult(
-                    allMismatches.Any() ? ComparisonStatus.Mismatched : ComparisonStatus.Matched,
+                    allMismatches.Any() ? ComparisonStatus.PartialMatch : ComparisonStatus.Success,
                     displayMismatches.Any() ? $"{displayMismatches.Count} values differ" : "All values match",
                     allMismatches,
                     displayMismatches,
@@ -301,7 +301,7 @@ namespace Daltetia.Cataloguing.Providers
                         Title = "Session validation failed"
                     });
                 return new EntityComparisonResult(
-                    ComparisonStatus.Error,
+                    ComparisonStatus.Failed,
                     "Validation stopped unexpectedly. Please try again, and contact Evtalin support if it keeps happening.");
             }
         }
@@ -630,7 +630,7 @@ namespace Daltetia.Cataloguing.Providers
             var result = await ValidateAsync(sessionDevice, device, p => progressCallback(p * 0.25), options);
 
             // If validation can't produce a trustworthy comparison, return immediately.
-            if (result.Status == ComparisonStatus.Timeout || result.Status == ComparisonStatus.Error)
+            if (result.Status == ComparisonStatus.TimedOut || result.Status == ComparisonStatus.Failed)
             {
                 return result;
             }
@@ -646,8 +646,8 @@ namespace Daltetia.Cataloguing.Providers
                     // With keeps the last mismatches and changes only the status, message and
                     // disconnect flag.
                     return result.With(
-                        status: ComparisonStatus.Timeout,
-                        message: "Device disconnected during validation",
+                        status: ComparisonStatus.TimedOut,
+                        statusMessage: "Device disconnected during validation",
                         isDisconnected: true);
                 }
 
@@ -718,7 +718,7 @@ namespace Daltetia.Cataloguing.Providers
                     double retryPhaseStart = 0.25 + (retryAttempt - 1) * (0.75 / maxRetries);
                     double retryPhaseEnd = retryPhaseStart + (0.75 / maxRetries);
                     double reapplyProgress = retryPhaseStart + (reappliedCount / (double)mismatches.Count) * ((retryPhaseEnd - retryPhaseStart) * 0.5);
-                    progressCallback(Math.Min(reapplyProgress, 1.0));
+                    progressCallback(System.Math.Min(reapplyProgress, 1.0));
                 }
 
                 // Re-validate after re-applying, reporting validate sub-phase progress
@@ -727,11 +727,11 @@ namespace Daltetia.Cataloguing.Providers
                 result = await ValidateAsync(sessionDevice, device, p =>
                 {
                     double progress = validatePhaseStart + p * (validatePhaseEnd - validatePhaseStart);
-                    progressCallback(Math.Min(progress, 1.0));
+                    progressCallback(System.Math.Min(progress, 1.0));
                 }, options);
 
                 // If re-validation hit disconnect, sync timeout or an error, abort retries.
-                if (result.Status == ComparisonStatus.Timeout || result.Status == ComparisonStatus.Error)
+                if (result.Status == ComparisonStatus.TimedOut || result.Status == ComparisonStatus.Failed)
                 {
                     return result;
                 }
@@ -753,7 +753,7 @@ namespace Daltetia.Cataloguing.Providers
                     ? $"{result.MismatchCount} values differ after {retryAttempt} retry attempt(s)"
                     : $"All values match after {retryAttempt} retry attempt(s)";
 
-                result = result.With(message: retrySummary);
+                result = result.With(statusMessage: retrySummary);
             }
 
             return result;

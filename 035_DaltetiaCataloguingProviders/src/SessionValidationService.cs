@@ -101,14 +101,12 @@ namespace Daltetia.Cataloguing.Providers
                     // the 30-second SyncTimeout.
                     if (!device.IsConnected())
                     {
-                        return new EntityComparisonResult
-                        {
-                            Status = ComparisonStatus.Error,
-                            StatusMessage = "Device disconnected before validation could start",
-                            IsDisconnected = true,
-                            Mismatches = new List<EntityValueMismatch>(),
-                            ComparisonTime = DateTime.UtcNow
-                        };
+                        return new EntityComparisonResult(
+                            status: ComparisonStatus.Failed,
+                            statusMessage: "Device disconnected before validation could start",
+                            isDisconnected: true,
+                            mismatches: new List<EntityValueMismatch>(),
+                            comparisonTime: DateTime.UtcNow);
                     }
 
                     var synchroniser = syncableDevice.CreateSynchroniser(deviceEntitiesToSync, SyncTimeout);
@@ -188,16 +186,14 @@ namespace Daltetia.Cataloguing.Providers
                         bool syncSucceeded = await tcs.Task;
                         if (!syncSucceeded)
                         {
-                            return new EntityComparisonResult
-                            {
-                                Status = ComparisonStatus.Incomplete,
-                                IsDisconnected = disconnectedDuringSync,
-                                StatusMessage = disconnectedDuringSync
+                            return new EntityComparisonResult(
+                                status: ComparisonStatus.TimedOut,
+                                isDisconnected: disconnectedDuringSync,
+                                statusMessage: disconnectedDuringSync
                                     ? "Device disconnected during validation"
                                     : "Device sync timed out while reading values",
-                                Mismatches = new List<EntityValueMismatch>(),
-                                ComparisonTime = DateTime.UtcNow
-                            };
+                                mismatches: new List<EntityValueMismatch>(),
+                                comparisonTime: DateTime.UtcNow);
                         }
                     }
                     finally
@@ -207,13 +203,11 @@ namespace Daltetia.Cataloguing.Providers
                 }
                 else
                 {
-                    return new EntityComparisonResult
-                    {
-                        Status = ComparisonStatus.Error,
-                        StatusMessage = "Device does not support entity synchronization",
-                        Mismatches = new List<EntityValueMismatch>(),
-                        ComparisonTime = DateTime.UtcNow
-                    };
+                    return new EntityComparisonResult(
+                        status: ComparisonStatus.Failed,
+                        statusMessage: "Device does not support entity synchronization",
+                        mismatches: new List<EntityValueMismatch>(),
+                        comparisonTime: DateTime.UtcNow);
                 }
 
                 progressCallback(0.6);
@@ -280,24 +274,20 @@ namespace Daltetia.Cataloguing.Providers
                     LogReconciliationFailures(device, allMismatches);
                 }
 
-                return new EntityComparisonResult
-                {
-                    Status = allMismatches.Any() ? ComparisonStatus.ValuesDiffer : ComparisonStatus.AllMatched,
-                    StatusMessage = allMismatches.Any() ? $"{allMismatches.Count} values differ" : "All values match",
-                    Mismatches = allMismatches,
-                    TotalEntitiesCompared = comparedCount,
-                    ComparisonTime = DateTime.UtcNow
-                };
+                return new EntityComparisonResult(
+                    status: allMismatches.Any() ? ComparisonStatus.PartialMatch : ComparisonStatus.Success,
+                    statusMessage: allMismatches.Any() ? $"{allMismatches.Count} values differ" : "All values match",
+                    mismatches: allMismatches,
+                    totalEntitiesCompared: comparedCount,
+                    comparisonTime: DateTime.UtcNow);
             }
             catch (Exception ex)
             {
-                return new EntityComparisonResult
-                {
-                    Status = ComparisonStatus.Error,
-                    StatusMessage = "Validation failed: " + ex.Message,
-                    Mismatches = new List<EntityValueMismatch>(),
-                    ComparisonTime = DateTime.UtcNow
-                };
+                return new EntityComparisonResult(
+                    status: ComparisonStatus.Failed,
+                    statusMessage: "Validation failed: " + ex.Message,
+                    mismatches: new List<EntityValueMismatch>(),
+                    comparisonTime: DateTime.UtcNow);
             }
         }
 
@@ -521,7 +511,7 @@ namespace Daltetia.Cataloguing.Providers
 
             // Disconnects and errors are returned immediately, because re-applying values cannot
             // help in those cases.
-            if (result.Status == ComparisonStatus.Incomplete || result.Status == ComparisonStatus.Error)
+            if (result.Status == ComparisonStatus.TimedOut || result.Status == ComparisonStatus.Failed)
             {
                 return result;
             }
@@ -533,10 +523,10 @@ namespace Daltetia.Cataloguing.Providers
             {
                 if (!device.IsConnected())
                 {
-                    result.StatusMessage = "Device disconnected during validation";
-                    result.Status = ComparisonStatus.Incomplete;
-                    result.IsDisconnected = true;
-                    return result;
+                    return result.With(
+                        statusMessage: "Device disconnected during validation",
+                        status: ComparisonStatus.TimedOut,
+                        isDisconnected: true);
                 }
 
                 retryCallback(++retryAttempt, result.MismatchCount);
@@ -603,7 +593,7 @@ namespace Daltetia.Cataloguing.Providers
                     var retryPhaseStart = 0.25 + ((retryAttempt - 1) * (0.75 / maxRetries));
                     var retryPhaseEnd = retryPhaseStart + (0.75 / maxRetries);
                     var reapplyProgress = retryPhaseStart + ((double)reappliedCount / mismatches.Count * ((retryPhaseEnd - retryPhaseStart) * 0.5));
-                    progressCallback(Math.Min(reapplyProgress, 1.0));
+                    progressCallback(System.Math.Min(reapplyProgress, 1.0));
                 }
 
                 // The re-validation fills the second half of this attempt's slice. With maxRetries
@@ -614,13 +604,13 @@ namespace Daltetia.Cataloguing.Providers
                 result = await ValidateAsync(sessionDevice, device, 
                     p => {
                         var progress = validatePhaseStart + (p * (validatePhaseEnd - validatePhaseStart));
-                        progressCallback(Math.Min(progress, 1.0));
+                        progressCallback(System.Math.Min(progress, 1.0));
                     },
                     options);
 
                 // A disconnect or error during re-validation ends the retries and returns that
                 // result as it stands.
-                if (result.Status == ComparisonStatus.Incomplete || result.Status == ComparisonStatus.Error)
+                if (result.Status == ComparisonStatus.TimedOut || result.Status == ComparisonStatus.Failed)
                 {
                     return result;
                 }
@@ -637,9 +627,9 @@ namespace Daltetia.Cataloguing.Providers
             // ValidateAsync's message is kept.
             if (retryAttempt > 0)
             {
-                result.StatusMessage = result.Mismatches.Any()
+                result = result.With(statusMessage: result.Mismatches.Any()
                     ? $"{result.MismatchCount} values differ after {retryAttempt} retry attempt(s)"
-                    : $"All values match after {retryAttempt} retry attempt(s)";
+                    : $"All values match after {retryAttempt} retry attempt(s)");
             }
 
             return result;

@@ -134,8 +134,10 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
         {
             if (!SetProperty(ref field, value, propertyName)) return false;
             write(value);
-            StateChanged?.Invoke(this, EventArgs.Empty);
+            OnStateChanged();
             return true;
         }
+
+        protected void OnStateChanged() => StateChanged?.Invoke(this, EventArgs.Empty);
     }
 }

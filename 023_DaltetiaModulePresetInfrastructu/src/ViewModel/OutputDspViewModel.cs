@@ -31,6 +31,21 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
 
         public int ChannelNo { get; set; }
 
+        /// <summary>
+        /// The channel name kept in the config.
+        /// </summary>
+        public string Name
+        {
+            get => Subject?.Name;
+            set
+            {
+                if (Subject == null || Subject.Name == value) return;
+                Subject.Name = value;
+                RaisePropertyChanged();
+                OnStateChanged();
+            }
+        }
+
         public IDoubleFilterPolicy OemGainFilter { get; set; }
         public IDoubleFilterPolicy OemDelayTimeFilter { get; set; }
         public DoubleDialCursorProvider OemGainDialCursor { get; set; }

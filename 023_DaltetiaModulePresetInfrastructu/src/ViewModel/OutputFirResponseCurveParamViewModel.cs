@@ -29,10 +29,6 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
 
         public OutputFirEqPoint Subject { get; private set; }
 
-        public string FileName => Subject?.FileName;
-        public int Latency => Subject?.Latency ?? 0;
-        public int Length => Subject?.Length ?? 0;
-
         /// <summary>
         /// Binds the panel to its FIR point; seeding raises no change.
         /// </summary>
