@@ -53,7 +53,7 @@ namespace Daltetia.ModuleConfig.Providers
         /// </summary>
         public void Convert(string sourceFilePath, string archiveName)
         {
-            if (CurrentUserSecuityPrincipal.UserType != AuthorisedUserType.SuperAdministrator)
+            if (!SuperAdministratorSignedIn)
             {
                 var exception = new UnauthorizedAccessException(Properties.Resources.InsufficientsRights);
                 throw exception;
@@ -137,7 +137,7 @@ namespace Daltetia.ModuleConfig.Providers
             ((IDriveModulePresetLibraryAmendable)connection).Update(rootFolder);
             // The library connection is disposed before the same temporary file is opened directly
             // as a LiteDB database.
-            masterLibrary.Dispose();
+            masterLibrary.DisposeOf();
             ILiteDatabase database;
             using (ExportLifetimeContext<ISecureLiteDatabaseProvider> dbExport = _dbFactory.CreateExport())
             {
@@ -166,14 +166,10 @@ namespace Daltetia.ModuleConfig.Providers
                         case PresetAttachmentType.Image:
                             throw new NotImplementedException();
 
-                        case PresetAttachmentType.Note:
+                        case PresetAttachmentType.TextNote:
                             var note = tableResouces.FindOne(i => i.Id == presetAttachementInfo.ResourceId);
                             tableResouces.Delete(note.Id);
                             break;
-
-                        case PresetAttachmentType.Scan:
-                        case PresetAttachmentType.Script:
-                            throw new NotImplementedException();
 
                         default:
                             throw new NotImplementedException();
@@ -212,5 +208,11 @@ namespace Daltetia.ModuleConfig.Providers
             File.Copy(tempFilePath,sourceFilePath,true);
             File.Delete(tempFilePath);
         }
+
+        /// <summary>
+        /// AuthorisedUserType declares no super administrator and no sign-in produces one, so the
+        /// conversion is always refused.
+        /// </summary>
+        private static bool SuperAdministratorSignedIn => false;
     }
 }

@@ -56,7 +56,7 @@ namespace Daltetia.ModuleConfig.Providers
         {
             // Only a super administrator may convert. Anyone else gets UnauthorizedAccessException
             // before the file is opened.
-            if (CurrentUserSecuityPrincipal.UserType != AuthorisedUserType.SuperAdministrator)
+            if (!SuperAdministratorSignedIn)
             {
                 var exception = new UnauthorizedAccessException(Properties.Resources.InsufficientsRights);
                 throw exception;
@@ -159,15 +159,11 @@ namespace Daltetia.ModuleConfig.Providers
                             case PresetAttachmentType.Image:
                                 throw new NotImplementedException();
 
-                            case PresetAttachmentType.Note:
+                            case PresetAttachmentType.TextNote:
                                 var note =
                             tableResouces.FindOne(i => i.Id == presetAttachementInfo.ResourceId);
                                 tableResouces.Delete(note.Id);
                                 break;
-
-                            case PresetAttachmentType.Scan:
-                            case PresetAttachmentType.Script:
-                                throw new NotImplementedException();
 
                             default:
                                 throw new NotImplementedException();
@@ -243,5 +239,11 @@ namespace Daltetia.ModuleConfig.Providers
                 db.GetCollection( collectionName, BsonAutoId.ObjectId).DeleteAll();
             }
         }
+
+        /// <summary>
+        /// AuthorisedUserType declares no super administrator and no sign-in produces one, so the
+        /// conversion is always refused.
+        /// </summary>
+        private static bool SuperAdministratorSignedIn => false;
     }
 }

@@ -53,10 +53,7 @@ namespace Daltetia.ModuleConfig.Providers
                 // attachments record are already stored.
                 switch (attachmentInfoToCopy.PresetType)
                 {
-                    case PresetAttachmentType.Router:
-                        break;
-
-                    case PresetAttachmentType.Note:
+                    case PresetAttachmentType.TextNote:
                     {
                         var attachmentToCopy = connection.PresetNoteAttachments.FindOne(i => i.Id == attachmentInfoToCopy.ResourceId);
                         var copiedAttachment = new NoteAttachmentLiteDb
@@ -72,13 +69,8 @@ namespace Daltetia.ModuleConfig.Providers
                         break;
                     }
 
-                    case PresetAttachmentType.ExDrAudioMappingDetailsInfo:
-                        break;
-
-                    case PresetAttachmentType.AudioMappingMacro:
-                        break;
-
-                    case PresetAttachmentType.AudioMappingMacroRacm:
+                    case PresetAttachmentType.SharedTextNote:
+                    case PresetAttachmentType.SharedPdf:
                         break;
 
                     default:

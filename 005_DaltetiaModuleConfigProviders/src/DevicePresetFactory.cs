@@ -286,9 +286,9 @@ namespace Daltetia.ModuleConfig.Providers
 
             public bool RequiresFirmwareUpdate { get; internal set; }
 
-            public WorstAlarmReason WorstAlarmReason => WorstAlarmReason.NotSet;
+            public WorstAlarmReason WorstAlarmReason => WorstAlarmReason.No_Alarm;
 
-            public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.NotSet;
+            public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.None;
 
             public event EventHandler<DeviceDisconnectedEventArgs> DeviceDisconnected;
 

@@ -187,17 +187,18 @@ namespace Daltetia.ModuleConfig.Providers
                     }
 
                     writer.Flush();
-                }
-                var result = new DevicePresetData
-                {
-                    Items =  garsanixObjectList,
-                    OutputCount =  pathCount - 1, //whe deduct input stream
-                    Flags = flag,
-                    Spare = spare,
-                    OemName = oemName
-                };
 
-                return result;
+                    var result = new DevicePresetData
+                    {
+                        Items =  garsanixObjectList,
+                        OutputCount =  pathCount - 1, //whe deduct input stream
+                        Flags = flag,
+                        Spare = spare,
+                        OemName = oemName
+                    };
+
+                    return result;
+                }
             }
             catch (Exception ex)
             {

@@ -1,4 +1,3 @@
-using Daltetia.Database.DtoObjects.DriveModuleLibrary;
 
 using System.Collections.ObjectModel;
 

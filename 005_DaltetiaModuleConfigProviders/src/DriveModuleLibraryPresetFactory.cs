@@ -437,8 +437,8 @@ namespace Daltetia.ModuleConfig.Providers
 
             // AscAmpGain stays null when the channel has no AmpGain entity, so readers of the
             // preset must allow a missing gain config.
-            var ampGain = dimensions.TryFetchOne<AmpGain>(out AmpGain gain)
-                ? new AscAmpGainConfig { AmpGain = gain.Value}
+            var ampGain = dimensions.TryFetchOne<AmpGain>(out AmpGain ampGainEntity)
+                ? new AscAmpGainConfig { AmpGain = ampGainEntity.Value}
                 : null;
 
             XMaxLimiterConfig xMax;

@@ -1,4 +1,3 @@
-using JPN.ServiceInterface.Library.V2;
 using LiteDB;
 using LiteDB.Engine;
 using Daltetia.ModuleConfig.Providers.Properties;

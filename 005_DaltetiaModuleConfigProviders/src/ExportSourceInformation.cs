@@ -1,5 +1,4 @@
 using LiteDB;
-using JPN.ServiceInterface.Library.V2;
 using System;
 
 namespace Daltetia.ModuleConfig.Providers

@@ -42,7 +42,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             if (token.IsCancellationRequested)
             {
-                outcome.Result = InstallLibraryResult.Cancelled;
+                outcome.Result = InstallLibraryResult.Canceled;
                 return outcome;
             }
 
@@ -57,7 +57,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             if (outcome.Provider == null && token.IsCancellationRequested)
             {
-                outcome.Result = InstallLibraryResult.Cancelled;
+                outcome.Result = InstallLibraryResult.Canceled;
             }
 
             return outcome;
@@ -81,53 +81,41 @@ namespace Daltetia.ModuleConfig.Providers
                 var auditResult = factory.Value.Evaluate(filename);
                 switch (factory.Value.Evaluate(filename))
                 {
-                    case ConnectionAuditResult.Ok:
+                    case ConnectionAuditResult.Supported:
                         break;
 
-                    case ConnectionAuditResult.Upgradable:
+                    case ConnectionAuditResult.ExpectingEncryption:
                         using (var upgradexFactory = _upgradeDbFactory.CreateExport())
                         {
                             var steps = new List<UpgradeStepInfo>();
                             var result = upgradexFactory.Value.Upgrade(filename, steps.Add);
-                            if (!token.IsCancellationRequested && result.Result != UpgradeResult.Ok)
+                            if (!token.IsCancellationRequested && result.Result != UpgradeDatabaseResults.Success)
                             {
-                                outcome.Result = InstallLibraryResult.InternalError;
+                                outcome.Result = InstallLibraryResult.Failed;
                                 return;
                             }
                         }
                         break;
 
-                    case ConnectionAuditResult.DifferentName:
-                        outcome.Result = InstallLibraryResult.ApplicationFileRequested;
-                        return;
-
-                    case ConnectionAuditResult.IncompatibleVersion:
-                        outcome.Result = InstallLibraryResult.IncompatibleLibraryVersion;
-                        return;
-
-                    case ConnectionAuditResult.LibraryIsPasswordProtected:
-                        outcome.Result = InstallLibraryResult.LibraryPasswordProtected;
-                        return;
-
-                    case ConnectionAuditResult.LibraryKeyDiffers:
-                        outcome.Result = InstallLibraryResult.UnrelatedLibrary;
+                    case ConnectionAuditResult.NotSupported:
+                        outcome.Result = InstallLibraryResult.NotSupported;
                         return;
 
                     default:
-                        outcome.Result = InstallLibraryResult.InternalError;
+                        outcome.Result = InstallLibraryResult.Failed;
                         return;
                 }
             }
 
             if (token.IsCancellationRequested)
             {
-                outcome.Result = InstallLibraryResult.Cancelled;
+                outcome.Result = InstallLibraryResult.Canceled;
                 return;
             }
 
             if (!IsPresetLibrary(filename))
             {
-                outcome.Result = InstallLibraryResult.ApplicationFileRequested;
+                outcome.Result = InstallLibraryResult.NotSupported;
                 return;
             }
 
@@ -136,14 +124,14 @@ namespace Daltetia.ModuleConfig.Providers
                 var opened = factory.Value.TryOpen(filename, out IDriveModulePresetLibraryConnection userConn);
                 if (!token.IsCancellationRequested && !opened)
                 {
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
                 if (!token.IsCancellationRequested && userConn is IMasterDriveModulePresetLibraryProvider)
                 {
                     userConn.DisposeOf();
-                    outcome.Result = InstallLibraryResult.MasterPresetLibraryRequested;
+                    outcome.Result = InstallLibraryResult.NotSupported;
                     return;
                 }
 
@@ -168,18 +156,18 @@ namespace Daltetia.ModuleConfig.Providers
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
                 if (!factory.Value.TryOpen(newFileName, out IDriveModulePresetLibraryConnection confirmConn))
                 {
                     File.Delete(newFileName);
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
-                outcome.Result = InstallLibraryResult.Done;
+                outcome.Result = InstallLibraryResult.Installed;
                 outcome.Provider = (IUserDriveModulePresetLibraryProvider)confirmConn;
                 _libraries.Add(outcome.Provider);
             }
@@ -190,7 +178,7 @@ namespace Daltetia.ModuleConfig.Providers
             using (var factory = _identifyFactory.CreateExport())
             {
                 var result = factory.Value.Identify(filename);
-                return result != PresetLibraryType.No;
+                return result != PresetLibraryFileIdentity.Unknown;
             }
         }
 
@@ -233,7 +221,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             if (token.IsCancellationRequested)
             {
-                outcome.Result = InstallLibraryResult.Cancelled;
+                outcome.Result = InstallLibraryResult.Canceled;
                 return outcome;
             }
 
@@ -244,7 +232,7 @@ namespace Daltetia.ModuleConfig.Providers
                 folder = folders.First(i => i.FolderType == Environment.SpecialFolder.CommonApplicationData);
             }
 
-            if (!token.IsCancellationRequested && Daltetia.Security.CurrentUserSecuityPrincipal.UserType != Daltetia.Security.AuthorisedUserType.Installation)
+            if (!token.IsCancellationRequested && !InstallationUserSignedIn)
             {
                 Deny(outcome, InstallDeniedReason.UserTypeDenied, libraryAccountId: null, expectedAccountId: Daltetia.Security.CurrentUserSecuityPrincipal.AccountId);
                 return outcome;
@@ -254,7 +242,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             if (outcome.Provider == null && token.IsCancellationRequested)
             {
-                outcome.Result = InstallLibraryResult.Cancelled;
+                outcome.Result = InstallLibraryResult.Canceled;
             }
 
             return outcome;
@@ -273,40 +261,28 @@ namespace Daltetia.ModuleConfig.Providers
                 var auditResult = factory.Value.Evaluate(sourceFileName);
                 switch (auditResult)
                 {
-                    case ConnectionAuditResult.Ok:
+                    case ConnectionAuditResult.Supported:
                         break;
 
-                    case ConnectionAuditResult.Upgradable:
+                    case ConnectionAuditResult.ExpectingEncryption:
                         using (var upgradexFactory = _upgradeDbFactory.CreateExport())
                         {
                             var steps = new List<UpgradeStepInfo>();
                             var result = upgradexFactory.Value.Upgrade(sourceFileName, steps.Add);
-                            if (!token.IsCancellationRequested && result.Result != UpgradeResult.Ok)
+                            if (!token.IsCancellationRequested && result.Result != UpgradeDatabaseResults.Success)
                             {
-                                outcome.Result = InstallLibraryResult.InternalError;
+                                outcome.Result = InstallLibraryResult.Failed;
                                 return;
                             }
                         }
                         break;
 
-                    case ConnectionAuditResult.DifferentName:
-                        outcome.Result = InstallLibraryResult.ApplicationFileRequested;
-                        return;
-
-                    case ConnectionAuditResult.IncompatibleVersion:
-                        outcome.Result = InstallLibraryResult.IncompatibleLibraryVersion;
-                        return;
-
-                    case ConnectionAuditResult.LibraryIsPasswordProtected:
-                        outcome.Result = InstallLibraryResult.LibraryPasswordProtected;
-                        return;
-
-                    case ConnectionAuditResult.LibraryKeyDiffers:
-                        outcome.Result = InstallLibraryResult.UnrelatedLibrary;
+                    case ConnectionAuditResult.NotSupported:
+                        outcome.Result = InstallLibraryResult.NotSupported;
                         return;
 
                     default:
-                        outcome.Result = InstallLibraryResult.InternalError;
+                        outcome.Result = InstallLibraryResult.Failed;
                         return;
                 }
             }
@@ -318,7 +294,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             if (!IsPresetLibrary(sourceFileName))
             {
-                outcome.Result = InstallLibraryResult.ApplicationFileRequested;
+                outcome.Result = InstallLibraryResult.NotSupported;
                 return;
             }
 
@@ -327,7 +303,7 @@ namespace Daltetia.ModuleConfig.Providers
                 var opened = factory.Value.TryOpen(sourceFileName, out IDriveModulePresetLibraryConnection userConn);
                 if (!token.IsCancellationRequested && !opened)
                 {
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
@@ -366,19 +342,19 @@ namespace Daltetia.ModuleConfig.Providers
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
                 if (!factory.Value.TryOpen(newFileName, out IDriveModulePresetLibraryConnection confirmConn))
                 {
                     File.Delete(newFileName);
-                    outcome.Result = InstallLibraryResult.InternalError;
+                    outcome.Result = InstallLibraryResult.Failed;
                     return;
                 }
 
                 var installedLibrary = (IMasterDriveModulePresetLibraryProvider)confirmConn;
-                outcome.Result = InstallLibraryResult.Done;
+                outcome.Result = InstallLibraryResult.Installed;
                 outcome.Provider = installedLibrary;
                 _libraries.Add(installedLibrary);
             }
@@ -389,9 +365,15 @@ namespace Daltetia.ModuleConfig.Providers
             using (var factory = _identifyFactory.CreateExport())
             {
                 var result = factory.Value.Identify(filename);
-                return result != PresetLibraryType.No;
+                return result != PresetLibraryFileIdentity.Unknown;
             }
         }
+
+        /// <summary>
+        /// AuthorisedUserType declares no installation user and no sign-in produces one, so master
+        /// libraries are never installed through Execute(string, CancellationToken).
+        /// </summary>
+        private static bool InstallationUserSignedIn => false;
 
         private PermittedOemAccountsProvider CreatePermittedAccounts(string expectedAccountId)
         {
@@ -419,7 +401,7 @@ namespace Daltetia.ModuleConfig.Providers
             public IMasterDriveModulePresetLibraryProvider Provider { get; internal set; }
             public InstallLibraryResult Result { get; internal set; }
 
-            public InstallDeniedReason DeniedReason { get => Result == InstallLibraryResult.InstallationDenied ? _deniedReason : InstallDeniedReason.None; }
+            public InstallDeniedReason DeniedReason { get => Result == InstallLibraryResult.Denied ? _deniedReason : InstallDeniedReason.None; }
             private InstallDeniedReason _deniedReason;
 
             public string LibraryAccountId { get => DeniedReason == InstallDeniedReason.OemAccountMismatch ? _libraryAccountId : null; }
@@ -429,7 +411,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             internal void Deny(InstallDeniedReason reason, string libraryAccountId, string expectedAccountId)
             {
-                Result = InstallLibraryResult.InstallationDenied;
+                Result = InstallLibraryResult.Denied;
                 _deniedReason = reason;
                 _libraryAccountId = libraryAccountId;
                 ExpectedAccountId = expectedAccountId;
@@ -581,7 +563,7 @@ namespace Daltetia.ModuleConfig.Providers
             }
 
             return allOems
-                .Where(i => i.OemType == Daltetia.Branding.OemType.Evtalin || i.OemType == Daltetia.Branding.OemType.OemWithLiveUpdate || i.OemType == Daltetia.Branding.OemType.DealerInstallationwide)
+                .Where(i => i.OemType == Daltetia.Branding.OemType.Default || i.OemType == Daltetia.Branding.OemType.External)
                 .Select(i => i.Id);
         }
 

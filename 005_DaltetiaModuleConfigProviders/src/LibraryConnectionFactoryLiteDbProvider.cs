@@ -196,7 +196,7 @@ namespace Daltetia.ModuleConfig.Providers
 				throw new Exception(string.Format("Unable to find an oem ID that matches the current id. [Current ID: {0}. OEM count: {1}]", info.AccountId, allOems.Count()));
 			}
 
-			var guard = new OemLibraryGuardProvider(oem);
+			var guard = new OemLibraryGuardProvider(oem, allOems);
 			var repo = new MasterDriveModulePresetLibraryRepo(_universalGuardFactory, ctx, _dbFactory, _libConnectorFac, _discoveredLibraries, _tempFilesProvider, _folderCountsProviderFactory)
 				{ _brandGuard = guard, LibraryId = info.RepositoryId, OemId = info.AccountId };
 			repo.Info = string.Format("Created on: {0} by {1}\\{2}\r\n{3}", info.CreatedOn, info.MachineName, info.UserName, filename);

@@ -23,7 +23,8 @@ namespace Daltetia.ModuleConfig.Providers
     /// </summary>
     [DebuggerDisplay(@"Master Library {LibraryId,nq}, Path: {_connection.Path,nq}")]
     internal sealed class MasterDriveModulePresetLibraryRepo : IDriveModulePresetLibraryConnection,
-        IMasterDriveModulePresetLibraryProvider
+        IMasterDriveModulePresetLibraryProvider, IDisposable, IPresetLibraryRemovable, IDriveModulePresetLibraryAmendable,
+        IProvisionalPresetRepositoryProvider, IDriveModulePresetLibraryAuthorisationProvider, IDriveModulePresetLibraryPublishable
     {
         private LiteDbConnection _connection;
 
@@ -59,7 +60,7 @@ namespace Daltetia.ModuleConfig.Providers
             // IsActive follows the session, so a switch to or from a power user updates it without
             // reopening the library.
             CurrentUserSecuityPrincipal.SessionChanged += CurrentUserSecuityPrincipal_SessionChanged;
-            IsActive = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.PowerUser;
+            IsActive = CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Oem;
             _libConnectorFac = libConnectorFac;
             _libraries = (IAmendDiscoveredPresetLibraryEntries) discoveredLibraries;
             _folderCountsProviderFactory = folderCountsProviderFactory;
@@ -72,7 +73,7 @@ namespace Daltetia.ModuleConfig.Providers
         private void CurrentUserSecuityPrincipal_SessionChanged(object sender,
             SecuityPrincipalChangeEventArgs e)
         {
-            IsActive = e.ToUser.UserType == AuthorisedUserType.PowerUser;
+            IsActive = e.ToUser.UserType == AuthorisedUserType.Oem;
         }
 
         #region IDriveModulePresetLibraryConnection Members
@@ -98,7 +99,7 @@ namespace Daltetia.ModuleConfig.Providers
         /// </summary>
         private void AssertPowerUser()
         {
-            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.PowerUser) return;
+            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Oem) return;
             var ex = new UnauthorizedAccessException(Resources.InsufficientsRights);
             ex.Data.Add(Resources.DbFileName, _connection?.Path);
             throw ex;
@@ -441,7 +442,7 @@ namespace Daltetia.ModuleConfig.Providers
                 {
                     switch (item.PresetType)
                     {
-                        case PresetAttachmentType.Note:
+                        case PresetAttachmentType.TextNote:
                             var attachment = _connection.PresetNoteAttachments.FindById(item.ResourceId);
                             _connection.ProvisionalPresetNoteAttachments.Upsert(new ProvisionalNoteAttachmentLiteDb
                             {

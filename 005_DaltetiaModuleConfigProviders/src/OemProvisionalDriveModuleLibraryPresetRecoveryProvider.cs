@@ -38,7 +38,7 @@ namespace Daltetia.ModuleConfig.Providers
         void AssertAuthorization()
         {
             // オーストーリー
-            var p = (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.OemUser);
+            var p = (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Oem);
             // Both an OEM user and a matching account id are required. Using & rather than &&
             // evaluates both checks, so both results go into the exception data.
             var c = (Preset.Authorisation.AccountId == _connection.Info.AccountId);

@@ -83,20 +83,20 @@ namespace Daltetia.ModuleConfig.Providers
         throw ex;
       }
 
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.RepositoryId))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.AssignNewLibraryId))
       {
         libraryInfo.RepositoryId = Guid.NewGuid();
         li.Update(libraryInfo);
       }
 
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.CreatonDate))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.CreatedOn))
       {
         libraryInfo.CreatedOn = DateTime.Now;
         li.Update(libraryInfo);
       }
 
 
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.ContainerName))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.Rename))
       {
         //Discover existing names
         RenameLibrary(db,
@@ -116,18 +116,18 @@ namespace Daltetia.ModuleConfig.Providers
         throw ex;
       }
 
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.RepositoryId))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.AssignNewLibraryId))
       {
         libraryInfo.RepositoryId = Guid.NewGuid();
         li.Update(libraryInfo);
       }
 
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.CreatonDate))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.CreatedOn))
       {
         libraryInfo.CreatedOn = DateTime.Now;
         li.Update(libraryInfo);
       }
-      if (amendments.HasFlag(PresetLibraryAttributeAmendments.ContainerName))
+      if (amendments.HasFlag(PresetLibraryAttributeAmendments.Rename))
       {
         //Discover existing names
         RenameLibrary(db,

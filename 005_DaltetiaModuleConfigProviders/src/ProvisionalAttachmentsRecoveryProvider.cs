@@ -58,7 +58,7 @@ namespace Daltetia.ModuleConfig.Providers
                 _connection.ProvisionalPresetNoteAttachments.Insert(provisionalNote);
 
                 attachmentInfo = new PresetAttachmentInfoLiteDb
-                { Id = Guid.NewGuid(), Position = _models.Any() ? _models.Max(i => i.Position) + 1 : 0, PresetType = PresetAttachmentType.Note, ResourceId = provisionalNote.Id };
+                { Id = Guid.NewGuid(), Position = _models.Any() ? _models.Max(i => i.Position) + 1 : 0, PresetType = PresetAttachmentType.TextNote, ResourceId = provisionalNote.Id };
                 _attachmentsInfoSubject.Attachments.Add(attachmentInfo);
                 _attachmentsInfoSubject.IsAltered = true;
 
@@ -138,7 +138,7 @@ namespace Daltetia.ModuleConfig.Providers
             {
                 switch (item.PresetType)
                 {
-                    case PresetAttachmentType.Note:
+                    case PresetAttachmentType.TextNote:
                         // First throws when no loaded model matches, so every new note info needs
                         // a model in _models.
                         var note = provisionalNoteAttachment.First(i => i.Subject.Id == item.Id);
@@ -156,7 +156,7 @@ namespace Daltetia.ModuleConfig.Providers
             {
                 switch (item.committed.PresetType)
                 {
-                    case PresetAttachmentType.Note:
+                    case PresetAttachmentType.TextNote:
                         var note = provisionalNoteAttachment.First(i => i.Subject.Id == item.latest.Id);
                         var item2 = _connection.PresetNoteAttachments.FindById(note.Subject.ResourceId);
                         item2.Content = note.Content;
@@ -173,7 +173,7 @@ namespace Daltetia.ModuleConfig.Providers
             {
                 switch (item.PresetType)
                 {
-                    case PresetAttachmentType.Note:
+                    case PresetAttachmentType.TextNote:
                         _connection.PresetNoteAttachments.Delete(item.ResourceId);
                         // The content is removed from both the committed and the provisional
                         // store.
@@ -226,7 +226,7 @@ namespace Daltetia.ModuleConfig.Providers
                 {
                     switch (item.PresetType)
                     {
-                        case PresetAttachmentType.Note:
+                        case PresetAttachmentType.TextNote:
                             _connection.ProvisionalPresetNoteAttachments.DeleteMany(i => i.Id == item.ResourceId);
                             break;
                         default:

@@ -16,7 +16,7 @@ namespace Daltetia.ModuleConfig.Providers
       {
         switch (item.PresetType)
         {
-          case PresetAttachmentType.Text:
+          case PresetAttachmentType.TextNote:
             var doc = connection.ProvisionalPresetNoteAttachments.FindById(new BsonValue(item.ResourceId));
             provider.Add(item, doc);
             break;

@@ -38,7 +38,7 @@ namespace Daltetia.ModuleConfig.Providers
             SyncRoot = new object();
         }
 
-        public PresetAttachmentType PresetType => PresetAttachmentType.Note;
+        public PresetAttachmentType PresetType => PresetAttachmentType.TextNote;
 
         /// <summary>
         /// Set by every setter; AutoSave never clears it.

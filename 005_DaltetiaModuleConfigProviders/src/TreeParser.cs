@@ -28,7 +28,7 @@ namespace Daltetia.ModuleConfig.Providers
 				int x = 0;
 				foreach (var sub in nodeFolder.SubItems)
 				{
-					x = Math.Max(x, 1 + MaxDepth(sub));
+					x = System.Math.Max(x, 1 + MaxDepth(sub));
 				}
 				return 1 + x;
 			}

@@ -6,7 +6,6 @@ using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.IO;
 using Daltetia.Security;
-using Daltetia.Security.Contracts;
 using Daltetia.Xml;
 using System;
 using System.Collections.Generic;
@@ -280,7 +279,7 @@ namespace Daltetia.ModuleConfig.Providers
 				{
 					switch (a.PresetType)
 					{
-						case PresetAttachmentType.Note:
+						case PresetAttachmentType.TextNote:
 							var note = _connection.PresetNoteAttachments.FindById(a.ResourceId);
 							_connection.ProvisionalPresetNoteAttachments.Upsert(new ProvisionalNoteAttachmentLiteDb
 							{

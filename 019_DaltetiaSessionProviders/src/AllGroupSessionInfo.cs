@@ -18,7 +18,7 @@ namespace Daltetia.Session.Providers
         /// wrapping list element.
         /// </summary>
         [XmlElement(ElementName = "item")]
-        public List<GroupSessionInfoConfigItem> Items
+        public List<GroupSessionInfoConfigItemLiteDb> Items
         {
             get; set;
         }

@@ -24,10 +24,10 @@ namespace Daltetia.Session.Providers
             _connection = connection;
 
             _backgroundSaverLtc = factory.CreateExport();
-            // pullFromFile supplies the current stored document. applyToFile merges the queued
+            // fetchDocument supplies the current stored document. updateDocument merges the queued
             // change items into it and writes it back.
             _backgroundSaverLtc.Value.Init(
-                pullFromFile: () =>
+                fetchDocument: () =>
                 {
                     // On timeout this returns null instead of blocking the background saver.
                     if (!_connection.Lock.TryEnterReadLock(TimeSpan.FromSeconds(5)))
@@ -49,7 +49,7 @@ namespace Daltetia.Session.Providers
                         _connection.Lock.ExitReadLock();
                     }
                 },
-                applyToFile: (changeSet, document) =>
+                updateDocument: (changeSet, document) =>
                 {
                     // Reversing first and then using the stable OrderByDescending means the
                     // last-added item wins among items with equal timestamps. Example: A(t1),
@@ -91,7 +91,7 @@ namespace Daltetia.Session.Providers
                         _connection.Lock.ExitWriteLock();
                     }
                 },
-                writeInterval: 700);
+                commitDelayMs: 700);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Daltetia.Session.Providers
             }
         }
 
-        public SessionDatabaseUsage Usage => SessionDatabaseUsage.ThisCompany;
+        public SessionDatabaseUsage Usage => SessionDatabaseUsage.SessionDisplayUnits;
 
         public event EventHandler SessionInformationChanged;
 
@@ -274,7 +274,7 @@ namespace Daltetia.Session.Providers
         }
 
         /// <summary>
-        /// Snapshot of one edit. applyToFile picks one item per batch; items are not merged field
+        /// Snapshot of one edit. updateDocument picks one item per batch; items are not merged field
         /// by field.
         /// </summary>
         [DebuggerDisplay("(temp, delayUnits, bandwidthUnits)=({AmbientTemprature}, {DelayDisplayUnits}, {BandwidthDisplayUnits}), {LastAccessedOn}, {CurrentSortOrder}, {UIScaleRatio}, {UIScalePercent}")]

@@ -47,7 +47,7 @@ namespace Daltetia.Session.Providers
 
                             switch (_upgradedResult.Result)
                             {
-                                case UpgradeDatabaseResults.Updated:
+                                case UpgradeDatabaseResults.Success:
                                     {
                                         File.Copy(_oldSessionFileInfo.FullName, sessionDbLocationLtc.Value.File.FullName, true);
                                         _newSessionFile = sessionDbLocationLtc.Value.File;
@@ -57,14 +57,14 @@ namespace Daltetia.Session.Providers
                                         break;
                                     }
                                 // Nothing is copied, so the new-file field stays null.
-                                case UpgradeDatabaseResults.NullDatabase:
+                                case UpgradeDatabaseResults.WrongFormat:
                                     {
                                         _oldSessionFileInfo.Delete();
                                         break;
                                     }
                                 // The new-file field is not set here, so Rollback leaves this
                                 // copied file in place.
-                                case UpgradeDatabaseResults.AlreadyCurrent:
+                                case UpgradeDatabaseResults.AlreadyUpgraded:
                                     {
                                         // it could have been copied and be still in use by the provider, so we copy it.
                                         File.Copy(_oldSessionFileInfo.FullName, sessionDbLocationLtc.Value.File.FullName, true);

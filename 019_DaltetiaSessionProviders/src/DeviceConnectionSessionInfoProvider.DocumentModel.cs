@@ -20,7 +20,7 @@ namespace Daltetia.Session.Providers
 
 		public uint[] DeviceRedList { get; set; } = new uint[] { };
 
-		public DefaultConnectionMode ConnectionMode { get; set; } = DefaultConnectionMode.Auto;
+		public DefaultConnectionMode ConnectionMode { get; set; } = DefaultConnectionMode.GreenByDefault;
 	}
 
 	/// <summary>
@@ -35,7 +35,7 @@ namespace Daltetia.Session.Providers
 		private HashSet<uint> _deviceGreenList = new HashSet<uint>();
 		private HashSet<uint> _deviceAmberList = new HashSet<uint>();
 		private HashSet<uint> _deviceRedList = new HashSet<uint>();
-		private DefaultConnectionMode _connectionMode = DefaultConnectionMode.Auto;
+		private DefaultConnectionMode _connectionMode = DefaultConnectionMode.GreenByDefault;
 
 		/// <summary>
 		/// Takes the lock in the constructor and releases it in Dispose, for use with a using
@@ -56,7 +56,7 @@ namespace Daltetia.Session.Providers
 		}
 
 		/// <summary>
-		/// A null record or null arrays give empty lists and Auto mode; duplicate ids in a stored
+		/// A null record or null arrays give empty lists and GreenByDefault mode; duplicate ids in a stored
 		/// array collapse into one entry.
 		/// </summary>
 		internal DeviceConnectionSessionInfo(DeviceConnectionSessionInfoLiteDb initialValues, Action<DeviceConnectionSessionInfo> altered)
@@ -66,7 +66,7 @@ namespace Daltetia.Session.Providers
 			_deviceGreenList = new HashSet<uint>(initialValues?.DeviceGreenList ?? Array.Empty<uint>());
 			_deviceAmberList = new HashSet<uint>(initialValues?.DeviceAmberList ?? Array.Empty<uint>());
 			_deviceRedList = new HashSet<uint>(initialValues?.DeviceRedList ?? Array.Empty<uint>());
-			_connectionMode = initialValues?.ConnectionMode ?? DefaultConnectionMode.Auto;
+			_connectionMode = initialValues?.ConnectionMode ?? DefaultConnectionMode.GreenByDefault;
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace Daltetia.Session.Providers
 
 			public uint[] DeviceRedList { get; set; } = new uint[] { };
 
-			public DefaultConnectionMode ConnectionMode { get; set; } = DefaultConnectionMode.Auto;
+			public DefaultConnectionMode ConnectionMode { get; set; } = DefaultConnectionMode.GreenByDefault;
 		}
 
 		private readonly BackgroundDocumentUpdateProvider<ChangeItem, DeviceConnectionSessionInfoLiteDb> _backgroundSaver;
@@ -54,7 +54,7 @@ namespace Daltetia.Session.Providers
 			// The read path returns null when the database is missing or disposed, or when the
 			// read lock is not obtained within 5 seconds.
 			provider.Init(
-				retrieve: () =>
+				fetchDocument: () =>
 				{
 					var db = connection?.Db;
 					if (db == null || connection.IsDisposed)
@@ -79,7 +79,7 @@ namespace Daltetia.Session.Providers
 						return null;
 					}
 				},
-				commit: (changeSet, document) =>
+				updateDocument: (changeSet, document) =>
 				{
 					var db = connection?.Db;
 					if (db == null || connection.IsDisposed)
@@ -150,7 +150,7 @@ namespace Daltetia.Session.Providers
 				if (all.Any())
 					return all.First();
 
-				// An empty database gets a record with empty lists and Auto mode.
+				// An empty database gets a record with empty lists and GreenByDefault mode.
 				var dbObj = new DeviceConnectionSessionInfoLiteDb();
 				collection.Insert(dbObj);
 				return dbObj;

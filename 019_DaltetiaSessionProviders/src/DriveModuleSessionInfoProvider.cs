@@ -280,7 +280,7 @@ namespace Daltetia.Session.Providers
 
         // Folds legacy drive-serial based session keys into rack-based keys by
         // pre-seeding an aliased entry with the current coordinates.
-        public void MigrateLegacyKeysToRackBased(IReadOnlyList<(uint driveSerial, string locationCode, string position, int slot, int offset)> legacyMappings)
+        public void MigrateLegacyKeysToRackBased(IReadOnlyList<(uint serialNumber, string legacyIp, string currentRackLocation, int ownerRack, int ownerPosition)> legacyMappings)
         {
             if (legacyMappings == null || legacyMappings.Count == 0) return;
 
@@ -308,7 +308,7 @@ namespace Daltetia.Session.Providers
                 // Items while it is being enumerated would throw.
                 var toInsert = new List<DriveModuleSessionInfoLiteDb>();
 
-                foreach (var mapping in legacyMappings)
+                foreach ((uint driveSerial, string locationCode, string position, int slot, int offset) mapping in legacyMappings)
                 {
                     // Mappings with a default rack location or position get no alias.
                     if (RackFormatter.IsDefaultRackLocation(mapping.locationCode)
@@ -574,7 +574,7 @@ namespace Daltetia.Session.Providers
             }
         }
 
-        public SessionDatabaseUsage Usage => SessionDatabaseUsage.Complete;
+        public SessionDatabaseUsage Usage => SessionDatabaseUsage.DriveModuleSessionPositions;
         #endregion
         #region Dispose
         void Dispose(bool disposing)

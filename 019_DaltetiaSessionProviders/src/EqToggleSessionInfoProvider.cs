@@ -122,7 +122,7 @@ sealed class EqToggleSessionInfoProvider : IEqToggleSessionInfoProvider, ISessio
         return this._sessionItems;
     }
 
-    public SessionDatabaseUsage Usage => SessionDatabaseUsage.AutoEqCache;
+    public SessionDatabaseUsage Usage => SessionDatabaseUsage.DeviceInputChannelEqToggle;
 
     public SessionDatabaseInformation? GetDatabase()
     {

@@ -163,7 +163,7 @@ namespace Daltetia.Session.Providers
         }
 
 
-        public Daltetia.Cataloguing.SessionDatabaseUsage Usage { get { return Daltetia.Cataloguing.SessionDatabaseUsage.Isolated; } }
+        public Daltetia.Cataloguing.SessionDatabaseUsage Usage { get { return Daltetia.Cataloguing.SessionDatabaseUsage.GroupSessionInfo; } }
 
         /// <summary>
         /// Blocks on the read lock without a timeout, unlike the background path. If nothing is

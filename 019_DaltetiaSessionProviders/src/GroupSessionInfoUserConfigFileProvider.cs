@@ -12,7 +12,6 @@ namespace Daltetia.Session.Providers
     /// Shared creation policy gives every importer the same instance, so all of them see one cached
     /// list and one pending commit.
     /// </summary>
-    [Export(typeof(IGroupSessionInfoProvider))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     internal sealed class GroupSessionInfoUserConfigFileProvider : IGroupSessionInfoProvider, IDisposable
     {
@@ -34,6 +33,8 @@ namespace Daltetia.Session.Providers
         }
 
         #region IGroupSessionInfoProvider interface
+
+        public event Action SessionDataApplied;
 
         public IEnumerable<IGroupSessionInfo> Fetch()
         {
@@ -69,7 +70,7 @@ namespace Daltetia.Session.Providers
             var info = new AllGroupSessionInfo
             {
                 Items = Enumerable.Range(1, 12)
-                .Select(g => new GroupSessionInfoConfigItem
+                .Select(g => new GroupSessionInfoConfigItemLiteDb
                 {
                     Number = g,
                     X = 20,

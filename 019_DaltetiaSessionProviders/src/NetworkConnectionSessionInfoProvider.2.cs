@@ -39,8 +39,8 @@ namespace Daltetia.Session.Providers
             // Edits are debounced for 700 ms, and onUpdate gets every change queued in that
             // window.
             provider.Init(
-                    getInitialDocument: () => GetSessionInfoFromDb(),
-                    onUpdate: (changeSet, document) =>
+                    fetchDocument: () => GetSessionInfoFromDb(),
+                    updateDocument: (changeSet, document) =>
                     {
                         // Each ChangeItem is a full snapshot, so only the last one in the batch
                         // needs saving.
@@ -70,7 +70,7 @@ namespace Daltetia.Session.Providers
                         // instance that was edited.
                         SessionChanged?.Invoke(this, new NetworkConnectionSessionInfo(updatedDoc, ApplyChange));
                     },
-                    debounceTimerIntervalMs: 700);
+                    commitDelayMs: 700);
 
             _backgroundSaver = provider;
         }

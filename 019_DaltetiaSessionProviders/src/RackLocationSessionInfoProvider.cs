@@ -21,7 +21,7 @@ namespace Daltetia.Session.Providers
 
         public EventHandler<IRackLocationSessionInfo> SessionChanged { get; set; }
 
-        public SessionDatabaseUsage Usage => SessionDatabaseUsage.RackLocationSessionInfo;
+        public SessionDatabaseUsage Usage => SessionDatabaseUsage.RackLocationNames;
 
         [ImportingConstructor]
         public RackLocationSessionInfoProvider(

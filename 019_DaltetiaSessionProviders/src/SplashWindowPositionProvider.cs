@@ -14,8 +14,8 @@ namespace Daltetia.Session.Providers
 
             var screenInfo = TargetScreen.Bounds;
 
-            var xDir = Math.Sign(screenInfo.X);
-            var yDir = Math.Sign(screenInfo.Y);
+            var xDir = System.Math.Sign(screenInfo.X);
+            var yDir = System.Math.Sign(screenInfo.Y);
 
             var dirX = xDir==0 ? 1 : xDir;
             var dirY = yDir==0 ? 1 : yDir;

@@ -142,7 +142,7 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
 
                         // Log, temp and backup databases are excluded so earlier backups and
                         // working copies are not upgraded again.
-                        var upgradeFiles = provider.Fetch(sourceFolder.Directory, "*-log*.db", "*-temp*.db","*-backup*.db", "*-se8backup*.db");
+                        var upgradeFiles = provider.Fetch(sourceFolder.Directory, new[] { "*-log*.db", "*-temp*.db", "*-backup*.db", "*-se8backup*.db" });
 			            // These folders are made for every existing source folder, even one with
 			            // nothing to upgrade, and are reset per folder so moves go under the
 			            // current source.
@@ -171,7 +171,7 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
                                             var movedFiletoBack = MoveTo(upgradeResult.BackupFilePath, _backUpFolder);
                                             _rollBackFiles.Add(new UpdateStep1RollBackFiles(new FileInfo(movedFile), new FileInfo(movedFiletoBack), file.FullName));
 			                                break;
-                                        case UpgradeDatabaseResults.NotSupported:
+                                        case UpgradeDatabaseResults.WrongFormat:
                                             MoveToUnsuportedFolder(file);
                                             break;
                                         // Already-current files are moved but not recorded, so

@@ -5,7 +5,6 @@ using Daltetia.Diagnostics;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
-using Daltetia.IO.Client;
 using Daltetia.ModuleConfig;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.ModulePreset.Infrastructure.Exceptions;

@@ -13,8 +13,6 @@ using Daltetia.UserModulePreset.Features.Module.Properties;
 using System.IO;
 using System;
 using Daltetia.Host.Infrastructure.Events;
-using IFile = Daltetia.IO.IFile;
-using Daltetia.IO.LibraryConverters.Providers;
 using System.Linq;
 
 namespace Daltetia.UserModulePreset.Features.Module.ViewModel

@@ -9,7 +9,6 @@ using Daltetia.ModuleConfig;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.UserModulePreset.Features.Module.Events;
 using Daltetia.UserModulePreset.Features.Module.Providers;
-using Daltetia.UserModulePreset.Features.Module.View;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -9,6 +9,7 @@ using System.Windows.Data;
 using Daltetia.Diagnostics;
 using Prism.Events;
 using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Tune.Groups.Module.ViewModel;
 
@@ -30,6 +31,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
     private GroupMixerSortOrder _sortOrder = GroupMixerSortOrder.none;
     private bool _isAddingGroup;
     private bool _isDisposed;
+    private SubscriptionToken _addNewGroupToken;
     public EventHandler<NotifyCollectionChangedEventArgs> CollectionChanged { get; internal set; }
 
     private bool
@@ -278,7 +280,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
                     _itemsCollection.Add(new NoMembersMixerStripViewModel(group, _publishRemoveGroup));
                     break;
                 }
-                case GroupParticipationLevel.Mix or GroupParticipationLevel.Exclusive or GroupParticipationLevel.Selector:
+                case GroupParticipationLevel.Full or GroupParticipationLevel.Partial:
                 {
                     // Remove any existing view models for this group
                     var existingNoMembersVM = _itemsCollection.Where(i => i.Subject == group).ToList();
@@ -349,7 +351,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
 
                         break;
                     }
-                    case GroupParticipationLevel.Mix or GroupParticipationLevel.Exclusive or GroupParticipationLevel.Selector:
+                    case GroupParticipationLevel.Full or GroupParticipationLevel.Partial:
                     {
                         // A single group strip is already the right kind, so nothing is swapped.
                         if (target is GroupMixerStripViewModel && matching == 1) break;
@@ -364,7 +366,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
                         // Removing the instances can shrink the list below the old index. Example:
                         // index 4 in 5 strips, one removed, leaves 4 strips, so the strip is
                         // inserted at 4, the end.
-                        _itemsCollection.Insert(Math.Min(index, _itemsCollection.Count), _groupModelDict[group]);
+                        _itemsCollection.Insert(System.Math.Min(index, _itemsCollection.Count), _groupModelDict[group]);
                         _isAddingGroup = false;
                         break;
                     }
@@ -395,6 +397,15 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
             key.Deactivated += (s, e) => Serialised(() => Group_Deactivated(s, e));
             key.ParticipationLevelChanged += (s, e) => Serialised(() => Key_ParticipationLevelChanged(s, e));
         }
+
+        // The shell's add-group request activates the lowest-numbered inactive group; its strip is
+        // then added by Group_Activated. The handler is a closure, so it is held strongly and
+        // unsubscribed in Dispose.
+        _addNewGroupToken = _eva.GetEvent<AddNewGroupRequestEvent>().Subscribe(() => Serialised(() =>
+        {
+            var next = _groupModelDict.Keys.Where(g => !g.IsActivated).OrderBy(g => g.GroupNumber).FirstOrDefault();
+            if (next != null) next.IsActivated = true;
+        }), keepSubscriberReferenceAlive: true);
 
         Sort(_sortOrder);
     }
@@ -435,6 +446,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
             if (disposing)
             {
                 _itemsCollection.CollectionChanged -= ItemsCollection_CollectionChanged;
+                if (_addNewGroupToken != null) _eva.GetEvent<AddNewGroupRequestEvent>().Unsubscribe(_addNewGroupToken);
             }
 
             _isDisposed = true;

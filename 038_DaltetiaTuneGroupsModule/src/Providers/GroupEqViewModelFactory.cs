@@ -168,7 +168,8 @@ namespace Daltetia.Tune.Groups.Module.Providers
                             quants.WidthQuants,
                             subject.Frequency,
                             subject.Gain,
-                            subject.Width);
+                            subject.Width,
+                            false);
 
             curve.IsVisible = true;
 
@@ -215,7 +216,8 @@ namespace Daltetia.Tune.Groups.Module.Providers
                                                         quants.SlopeQuants,
                                                         subject.Frequency,
                                                         subject.Gain,
-                                                        subject.Slope);
+                                                        subject.Slope,
+                                                        false);
 
             curve.IsVisible = true;
 

@@ -34,8 +34,8 @@ public struct HSL(int h, float s, float l)
         var g = color.G / 255f;
         var b = color.B / 255f;
 
-        var min = Math.Min(Math.Min(r, g), b);
-        var max = Math.Max(Math.Max(r, g), b);
+        var min = System.Math.Min(System.Math.Min(r, g), b);
+        var max = System.Math.Max(System.Math.Max(r, g), b);
         var delta = max - min;
 
         hsl.L = (max + min) / 2f;
