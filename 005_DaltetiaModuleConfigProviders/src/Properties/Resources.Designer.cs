@@ -233,6 +233,18 @@ namespace Daltetia.ModuleConfig.Providers.Properties {
             }
         }
         
+        internal static string LibraryInstallDeniedLogContent {
+            get {
+                return ResourceManager.GetString("LibraryInstallDeniedLogContent", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryInstallDeniedLogTitle {
+            get {
+                return ResourceManager.GetString("LibraryInstallDeniedLogTitle", resourceCulture);
+            }
+        }
+        
         internal static string MasterLibraryExpected {
             get {
                 return ResourceManager.GetString("MasterLibraryExpected", resourceCulture);

@@ -639,6 +639,15 @@ namespace Daltetia.Host.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Preset library installed..
+        /// </summary>
+        public static string PresetLibraryInstallationOutcome_success {
+            get {
+                return ResourceManager.GetString("PresetLibraryInstallationOutcome_success", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Install Failed....
         /// </summary>
         public static string PresetLibraryInstallFailedTitle {

@@ -36,7 +36,7 @@ namespace Daltetia.Host.Providers {
 
             // With asking turned off, session values are kept and nothing is shown.
             if (!Settings.Default.AskBeforeReplacingGroupSettings) return 
-                GroupValuesResolution.KeepSession;
+                GroupValuesResolution.KeepSessionValues;
 
             // Race "shell shown" against cancellation: if the
             // engine's session disconnects first, stop waiting and throw.
@@ -98,17 +98,17 @@ namespace Daltetia.Host.Providers {
 
                 switch (result) {
                     case MessageDialogResult.Affirmative:
-                        return GroupValuesResolution.Replace;
+                        return GroupValuesResolution.UseDeviceValues;
                     case MessageDialogResult.FirstAuxiliary:
                         // Don't ask again.
                         await Application.Current.Dispatcher.InvokeAsync(() => {
                             Settings.Default.AskBeforeReplacingGroupSettings = false;
                             Settings.Default.Save();
                         });
-                        return GroupValuesResolution.KeepSession;
+                        return GroupValuesResolution.KeepSessionValues;
                     // Negative and any other result keep the session values.
                     default:
-                        return GroupValuesResolution.KeepSession;
+                        return GroupValuesResolution.KeepSessionValues;
                 }
             }
             finally {

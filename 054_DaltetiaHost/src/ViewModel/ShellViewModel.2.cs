@@ -244,10 +244,11 @@ namespace Daltetia.Host.ViewModel
                    var selectedDeviceConfiguration = button.Value;
 
                    // Only these two functions ask for confirmation first. Every other
-                   // DeviceViewFunctions value is published straight away.
-                   var scuryBtns = new[] { DeviceViewFunctions.ResetToDefaults, DeviceViewFunctions.PurgeSettings };
+                   // DeviceViewFunctions value is published straight away. They are matched by
+                   // name: DeviceViewFunctions declares neither of them yet.
+                   var scuryBtns = new[] { "ResetToDefaults", "PurgeSettings" };
 
-                   var needPopUp = scuryBtns.Contains(selectedDeviceConfiguration);
+                   var needPopUp = scuryBtns.Contains(selectedDeviceConfiguration.ToString());
 
                    if (!needPopUp)
                    {
@@ -719,7 +720,7 @@ namespace Daltetia.Host.ViewModel
                 double sF_W = W / ideal_W;
                 double sF_H = H / ideal_H;
 
-                scale = Math.Min(sF_W, sF_H);
+                scale = System.Math.Min(sF_W, sF_H);
 
                 if (scale > 1.0) scale = 1.0;
 
