@@ -25,8 +25,9 @@ namespace Daltetia.Tune.Groups.Module.ViewModel
     }
 
     /// <summary>
-    /// The group's EQ toggle panel. It holds the curve parameters that the toggle covers and what it
-    /// needs to keep toggle states in the session under the group's number.
+    /// The group's EQ toggle panel. It holds the curve parameters that the toggle covers and the
+    /// session store of toggle states for the group's number. The device model factory is handed in
+    /// for the constructor only (GroupEqViewModelFactory disposes it straight after).
     /// </summary>
     public sealed class GroupEqSwitchViewModel : BindableBase
     {
@@ -36,8 +37,6 @@ namespace Daltetia.Tune.Groups.Module.ViewModel
             LowShelfs = lowShelfs;
             FirHighShelf = firHighShelf;
             Bells = bells;
-            DeviceModelFactory = deviceModelFactory;
-            InitializerProvider = initializerProvider;
             EqToggleSessionInfoProvider = eqToggleSessionInfoProvider;
             GroupNumber = groupNumber;
         }
@@ -47,10 +46,6 @@ namespace Daltetia.Tune.Groups.Module.ViewModel
         public GroupHighShelfFirCurveParams FirHighShelf { get; }
 
         public IEnumerable<GroupBellCurveParams> Bells { get; }
-
-        public IDeviceModelFactory DeviceModelFactory { get; }
-
-        public Lazy<IInitialiseDeviceEntityProvider> InitializerProvider { get; }
 
         public IEqToggleSessionInfoProvider EqToggleSessionInfoProvider { get; }
 
