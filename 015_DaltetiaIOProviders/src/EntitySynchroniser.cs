@@ -120,7 +120,7 @@ namespace Daltetia.IO.Providers
                         _sap.TimedOut -= TimedOutMethod;
                         _sap.Dispose();
                     }
-                    (_endpoint as IDisposable)?.Dispose();
+                    (_endpoint as GarsanixEndpointPeriodicFilter)?.Dispose();
                 }
                 _isDisposed = true;
             }

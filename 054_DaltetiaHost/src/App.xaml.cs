@@ -11,18 +11,20 @@ namespace Daltetia.Host {
   public sealed partial class App : Application, ISingleInstanceApp {
     private const string Unique = "82E7C19E-2093-424E-B812-910244C109C4";
     private Bootstrapper _bootstrapper;
+    private Providers.BindingErrorListener _bindingErrorListener;
 
     private void StartUpException(Exception exception) {
     }
 
     /// <summary>
-    /// Applies the saved theme, shows the splash and runs the bootstrapper, which shows the shell
-    /// and closes the splash. The exception handlers are registered once it has run, when the
-    /// EventAggregator they publish to exists.
+    /// Applies the saved theme, starts collecting binding errors, shows the splash and runs the
+    /// bootstrapper, which shows the shell and closes the splash. The exception handlers are
+    /// registered once it has run, when the EventAggregator they publish to exists.
     /// </summary>
     protected override void OnStartup(StartupEventArgs e) {
       base.OnStartup(e);
       new Providers.RestoreThemeProvider().Apply();
+      _bindingErrorListener = new Providers.BindingErrorListener();
       Views.SplashWindow.ShowSplash();
       _bootstrapper = new Bootstrapper();
       _bootstrapper.Run();
@@ -50,6 +52,7 @@ namespace Daltetia.Host {
         }
         catch (Exception) {
         }
+        _bindingErrorListener?.Dispose();
         CountlyAnalytics.CountlySdkSetup.Shutdown();
       }
       finally {

@@ -77,6 +77,7 @@ namespace Daltetia.Host
             this.AggregateCatalog.Catalogs.Add(new DirectoryCatalog(".", "daltetia*.providers.dll"));
             this.AggregateCatalog.Catalogs.Add(new DirectoryCatalog(".", "daltetia.security.dll"));
             this.AggregateCatalog.Catalogs.Add(new DirectoryCatalog(".", "Daltetia.Cataloguing.dll"));
+            this.AggregateCatalog.Catalogs.Add(new DirectoryCatalog(".", "Daltetia.Firmware.Update.Module.ViewModel.dll"));
             
         }
 

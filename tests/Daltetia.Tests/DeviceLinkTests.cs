@@ -163,7 +163,10 @@ namespace Daltetia.Tests
             public void Dispose()
             {
                 if (Device != null) Supervisor.Terminate(Device.DeviceInfo.DeviceHandle);
-                Container.Dispose();
+                // Stops the discovery; disposed before the container, whose export provider is closed by the time it disposes parts.
+                ((IDisposable)Supervisor).Dispose();
+                // MEF closes its export provider before disposing parts; the device's mediator then fails to release its own exports.
+                try { Container.Dispose(); } catch (ObjectDisposedException) { }
                 Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", null);
                 Environment.SetEnvironmentVariable("ALMEVIO_ANNOUNCE_MS", null);
             }
@@ -205,7 +208,7 @@ namespace Daltetia.Tests
                 refresh.Fill(new EntityBase[] { wink });
 
                 Assert.True(done.Wait(12000), "Fill reported nothing");
-                Assert.NotNull(completed);
+                Assert.True(completed != null, "timed out for " + value);
                 Assert.Same(wink, Assert.Single(completed.Items));
                 Assert.Equal(value, wink.Value);
             }

@@ -308,13 +308,11 @@ namespace Daltetia.ModulePreset.Explorer.Module.DevicePresets
                     }
                 }
 
-                // Component name values from all dragged presets are flattened into one array, in
-                // preset order.
-                var comments = dragDropData.Presets.SelectMany(s => s.PresetComponentNameIndices).Select(s => s.Value).ToArray();
+                // A library preset carries no component name values, so the slot keeps its own.
+                var comments = new int[0];
 
-                // The new name joins the source model name with this slot's current name, so an
-                // empty slot yields something like "ModelX-(Empty)".
-                presetNameSource.TrySetData(sourcePreset, $"{dragDropData.Device.Model.Name}-{presetNameSource.PresetName}", comments);
+                // The slot takes the dropped preset's name, as a drop onto the slot list does.
+                presetNameSource.TrySetData(sourcePreset, dragDropData.Name, comments);
             }
 
         }
@@ -402,6 +400,14 @@ namespace Daltetia.ModulePreset.Explorer.Module.DevicePresets
         /// The Drag cancel method
         /// </summary>
         public void DragCancelled()
+        {
+        }
+
+        public void DragEnter(IDropInfo dropInfo)
+        {
+        }
+
+        public void DragLeave(IDropInfo dropInfo)
         {
         }
 

@@ -104,7 +104,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.DevicePresets
                 // The policy has to be applied before the device preset is serialized from the
                 // module.
                 this._presetPolicy.Apply(preset, driveModule);
-                sourcePreset = factory.Value.CreateDevicePreset(driveModule, presetParseMetadata, device);
+                sourcePreset = factory.Value.CreateDevicePreset(driveModule, presetParseMetadata, device.DeviceInfo);
             }
 
             return sourcePreset;

@@ -9,10 +9,10 @@ using Daltetia.ModuleConfig;
 namespace Daltetia.ModulePreset.Explorer.Module.Policies
 {
     /// <summary>
-    /// Exported for Ascend1, Ascend and Vantage, which accept FIR data; only a nonzero VX threshold
+    /// Exported for Asc48MII and MAAsc48MII, which accept FIR data; only a nonzero VX threshold
     /// produces a warning.
     /// </summary>
-    [ExportPresetPolicyFeature(serviceType: typeof(IDriveModulePresetPolicy), SupportedModelTypes.Ascend1, SupportedModelTypes.Ascend, SupportedModelTypes.Vantage)]
+    [ExportPresetPolicyFeature(contract: typeof(IDriveModulePresetPolicy), SupportedModelTypes.Asc48MII, SupportedModelTypes.MAAsc48MII)]
     public sealed class AscWithFirPresetPolicy : BasePresetConfigPolicy
     {
         /// <summary>

@@ -9,9 +9,9 @@ using Daltetia.ModuleConfig;
 namespace Daltetia.ModulePreset.Explorer.Module.Policies
 {
     /// <summary>
-    /// Exported for Inspire2 and Asr, which take neither FIR data nor a threshold limit.
+    /// Exported for Asc48, which takes neither FIR data nor a threshold limit.
     /// </summary>
-    [ExportPresetPolicyFeature(serviceType: typeof(IDriveModulePresetPolicy), SupportedModelTypes.Inspire2, SupportedModelTypes.Asr)]
+    [ExportPresetPolicyFeature(contract: typeof(IDriveModulePresetPolicy), SupportedModelTypes.Asc48)]
     public sealed class AscWithoutFirPresetPolicy : BasePresetConfigPolicy, IDriveModulePresetPolicy
     {
         /// <summary>

@@ -8,9 +8,12 @@ namespace Daltetia.ModulePreset.Explorer.Module.Policies
 {
   [UsedImplicitly]
   [ExportPresetPolicyFeature(typeof(IDriveModulePresetPolicy),
-    SupportedModelTypes.Q5TPro,
-    SupportedModelTypes.SU18T,  
-    SupportedModelTypes.Q5NPro)]
+    SupportedModelTypes.Stamp44MF,
+    SupportedModelTypes.MAStamp44MF_IK42,
+    SupportedModelTypes.MAStamp44MF_IK41,
+    SupportedModelTypes.Stamp44CF,
+    SupportedModelTypes.Stamp48MII,
+    SupportedModelTypes.MAStamp48MII)]
   public class IncludeAllPresetPolicy : BasePresetConfigPolicy
   {
     /// <summary>

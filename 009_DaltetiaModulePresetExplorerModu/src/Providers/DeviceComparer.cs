@@ -42,13 +42,13 @@ namespace Daltetia.ModulePreset.Explorer.Module.Providers
                     return CompareNames(x.DeviceName, y.DeviceName);
                 case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameDescending:
                     return CompareNames(y.DeviceName, x.DeviceName);
-                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAddressAscending:
+                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAscending:
                     return this.CompareIpAddress(x, y);
-                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpAddressDescending:
+                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.IpDescending:
                     return this.CompareIpAddress(y, x);
-                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackLocation:
+                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackAscending:
                     return CompareRack(x, y);
-                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackLocationReverse:
+                case CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.RackDescending:
                     return CompareRack(y, x);
                 default:
                     return 0;

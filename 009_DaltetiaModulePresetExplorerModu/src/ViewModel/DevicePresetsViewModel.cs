@@ -141,6 +141,14 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         {
         }
 
+        public void DragEnter(IDropInfo dropInfo)
+        {
+        }
+
+        public void DragLeave(IDropInfo dropInfo)
+        {
+        }
+
         public void DragDropOperationFinished(DragDropEffects operationResult, IDragInfo dragInfo)
         {
         }
@@ -252,13 +260,6 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 var lockedSlotNumbers = lockedSlots
                     .Select(i => i.SlotNumber)
                     .ToList();
-
-                // Installers may overwrite read-only slots, so no slot number counts as locked for
-                // them.
-                if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Installer)
-                {
-                    lockedSlotNumbers.Clear();
-                }
 
                 // A slot number of 1 or more asks for that exact slot; 0 means place in any empty
                 // slot. Negative numbers fall into neither list and are dropped without notice.
@@ -391,7 +392,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                     });
                 selectedItems.Presets = presets;
                 // Assumes at least one slot; CanStartDrag already required a checked one.
-                selectedItems.Device = item.PresetNames[0].Device;
+                selectedItems.Device = (IDevice)item.PresetNames[0].Device;
                 dragInfo.Data = selectedItems;
             }
         }

@@ -156,7 +156,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         /// </summary>
         private string GetDisabledReason(IDeviceModuleSelectionState e, bool ctrlOrShiftPressed)
         {
-            if (e.CurrentSelectionMode != SelectionMode.DriveModuleOnly)
+            if (e.CurrentSelectionMode != SelectionMode.DriveModule)
                 return null;
             if (!ctrlOrShiftPressed) return null;
             lock (Outputs)
@@ -234,10 +234,10 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                         string disallowedMessage = String.Empty;
                         switch (reason)
                         {
-                            case DriveModulePresetApplicationReason.ChannelCountMistmatch:
+                            case DriveModulePresetApplicationReason.OutputChannelsMismatched:
                                 disallowedMessage = "The number of outputs on the drive module do not match the number of outputs on the preset.";
                                 break;
-                            case DriveModulePresetApplicationReason.OemIdMistmatch:
+                            case DriveModulePresetApplicationReason.OemMismatched:
                                 disallowedMessage = "The preset OEM ID authorisation does not match the device OEM ID authorisation.";
                                 break;
                         }
@@ -280,7 +280,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         /// </summary>
         private async void ApplyPreset(IDriveModuleLibraryPreset preset, IDropInfo dropInfo)
         {
-            var deviceInfo = _subject.Input.Device.DeviceInfo;
+            var deviceInfo = _subject.SourceDevice.DeviceInfo;
             if (!(preset.OutputChannels.Count == _subject.Outputs.Count()))
             {
                 dropInfo.Effects = DragDropEffects.None;

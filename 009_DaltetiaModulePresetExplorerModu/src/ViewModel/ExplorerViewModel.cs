@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using Daltetia.Data;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Commands;
 using Daltetia.Host.Infrastructure.Events;
@@ -13,10 +14,10 @@ using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
 using Daltetia.ModuleConfig;
 using Daltetia.Diagnostics;
-using Daltetia.ModulePreset.Explorer.Module.Interfaces;
 using Daltetia.Session;
 using System.Windows.Input;
 using Daltetia.ModulePreset.Explorer.Module.Providers;
+using Daltetia.ModulePreset.Infrastructure;
 using static Daltetia.Session.CurrentSessionConfiguration;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
@@ -27,8 +28,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
     /// <summary>
     /// Shared: one instance per container, so its event subscriptions last until Dispose.
     /// </summary>
-    [Export(typeof(ExplorerViewModel)), PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class ExplorerViewModel : BindableBase, IDisposable
+    [Export(typeof(ExplorerViewModel)), Export(typeof(IDeviceModuleSelectionState)), PartCreationPolicy(CreationPolicy.Shared)]
+    internal sealed class ExplorerViewModel : BindableBase, IDisposable, IDeviceModuleSelectionState
     {
         private readonly DriveModulesObserverProvider _modulesObserver;
         private readonly AttachedDeviceSupervisors _deviceSupervisors;
@@ -47,6 +48,9 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         private object _selectedItem;
         private bool _isDisposed;
         private bool _isEnabled = true;
+
+        [Import]
+        private System.ComponentModel.Composition.ExportFactory<DevicePresetsViewModel> _devicePresetViewFact;
 
         [ImportingConstructor]
         public ExplorerViewModel(IEventAggregator eventAggregator,
@@ -73,7 +77,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
             Devices = CollectionViewSource.GetDefaultView(_items) as ListCollectionView;
             // Name is the initial order; StartUp re-sorts only when the session order differs.
-            Devices.CustomSort = new DeviceComparer(CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.Name);
+            Devices.CustomSort = new DeviceComparer(CurrentSessionConfiguration.PrepareDriveModuleSortTypeEnum.NameAscending);
             // The view is synchronized on the same lock as the source collection, so both share
             // one lock.
             BindingOperations.EnableCollectionSynchronization(Devices, _items);
@@ -189,7 +193,10 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                     if (selected.Any())
                         DevicesSelected(selected.Select(i => i.Device).ToList());
                     else
+                    {
                         _eventAggregator.GetEvent<NoDriveModuleSelectionEvent>().Publish();
+                        SelectionChanged?.Invoke(this, this);
+                    }
                 });
 
             _noItemsSelectedCommand = new DelegateCommand(
@@ -236,6 +243,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
             ClearDeviceSelection();
             _eventAggregator.GetEvent<NoDriveModuleSelectionEvent>().Publish();
+            SelectionChanged?.Invoke(this, this);
         }
 
         private void DriveModuleSelected(Host.Infrastructure.DriveModule driveModule)
@@ -255,6 +263,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             ClearDeviceSelection();
             var driveModules = GetDriveViewModels().Where(a => a.IsSelected).Select(a => a.Subject).ToList();
             _eventAggregator.GetEvent<MultiplePresetDriveModulesSelectedEvent>().Publish(driveModules);
+            SelectionChanged?.Invoke(this, this);
         }
 
 
@@ -262,7 +271,21 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         {
             ClearDriveSelection();
             _eventAggregator.GetEvent<MultiplePresetDevicesSelectedEvent>().Publish(devices);
+            SelectionChanged?.Invoke(this, this);
         }
+
+        public event EventHandler<IDeviceModuleSelectionState> SelectionChanged;
+
+        public List<IDevice> SelectedDevices => GetDeviceViewModels().Where(i => i.IsSelected).Select(i => i.Device).ToList();
+
+        public List<Host.Infrastructure.DriveModule> SelectedModules => GetDriveViewModels().Where(i => i.IsSelected).Select(i => i.Subject).ToList();
+
+        /// <summary>
+        /// Devices and modules are never selected together, so whichever list holds items names
+        /// the mode.
+        /// </summary>
+        public SelectionMode CurrentSelectionMode =>
+            SelectedDevices.Any() ? SelectionMode.Device : SelectedModules.Any() ? SelectionMode.DriveModule : SelectionMode.None;
 
         private void Sort(PrepareDriveModuleSortTypeEnum deviceSortType)
         {
@@ -306,13 +329,13 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         {
             View = ExplorerViews.Starting;
 
-            if (CurrentSessionConfiguration.CurrentSortOrder != PrepareDriveModuleSortTypeEnum.Name)
+            if (CurrentSessionConfiguration.CurrentSortOrder != PrepareDriveModuleSortTypeEnum.NameAscending)
             {
                 Sort(CurrentSessionConfiguration.CurrentSortOrder);
             }
 
             // With faulty discovery no devices are loaded and no change handlers are attached.
-            if (_deviceSupervisors.Availability == DiscoveryServiceAvailability.Faulty)
+            if (_deviceSupervisors.Availability == DiscoveryServiceAvailability.None)
             {
                 View = ExplorerViews.NoDiscoveryServicesFound;
                 _started = true;
@@ -328,7 +351,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 {
                     foreach (var dm in physicalDevices)
                     {
-                        var d = new PhysicalDeviceViewModel(dm.Key, _eventAggregator, _ipFormatter);
+                        var d = NewPhysicalDevice(dm.Key);
                         foreach (var m in dm)
                         {
                             var driveModuleViewModelExportLifetimeContext = _driveModuleViewFact.CreateExport();
@@ -396,6 +419,13 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             // sets it at once.
             _started = true;
 
+        }
+
+        private PhysicalDeviceViewModel NewPhysicalDevice(IDevice device)
+        {
+            var presets = _devicePresetViewFact.CreateExport().Value;
+            presets.Init(device);
+            return new PhysicalDeviceViewModel(device, _eventAggregator, _ipFormatter) { DevicePresets = presets };
         }
 
         private TDevice GetDeviceViewModel<TDevice>(IDevice device)
@@ -571,7 +601,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 // added to _items only after it holds that module.
                 if (device == null)
                 {
-                    device = new PhysicalDeviceViewModel(e.Module.SourceDevice, _eventAggregator, _ipFormatter);
+                    device = NewPhysicalDevice(e.Module.SourceDevice);
                     var driveModuleViewModelExportLifetimeContext = _driveModuleViewFact.CreateExport();
                     driveModuleViewModelExportLifetimeContext.Value.Init(e.Module);
                     device.AddModule(driveModuleViewModelExportLifetimeContext);

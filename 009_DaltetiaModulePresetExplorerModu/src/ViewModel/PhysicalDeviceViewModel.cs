@@ -121,6 +121,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             private set { SetProperty(ref _isUnavailable, value); }
         }
 
+        public DevicePresetsViewModel DevicePresets { get; internal set; }
+
         public bool ShowDevicePresets
         {
             get { return _showDevicePresets; }

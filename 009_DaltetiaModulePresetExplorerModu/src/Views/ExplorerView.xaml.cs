@@ -1,6 +1,7 @@
 namespace Daltetia.ModulePreset.Explorer.Module.Views
 {
     using System.ComponentModel.Composition;
+    using System.Windows;
     using System.Windows.Controls;
 
     using Prism.Regions;
@@ -21,6 +22,15 @@ namespace Daltetia.ModulePreset.Explorer.Module.Views
             this.InitializeComponent();
 
             this.DataContext = vm;
+
+            // The devices are loaded once, when the view is first shown.
+            RoutedEventHandler start = null;
+            start = (s, e) =>
+            {
+                this.Loaded -= start;
+                vm.StartCommand.Execute(null);
+            };
+            this.Loaded += start;
         }
     }
 }

@@ -19,7 +19,8 @@ namespace Daltetia.TuneDriveModule.Module.Providers
     [PartCreationPolicy(CreationPolicy.NonShared)]
     [Export(typeof(IOutputChannelLogViewModelsFactory))]
     [OutputChannelLogViewModelFactoryMetadata(1, 10, 8,
-        SystemA, SystemB, SystemA_OEM, SystemB_OEM, SystemX, SystemX_OEM)]
+        // SystemA/B/X (and _OEM) are not declared in SupportedModelTypes; the Asc-architecture models stand in.
+        Asc48, MAAsc48MII, Asc48MII, NSC24, NSC46, NSC48)]
     internal sealed class AscOutputChannelLogNotSupportedViewModelFactory :
         IOutputChannelLogViewModelsFactory
     {

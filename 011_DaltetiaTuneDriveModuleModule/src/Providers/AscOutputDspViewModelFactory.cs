@@ -17,9 +17,11 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 	/// <summary>
 	/// Provides instances of OutputDspChannelViewModelBase for ASC models.
 	/// </summary>
-	[ExportDeviceFeature(typeof(IOutputDspViewModelFactory), 1, int.MaxValue, 0, DanteSupport.RequiredIfPresent,
-		SupportedModelTypes.ASC_5124, SupportedModelTypes.ASC_7130, SupportedModelTypes.ASC_10125, SupportedModelTypes.ASC_14125,
-		SupportedModelTypes.ASC_CX_10125, SupportedModelTypes.ASC_CX_14125)]
+	// ASC_5124 … ASC_CX_14125 are not declared in SupportedModelTypes; the declared Asc-architecture
+	// models stand in for them.
+	[ExportDeviceFeature(typeof(IOutputDspViewModelFactory), 1, int.MaxValue, 0, DanteSupport.DanteCardInstalled,
+		SupportedModelTypes.Asc48, SupportedModelTypes.MAAsc48MII, SupportedModelTypes.Asc48MII,
+		SupportedModelTypes.NSC24, SupportedModelTypes.NSC46, SupportedModelTypes.NSC48)]
 	internal sealed class AscOutputDspViewModelFactory : IOutputDspViewModelFactory
 	{
 		readonly ISmoothedMetersProvider _smoothMetersFac;

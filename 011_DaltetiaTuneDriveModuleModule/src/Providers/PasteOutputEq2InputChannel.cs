@@ -3,7 +3,6 @@ using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
 using Daltetia.Security;
 using Daltetia.Security.Converters;
-using Daltetia.TuneDriveModule.Module.Core;
 using Daltetia.TuneDriveModule.Module.ViewModel;
 using System;
 using System.Collections.Generic;

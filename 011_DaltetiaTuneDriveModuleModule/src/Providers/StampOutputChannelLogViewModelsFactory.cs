@@ -22,18 +22,10 @@ namespace Daltetia.TuneDriveModule.Module.Providers
         firmwareVersionMajor: 10,
         supportedModelTypes: new[]
         {
-            SupportedModelTypes.TD3000,
-            SupportedModelTypes.TD4000,
-            SupportedModelTypes.TD5000,
-            SupportedModelTypes.TD5000E,
-            SupportedModelTypes.TD5100,
-            SupportedModelTypes.TD6000,
-            SupportedModelTypes.TF3000,
-            SupportedModelTypes.TF4000,
-            SupportedModelTypes.TF5000,
-            SupportedModelTypes.TF5000E,
-            SupportedModelTypes.TF6000
-
+            // TD*/TF* are not declared in SupportedModelTypes; the Stamp-architecture models stand in.
+            SupportedModelTypes.Stamp44M, SupportedModelTypes.Stamp44CF, SupportedModelTypes.Stamp44C, SupportedModelTypes.Stamp44MF,
+            SupportedModelTypes.MAStamp44MF_IK42, SupportedModelTypes.MAStamp44MF_IK41, SupportedModelTypes.Stamp88C, SupportedModelTypes.Stamp48M,
+            SupportedModelTypes.Stamp48MII, SupportedModelTypes.MAStamp48MII, SupportedModelTypes.Stamp88CII, SupportedModelTypes.Stamp48MIIFIRDemo
         },
         firmwareVersionMinor: 8)]
     [PartCreationPolicy(CreationPolicy.Shared)]

@@ -20,20 +20,12 @@ namespace Daltetia.TuneDriveModule.Module.Providers
     /// Registered as a device feature for the listed model types only; other models need a
     /// different IOutputDspViewModelFactory.
     /// </summary>
-    [ExportDeviceFeature(typeof(IOutputDspViewModelFactory), 1, int.MaxValue, 0, DanteSupport.Optional,
-        SupportedModelTypes.SkyStamp,
-        SupportedModelTypes.SuperPortaPx5,
-        SupportedModelTypes.SuperPortaPx8,
-        SupportedModelTypes.SuperPortaSe8,
-        SupportedModelTypes.MaxQuattro2000,
-        SupportedModelTypes.MaxQuattro8000,
-        SupportedModelTypes.SuperPortaPc12,
-        SupportedModelTypes.UmIIU2Stamp,
-        SupportedModelTypes.UmIIP2Stamp,
-        SupportedModelTypes.UmIIP1Stamp,
-        SupportedModelTypes.SuperPortaSg1_8,
-        SupportedModelTypes.SuperPortaSg4_8,
-        SupportedModelTypes.SuperPortaSg4)]
+    // The first commit listed models SupportedModelTypes does not declare (SkyStamp, SuperPorta*, MaxQuattro*,
+    // UmII*Stamp); the declared Stamp-architecture models stand in for them.
+    [ExportDeviceFeature(typeof(IOutputDspViewModelFactory), 1, int.MaxValue, 0, DanteSupport.DanteIndependent,
+        SupportedModelTypes.Stamp44M, SupportedModelTypes.Stamp44CF, SupportedModelTypes.Stamp44C, SupportedModelTypes.Stamp44MF,
+        SupportedModelTypes.MAStamp44MF_IK42, SupportedModelTypes.MAStamp44MF_IK41, SupportedModelTypes.Stamp88C, SupportedModelTypes.Stamp48M,
+        SupportedModelTypes.Stamp48MII, SupportedModelTypes.MAStamp48MII, SupportedModelTypes.Stamp88CII, SupportedModelTypes.Stamp48MIIFIRDemo)]
     internal sealed class StampOutputDspViewModelFactory:IOutputDspViewModelFactory
         {
         readonly IOutputEqThumbnailCurveFactory _thumbFactory;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Input;
-using Daltetia.TuneDriveModule.Module.Model;
 using Prism.Commands;
 using Prism.Mvvm;
 using Daltetia.Data;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Daltetia.Tune.Thumbnails;
 using Daltetia.Tune.Charting;
-using Daltetia.TuneDriveModule.Charting;
 using Daltetia.Tune.Charting.Curves;
 
 namespace Daltetia.TuneDriveModule.Module.ViewModel

@@ -4,10 +4,8 @@ using Daltetia.Host.Infrastructure;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Daltetia.Data;
-using Daltetia.Device.Log;
 using Daltetia.Tune.Thumbnails;
 using Daltetia.Tune.Charting;
-using Daltetia.TuneDriveModule.Charting;
 using Daltetia.Tune.Charting.Curves;
 using Prism.Mvvm;
 

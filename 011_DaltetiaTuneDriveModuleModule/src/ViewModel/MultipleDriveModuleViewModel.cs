@@ -4,7 +4,6 @@ using Daltetia.Graphing.Services;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Session;
-using Daltetia.TuneDriveModule.Module.Helpers;
 using Daltetia.TuneDriveModule.Module.Providers;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Daltetia.Branding.EntityTypes;
 using Daltetia.Data;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
@@ -17,7 +16,6 @@ using Daltetia.Host.Infrastructure.IoC;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Tune.Charting;
 using Daltetia.Tune.Charting.Curves;
-using Daltetia.Tune.Charting.Points;
 using Daltetia.TuneDriveModule.Module.Properties;
 using Daltetia.TuneDriveModule.Module.Providers;
 

@@ -5,6 +5,7 @@ using Daltetia.Host.Infrastructure.Serializeable;
 using Daltetia.Host.Infrastructure.ViewModel;
 using Daltetia.IO;
 using Daltetia.ModuleConfig;
+using Daltetia.ModuleConfig.Providers;
 using Daltetia.Security;
 using Daltetia.Session;
 using System;

@@ -13,6 +13,7 @@ using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.ViewModel;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.ModuleConfig;
+using Daltetia.ModuleConfig.Providers;
 using Daltetia.Session;
 using Daltetia.UserModulePreset.Features.Module.Events;
 using Daltetia.UserModulePreset.Features.Module.Providers;

@@ -61,9 +61,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Behaviours
         {
             switch(Daltetia.Host.Infrastructure.ItemPickModeNotifier.SelectionMode)
             {
-                case Daltetia.Host.Infrastructure.ItemPickMode.Single: SingleSelectCommand?.Execute(CommandParameter); break;
-                case Daltetia.Host.Infrastructure.ItemPickMode.Multi: MultiSelectCommand?.Execute(CommandParameter); break;
-                case Daltetia.Host.Infrastructure.ItemPickMode.Erase:
+                case Daltetia.Host.Infrastructure.ItemPickMode.SinglePick: SingleSelectCommand?.Execute(CommandParameter); break;
+                case Daltetia.Host.Infrastructure.ItemPickMode.MultiPick: MultiSelectCommand?.Execute(CommandParameter); break;
                 default:
                     SingleSelectCommand?.Execute(CommandParameter); break;
             }

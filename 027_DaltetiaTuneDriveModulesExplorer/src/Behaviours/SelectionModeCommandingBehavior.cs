@@ -53,8 +53,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Behaviours
         {
             switch (ItemPickModeNotifier.SelectionMode)
             {
-                case ItemPickMode.Standard:
-                case ItemPickMode.SingleSelectOnly:
+                case ItemPickMode.SinglePick:
                     // A null command is skipped, but the click is still marked handled.
                     this.SingleSelectCommand?.Execute(this.CommandParameter);
                     e.Handled = true;
@@ -69,7 +68,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Behaviours
         {
             switch (ItemPickModeNotifier.SelectionMode)
             {
-                case ItemPickMode.MultiSelectOnly:
+                case ItemPickMode.MultiPick:
                     this.MultiSelectCommand?.Execute(this.CommandParameter);
                     e.Handled = true;
                     return;

@@ -104,7 +104,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             GainDialCursor = new DoubleDialCursorProvider(_gainSubject.QuantisedValues, () => _gainSubject.Value, ApplyGain);
             // The dial is positioned once at construction. GainSubject_PropertyChanged only raises
             // Gain and does not move it.
-            GainDialCursor.Situate(_gainSubject.Value);
+            GainDialCursor.Situate();
 
             // The export is released straight after the filter is built. Only the created policy
             // is kept.
@@ -436,9 +436,9 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // is the channel Active.
             get
             {
-                if (_mutley.Value) return MuteState.Off;
-                if (_mutleyAll.Value) return MuteState.Mute;
-                return MuteState.Active;
+                if (_mutley.Value) return MuteState.StandardMuteOn;
+                if (_mutleyAll.Value) return MuteState.MuteAll;
+                return MuteState.StandardMuteOff;
             }
         }
 

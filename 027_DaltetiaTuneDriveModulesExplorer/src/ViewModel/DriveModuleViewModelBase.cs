@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
-using Daltetia.Controls.Layout;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Commands;
-using Daltetia.Host.Infrastructure.Extensions;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Session;
 using System.Collections.ObjectModel;
@@ -177,8 +175,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
       // Example with a 20-wide cell: position 47 plus move 5 gives 52/20 = 2.6, which rounds to 3,
       // so 60, then 57 after the offset. Math.Round sends midpoints to the even cell (2.5 gives
       // 2).
-      var xAdj = Math.Round((_currentPosition.X + x) / cellWidth) * cellWidth;
-      var yAdj = Math.Round((_currentPosition.Y + y) / cellHeight) * cellHeight;
+      var xAdj = System.Math.Round((_currentPosition.X + x) / cellWidth) * cellWidth;
+      var yAdj = System.Math.Round((_currentPosition.Y + y) / cellHeight) * cellHeight;
 
       // The offset is stored in _currentPosition too, and re-snapping 57 gives 57 again, so
       // repeated snaps do not drift.
@@ -252,12 +250,12 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
     {
       try
       {
-        // Dns and TuneDrive share one view with amplifier and driver protection meters; Dsp reads
+        // Stamp and Whitechip share one view with amplifier and driver protection meters; Asc reads
         // its limiter values instead.
         switch (_architecture)
         {
-          case DeviceArchitecture.Dns:
-          case DeviceArchitecture.TuneDrive:
+          case DeviceArchitecture.Stamp:
+          case DeviceArchitecture.Whitechip:
             {
               var outputPicker = new EntityPickerProvider(output.Values);
               var ampProtection = outputPicker.FetchOne<AmpProtectionGainReduction>();
@@ -265,7 +263,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
               return new StampOutputDspViewModel(this, Subject, output, _metersProvider.FetchGainMeter(output), _filterPolicyFactory, _muteAll, _eventAggregator, protectionMeters.Create(ampProtection, _architecture), protectionMeters.Create(driverProtection, _architecture));
             }
-          case DeviceArchitecture.Dsp:
+          case DeviceArchitecture.Asc:
             {
               var outputPicker = new EntityPickerProvider(output.LimiterValues);
               var thermalLimiter = outputPicker.FetchOne<LimitThermalGainReduction>();

@@ -140,8 +140,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             var snapCellHeight = TuneViewGrid.SnapCellHeight;
             // Math.Round rounds midpoints to even. With a cell of 20, 37 + 5 = 42 gives round(2.1)
             // * 20 = 40, and 50 gives round(2.5) = 2, so 40.
-            var cx = Math.Round((_currentPosition.X + vector.X) / snapCellWidth) * snapCellWidth;
-            var cy = Math.Round((_currentPosition.Y + vector.Y) / snapCellHeight) * snapCellHeight;
+            var cx = System.Math.Round((_currentPosition.X + vector.X) / snapCellWidth) * snapCellWidth;
+            var cy = System.Math.Round((_currentPosition.Y + vector.Y) / snapCellHeight) * snapCellHeight;
 
             // Keeping the snapped value means the next drag delta is added to a grid point.
             _currentPosition.X = cx;
@@ -168,8 +168,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // 20, X 42 gives 40 - 3 = 37.
             var centeredCenterXOfGroup = -3;
             var centeredCenterYOfGroup = -3;
-            var cx = Math.Round(_currentPosition.X / snapCellWidth) * snapCellWidth + centeredCenterXOfGroup;
-            var cy = Math.Round(_currentPosition.Y / snapCellHeight) * snapCellHeight + centeredCenterYOfGroup;
+            var cx = System.Math.Round(_currentPosition.X / snapCellWidth) * snapCellWidth + centeredCenterXOfGroup;
+            var cy = System.Math.Round(_currentPosition.Y / snapCellHeight) * snapCellHeight + centeredCenterYOfGroup;
 
             _currentPosition.X = cx;
             _currentPosition.Y = cy;

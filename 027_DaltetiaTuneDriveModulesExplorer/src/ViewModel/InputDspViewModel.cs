@@ -73,7 +73,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
         public InputDspViewModel(DriveModuleViewModelBase parent, DriveModule module,
             ISmoothedMeterLevel smoothedGainMeter, IInputDspModel subject, Muteall muteAll, IEventAggregator eventAggregator)
-            : base(parent, module, subject.Device)
+            : base(parent, module, (IDevice)subject.Device)
         {
             _smoothedGainMeter = smoothedGainMeter;
             _eventAggregator = eventAggregator;
@@ -110,7 +110,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // The dial writes through ApplyGain, so turning it in multi-select mode edits every
             // cached channel, not only this one.
             GainDialCursor = new DoubleDialCursorProvider(_gainSubject.QuantisedValues, () => _gainSubject.Value, ApplyGain);
-            GainDialCursor.Situate(_gainSubject.Value);
+            GainDialCursor.Situate();
             var meterConfig = new GainMeterDisplayConfiguration();
             MinGainMeterLevel = meterConfig.Minimum;
             MaxGainMeterLevel = 0;
@@ -335,7 +335,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         {
             // Only the returned value is rounded to one decimal, e.g. -3.26 reads as -3.3. The
             // entity keeps full precision.
-            get => Math.Round(_gainSubject.Value, 1);
+            get => System.Math.Round(_gainSubject.Value, 1);
             set => ApplyGain(value);
         }
 
@@ -505,9 +505,9 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         /// the groups report.
         /// </summary>
         public MuteState MuteState =>
-            IsMuted ? MuteState.All
-                    : IsAnyGroupMuted ? MuteState.SomeGroups
-                                      : MuteState.None;
+            IsMuted ? MuteState.StandardMuteOn
+                    : IsAnyGroupMuted ? MuteState.GroupMute
+                                      : MuteState.StandardMuteOff;
 
         public string Name
         {

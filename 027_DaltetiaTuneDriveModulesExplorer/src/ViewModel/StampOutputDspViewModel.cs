@@ -114,7 +114,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 			// The dial reads the live gain through the getter and writes through ApplyGain, so
 			// dial edits also go to all selected channels.
 			GainDialCursor = new DoubleDialCursorProvider(_gainSubject.QuantisedValues, () => _gainSubject.Value, ApplyGain);
-			GainDialCursor.Situate(_gainSubject.Value);
+			GainDialCursor.Situate();
 			// One factory export builds both filters and is disposed once both exist. Filters must
 			// not be created after line 126.
 			var filterPolicyLifetime = filterPolicyFactory.CreateExport();
@@ -126,7 +126,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
 			_delayTimeSubject = factory.FetchOne<OutputDelayTime>();
 			DelayTimeCursor = new DoubleDialCursorProvider(_delayTimeSubject.QuantisedValues, () => _delayTimeSubject.Value, ApplyDelayTime);
-			DelayTimeCursor.Situate(_delayTimeSubject.Value);
+			DelayTimeCursor.Situate();
 			_delayTimeSubject.PropertyChanged += DelayTimeSubject_PropertyChanged;
 			_delayTimeFilter = filterPolicyLifetime.Value.Create(_delayTimeSubject.QuantisedValues);
 			filterPolicyLifetime.Dispose();
@@ -433,7 +433,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 		/// <summary>
 		/// A channel's own mute takes precedence over mute-all when reporting the state.
 		/// </summary>
-		public MuteState MuteState => IsMuted ? MuteState.Muted : _mutleyAll.Value ? MuteState.MuteAll : MuteState.NotMuted;
+		public MuteState MuteState => IsMuted ? MuteState.StandardMuteOn : _mutleyAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
 
 		public string Name
 		{

@@ -16,7 +16,7 @@ internal sealed class VirtualDriveModuleViewModel : DriveModuleViewModelBase
     /// <summary>
     /// Always Normal, so anything bound to this property never shows an alarm for this module.
     /// </summary>
-    public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.Normal;
+    public WorstAlarmSeverity WorstAlarmSeverity => WorstAlarmSeverity.None;
 
     public VirtualDriveModuleViewModel(DriveModule module, ISmoothedMetersProvider metersProvider,
         ExportFactory<ValueFilterPolicyFactoryProvider> filterPolicyFactory, IDriveModuleSessionInfo sessionInfo,

@@ -1,0 +1,83 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Windows.Input;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Mvvm;
+using Prism.Regions;
+using Daltetia.ModuleConfig;
+using Daltetia.UserModulePreset.Features.Module.Events;
+using Daltetia.UserModulePreset.Features.Module.Views;
+
+namespace Daltetia.UserModulePreset.Features.Module.ViewModel
+{
+    /// <summary>
+    /// Starts the user preset workspace. Without a user library the workspace shows the
+    /// no-libraries screen; otherwise the library views are placed in their regions and the
+    /// workspace is reported ready. The first library created or installed from the no-libraries
+    /// screen switches to the library views.
+    /// </summary>
+    [Export(typeof(BootStrapViewModel))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    internal sealed class BootStrapViewModel : BindableBase, IDisposable
+    {
+        private readonly IRegionManager _regionManager;
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IDiscoveredPresetLibraries _libraries;
+
+        [ImportingConstructor]
+        internal BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries)
+        {
+            _regionManager = regionManager;
+            _eventAggregator = eventAggregator;
+            _libraries = libraries;
+            StartCommand = new DelegateCommand(Start);
+            _eventAggregator.GetEvent<ShowLibrariesViewsEvent>().Subscribe(ShowLibrariesViews, ThreadOption.UIThread);
+        }
+
+        /// <summary>
+        /// Run when the bootstrap view is shown.
+        /// </summary>
+        public ICommand StartCommand { get; }
+
+        private void Start()
+        {
+            if (_libraries.UserLibraries.Any())
+            {
+                NavigateLibraryViews();
+            }
+            else
+            {
+                Navigate(RegionNames.All, ViewNames.NoLibrariesFound);
+            }
+        }
+
+        private void ShowLibrariesViews()
+        {
+            // The library views live inside the bootstrap view, which starts them when it is shown.
+            Navigate(RegionNames.All, ViewNames.BootStrap);
+        }
+
+        private void NavigateLibraryViews()
+        {
+            Navigate(RegionNames.RepoLevelsTop, ViewNames.RepoToolbar);
+            Navigate(RegionNames.RepoLevelsBottom, ViewNames.RepoFolderLevels);
+            Navigate(RegionNames.PresetTop, ViewNames.PresetToolbar);
+            Navigate(RegionNames.PresetRight1, ViewNames.XOverGraphing);
+            Navigate(RegionNames.RepositoryDeviceMemory, ViewNames.RepositoryDeviceMemory);
+            Navigate(RegionNames.SelectedItemProperties1, ViewNames.LibraryProperties);
+            _eventAggregator.GetEvent<WorkSpaceReadyEvent>().Publish();
+        }
+
+        private void Navigate(string region, string view)
+        {
+            _regionManager.RequestNavigate(region, new Uri(view, UriKind.Relative));
+        }
+
+        public void Dispose()
+        {
+            _eventAggregator.GetEvent<ShowLibrariesViewsEvent>().Unsubscribe(ShowLibrariesViews);
+        }
+    }
+}

@@ -1,0 +1,2 @@
+namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel;
+internal sealed class ExplorerViewModel {}
