@@ -269,7 +269,7 @@ namespace Daltetia.ModuleConfig.Providers
 
                             // Rebuild compacts the file after the deletes and dropped collections,
                             // before it is handed to the post-build step.
-                            dbConn.Rebuild();
+                            dbFactory.Value.Rebuild(dbConn);
                             // Disposed before the post-build step so the temporary file is closed
                             // when it is read; the enclosing using disposes it again.
                             dbConn.Dispose();

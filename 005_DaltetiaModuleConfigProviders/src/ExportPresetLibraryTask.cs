@@ -220,7 +220,7 @@ namespace Daltetia.ModuleConfig.Providers
                             // Commit before Rebuild so the deletes and inserts are in the file
                             // that is compacted.
                             dbConn.Commit();
-                            dbConn.Rebuild();
+                            dbFactory.Value.Rebuild(dbConn);
                         }
                     }
 

@@ -302,12 +302,14 @@ namespace Prism.Regions
     /// <summary>
     /// Keeps the regions in memory, creating each when its name is first used; the views
     /// registered for a region are added to it when it is created (or at once if it exists).
-    /// Also carries the RegionName / RegionManager attached properties that XAML uses.
+    /// Also carries the RegionName / RegionManager attached properties that XAML uses; a control
+    /// given a RegionName shows that region's views (see RegionAdapter).
     /// </summary>
     public class RegionManager : IRegionManager
     {
         public static readonly DependencyProperty RegionNameProperty =
-            DependencyProperty.RegisterAttached("RegionName", typeof(string), typeof(RegionManager));
+            DependencyProperty.RegisterAttached("RegionName", typeof(string), typeof(RegionManager),
+                new PropertyMetadata(null, OnRegionNameChanged));
 
         public static readonly DependencyProperty RegionManagerProperty =
             DependencyProperty.RegisterAttached("RegionManager", typeof(IRegionManager), typeof(RegionManager),
@@ -320,6 +322,9 @@ namespace Prism.Regions
         public static void SetRegionManager(DependencyObject target, IRegionManager value) => target.SetValue(RegionManagerProperty, value);
 
         public static IRegionManager GetRegionManager(DependencyObject target) => (IRegionManager)target.GetValue(RegionManagerProperty);
+
+        /// <summary>Shows the region in the control; kept apart so that the WPF controls load only here.</summary>
+        static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => RegionAdapter.OnRegionNameChanged(d, (string)e.NewValue);
 
         readonly RegionCollection _regions;
         readonly IRegionBehaviorFactory _behaviors;

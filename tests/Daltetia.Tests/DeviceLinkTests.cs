@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -142,6 +143,9 @@ namespace Daltetia.Tests
 
             public Link()
             {
+                // test.sh builds the native link's stand-in beside the test assemblies; xunit runs them from a shadow copy (removed after the run).
+                var native = Path.Combine(Path.GetDirectoryName(typeof(Almevio.NET.AlmeVio).Assembly.Location), "libAlmevioNative.so");
+                if (!File.Exists(native)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAlmevioNative.so"), native);
                 Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", DeviceName + "@127.0.0.3,model=1201,interface=3,firmware=5");
                 Environment.SetEnvironmentVariable("ALMEVIO_ANNOUNCE_MS", "200");
                 Supervisor = DeviceLinkTests.Supervisor(Container);

@@ -25,6 +25,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         private readonly DevName _deviceNameEntity;
         private readonly string _modelName;
         private readonly ObservableCollection<DriveModuleViewModel> _modules;
+        private ICollectionView _modulesView;
         private readonly List<ExportLifetimeContext<DriveModuleViewModel>> _moduleExports = new List<ExportLifetimeContext<DriveModuleViewModel>>();
         private bool _isSelected;
         private bool _clearingModuleSelection;
@@ -64,10 +65,12 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                     (() => RaisePropertyChanged(nameof(DeviceName))); };
             _modelName = _device.DeviceInfo.OemModelName;
             _modules = new ObservableCollection<DriveModuleViewModel>();
-            Modules = CollectionViewSource.GetDefaultView(_modules);
         }
 
-        public ICollectionView Modules { get; }
+        /// <summary>
+        /// The view over the modules is made on first use, by the list that shows them.
+        /// </summary>
+        public ICollectionView Modules => _modulesView ?? (_modulesView = CollectionViewSource.GetDefaultView(_modules));
 
         /// <summary>
         /// The device keeps the export so that removing the module, or disposing the device,

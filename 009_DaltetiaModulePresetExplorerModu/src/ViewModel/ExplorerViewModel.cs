@@ -334,7 +334,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 Sort(CurrentSessionConfiguration.CurrentSortOrder);
             }
 
-            // With faulty discovery no devices are loaded and no change handlers are attached.
+            // With no discovery service available no devices are loaded and no change handlers
+            // are attached.
             if (_deviceSupervisors.Availability == DiscoveryServiceAvailability.None)
             {
                 View = ExplorerViews.NoDiscoveryServicesFound;

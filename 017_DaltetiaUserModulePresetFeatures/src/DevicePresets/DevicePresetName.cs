@@ -175,7 +175,7 @@ namespace Daltetia.UserModulePreset.Features.Module.DevicePresets
         {
             // Copies only as many values as both sequences hold; any extra values on either side
             // are ignored.
-            for (int loop = 0, maxLoop = Math.Min(_presetComponentNameIndices.Count(), componentNameIndices.Count()); loop < maxLoop; ++loop)
+            for (int loop = 0, maxLoop = System.Math.Min(_presetComponentNameIndices.Count(), componentNameIndices.Count()); loop < maxLoop; ++loop)
             {
                 _presetComponentNameIndices.ElementAt(loop).Value = componentNameIndices.ElementAt(loop);
             }

@@ -67,8 +67,8 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
         internal void ClearSelection() => _selectedPresetVm = null;
 
         internal async Task FindDevices() {
-            // In Decentralized mode no devices are collected and no handlers are attached.
-            if (_deviceSupervisors.Availability == DiscoveryServiceAvailability.Decentralized)
+            // Without discovery services no devices are collected and no handlers are attached.
+            if (_deviceSupervisors.Availability == DiscoveryServiceAvailability.None)
                 return;
 
             // The device snapshots are read on pool threads, but every add goes through

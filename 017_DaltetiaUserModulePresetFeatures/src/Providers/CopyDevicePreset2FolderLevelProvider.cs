@@ -71,7 +71,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             _insertUserFriendlyExceptionEvent = _eventAggregator.GetEvent<InsertUserFriendlyExceptionEvent>();
             // presets is enumerated several times here and in CreatePresets, so it should be a
             // stable collection.
-            var entities = presets.Select(i => i.PresetData).ToList();
+            var entities = presets.Select(i => i.PresetData).ToList<EntityBase>();
 
             var items = presets.Select(i => i.PresetComponentNameIndices);
             entities.AddRange(items.SelectMany(presetComponentNames => presetComponentNames));
@@ -90,7 +90,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                         CreatePresets(presets, device, destination, cancellationToken);
                         // The provider is disposed only on success; on failure or timeout it stays
                         // alive.
-                        provider.Dispose();
+                        (provider as IDisposable)?.Dispose();
                     }
                     catch (Exception ex)
                     {

@@ -14,7 +14,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
         {
             // The default name is replaced straight away, so only the output count and
             // authorisation carry over.
-            NewDriveModuleLibraryPreset newPreset = factory.Create(Resources.DspDefaultName, defaultOutputCount, defaultAuth);
+            NewDriveModuleLibraryPreset newPreset = factory.Create(Properties.Resources.DspDefaultName, defaultOutputCount, defaultAuth);
             newPreset.Name = string.Empty; // Leave the placeholder name empty - it looks better!
             var destinationPersistence = (IDriveModulePresetLibraryAmendable)folder.Root.Provider;
             var preset = destinationPersistence.Insert(newPreset);

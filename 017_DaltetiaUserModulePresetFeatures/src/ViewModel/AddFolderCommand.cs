@@ -55,7 +55,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             IEnumerable<string> prohibitedNames = TargetFolder.SubItems.OfType<Folder>().Select(i => i.Name);
             using (var provider = _nameFactory.CreateExport())
             {
-                string nextName = provider.Value.NextName(prohibitedNames, Resources.FolderDefaultName);
+                string nextName = provider.Value.NextName(prohibitedNames, Properties.Resources.FolderDefaultName);
                 Folder newFolder = TargetFolder.AddFolder(nextName, false);
                 _eventAggregator.GetEvent<Events.FolderSelectedEvent>().Publish(newFolder);
             }

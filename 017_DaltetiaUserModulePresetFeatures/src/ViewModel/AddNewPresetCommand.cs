@@ -74,15 +74,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 // Built on the thread pool with a default name and no authorisation. The account
                 // id and name are filled in below.
                 NewDriveModuleLibraryPreset newPreset = await Task.Factory.StartNew(() => this._factory.Create(Properties.Resources.DspDefaultName, presetConfig.ChannelCount, (AuthorisationInfo)null));
-                // Standard users get the current brand id and Oem or OemOem users get the OEM id.
-                // Any other user type leaves AccountId as the factory set it.
+                // Default users get the current brand id and Oem users get the OEM id. Any other
+                // user type leaves AccountId as the factory set it.
                 switch (CurrentUserSecuityPrincipal.UserType)
                 {
-                    case AuthorisedUserType.Standard:
+                    case AuthorisedUserType.DefaultUser:
                         newPreset.Authorisation.AccountId = CurrentBrandPrincipal.CurrentBrand.Id;
                         break;
                     case AuthorisedUserType.Oem:
-                    case AuthorisedUserType.OemOem:
                         newPreset.Authorisation.AccountId = CurrentUserSecuityPrincipal.OemInfo.Id;
                         break;
                 }

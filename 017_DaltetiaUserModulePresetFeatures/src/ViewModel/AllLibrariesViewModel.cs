@@ -408,27 +408,27 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       var result = _dropListAuthorizationFilterProvider.Parse(dropInfo);
       switch (result.State)
       {
-        case FileDropListAuthorizationSummary.None:
+        case FileDropListAuthorizationSummary.NoFilesDropped:
           break;
 
-        case FileDropListAuthorizationSummary.Denied:
+        case FileDropListAuthorizationSummary.AllRepudiated:
           break;
 
-        // Trusted and Tainted drops both queue an import of the approved files. None, Denied and
-        // Enqueued do nothing.
-        case FileDropListAuthorizationSummary.Trusted:
+        // Drops with approved files, with or without repudiated ones, queue an import of the
+        // approved files. The other states do nothing.
+        case FileDropListAuthorizationSummary.AllApproved:
           {
             _backgroundTasks.Enqueue(_importTaskFactory.Create(result.ApprovedIFiles));
             break;
           }
 
-        case FileDropListAuthorizationSummary.Tainted:
+        case FileDropListAuthorizationSummary.ApprovedAndRepudiated:
           {
             _backgroundTasks.Enqueue(_importTaskFactory.Create(result.ApprovedIFiles));
             break;
           }
 
-        case FileDropListAuthorizationSummary.Enqueued:
+        case FileDropListAuthorizationSummary.DataObjectExpected:
           break;
       }
     }

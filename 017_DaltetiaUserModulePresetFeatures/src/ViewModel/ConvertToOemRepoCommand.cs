@@ -181,7 +181,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                             ProgressMessageChanged("Converting library....");
                             if (System.Diagnostics.Debugger.IsAttached)
                                 Task.Delay(3000).Wait();
-                            converterProvider.Value.Convert(_workingFile.FullName);
+                            ((IConvertPresetRepoProvider)converterProvider.Value).Convert(_workingFile.FullName);
                             if (token.IsCancellationRequested)
                             {
                                 Cancelled();
@@ -195,24 +195,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                             var result = installer.Value.Execute(_workingFile.FullName, token);
                             switch (result.Result)
                             {
-                                case InstallLibraryResult.Completed:
+                                case InstallLibraryResult.Installed:
                                     ProgressMessageChanged("Installed");
                                     ProgressChanged(100);
                                     Task.Delay(100).Wait();
                                     Completed();
                                     _eva.GetEvent<MasterLibraryInstalledEvent>().Publish(result.Provider);
                                     break;
-                                case InstallLibraryResult.Cancelled:
-                                    Cancelled();
-                                    break;
-                                case InstallLibraryResult.FilePathIsNotSet:
-                                case InstallLibraryResult.FileOpenFailed:
-                                case InstallLibraryResult.FileDoseNotExist:
-                                case InstallLibraryResult.FileContainsInvalidData:
-                                case InstallLibraryResult.FileVersionNotSupported:
-                                    Cancelled();
-                                    break;
-                                case InstallLibraryResult.FileCannotCopyOrCreate:
+                                case InstallLibraryResult.Canceled:
                                     Cancelled();
                                     break;
                                 default:

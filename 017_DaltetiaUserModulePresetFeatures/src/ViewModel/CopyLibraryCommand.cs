@@ -38,7 +38,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             var copySource = new LibraryCopySource
             {
-                Source = LibrarySource.PresetList,
+                Source = LibrarySource.User,
                 LibraryId = Target.Subject.Provider.LibraryId,
                 Location = Target.Subject.Provider.FilePath
             };

@@ -53,7 +53,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 if (_isBusy == value) { return; };
                 _isBusy = value;
                 // This property will be accessed by the UI thread, so force a marshal.
-                SafeGuiInvoker.TryInvoke(() =>  MulticastEventer.CallAllAndCatch(CanExecuteChanged, this), raiseException: true);
+                SafeGuiInvoker.TryInvoke(() =>  MulticastEventer.CallAllAndCatch(CanExecuteChanged, this), logError: true);
             }
         }
         public bool CanExecute(object parameter)

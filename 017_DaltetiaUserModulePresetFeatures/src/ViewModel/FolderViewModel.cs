@@ -168,8 +168,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 			// another memory is pinned. In drive-module mode every device folder is disabled, and
 			// so is any folder that another pin excludes. Any other mode leaves the folder
 			// enabled.
-			if (explorerSelectionState.CurrentSelectionMode == SelectionMode.SelectDevice
-				|| explorerSelectionState.CurrentSelectionMode == SelectionMode.Unselected)
+			if (explorerSelectionState.CurrentSelectionMode == SelectionMode.Device
+				|| explorerSelectionState.CurrentSelectionMode == SelectionMode.None)
 			{
 				// The message can use Model without a null check, because IsEnabledFromPinning
 				// returns false only for a non-null Model.
@@ -177,7 +177,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 					return $"Device memory {pinnedDeviceMemoryState.Model.Name} is pinned for editing";
 			}
 			
-			else if (explorerSelectionState.CurrentSelectionMode == SelectionMode.SelectDriveModule)
+			else if (explorerSelectionState.CurrentSelectionMode == SelectionMode.DriveModule)
 			{
 				if (isDeviceFolder || !IsEnabledFromPinning(pinnedDeviceMemoryState.Model, subject))
 					return $"De-select drive modules to be able to view and edit device memory folders ";

@@ -204,7 +204,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
                         var notify = new InstallOutcome {
                             StartedOn = DateTime.Now,
                             Source = item,
-                            Outcome = InstallLibraryResult.InterruptedByUser
+                            Outcome = InstallLibraryResult.Canceled
                         };
                         eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(notify);
 
@@ -227,7 +227,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
                     return true;
                 } catch (Exception ex) {
                     _unscessfulItems.Add(source);
-                    installOutcome.Outcome = InstallLibraryResult.CopyError;
+                    installOutcome.Outcome = InstallLibraryResult.Failed;
                     var info = new LogExceptionInfo {
                         Exception = ex,
                         Details = $"Copying source file [{source.FullName}] to [{destination.FullName}]",
@@ -261,7 +261,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
                 var result = installer.Value.Execute(workingFile.FullName, _token);
                 notificationInfo.Outcome = result.Result;
 
-                if (result.Result == InstallLibraryResult.Success) {
+                if (result.Result == InstallLibraryResult.Installed) {
 
                     _installedItems.Add(source);
                     // The folder tree is only attached for a successful install.

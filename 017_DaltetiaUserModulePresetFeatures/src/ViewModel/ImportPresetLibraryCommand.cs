@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Prism.Events;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.ModuleConfig;
+using Daltetia.ModuleConfig.Providers;
 using Daltetia.UserModulePreset.Features.Module.Events;
 using Daltetia.UserModulePreset.Features.Module.Properties;
 using System;
@@ -45,8 +46,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             OpenFileDialog openFileDialog = new OpenFileDialog
             {
                 Multiselect = false,
-                Filter = Resources.BrowseForDbFilter,
-                Title = Resources.SelectForPresetDbTitle,
+                Filter = Properties.Resources.BrowseForDbFilter,
+                Title = Properties.Resources.SelectForPresetDbTitle,
                 InitialDirectory = Settings.Default.LastBrowseFolder
             };
             bool? dialogResult = openFileDialog.ShowDialog();
@@ -69,14 +70,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 // library is opened.
                 File.Copy(filename, newName);
             }
-            catch (UnauthorizedAccessException)
+            catch (System.UnauthorizedAccessException)
             {
-                await _dialogProvider.ShowMessageAsync(Resources.UnableToCreateLib, Resources.TryAgainSoon);
+                await _dialogProvider.ShowMessageAsync(Properties.Resources.UnableToCreateLib, Properties.Resources.TryAgainSoon);
                 return;
             }
             catch (IOException)
             {
-                await _dialogProvider.ShowMessageAsync(Resources.UnableToCreateLib, Resources.TryAgainSoon);
+                await _dialogProvider.ShowMessageAsync(Properties.Resources.UnableToCreateLib, Properties.Resources.TryAgainSoon);
                 return;
             }
             ExportLifetimeContext<IDriveModulePresetLibraryConnectionFactoryProvider> connectorExport = _libConnectorFac.CreateExport();
@@ -84,14 +85,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             if (connectorExport.Value.TryOpen(newName, out lib))
             {
                 // The cast assumes every opened connection is also a user library provider.
-                _presetLibraries.UserLibraries.Add((IUserDriveModulePresetLibraryProvider)lib);
+                ((IAmendDiscoveredPresetLibraryEntries)_presetLibraries).Add((IUserDriveModulePresetLibraryProvider)lib);
                 // Publish only after adding, so subscribers already find the library in
                 // UserLibraries.
                 _eventAggregator.GetEvent<LibraryCreatedEvent>().Publish((IUserDriveModulePresetLibraryProvider)lib);
             }
             else
             {
-                await _dialogProvider.ShowMessageAsync(Resources.UnableToCreateLib, Resources.TryAgainSoon);
+                await _dialogProvider.ShowMessageAsync(Properties.Resources.UnableToCreateLib, Properties.Resources.TryAgainSoon);
             }
             // Skipped if anything above throws, leaving the export undisposed.
             connectorExport.Dispose();

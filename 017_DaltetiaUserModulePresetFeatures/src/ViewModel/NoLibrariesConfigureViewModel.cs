@@ -82,7 +82,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     // This only raises the error flag and never clears it. The flag is reset only
                     // when the screen returns to input after the last library is removed or a drop
                     // import ends.
-                    if ((p.Outcome != PresetLibraryInstallationOutcome.NoInstallationsFailed) && !_inputView.IsError)
+                    if ((p.Outcome != Daltetia.ModuleConfig.InstallLibraryResult.Installed) && !_inputView.IsError)
                     {
                         _inputView.IsError = true;
                     }
@@ -95,7 +95,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
             _=SafeGuiInvoker.TryInvoke(() =>
             {
-                _installingLibsVm.MessageLine1 = Resources.AnalysingDroppedLibrariesMsg;
+                _installingLibsVm.MessageLine1 = Properties.Resources.AnalysingDroppedLibrariesMsg;
                 _installingLibsVm.MessageLine2 = string.Empty;
                 _installingLibsVm.IsError = false;
                 View = _installingLibsVm;
@@ -112,7 +112,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 // unchanged.
                 switch (result.State)
                 {
-                    case FileDropListAuthorizationSummary.AllAppPluginsAndFilesNonIntersectingAndValidPluginSelected:
+                    case FileDropListAuthorizationSummary.AllApproved:
                         DroppedFileCount = result.ApprovedIFiles.Count;
                         // With exactly one file, the path goes through the browse command's single
                         // install. An empty approved list makes First throw.
@@ -134,8 +134,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                             // as "3" in the installing text.
                             _=SafeGuiInvoker.TryInvoke(() =>
                             {
-                                _installingLibsVm.MessageLine1 = String.Format(Resources.InstallingDroppedLibraries, DroppedFileCount);
-                                _installingLibsVm.MessageLine2 = Resources.SeeTasksOutputViewForMoreInfo;
+                                _installingLibsVm.MessageLine1 = String.Format(Properties.Resources.InstallingDroppedLibraries, DroppedFileCount);
+                                _installingLibsVm.MessageLine2 = Properties.Resources.SeeTasksOutputViewForMoreInfo;
                                 _installingLibsVm.IsError = false;
                                 View = _installingLibsVm;
                             });
@@ -148,10 +148,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                             await _inputView.BrowseCommand.Install(result.ApprovedIFiles.First().FullName);
                         }
                         break;
-                    // Hidden files were part of the drop. The progress message is shown as an
+                    // Some files of the drop were repudiated. The progress message is shown as an
                     // error, and no install handlers are attached, so this task never switches the
                     // view back to input.
-                    case FileDropListAuthorizationSummary.AnyHiddenFile:
+                    case FileDropListAuthorizationSummary.ApprovedAndRepudiated:
                         DroppedFileCount = result.ApprovedIFiles.Count;
                         if (DroppedFileCount > 1)
                         {
@@ -162,8 +162,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
                             _=SafeGuiInvoker.TryInvoke(() =>
                             {
-                                _installingLibsVm.MessageLine1 = String.Format(Resources.InstallingDroppedLibraries, DroppedFileCount);
-                                _installingLibsVm.MessageLine2 = Resources.SeeTasksOutputViewForMoreInfo;
+                                _installingLibsVm.MessageLine1 = String.Format(Properties.Resources.InstallingDroppedLibraries, DroppedFileCount);
+                                _installingLibsVm.MessageLine2 = Properties.Resources.SeeTasksOutputViewForMoreInfo;
                                 _installingLibsVm.IsError = true;
                                 View = _installingLibsVm;
                             });
@@ -185,7 +185,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
             _=SafeGuiInvoker.TryInvoke(() =>
             {
-                _installingLibsVm.MessageLine1 = Resources.CancelingLibraryInstallation;
+                _installingLibsVm.MessageLine1 = Properties.Resources.CancelingLibraryInstallation;
                 _installingLibsVm.MessageLine2 = string.Empty;
                 View = _installingLibsVm;
             });
@@ -272,7 +272,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             {
                 // The message shows the file name the browse command selected, so it depends on
                 // that name being set before Installing is raised.
-                _installingLibsVm.MessageLine1 = string.Format(Resources.InstallingSingleLibraryMsg, _inputView.BrowseCommand.SelectedFileName);
+                _installingLibsVm.MessageLine1 = string.Format(Properties.Resources.InstallingSingleLibraryMsg, _inputView.BrowseCommand.SelectedFileName);
                 _installingLibsVm.MessageLine2 = string.Empty;
                 _installingLibsVm.IsError = false;
                 View = _installingLibsVm;
@@ -284,7 +284,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
             _=SafeGuiInvoker.TryInvoke(() =>
             {
-                _installingLibsVm.MessageLine1 = Resources.CreatingLibraryMsg;
+                _installingLibsVm.MessageLine1 = Properties.Resources.CreatingLibraryMsg;
                 _installingLibsVm.MessageLine2 = string.Empty;
                 _installingLibsVm.IsError = false;
                 View = _installingLibsVm;

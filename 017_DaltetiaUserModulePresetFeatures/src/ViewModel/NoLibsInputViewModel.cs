@@ -63,10 +63,16 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
         }
 
+        /// <summary>
+        /// Only drops with at least one approved file are handed on.
+        /// </summary>
         public async void Drop(IDropInfo dropInfo)
         {
-            AnalyzingDroppedFiles?.Invoke();
             var result = _dropListAuthorizationFilterProvider.Parse(dropInfo);
+            if (result.State != FileDropListAuthorizationSummary.AllApproved
+                && result.State != FileDropListAuthorizationSummary.ApprovedAndRepudiated)
+                return;
+            AnalyzingDroppedFiles?.Invoke();
             if (ProcessFiles != null)
                 await ProcessFiles(result);
         }

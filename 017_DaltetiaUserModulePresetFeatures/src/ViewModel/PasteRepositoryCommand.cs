@@ -144,7 +144,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
             switch (libraryCopySource.Source)
             {
-                case LibrarySource.PresetList:
+                case LibrarySource.User:
                     var sourceLibProvider = _presetLibraries.UserLibraries.OfType<IDriveModulePresetLibraryConnection>().FirstOrDefault(i => string.Equals(i.FilePath, libraryCopySource.Location, StringComparison.InvariantCultureIgnoreCase));
                     if (sourceLibProvider == null) { return; }
 
@@ -160,8 +160,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                                 // Copy to a temp file on a worker thread.
                                 sourceLibProvider.CopyTo(temp.FullName);
 
-                                // Set metadata (kind, biosource and manufacturer).
-                                idLtc.Value.Apply(temp.FullName, PresetLibraryAttributeAmendments.Kind | PresetLibraryAttributeAmendments.BioSource | PresetLibraryAttributeAmendments.Manufacturer);
+                                // The copy gets its own library id, creation date and name.
+                                idLtc.Value.Apply(temp.FullName, PresetLibraryAttributeAmendments.AssignNewLibraryId | PresetLibraryAttributeAmendments.CreatedOn | PresetLibraryAttributeAmendments.Rename);
 
                                 return ltc.Value.Execute(temp.FullName, tokenSource.Token);
                             });
@@ -170,7 +170,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
                             switch (result)
                             {
-                                case InstallLibraryResult.Success:
+                                case InstallLibraryResult.Installed:
                                     _eventAggregator.GetEvent<UserLibraryCreatedEvent>().Publish(installResult.Provider);
                                     break;
                                 default:
@@ -181,7 +181,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     }
 
                     break;
-                case LibrarySource.OemList:
+                case LibrarySource.Oem:
                     if (CurrentUserSecuityPrincipal.IsPowerUser)
                     {
                         var result = await _dialogProvider.ShowMessageAsync(Properties.Resources.OperationNotAllowedDialogTitle, Properties.Resources.OemLibrariesCanOnlyBePublishedToForExternalEndUserDialogMsg);

@@ -53,6 +53,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         public bool IsAltered => Subject.IsAltered;
 
+        public bool IsLocked => Subject.IsLocked;
+
         public bool IsSelected
         {
             get => _isSelected;

@@ -53,8 +53,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         private object _syncRoot = new object();
         private IEnumerable<IOemInfo> _brandInfos;
 
-        public DelegateCommand<OutputDspViewModel> ShowOutputChannelCommand { get; }
-        public DelegateCommand<InputDspViewModel> ShowInputChannelCommand { get; }
+        public DelegateCommand<Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel> ShowOutputChannelCommand { get; }
+        public DelegateCommand<Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel> ShowInputChannelCommand { get; }
         public DelegateCommand ShowAllChannelsCommand { get; }
         public DelegateCommand CycleChannelsLeftCommand { get; }
         public DelegateCommand CycleChannelsRightCommand { get; }
@@ -171,28 +171,28 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         private void Show(DspViewModelBase channel)
         {
-            if (channel is InputDspViewModel inputModel)
+            if (channel is Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel inputModel)
             {
                 Show(inputModel);
             }
-            else if (channel is OutputDspViewModel outputModel)
+            else if (channel is Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel outputModel)
             {
                 Show(outputModel);
             }
         }
 
-        private void Show(InputDspViewModel obj)
+        private void Show(Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel obj)
         {
             CurrentSessionConfiguration.LastSelectedPresetChannel.SetInputSelected();
             switch (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType)
             {
-                case ChartTypes.FrequencyResponse:
-                    // In frequency response mode the events carry the preset's own input channel;
-                    // in parametric EQ mode they carry the argument.
+                case ChartTypes.XOver:
+                    // In crossover chart mode the events carry the preset's own input channel; in
+                    // EQ chart mode they carry the argument.
                     _eva.GetEvent<ShowInputAllXOversEvent>().Publish(_selectedPresetVm.InputDspChannel);
                     _eva.GetEvent<ShowInputChannelEvent>().Publish(_selectedPresetVm.InputDspChannel);
                     break;
-                case ChartTypes.ParametricEq:
+                case ChartTypes.Eq:
                     _eva.GetEvent<ShowInputChannelEvent>().Publish(obj);
                     _eva.GetEvent<ShowInputChannelEqEvent>().Publish(obj);
                     break;
@@ -202,18 +202,18 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             }
         }
 
-        private void Show(OutputDspViewModel obj)
+        private void Show(Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel obj)
         {
             // Remembers the channel number so Show(PresetViewModel) can restore the same output
             // when another preset is opened.
             CurrentSessionConfiguration.LastSelectedPresetChannel.SetOutputSelected(obj.ChannelNo);
             switch (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType)
             {
-                case ChartTypes.FrequencyResponse:
+                case ChartTypes.XOver:
                     _eva.GetEvent<ShowOutputChannelEvent>().Publish(obj);
                     _eva.GetEvent<ShowOutputChannelXOverEvent>().Publish(obj);
                     break;
-                case ChartTypes.ParametricEq:
+                case ChartTypes.Eq:
                     _eva.GetEvent<ShowOutputChannelEvent>().Publish(obj);
                     _eva.GetEvent<ShowOutputChannelEqEvent>().Publish(obj);
                     break;
@@ -255,8 +255,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 _eva);
             this.CycleChannelsLeftCommand = new DelegateCommand(new System.Action(this.SelectChannelLeft));
             this.CycleChannelsRightCommand = new DelegateCommand(new System.Action(this.SelectChannelRight));
-            this.ShowOutputChannelCommand = new DelegateCommand<OutputDspViewModel>(new System.Action<OutputDspViewModel>(this.Show));
-            this.ShowInputChannelCommand = new DelegateCommand<InputDspViewModel>(new System.Action<InputDspViewModel>(this.Show));
+            this.ShowOutputChannelCommand = new DelegateCommand<Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel>(new System.Action<Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel>(this.Show));
+            this.ShowInputChannelCommand = new DelegateCommand<Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel>(new System.Action<Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel>(this.Show));
             this.AddLocalNoteCommand = new DelegateCommand(new System.Action(this.AddLocalNote));
             // Prism evaluates CanExecute only when RaiseCanExecuteChanged is called, so every
             // change to Node.IsAltered below is followed by those calls.
@@ -315,7 +315,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         private static bool GetVisibleState(IDeviceModuleSelectionState deviceModuleSelectionState, PinnedDeviceMemoryState pinnedDeviceMemoryState)
         {
             // Visible only in preset selection mode with no pinned device memory.
-            return deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.Preset && pinnedDeviceMemoryState.Model == null;
+            return deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.DriveModule && pinnedDeviceMemoryState.Model == null;
         }
 
         private void AddLocalNote()
@@ -353,7 +353,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             RevertCommand.RaiseCanExecuteChanged();
         }
 
-        private void MakeChannelSelected(OutputDspViewModel obj)
+        private void MakeChannelSelected(Daltetia.ModulePreset.Infrastructure.ViewModel.OutputDspViewModel obj)
         {
             // Deselects every other output; the input channel's flag is left as it is.
             _selectedPresetVm.OutputDspChannels.Except(new[] { obj }).ToList().ForEach(i => i.IsSelected = false);
@@ -361,7 +361,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         }
 
 
-        private void MakeInputChannelSelected(InputDspViewModel dsp)
+        private void MakeInputChannelSelected(Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel dsp)
         {
             // The argument is not used: the selected preset's own input is marked. Without a
             // preset the event is ignored.
@@ -415,13 +415,13 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             _unavailablePresetKey = key;
 
-            var title = $"{Resources.PresetUnavailableNotificationTitle}: {item.Subject.Id} in {item.Subject.Root.Provider.Info}";
+            var title = $"{Properties.Resources.PresetUnavailableNotificationTitle}: {item.Subject.Id} in {item.Subject.Root.Provider.Info}";
             _eva.GetEvent<InsertUserFriendlyExceptionEvent>().Publish(new LogUserFriendlyExceptionInfo
             {
                 Exception = new DriveModuleLibraryPresetNotFoundExeception(title, ex),
                 Title = title,
                 Details = FetchDetails(item),
-                UserFriendlyMessage = string.Format(Resources.PresetUnavailableNotificationMsg, item.Subject.Name, item.Subject.Root.Name)
+                UserFriendlyMessage = string.Format(Properties.Resources.PresetUnavailableNotificationMsg, item.Subject.Name, item.Subject.Root.Name)
             });
         }
 
@@ -542,13 +542,13 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             SafeGuiInvoker.TryInvoke(() =>
             {
                 RaisePropertyChanged(nameof(IsAllChannelsSelected));
-                if (CurrentSessionConfiguration.LastSelectedPresetChannel.SelectedPane == Pane.Preset)
+                if (CurrentSessionConfiguration.LastSelectedPresetChannel.SelectedPane == Pane.All)
                 {
                     _eva.GetEvent<ShowAllChannelsEvent>().Publish(vm);
                 }
                 else if (CurrentSessionConfiguration.LastSelectedPresetChannel.SelectedPane == Pane.Input)
                 {
-                    if (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType == ChartTypes.FrequencyResponse)
+                    if (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType == ChartTypes.XOver)
                     {
                         _eva.GetEvent<ShowInputChannelEvent>().Publish(vm.InputDspChannel);
                         _eva.GetEvent<ShowInputAllXOversEvent>().Publish(vm.InputDspChannel);
@@ -584,7 +584,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     }
                     if (currentOutputSelected != null)
                     {
-                        if (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType == ChartTypes.FrequencyResponse)
+                        if (CurrentSessionConfiguration.LastSelectedPresetChannel.ChartType == ChartTypes.XOver)
                         {
                             _eva.GetEvent<ShowOutputChannelEvent>().Publish(currentOutputSelected);
                             _eva.GetEvent<ShowOutputChannelXOverEvent>().Publish(currentOutputSelected);

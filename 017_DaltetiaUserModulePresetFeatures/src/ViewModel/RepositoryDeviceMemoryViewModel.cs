@@ -116,7 +116,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             // Moving to a lower slot pushes the presets in between up by one, and moving higher
             // pushes them down. For example, moving 5 to 2 shifts 2, 3 and 4 to 3, 4 and 5.
             int slotChange = sourceSlot > destinationSlot ? 1 : -1;
-            int rangeFirst = Math.Min(sourceSlot, destinationSlot), rangeLast = Math.Max(sourceSlot, destinationSlot);
+            int rangeFirst = System.Math.Min(sourceSlot, destinationSlot), rangeLast = System.Math.Max(sourceSlot, destinationSlot);
 
             Dictionary<int, Action<DriveModulePresetInfo>> newPresetCommitActions = [];
             RepositoryPresetNameViewModel movedPreset = null;
@@ -266,8 +266,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
             // When not pinned, the pane shows only in device selection mode with a device folder
             // loaded.
-            IsVisible = IsPinned || (e.CurrentSelectionMode == SelectionMode.Devices && _folder != null && _folder.IsDeviceFolder);
-            AreDevicesSelected = e.CurrentSelectionMode == SelectionMode.Devices;
+            IsVisible = IsPinned || (e.CurrentSelectionMode == SelectionMode.Device && _folder != null && _folder.IsDeviceFolder);
+            AreDevicesSelected = e.CurrentSelectionMode == SelectionMode.Device;
         }
 
         private void Show(Folder folder)
@@ -413,7 +413,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     // Another folder may have been opened while this was running.
                     if (_folder != targetFolder) return;
                     PopulatePresetNames(targetFolder, populateSource);
-                }, swallowExceptions: true);
+                }, logError: true);
             });
         }
 

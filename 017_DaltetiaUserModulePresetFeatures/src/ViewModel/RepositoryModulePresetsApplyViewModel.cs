@@ -127,7 +127,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 var moduleNames = SelectedModuleNames();
                 return moduleNames.Any()
                     ? string.Join(", ", moduleNames)
-                    : Resources.NoModulesSelected;
+                    : Properties.Resources.NoModulesSelected;
             }
         }
 

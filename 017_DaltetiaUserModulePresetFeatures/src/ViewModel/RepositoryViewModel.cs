@@ -73,12 +73,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             var library = (IUserDriveModulePresetLibraryProvider)currentLevel.Subject.Root.Provider;
             var folderPreset = currentLevel.SelectedPreset;
 
-            // && binds tighter than ||, so the channel check applies only to PhysicalDevice mode,
+            // && binds tighter than ||, so the channel check applies only to DriveModule mode,
             // where every selected module's output count must equal the preset's ChannelCount. An
             // empty module selection passes All().
             if (folderPreset != null
-                && (e.CurrentSelectionMode == SelectionMode.DriveDevice
-                    || e.CurrentSelectionMode == SelectionMode.PhysicalDevice && e.SelectedModules.All(d => d.Outputs.Count() == folderPreset.ChannelCount)))
+                && (e.CurrentSelectionMode == SelectionMode.Device
+                    || e.CurrentSelectionMode == SelectionMode.DriveModule && e.SelectedModules.All(d => d.Outputs.Count() == folderPreset.ChannelCount)))
             {
                 _eventAggregator.GetEvent<PresetSelectedEvent>().Publish(folderPreset);
             }
@@ -86,9 +86,9 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             {
                 var folder = currentLevel.Subject;
                 var localSelectedFolder = currentLevel.ItemsOfTypeCopy<FolderViewModel>().FirstOrDefault(f => f.IsDeviceFolder && f.IsSelected);
-                // In PhysicalDevice mode a selected device folder is ignored and the level's own
+                // In DriveModule mode a selected device folder is ignored and the level's own
                 // folder is announced.
-                if (localSelectedFolder != null && e.CurrentSelectionMode != SelectionMode.PhysicalDevice)
+                if (localSelectedFolder != null && e.CurrentSelectionMode != SelectionMode.DriveModule)
                 {
                     folder = localSelectedFolder.Subject;
                 }
@@ -179,7 +179,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             // Evaluated before the new level is added. With [all libraries, library root] open,
             // the count is 2, so the flag is true when MaxFolderLevel is 2 or more.
-            export.Value.IsMaxDepth = _currentLevels.Count() <= provider.Constraints.MaxFolderLevel;
+            export.Value.IsMaxDepth = _currentLevels.Count() <= ((IDriveModulePresetLibraryAmendable)provider).Constraints.MaxFolderLevel;
             export.Value.Init(folder);
             return export;
         }

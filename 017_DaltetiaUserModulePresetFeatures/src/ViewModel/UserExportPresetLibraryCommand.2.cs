@@ -65,9 +65,9 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 			}
 
 			var dialog = _saveFileDialogProvider.Create(DialogName,
-				Resources.ExportPresetLibraryToSaveAsDialogTitle,
+				Properties.Resources.ExportPresetLibraryToSaveAsDialogTitle,
 				filename,
-				Resources.BrowseForDbFilter, 
+				Properties.Resources.BrowseForDbFilter, 
 				f => Export((IDriveModulePresetLibraryConnection)lib, f));
 
 			dialog.Show();

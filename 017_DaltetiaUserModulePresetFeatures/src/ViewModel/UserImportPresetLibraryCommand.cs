@@ -70,7 +70,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 this._isBusy = value;
                 // Change notification goes through SafeGuiInvoker because IsBusy is also set after
                 // an await.
-                SafeGuiInvoker.TryInvoke(new Action(() => { this.CanExecuteChanged?.Invoke(this, new EventArgs()); }), ignoreIfDead: true);
+                SafeGuiInvoker.TryInvoke(new Action(() => { this.CanExecuteChanged?.Invoke(this, new EventArgs()); }), logError: true);
             }
         }
 
@@ -100,7 +100,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 this.IsBusy = false;
                 switch (installResult.Result)
                 {
-                    case InstallLibraryResult.Success:
+                    case InstallLibraryResult.Installed:
                         
                         // The libraries view is shown first, then the new provider is published to
                         // listeners.
@@ -108,7 +108,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                         this._eva.GetEvent<UserLibraryInstalledEvent>().Publish(installResult.Provider);
 
                         break;
-                    case InstallLibraryResult.FailedDueToFileCopy:
+                    case InstallLibraryResult.Failed:
 
                         await this._dialogProvider.ShowMessageAsync(Properties.Resources.LibraryInstallationFailedDialogTitle, Properties.Resources.LibraryInstallationFailedDialogMsg);
                         // Every non-success result raises InstallAborted after its message.
@@ -116,27 +116,27 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
                         
                         break;
-                    case InstallLibraryResult.DeniedDueToOem:
+                    case InstallLibraryResult.Denied:
                         await this._dialogProvider.ShowMessageAsync(Properties.Resources.LibraryInstallationDeniedDialogTitle, Properties.Resources.LibraryInstallationDeniedDialogMsg);
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
 
                         break;
-                    case InstallLibraryResult.FormatNotRecognized:
+                    case InstallLibraryResult.NotSupported:
                         await this._dialogProvider.ShowMessageAsync(Properties.Resources.LibraryFormatNotRecognizedDialogTitle, Properties.Resources.LibraryFormatNotRecognizedDialogMsg);
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
 
                         break;
-                    case InstallLibraryResult.LibraryNotFound:
+                    case InstallLibraryResult.FileNotFound:
                         await this._dialogProvider.ShowMessageAsync(Properties.Resources.LibraryNotFoundDialogTitle, Properties.Resources.LibraryNotFoundTitleDialogMsg);
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
 
                         break;
-                    case InstallLibraryResult.LibraryInUse:
+                    case InstallLibraryResult.InUseByAnotherProcess:
                         await this._dialogProvider.ShowMessageAsync(Properties.Resources.LibraryAlreadyInUseDialogTitle, Properties.Resources.LibraryAlreadyInUseDialogMsg);
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
 
                         break;
-                    case InstallLibraryResult.FailedDueToUnAuthorizedAccess:
+                    case InstallLibraryResult.UnauthorizedFileAccess:
                         bool isReadOnly = fileInfo.Attributes.HasFlag(FileAttributes.ReadOnly);
                         var response = await this._dialogProvider.ShowMessageAsync(
                             Properties.Resources.LibraryUnauthourizedAccessDialogTitle,
@@ -156,7 +156,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
 
                         break;
-                    case InstallLibraryResult.UserAborted:
+                    case InstallLibraryResult.Canceled:
                         MulticastEventer.CallAllAndCatch(this.InstallAborted, this);
                         break;
                     default:

@@ -31,7 +31,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             DevicePresetFolderSortTypeEnum currentOrder = this.GetCurrentSortOrder();
             // A folder already sorted descending is sorted ascending; any other folder is sorted descending.
-            DevicePresetFolderSortTypeEnum targetOrder = currentOrder == DevicePresetFolderSortTypeEnum.NameDescending ? DevicePresetFolderSortTypeEnum.Name : DevicePresetFolderSortTypeEnum.NameDescending;
+            DevicePresetFolderSortTypeEnum targetOrder = currentOrder == DevicePresetFolderSortTypeEnum.NameDescending ? DevicePresetFolderSortTypeEnum.NameAscending : DevicePresetFolderSortTypeEnum.NameDescending;
             // Sort receives a fresh comparer set to the chosen direction; nothing is stored on
             // this command.
             this.TargetFolder.Sort(new NodeComparer(targetOrder));
@@ -39,25 +39,25 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         /// <summary>
         /// Reads the order from the current sequence. Every adjacent pair ascending or equal gives
-        /// Name, every pair descending or equal gives NameDescending, anything else gives
-        /// Unspecified. Names B, A, A compare +1, 0, so this gives NameDescending. A first pair
-        /// that compares equal makes any later unequal pair Unspecified, as does a folder of fewer
+        /// NameAscending, every pair descending or equal gives NameDescending, anything else gives
+        /// Unsorted. Names B, A, A compare +1, 0, so this gives NameDescending. A first pair
+        /// that compares equal makes any later unequal pair Unsorted, as does a folder of fewer
         /// than two items.
         /// </summary>
         internal DevicePresetFolderSortTypeEnum GetCurrentSortOrder()
         {
             if (null == this.TargetFolder)
-                return DevicePresetFolderSortTypeEnum.Unspecified;
+                return DevicePresetFolderSortTypeEnum.Unsorted;
 
             var subItems = this.TargetFolder.SubItems.Select((item, index) => new { item, index }).ToList();
             if (subItems.Count() < 2)
-                return DevicePresetFolderSortTypeEnum.Unspecified;
+                return DevicePresetFolderSortTypeEnum.Unsorted;
 
             var comparePairs = subItems.Where(x => x.index < this.TargetFolder.SubItems.Count() - 1)
                                        .Select(x => new { x.item, nextItem = subItems[x.index + 1] });
 
-            // Unspecified does not negate, so these are raw ascending comparisons.
-            NodeComparer comparer = new NodeComparer(DevicePresetFolderSortTypeEnum.Unspecified);
+            // Unsorted does not negate, so these are raw ascending comparisons.
+            NodeComparer comparer = new NodeComparer(DevicePresetFolderSortTypeEnum.Unsorted);
             List<int> comparisons = comparePairs.Select(x => comparer.Compare(x.item, x.nextItem.item)).ToList();
             int firstComparison = comparisons.First();
             bool allTillTheEnd = comparisons.All(x => x == 0 || x == firstComparison);
@@ -66,10 +66,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 if (firstComparison > 0)
                     return DevicePresetFolderSortTypeEnum.NameDescending;
                 else if (firstComparison < 0)
-                    return DevicePresetFolderSortTypeEnum.Name;
+                    return DevicePresetFolderSortTypeEnum.NameAscending;
             }
 
-            return DevicePresetFolderSortTypeEnum.Unspecified;
+            return DevicePresetFolderSortTypeEnum.Unsorted;
         }
 
         /// <summary>

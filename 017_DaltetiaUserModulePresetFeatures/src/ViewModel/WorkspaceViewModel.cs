@@ -123,7 +123,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 // An empty or null device list gives no selected device.
                 selectedDevice = SelectedDevices?.FirstOrDefault();
             }
-            else if (currentSelectionState.CurrentSelectionMode == SelectionMode.Module)
+            else if (currentSelectionState.CurrentSelectionMode == SelectionMode.DriveModule)
             {
                 SelectedDevices = null;
                 // In module mode, the device that counts is the source device of the most recently

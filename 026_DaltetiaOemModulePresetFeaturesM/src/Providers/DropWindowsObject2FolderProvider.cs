@@ -10,7 +10,6 @@ using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.Oem.ModuleConfig;
 using Daltetia.Host.Infrastructure.Serializeable;
 using Daltetia.OemModulePreset.Features.Module.ViewModel;
-using Daltetia.OemModulePreset.Features.Module.Windows;
 using Newtonsoft.Json;
 
 

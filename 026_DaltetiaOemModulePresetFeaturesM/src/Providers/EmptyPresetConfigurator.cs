@@ -6,7 +6,6 @@ using Daltetia.Data;
 using Daltetia.Tune.Charting;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.OemModulePreset.Features.Module.ViewModel;
-using Daltetia.OemModulePreset.Features.Module.Windows;
 using Daltetia.Host.Infrastructure.Providers;
 
 namespace Daltetia.OemModulePreset.Features.Module.Providers

@@ -2,7 +2,6 @@ using Prism.Events;
 using Daltetia.Branding;
 using Daltetia.Data;
 using Daltetia.Host.Infrastructure.Events;
-using Daltetia.Host.Infrastructure.Service;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IConvertUser2MasterPresetRepoProvider = Daltetia.ModuleConfig.Providers.IConvertUser2MasterPresetRepoProvider;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 {

@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using GongSolutions.Wpf.DragDrop;
 using Prism.Mvvm;
+using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Providers;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel

@@ -20,6 +20,7 @@ using Daltetia.OemModulePreset.Features.Module.Properties;
 using Daltetia.ModuleConfig;
 using Daltetia.Session;
 using Prism.Events;
+using IConvertUser2MasterPresetRepoProvider = Daltetia.ModuleConfig.Providers.IConvertUser2MasterPresetRepoProvider;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 {
@@ -285,7 +286,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 // ReSharper disable once PossibleNullReferenceException - pointing to existing user library
                                 src.CopyTo(workingFile.FullName);
                                 //convert the library to a master library and save
-                                converter.Value.Convert(workingFile.FullName);
+                                ((Daltetia.ModuleConfig.Providers.IConvertPresetRepoProvider)converter.Value).Convert(workingFile.FullName);
                                 //correct the attributes
                                 attributes.Value.Apply(workingFile.FullName,
                                                        PresetLibraryAttributeAmendments.SetAuthor |

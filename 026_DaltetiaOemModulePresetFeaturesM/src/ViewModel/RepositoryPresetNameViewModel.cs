@@ -11,7 +11,6 @@ using Daltetia.Host.Infrastructure.Serializeable;
 using Daltetia.ModuleConfig;
 using Daltetia.OemModulePreset.Features.Module.Providers;
 using Daltetia.Tune.Charting;
-using Daltetia.Tune.Charting.AxisTypes;
 using Daltetia.Tune.Charting.Curves;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel

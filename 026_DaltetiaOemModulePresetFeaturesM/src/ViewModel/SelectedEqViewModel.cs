@@ -7,8 +7,6 @@ using Prism.Mvvm;
 using Prism.Events;
 using Daltetia.Tune.Charting;
 using Daltetia.Tune.Charting.Curves;
-using Daltetia.Tune.Charting.VectorSource;
-using Daltetia.Tune.Charting.AxisTypes;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.ModulePreset.Infrastructure.ViewModel;
 using Daltetia.OemModulePreset.Features.Module.Providers;

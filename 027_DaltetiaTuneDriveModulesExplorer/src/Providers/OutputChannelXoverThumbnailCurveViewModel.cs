@@ -16,10 +16,10 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Providers;
 internal sealed class OutputChannelXoverThumbnailCurveViewModel : IDisposable
 {
     private bool _isDisposed;
-    private readonly IThumbnailFrequencyResponseCalculator _hp;
-    private readonly IThumbnailFrequencyResponseCalculator _lp;
+    private readonly Daltetia.Tune.Thumbnails.IThumbnailFrequencyResponseCalculator _hp;
+    private readonly Daltetia.Tune.Thumbnails.IThumbnailFrequencyResponseCalculator _lp;
 
-    internal OutputChannelXoverThumbnailCurveViewModel(OutputDspViewModelBase channel, ObservableCollection<ThumbnailResponseCurveBase> curves, ThumbnailChartStyleInfo chartStyle, IThumbnailFrequencyResponseCalculator hp, IThumbnailFrequencyResponseCalculator lp)
+    internal OutputChannelXoverThumbnailCurveViewModel(OutputDspViewModelBase channel, ObservableCollection<ThumbnailResponseCurveBase> curves, ThumbnailChartStyleInfo chartStyle, Daltetia.Tune.Thumbnails.IThumbnailFrequencyResponseCalculator hp, Daltetia.Tune.Thumbnails.IThumbnailFrequencyResponseCalculator lp)
     {
         Channel = channel;
         Curves = curves;

@@ -170,7 +170,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         }
     }
 
-    internal abstract class ExplorerItemViewModelBase : BindableBase, IMovable
+    internal abstract class ExplorerItemViewModelBase : BindableBase, IMovable, Daltetia.Host.Infrastructure.IMovable
     {
         bool _isSelected;
         double _x;
