@@ -93,7 +93,7 @@ namespace Daltetia.OemModulePreset.Features.Module.DevicePresets
         internal void SetComponentNameIndexes(IEnumerable<int> componentNameIndices)
         {
             //The size of this preset could be different than for all other size tunings due to size changes.
-            var min = Math.Min(_presetComponentNameIndices.Count(), componentNameIndices.Count());
+            var min = System.Math.Min(_presetComponentNameIndices.Count(), componentNameIndices.Count());
 
             for (var i = 0; i < min; i++)
             {

@@ -91,7 +91,7 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
                         {
                             cancellationToken.ThrowIfCancellationRequested();
                             this.CreatePresets(presets, device, destination, cancellationToken);
-                            provider.Dispose();
+                            provider.DisposeOf();
                         }
                         catch (Exception ex)
                         {

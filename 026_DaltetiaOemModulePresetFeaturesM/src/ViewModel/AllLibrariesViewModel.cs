@@ -298,7 +298,7 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 		var value = e.ToUser.UserType;
 		switch (value)
 		{
-			case AuthorisedUserType.None:
+			case AuthorisedUserType.DefaultUser:
 				lock (_itemsSource)
 				{
 					_itemsSource.Clear();
@@ -306,7 +306,6 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 				break;
 	         
 			case AuthorisedUserType.Oem:
-			case AuthorisedUserType.Developer:
 				await Refresh();
 				break;
 		}
@@ -343,7 +342,7 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 
 		vm.IsSelected = true;
 
-		Settings.Default.SelectedLibrary = vm.PresetProvider.LibraryId;
+		Settings.Default.SelectedLibrary = ((IDriveModulePresetLibraryConnection)vm.PresetProvider).LibraryId;
 		Settings.Default.Save();
 		this._eva.GetEvent<LibrarySelectedEvent>().Publish(vm);
 	}
@@ -367,21 +366,21 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 		// the approved ones are still queued.
 		switch (result.State)
 		{
-			case FileDropListAuthorizationSummary.None:
+			case FileDropListAuthorizationSummary.NoFilesDropped:
 				break;
-			case FileDropListAuthorizationSummary.UserNotAuthorized:
+			case FileDropListAuthorizationSummary.DataObjectExpected:
 				break;
-			case FileDropListAuthorizationSummary.ValidFilesFound:
+			case FileDropListAuthorizationSummary.AllApproved:
 				this._backgroundTasks.Enqueue(
 				                              this._importTaskFactory.Create(result.ApprovedIFiles)
 				                             );
 				break;
-			case FileDropListAuthorizationSummary.InvalidFilesFound:
+			case FileDropListAuthorizationSummary.ApprovedAndRepudiated:
 					this._backgroundTasks.Enqueue(
 					                              this._importTaskFactory.Create(result.ApprovedIFiles)
 					                             );
 				break;
-			case FileDropListAuthorizationSummary.AllInvalidFiles:
+			case FileDropListAuthorizationSummary.AllRepudiated:
 				break;
 		}
 		

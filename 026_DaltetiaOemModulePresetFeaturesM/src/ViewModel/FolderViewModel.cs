@@ -134,12 +134,12 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             PinnedDeviceMemoryState pinnedDeviceMemoryState, Folder folder)
         {
             if (explorerSelectionState.CurrentSelectionMode == SelectionMode.None ||
-                explorerSelectionState.CurrentSelectionMode == SelectionMode.Acquisition)
+                explorerSelectionState.CurrentSelectionMode == SelectionMode.Device)
             {
                 if (isDeviceFolder && !IsEnabledFromPinning(pinnedDeviceMemoryState.Model, folder))
                     return $"Device memory {pinnedDeviceMemoryState.Model.Name} is pinned for editing";
             }
-            else if (explorerSelectionState.CurrentSelectionMode == SelectionMode.Preset)
+            else if (explorerSelectionState.CurrentSelectionMode == SelectionMode.DriveModule)
             {
                 if (isDeviceFolder || !IsEnabledFromPinning(pinnedDeviceMemoryState.Model, folder))
                     return "De-select drive modules to be able to view and edit device memory folders";

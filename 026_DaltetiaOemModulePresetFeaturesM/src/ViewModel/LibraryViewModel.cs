@@ -126,7 +126,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // back by another 250 ms.
                 _changeDebounceTimer.Stop();
                 _changeDebounceTimer.Start();
-            }, doSafePost: true);
+            }, true);
         }
 
         private void ChangeDebounceTimer_Tick(object sender, EventArgs e)

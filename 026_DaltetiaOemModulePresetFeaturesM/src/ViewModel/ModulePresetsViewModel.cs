@@ -58,7 +58,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // Lets _items be changed off the GUI thread as long as the change holds
                 // _itemsLock.
                 BindingOperations.EnableCollectionSynchronization(_items, _itemsLock);
-            }, doSafePost: true);
+            }, true);
 
             var groupedAndOrderedModules = driveModules.GroupBy(d => d.SourceDevice)
                 .OrderBy(d => d.Key.Layout.DeviceName.Value);

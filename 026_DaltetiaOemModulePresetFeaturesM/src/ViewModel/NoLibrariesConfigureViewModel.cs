@@ -80,7 +80,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                         // Any non-success outcome flags the input view as errored. Nothing here
                         // clears the flag; only the all-removed event, completion and cancellation
                         // reset it.
-                        if(p.Outcome != eOutcome.eSuccess &&
+                        if(p.Outcome != InstallLibraryResult.Installed &&
                            !_inputView.IsError)
                             
                         {
@@ -114,7 +114,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             int DroppedFileCount;
             switch(result.State)
             {
-                case FileDropListAuthorizationSummary.AllGood:
+                case FileDropListAuthorizationSummary.AllApproved:
                     DroppedFileCount = result.ApprovedIFiles.Count;
                     if(DroppedFileCount > 1)
                     {
@@ -155,7 +155,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     
                 // In this branch no installer handlers are attached, so the installing screen
                 // stays up with its error flag set until another event changes the view.
-                case FileDropListAuthorizationSummary.AllError:
+                case FileDropListAuthorizationSummary.ApprovedAndRepudiated:
                     DroppedFileCount = result.ApprovedIFiles.Count;
                     if(DroppedFileCount > 1)
                     {

@@ -118,7 +118,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
                     switch (installResult.Result)
                     {
-                        case InstallLibraryResult.Ok:
+                        case InstallLibraryResult.Installed:
                             {
                                 //send message
                                 _eva.GetEvent<MasterLibraryInstalledEvent>().Publish(installResult.Provider);
@@ -146,7 +146,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             }
                             break;
 
-                        case InstallLibraryResult.IncorrectFormat:
+                        case InstallLibraryResult.NotSupported:
                             {
                                 var title = Resources.LibraryFormatNotRecognizedDialogTitle;
                                 var msg = Resources.LibraryFormatNotRecognizedDialogMsg;
@@ -155,7 +155,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             }
                             break;
 
-                        case InstallLibraryResult.NotFound:
+                        case InstallLibraryResult.FileNotFound:
                             {
                                 var title = Resources.LibraryNotFoundDialogTitle;
                                 var msg = Resources.LibraryNotFoundTitleDialogMsg;
@@ -164,7 +164,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             }
                             break;
 
-                        case InstallLibraryResult.AlreadyInUse:
+                        case InstallLibraryResult.InUseByAnotherProcess:
                             {
                                 var title = Resources.LibraryAlreadyInUseDialogTitle;
                                 var msg = Resources.LibraryAlreadyInUseDialogMsg;
@@ -173,7 +173,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             }
                             break;
 
-                        case InstallLibraryResult.UnauthorizedAccess:
+                        case InstallLibraryResult.UnauthorizedFileAccess:
                             {
                                 var isReadOnly = file.Attributes.HasFlag(FileAttributes.ReadOnly);
                                 var title = Resources.LibraryUnauthourizedAccessDialogTitle;
@@ -194,7 +194,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             }
                             break;
 
-                        case InstallLibraryResult.Aborted:
+                        case InstallLibraryResult.Canceled:
                             MulticastEventer.CallAllAndCatch(InstallAborted, this);
                             break;
 
@@ -216,7 +216,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             switch (result.DeniedReason)
             {
-                case InstallDeniedReason.MismatchOem:
+                case InstallDeniedReason.OemAccountMismatch:
                     return string.Format(Resources.LibraryInstallationOemMismatchDialogMsg, result.LibraryAccountId, result.ExpectedAccountId);
                 default:
                     return Resources.LibraryInstallationDeniedDialogMsg;

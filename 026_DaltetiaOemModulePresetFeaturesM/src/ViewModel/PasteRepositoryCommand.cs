@@ -286,7 +286,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 // ReSharper disable once PossibleNullReferenceException - pointing to existing user library
                                 src.CopyTo(workingFile.FullName);
                                 //convert the library to a master library and save
-                                ((Daltetia.ModuleConfig.Providers.IConvertPresetRepoProvider)converter.Value).Convert(workingFile.FullName);
+                                ((IConvertPresetRepoProvider)converter.Value).Convert(workingFile.FullName);
                                 //correct the attributes
                                 attributes.Value.Apply(workingFile.FullName,
                                                        PresetLibraryAttributeAmendments.SetAuthor |
@@ -296,7 +296,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             });
                             switch (res.Result)
                             {
-                                case InstallLibraryResult.Ok:
+                                case InstallLibraryResult.Installed:
                                     {
                                         _eventAggregator.GetEvent<MasterLibraryCreatedEvent>().Publish(res.Provider);
                                     }
@@ -317,7 +317,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     }
                     break;
 
-                case LibrarySource.Master:
+                case LibrarySource.Oem:
                     {
                         //path of master library given
                         var masterSource =
@@ -348,7 +348,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             });
                             switch (res.Result)
                             {
-                                case InstallLibraryResult.Ok:
+                                case InstallLibraryResult.Installed:
                                     {
                                         _eventAggregator.GetEvent<MasterLibraryCreatedEvent>().Publish(res.Provider);
                                     }

@@ -82,7 +82,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 		private static string GetEnabledState(IDeviceModuleSelectionState currentSelectionState, PinnedDeviceMemoryState pinnedDeviceMemoryState, int channelCount)
 		{
 			if (pinnedDeviceMemoryState.Model != null) return string.Empty;
-			if (currentSelectionState.CurrentSelectionMode == SelectionMode.RepositoryDeviceMemory) return "Select a device memory folder to load into the selected device or de-select device(s) to cancel";
+			if (currentSelectionState.CurrentSelectionMode == SelectionMode.Device) return "Select a device memory folder to load into the selected device or de-select device(s) to cancel";
 			if (currentSelectionState.CurrentSelectionMode == SelectionMode.DriveModule && !currentSelectionState.SelectedModules.Any(d => d.Outputs.Count() == channelCount)) return $"Does not match selected module(s) channel count ({channelCount})";
 			return string.Empty;
 		}

@@ -99,7 +99,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // A preset with 2 channels matches two selected 2-output modules, but not if a
             // 4-output module is also selected. When Module mode has nothing selected, All returns
             // true, so the panel is shown.
-            return deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.Module &&
+            return deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.DriveModule &&
                    deviceModuleSelectionState.SelectedModules.All(d => d.Outputs.Count() == presetInfo.ChannelCount);
         }
 

@@ -172,8 +172,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             // a pinned editor stays visible whatever is selected; otherwise it shows only in
             // device mode with a device folder loaded
-            IsVisible = IsPinned || (e.CurrentSelectionMode == SelectionMode.Devices && _folder is not null && _folder.IsDeviceFolder);
-            AreDevicesSelected = e.CurrentSelectionMode == SelectionMode.Devices;
+            IsVisible = IsPinned || (e.CurrentSelectionMode == SelectionMode.Device && _folder is not null && _folder.IsDeviceFolder);
+            AreDevicesSelected = e.CurrentSelectionMode == SelectionMode.Device;
         }
 
         private void Show(Folder folder)
@@ -208,8 +208,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // moving up (e.g. 5 to 2) shifts slots 2..4 by +1 and walks them in ascending order;
             // moving down shifts by -1 and walks them in descending order
             var slotChange = sourceSlot > destinationSlot ? 1 : -1;
-            var minSlot = Math.Min(sourceSlot, destinationSlot);
-            var maxSlot = Math.Max(sourceSlot, destinationSlot);
+            var minSlot = System.Math.Min(sourceSlot, destinationSlot);
+            var maxSlot = System.Math.Max(sourceSlot, destinationSlot);
 
             var updatedCommitActions = new Dictionary<int, Action<DriveModulePresetInfo>>();
 

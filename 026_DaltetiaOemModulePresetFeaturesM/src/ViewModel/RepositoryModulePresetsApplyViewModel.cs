@@ -422,7 +422,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             // The device's model number is cast to the supported model type used for validation
             // and apply.
-            var targetsVersion = (IoC.SupportedModelTypes)driveModule.SourceDevice.DeviceInfo.ModelNo;
+            var targetsVersion = (Daltetia.Host.Infrastructure.IoC.SupportedModelTypes)driveModule.SourceDevice.DeviceInfo.ModelNo;
             // A fresh configurator is created per module and disposed after use.
             using (var configurator = _configurator.CreateExport())
             {

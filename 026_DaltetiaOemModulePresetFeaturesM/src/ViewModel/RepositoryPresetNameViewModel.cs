@@ -146,7 +146,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // The index is laid out as 10 rows by 5 columns: index 23 gives row 3*5=15, column
                 // 2, so 17. Results stay distinct only for indexes 0 to 49.
                 var row = _index % MEMORY_SLOT_ROWS * 5;
-                var col = (int)Math.Floor(_index / (decimal)MEMORY_SLOT_ROWS);
+                var col = (int)System.Math.Floor(_index / (decimal)MEMORY_SLOT_ROWS);
                 int offset = row + col;
                 return offset;
             }

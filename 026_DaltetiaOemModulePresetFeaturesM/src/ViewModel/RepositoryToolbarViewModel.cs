@@ -143,7 +143,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             // Only a session change to no user clears the selection. Unsubscribe runs before the
             // fields are nulled because it needs the old references to detach handlers.
-            if (e.ToUser.UserType == AuthorisedUserType.None)
+            if (e.ToUser.UserType == AuthorisedUserType.DefaultUser)
             {
                 Unsubscribe();
                 _selectedLibrary = null;

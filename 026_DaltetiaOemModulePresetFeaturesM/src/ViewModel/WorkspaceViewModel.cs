@@ -123,7 +123,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             // A plain user is sent back to the bootstrap view; any other user type only has the
             // workspace marked not ready.
-            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.User)
+            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.DefaultUser)
                 _regionManager.RequestNavigate(RegionNames.All, new System.Uri(ViewNames.BootStrap, UriKind.Relative));
             else
                 IsReady = false;
@@ -155,7 +155,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // With several devices selected, only the first is watched for availability.
                 selectedDevice = SelectedDevices?.FirstOrDefault();
             }
-            else if (currentSelectionState.CurrentSelectionMode == SelectionMode.Module)
+            else if (currentSelectionState.CurrentSelectionMode == SelectionMode.DriveModule)
             {
                 SelectedDevices = null;
                 // In module mode the most recently added module decides which device is watched.
