@@ -275,11 +275,11 @@ namespace Daltetia.IO.Providers
             _sendFetchLayerRequest = SendFetchLayerRequest;
             _itemsToTrack = items;
             var keyFormatter = new SyncTrackingItemKeyFormatter();
+            _endPoint.BlobMessageReceived += EndPoint_BlobMessageReceived;
+            _endPoint.ScalarMessageReceived += EndPoint_ScalarMessageReceived;
             // The dictionary is built inside the task, so duplicate object and method pairs in
             // items make ToDictionary throw there rather than in Start, and Consumer never runs.
             _consumerTask = Task.Run(() => Consumer(items.ToDictionary(i => keyFormatter.Parse(i))));
-            _endPoint.BlobMessageReceived += EndPoint_BlobMessageReceived;
-            _endPoint.ScalarMessageReceived += EndPoint_ScalarMessageReceived;
         }
 
         /// <summary>

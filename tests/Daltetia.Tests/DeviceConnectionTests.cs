@@ -17,6 +17,7 @@ using Xunit;
 namespace Daltetia.Tests
 {
     /// <summary>J6/J7 (036): which discovered devices the connection watcher dials, from the session's green/amber/red lists.</summary>
+    [Collection(DeviceSupervisionCollection.Name)]
     public sealed class DeviceConnectionTests : IDisposable
     {
         sealed class Found : IDeviceDiscoveredInfo

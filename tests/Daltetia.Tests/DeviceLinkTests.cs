@@ -14,11 +14,14 @@ using Xunit;
 
 namespace Daltetia.Tests
 {
-    /// <summary>The native device link (010 over the AlmevioNative stand-in) allows one live discovery service per process.</summary>
+    /// <summary>
+    /// Device tests that run one at a time: MEF builds the views of 001's supervisor/discovery metadata with Reflection.Emit,
+    /// which Mono does not allow from two threads at once, and the native link allows one live discovery service per process.
+    /// </summary>
     [CollectionDefinition(Name)]
-    public sealed class DeviceLinkCollection : ICollectionFixture<DeviceLinkTests.Link>
+    public sealed class DeviceSupervisionCollection
     {
-        public const string Name = "Device link";
+        public const string Name = "Device supervision";
     }
 
     /// <summary>
@@ -26,8 +29,8 @@ namespace Daltetia.Tests
     /// App.config, a device listed for the stand-in is found, connected and built, and a Wink (locate) set on it goes
     /// out to the device.
     /// </summary>
-    [Collection(DeviceLinkCollection.Name)]
-    public sealed class DeviceLinkTests
+    [Collection(DeviceSupervisionCollection.Name)]
+    public sealed class DeviceLinkTests : IClassFixture<DeviceLinkTests.Link>
     {
         const string DeviceName = "locate-me";
 
@@ -139,6 +142,7 @@ namespace Daltetia.Tests
             public IDeviceDiscoveredInfo Found;
             public Dictionary<IDeviceInfo, bool> Connected;
             public IDevice Device;
+            /// <summary>Synchronised and writing: the device has echoed the assign-to-all that follows the start of outbound traffic.</summary>
             public bool Synced;
 
             public Link()
@@ -161,7 +165,8 @@ namespace Daltetia.Tests
                 if (!request.Wait(15000)) return;
                 Connected = request.Result;
                 if (!built.Wait(5000)) return;
-                Synced = Within(5000, () => !((IDeviceSynchronizable)Device).IsSynchronizing);
+                var assignToAll = Device.Layout.AllEntities.OfType<IdenticalObjectAssignToAll>().Single();
+                Synced = Within(5000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && assignToAll.Value == 1);
             }
 
             public void Dispose()

@@ -16,6 +16,7 @@ using Xunit;
 namespace Daltetia.Tests
 {
     /// <summary>J12 (004): a virtual device put in a rack is built by the virtual supervisor as the Host composes it.</summary>
+    [Collection(DeviceSupervisionCollection.Name)]
     public sealed class VirtualDeviceTests : IDisposable
     {
         /// <summary>The model data the tree lacks: one device name and the rack fields; model 0 has none.</summary>

@@ -6,6 +6,7 @@ using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.ViewModel;
 using Daltetia.ModuleConfig;
+using Daltetia.ModuleConfig.Providers;
 using Daltetia.Session;
 using Daltetia.UserModulePreset.Features.Module.Events;
 using System;

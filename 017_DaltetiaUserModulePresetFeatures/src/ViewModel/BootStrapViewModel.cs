@@ -25,13 +25,15 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         private readonly IRegionManager _regionManager;
         private readonly IEventAggregator _eventAggregator;
         private readonly IDiscoveredPresetLibraries _libraries;
+        private readonly Lazy<AllLibrariesViewModel> _allLibraries;
 
         [ImportingConstructor]
-        internal BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries)
+        internal BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries, Lazy<AllLibrariesViewModel> allLibraries)
         {
             _regionManager = regionManager;
             _eventAggregator = eventAggregator;
             _libraries = libraries;
+            _allLibraries = allLibraries;
             StartCommand = new DelegateCommand(Start);
             _eventAggregator.GetEvent<ShowLibrariesViewsEvent>().Subscribe(ShowLibrariesViews, ThreadOption.UIThread);
         }
@@ -67,6 +69,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             Navigate(RegionNames.PresetRight1, ViewNames.XOverGraphing);
             Navigate(RegionNames.RepositoryDeviceMemory, ViewNames.RepositoryDeviceMemory);
             Navigate(RegionNames.SelectedItemProperties1, ViewNames.LibraryProperties);
+            Navigate(RegionNames.RepositoryDeviceMemoryApply, ViewNames.RepositoryDeviceMemoryApply);
+            Navigate(RegionNames.RepositoryModulePresetsApply, ViewNames.RepositoryModulePresetApply);
+            // Loads the libraries into the first level; later libraries arrive through events.
+            _allLibraries.Value.RefreshViewCommand.Execute(null);
             _eventAggregator.GetEvent<WorkSpaceReadyEvent>().Publish();
         }
 

@@ -263,6 +263,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             this.SaveCommand = new DelegateCommand(new System.Action(this.Save), () => _selectedPresetVm != null && _selectedPresetVm.Node.IsAltered);
             this.RevertCommand = new DelegateCommand(new System.Action(this.Revert), () => _selectedPresetVm != null && _selectedPresetVm.Node.IsAltered);
             this.ShowAllChannelsCommand = new DelegateCommand(new System.Action(this.ShowAll));
+            this.ToggleComponentNameDropDownCommand = new DelegateCommand(this.ToggleComponentNameDropDown);
             // Unbounded channel with one consumer: preset selections are handled one at a time in
             // arrival order. TryWrite never blocks the UI thread and fails only after the writer
             // is completed in Dispose.

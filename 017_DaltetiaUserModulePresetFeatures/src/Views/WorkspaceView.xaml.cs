@@ -20,6 +20,9 @@ namespace Daltetia.UserModulePreset.Features.Module.Views
         {
             InitializeComponent();
             DataContext = context;
+            // Each time the workspace is shown it starts its bootstrap view, unless the
+            // repository is already open.
+            Loaded += (s, e) => context.StartCommand.Execute(null);
         }
     }
 }

@@ -226,7 +226,7 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
         {
             try
             {
-                IEnumerable<string> presetNames = destination.SubItems.OfType<Folder>().Select(i => i.Name);
+                IEnumerable<string> presetNames = destination.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
                 string newName = namingProvider.NextName(presetNames, name);
 
                 // A library that cannot be amended fails this cast. The exception is caught below

@@ -204,8 +204,8 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 	{
 		lock (_itemsSource)
 		{
-			// Loads only into an empty list. A session change to None clears the list, so the next
-			// OEM or Developer session loads again.
+			// Loads only into an empty list. A session change to a default user clears the list, so
+			// the next OEM session loads again.
 			if (_itemsSource.Any()) return;
 		}
 
@@ -362,7 +362,7 @@ internal sealed class AllLibrariesViewModel : LevelItemViewModelBase, IDisposabl
 	public void Drop(IDropInfo dropInfo)
 	{
 		var result = this._dropListAuthorizationFilterProvider.Parse(dropInfo);
-		// None, UserNotAuthorized and AllInvalidFiles import nothing. When some files are invalid,
+		// NoFilesDropped, DataObjectExpected and AllRepudiated import nothing. When some files are invalid,
 		// the approved ones are still queued.
 		switch (result.State)
 		{

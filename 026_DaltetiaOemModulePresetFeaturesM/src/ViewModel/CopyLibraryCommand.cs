@@ -50,7 +50,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // The library is identified by its provider's LibraryId and the file path the provider
             // reports.
             var copySource = new LibraryCopySource
-                { Source = LibrarySource.Local, LibraryId = Target.Subject.Provider.LibraryId, Location = Target.Subject.Provider.FilePath };
+                { Source = LibrarySource.Oem, LibraryId = Target.Subject.Provider.LibraryId, Location = Target.Subject.Provider.FilePath };
 
             var clippy = new Host.Infrastructure.Providers.CopyBinaryDataToClipboardProvider();
             clippy.SetData(copySource);

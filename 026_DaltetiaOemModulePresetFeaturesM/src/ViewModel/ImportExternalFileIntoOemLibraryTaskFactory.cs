@@ -186,7 +186,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                         {
                             StartedOn = DateTime.Now,
                             Source = item,
-                            Outcome = InstallLibraryResult.Cancelled
+                            Outcome = InstallLibraryResult.Canceled
                         };
 
                         eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(notificationInfo);
@@ -219,7 +219,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 catch (Exception e)
                 {
                     _unscessfulItems.Add(source);
-                    installOutcome.Outcome = InstallLibraryResult.InstallError;
+                    installOutcome.Outcome = InstallLibraryResult.Failed;
 
                     var info = new LogExceptionInfo()
                     {
@@ -256,7 +256,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 notificationInfo.Outcome = res.Result;
 
 
-                if (res.Result == InstallLibraryResult.Success)
+                if (res.Result == InstallLibraryResult.Installed)
                 {
                     _installedItems.Add(source);
                     notificationInfo.RootFolder = res.Provider.FetchFolderTree();

@@ -10,6 +10,7 @@ using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Host.Infrastructure.ViewModel;
+using Daltetia.ModuleConfig;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.OemModulePreset.Features.Module.Events;
 using Daltetia.OemModulePreset.Features.Module.Properties;

@@ -55,7 +55,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             }
             var dialog = _saveFileDialogProvider.Create(DialogName, Resources.ExportOEMPresetLibraryToSaveAsDialogTitle,
                 value,
-                Resources.BrowseForDbFilter, (f) => Export(lib, f));
+                Resources.BrowseForDbFilter, (f) => Export((IDriveModulePresetLibraryConnection)lib, f));
             dialog.Show();
         }
     }

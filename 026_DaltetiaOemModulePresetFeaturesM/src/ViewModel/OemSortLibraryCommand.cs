@@ -30,7 +30,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // This toggles the order. A folder read as Descending becomes Ascending, and Ascending
             // or unsorted (None) becomes Descending.
             var orderUsed = GetCurrentSortOrder();
-            var sortTypeToUse = orderUsed == DevicePresetFolderSortTypeEnum.Descending ? DevicePresetFolderSortTypeEnum.Ascending : DevicePresetFolderSortTypeEnum.Descending;
+            var sortTypeToUse = orderUsed == DevicePresetFolderSortTypeEnum.NameDescending ? DevicePresetFolderSortTypeEnum.NameAscending : DevicePresetFolderSortTypeEnum.NameDescending;
 
             TargetFolder.Sort(new NodeComparer(sortTypeToUse));
         }
@@ -43,7 +43,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         {
             if (TargetFolder == null)
             {
-                return DevicePresetFolderSortTypeEnum.None;
+                return DevicePresetFolderSortTypeEnum.Unsorted;
             }
 
             // check if there are at least 2 values in the list
@@ -52,14 +52,14 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // empty list.
             if (subItems.Count() < 2)
             {
-                return DevicePresetFolderSortTypeEnum.None;
+                return DevicePresetFolderSortTypeEnum.Unsorted;
             }
 
             // Each item is paired with its successor; the last item has none.
             var sortableList = subItems.Where(x => x.index < TargetFolder.SubItems.Count() - 1).Select(x => new { item = x.item, nextItem = subItems[x.index + 1] });
 
             // None applies no inversion, so the signs come from the base ordering.
-            NodeComparer comparer = new(DevicePresetFolderSortTypeEnum.None);
+            NodeComparer comparer = new(DevicePresetFolderSortTypeEnum.Unsorted);
 
             var items_to_check = sortableList.Select(x => comparer.Compare(x.item, x.nextItem.item)).ToList();
 
@@ -73,15 +73,15 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             {
                 if (firstComparison > 0)
                 {
-                    return DevicePresetFolderSortTypeEnum.Descending;
+                    return DevicePresetFolderSortTypeEnum.NameDescending;
                 }
                 else if (firstComparison < 0)
                 {
-                    return DevicePresetFolderSortTypeEnum.Ascending;
+                    return DevicePresetFolderSortTypeEnum.NameAscending;
                 }
             }
 
-            return DevicePresetFolderSortTypeEnum.None;
+            return DevicePresetFolderSortTypeEnum.Unsorted;
         }
 
         private class NodeComparer(DevicePresetFolderSortTypeEnum devicePresetFolderSortTypeEnum) : IComparer<NodeBase>
@@ -93,7 +93,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 var core_compare_result = CompareCore(x, y);
                 // The whole result is negated, so the folder, device-folder and preset grouping
                 // reverses too.
-                if (_devicePresetFolderSortTypeEnum == DevicePresetFolderSortTypeEnum.Descending)
+                if (_devicePresetFolderSortTypeEnum == DevicePresetFolderSortTypeEnum.NameDescending)
                 {
                     return -core_compare_result;
                 }

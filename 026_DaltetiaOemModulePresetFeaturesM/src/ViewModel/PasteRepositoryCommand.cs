@@ -279,8 +279,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                         using (var attributes = _libraryAttributesFactory.CreateExport())
                         {
                             // The order matters. The copy is converted to master form first, then
-                            // the author is set and it is marked read-only, and only then is it
-                            // installed.
+                            // it gets its own library id, creation date and name, and only then is
+                            // it installed.
                             var res = await Task.Run(() =>
                             {
                                 // ReSharper disable once PossibleNullReferenceException - pointing to existing user library
@@ -289,8 +289,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 ((IConvertPresetRepoProvider)converter.Value).Convert(workingFile.FullName);
                                 //correct the attributes
                                 attributes.Value.Apply(workingFile.FullName,
-                                                       PresetLibraryAttributeAmendments.SetAuthor |
-                                                       PresetLibraryAttributeAmendments.IsReadOnly);
+                                                       PresetLibraryAttributeAmendments.AssignNewLibraryId |
+                                                       PresetLibraryAttributeAmendments.CreatedOn |
+                                                       PresetLibraryAttributeAmendments.Rename);
                                 //install the library, already in master form
                                 return installer.Value.Execute(workingFile.FullName, tokenSource.Token);
                             });
@@ -341,8 +342,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 masterSource.CopyTo(workingFile.FullName);
                                 //correct the attributes
                                 attributes.Value.Apply(workingFile.FullName,
-                                                       PresetLibraryAttributeAmendments.ClearCopyright |
-                                                       PresetLibraryAttributeAmendments.IsReadOnly);
+                                                       PresetLibraryAttributeAmendments.AssignNewLibraryId |
+                                                       PresetLibraryAttributeAmendments.CreatedOn |
+                                                       PresetLibraryAttributeAmendments.Rename);
                                 //install the library, already in master form
                                 return installer.Value.Execute(workingFile.FullName, tokenSource.Token);
                             });

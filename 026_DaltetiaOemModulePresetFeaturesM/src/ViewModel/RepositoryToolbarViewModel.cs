@@ -70,7 +70,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         /// <summary>
         /// Stays Library until a selection reads the order from the sort command.
         /// </summary>
-        private DevicePresetFolderSortTypeEnum _currentSortOrder = DevicePresetFolderSortTypeEnum.Library;
+        private DevicePresetFolderSortTypeEnum _currentSortOrder = DevicePresetFolderSortTypeEnum.Unsorted;
 
 
         [ImportingConstructor]

@@ -15,6 +15,7 @@ using Daltetia.Host.Infrastructure.Events;
 using Daltetia.OemModulePreset.Features.Module.Events;
 using Daltetia.ModulePreset.Infrastructure.Events;
 using Daltetia.ModuleConfig;
+using ShowAllChannelsEvent = Daltetia.OemModulePreset.Features.Module.Events.ShowAllChannelsEvent;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 {

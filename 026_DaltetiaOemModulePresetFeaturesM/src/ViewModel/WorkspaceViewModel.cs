@@ -17,6 +17,7 @@ using Daltetia.OemModulePreset.Features.Module.Events;
 using Daltetia.OemModulePreset.Features.Module.Views;
 using Daltetia.Security;
 using IDevice = Daltetia.IO.IDevice;
+using RegionNames = Daltetia.OemModulePreset.Features.Module.Views.RegionNames;
 
 namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 {

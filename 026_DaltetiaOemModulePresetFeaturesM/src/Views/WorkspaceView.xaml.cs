@@ -19,6 +19,8 @@ namespace Daltetia.OemModulePreset.Features.Module.Views
             // The view model arrives through the importing constructor. Shared creation means one
             // workspace view and one context per container for this export name.
             this.DataContext = context;
+            // The workspace starts each time it is shown.
+            this.Loaded += (sender, e) => context.StartCommand.Execute(null);
         }
     }
 }
