@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using System.Threading.Tasks;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.ModuleConfig.Providers.Properties;
 
@@ -12,8 +11,8 @@ namespace Daltetia.ModuleConfig.Providers
     /// Opens every preset library file in the library folders and registers it in the shared
     /// <see cref="DiscoveredPresetLibraries"/>. Files that are logs, temporary or backup copies
     /// (the ExclusionFilePattern resources) are skipped; a file that does not open as a library is
-    /// left where it is (the connection factory logs why). Discovery runs once: a later Start only
-    /// raises Completed again.
+    /// left where it is (the connection factory logs why). Start returns when discovery is done,
+    /// after raising Completed; it runs once, a later Start only raises Completed again.
     /// </summary>
     [Export(typeof(IDriveModulePresetLibraryDiscoveryProvider))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
@@ -44,18 +43,15 @@ namespace Daltetia.ModuleConfig.Providers
             }
 
             _libraries.Update(DriveModulePresetLibraryState.Locating);
-            Task.Run(() =>
+            try
             {
-                try
-                {
-                    Discover();
-                }
-                finally
-                {
-                    _libraries.Update(DriveModulePresetLibraryState.Completed);
-                    MulticastEventer.CallAllAndCatch(Completed, this);
-                }
-            });
+                Discover();
+            }
+            finally
+            {
+                _libraries.Update(DriveModulePresetLibraryState.Completed);
+                MulticastEventer.CallAllAndCatch(Completed, this);
+            }
         }
 
         private void Discover()

@@ -103,6 +103,20 @@ namespace Daltetia.Tests
             sealed class Member : ILayerMemberInfo { public uint ObjectNumber => 10; public uint MethodNumber => 5; }
         }
 
+        /// <summary>The model's input routing lists (not in the tree); the corrector that runs once the synchronised device writes again asks for them.</summary>
+        [Export(typeof(IDeviceInputChannelEnumsProvider))]
+        sealed class Enums : IDeviceInputChannelEnumsProvider
+        {
+            public static int Asked;
+            static List<EnumValueItem> Items => new List<EnumValueItem> { new EnumValueItem { Key = "Analogue", Value = 0 } };
+            public IEnumerable<InputSourceChannelItem> FetchInputTypeEnumValues(int model) => new[] { new InputSourceChannelItem { ChannelNumber = 1, Items = Items } };
+            public IEnumerable<FallOverChannelItem> FetchFallOverEnumValues(int model, int iface)
+            {
+                Interlocked.Increment(ref Asked);
+                return new[] { new FallOverChannelItem { ChannelNumber = 1, Items = Items } };
+            }
+        }
+
         [Export(typeof(IModelFirmwareSupported))]
         sealed class Firmware : IModelFirmwareSupported { public bool IsSupported(int model, int firmware) => true; }
 
@@ -112,8 +126,7 @@ namespace Daltetia.Tests
             var io = typeof(Daltetia.IO.Providers.RefreshEntitiesProvider).Assembly.GetTypes().Where(x => x.Name != "ModelFirmwareSupported");
             var container = new CompositionContainer(new AggregateCatalog(
                 new TypeCatalog(io),
-                new TypeCatalog(typeof(Models), typeof(Binder), typeof(Syncs), typeof(Firmware), typeof(Daltetia.Security.OemPasswordAutenticationProvider),
-                    t("Daltetia.Data.Providers", "Daltetia.Data.Providers.DeviceInputChannelEnumsProvider"),
+                new TypeCatalog(typeof(Models), typeof(Binder), typeof(Syncs), typeof(Enums), typeof(Firmware), typeof(Daltetia.Security.OemPasswordAutenticationProvider),
                     t("Daltetia.Branding.Providers", "Daltetia.Branding.Providers.OemBrandingInfoProvider"),
                     t("Daltetia.Diagnostics.Providers", "Daltetia.Diagnostics.Providers.AppendDeviceInfoExceptionDataProvider"),
                     typeof(Daltetia.Diagnostics.Providers.PipedGarsanixTraceListener))), CompositionOptions.DisableSilentRejection);
@@ -142,7 +155,7 @@ namespace Daltetia.Tests
             public IDeviceDiscoveredInfo Found;
             public Dictionary<IDeviceInfo, bool> Connected;
             public IDevice Device;
-            /// <summary>Synchronised and writing: the device has echoed the assign-to-all that follows the start of outbound traffic.</summary>
+            /// <summary>Synchronised and writing again (its value correctors, which follow, have run).</summary>
             public bool Synced;
 
             public Link()
@@ -165,8 +178,7 @@ namespace Daltetia.Tests
                 if (!request.Wait(15000)) return;
                 Connected = request.Result;
                 if (!built.Wait(5000)) return;
-                var assignToAll = Device.Layout.AllEntities.OfType<IdenticalObjectAssignToAll>().Single();
-                Synced = Within(5000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && assignToAll.Value == 1);
+                Synced = Within(5000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && Enums.Asked > 0);
             }
 
             public void Dispose()

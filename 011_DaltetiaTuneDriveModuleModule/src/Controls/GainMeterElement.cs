@@ -211,7 +211,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
             double meterHeight = ScaleToHeight(smoother.GetLevel(timestamp));
 
             // NaN in the cache forces a draw, which happens after a smoother change or a resize.
-            if (double.IsNaN(_lastDrawnMeterHeight) || Math.Abs(meterHeight - _lastDrawnMeterHeight) >= PixelEpsilon)
+            if (double.IsNaN(_lastDrawnMeterHeight) || System.Math.Abs(meterHeight - _lastDrawnMeterHeight) >= PixelEpsilon)
             {
                 // The bar grows upward from the bottom edge, so its top is Height minus the scaled
                 // level.
@@ -227,7 +227,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
 
             double peakY = ScaleToHeight(smoother.GetPeak(timestamp));
 
-            if (double.IsNaN(_lastDrawnPeakY) || Math.Abs(peakY - _lastDrawnPeakY) >= PixelEpsilon)
+            if (double.IsNaN(_lastDrawnPeakY) || System.Math.Abs(peakY - _lastDrawnPeakY) >= PixelEpsilon)
             {
                 // The marker is a fixed band 5 units tall with its top edge at the scaled peak
                 // height.
@@ -252,7 +252,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
         {
             if (value > _minGain && value < _maxGain)
             {
-                return Math.Abs((value - _minGain) / _gainRange * _controlRectangle.Height);
+                return System.Math.Abs((value - _minGain) / _gainRange * _controlRectangle.Height);
             }
             return value >= _maxGain ? _controlRectangle.Height : 0d;
         }

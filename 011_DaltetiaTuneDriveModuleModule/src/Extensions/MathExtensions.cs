@@ -12,8 +12,8 @@ namespace Daltetia.TuneDriveModule.Module.Extensions
         {
         // Zero is returned at once because Log10(0) is negative infinity.
         if (value == 0) return 0;
-        var factor = Math.Pow(10, Math.Floor(Math.Log10(Math.Abs(value))) + 1 - significantFigures);
-        return factor * Math.Round(value / factor);
+        var factor = System.Math.Pow(10, System.Math.Floor(System.Math.Log10(System.Math.Abs(value))) + 1 - significantFigures);
+        return factor * System.Math.Round(value / factor);
         }
     }
 }

@@ -68,14 +68,14 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
         private static bool DeserializeInput(string xml, out EqClipboardDataTransferObjectBase result)
         {
-           var outcome = xml.TryDeserialize(out InputEqClipboardData x);
+           var outcome = XmlString.TryDeserialize(xml, out InputEqClipboardData x);
            result = outcome ? x : null;
            return outcome;
         }
 
         private static bool DeserializeOutput(string xml, out EqClipboardDataTransferObjectBase result)
         {
-            var outcome = xml.TryDeserialize(out OutputEqClipboardData x);
+            var outcome = XmlString.TryDeserialize(xml, out OutputEqClipboardData x);
             result = outcome ? x : null;
             return outcome;
         }

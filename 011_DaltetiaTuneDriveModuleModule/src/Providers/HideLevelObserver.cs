@@ -104,9 +104,9 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             AreValuesAmbigious = false;
 
             int hideLevel = _hideValueGetter(value);
-            string hideLevelOemId = value.Device.DeviceInfo.OemBrandId;
+            string hideLevelOemId = ((IDevice)value.Device).DeviceInfo.OemBrandId;
 
-            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Normal)
+            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.DefaultUser)
             {
                 if (hideLevel == 0)
                     MakeVisible?.Invoke();
@@ -132,7 +132,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
             string[] hideLevelOemIds = _observer
                                             .Values
-                                            .Select(i => i.Device.DeviceInfo.OemBrandId)
+                                            .Select(i => ((IDevice)i.Device).DeviceInfo.OemBrandId)
                                             .Distinct()
                                             .ToArray();
 
@@ -140,7 +140,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
             // With several differing values, a normal user sees the element only if every hide
             // level is 0.
-            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.Normal)
+            if (CurrentUserSecuityPrincipal.UserType == AuthorisedUserType.DefaultUser)
                 otherwiseVisible = hideLevets.All(i => i == 0);
             else
             {

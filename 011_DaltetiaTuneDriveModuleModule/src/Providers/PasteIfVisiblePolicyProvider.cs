@@ -8,7 +8,6 @@ using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Security;
 using Daltetia.Security.Converters;
 
-using Resources = Daltetia.TuneDriveModule.Module.Properties.Resources;
 
 namespace Daltetia.TuneDriveModule.Module.Providers
 {
@@ -81,7 +80,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             {
                 using (var provider = _exceptionDataAppender.CreateExport())
                 {
-                    var ex = new System.InvalidOperationException(Resources.HideEntitiesCannotBeSameReferenceExMsg);
+                    var ex = new System.InvalidOperationException(Properties.Resources.HideEntitiesCannotBeSameReferenceExMsg);
                     provider.Value.Append(sourceHideEntity, ex, "entity");
                     throw ex;
                 }
@@ -145,7 +144,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             {
                 using (var provider = _exceptionDataAppender.CreateExport())
                 {
-                    var ex = new System.InvalidOperationException(Resources.HideEntitiesCannotBeSameReferenceExMsg);
+                    var ex = new System.InvalidOperationException(Properties.Resources.HideEntitiesCannotBeSameReferenceExMsg);
                     provider.Value.Append(sourceValue, ex, "entity");
                     throw ex;
                 }

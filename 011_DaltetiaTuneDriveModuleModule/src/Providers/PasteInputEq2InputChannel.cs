@@ -115,7 +115,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
                            // The flat state is looked up only when the gain is pasted, so a curve
                            // whose gain is hidden keeps its own flat state; First throws if the
                            // clipboard holds no low shelf state for this index.
-                           var sourceCurveState = pasteData.FlattenedStates.OfType<CurveFlatStateClipboardTransferObject>().First(i => i.Curve == EqCurveType.LowShelf1 && i.Index == lowShelf.Index);
+                           var sourceCurveState = pasteData.FlattenedStates.OfType<CurveFlatStateClipboardTransferObject>().First(i => i.Curve == EqCurveType.LowShelf && i.Index == lowShelf.Index);
                            var destinationCurve = channelCurves.OfType<InputLowShelfResponseCurveParamViewModel>().First(i => i.Index == lowShelf.Index);
                            // A flat source curve is flattened with its saved state rather than
                            // given the pasted gain; otherwise the pasted value unflattens the

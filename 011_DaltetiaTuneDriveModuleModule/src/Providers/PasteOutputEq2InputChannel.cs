@@ -41,7 +41,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             IInputDspModel model = (IInputDspModel)channel;
             IReadOnlyList<EntityGroupBase> destinationEqParams = model.EqCurveParameters;
             IsConcealedConverter isConcealConverter = new IsConcealedConverter();
-            IDevice device = model.Device;
+            IDevice device = (IDevice)model.Device;
 
             // The join keeps only filters whose Index exists on both sides, so unmatched source or
             // destination filters are silently dropped before the count checks.

@@ -36,7 +36,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             _shapeHide.PropertyChanged += Changed;
             // Sets the initial state right away so the handle is correct before any change event
             // fires.
-            curve.HighPass.IsDraggable = IsDraggable;
+            curve.HighPass.CurveLabel.IsDragable = IsDraggable;
             _curve = curve;
         }
 
@@ -65,7 +65,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
         private void Evaluate()
         {
-            _curve.HighPass.IsDraggable = IsDraggable;
+            _curve.HighPass.CurveLabel.IsDragable = IsDraggable;
         }
 
         #region IDisposable Support
@@ -119,7 +119,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
             _freqHide.PropertyChanged += Changed;
             _shapeHide.PropertyChanged += Changed;
             // Applies the initial state before any change event fires.
-            curve.LowPass.IsDraggable = IsDraggable;
+            curve.LowPass.CurveLabel.IsDragable = IsDraggable;
             _curve = curve;
         }
 
@@ -141,7 +141,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
         private void Evaluate()
         {
-            _curve.LowPass.IsDraggable = IsDraggable;
+            _curve.LowPass.CurveLabel.IsDragable = IsDraggable;
         }
 
         #region IDisposable Support

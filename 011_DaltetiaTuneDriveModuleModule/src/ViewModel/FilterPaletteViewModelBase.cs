@@ -77,11 +77,11 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             var filterList = filters.ToList();
             // Each group keeps the input order. A filter whose Group matches none of the five
             // appears only in AllFilters, never in a family list.
-            _butterMeUpFilters = filterList.Where(i => i.Group == SupportedFilterGroup.ButterworthLowpass).ToList();
-            _besselFilters = filterList.Where(i => i.Group == SupportedFilterGroup.BesselLowpass).ToList();
-            _linkwitzRileyFilters = filterList.Where(i => i.Group == SupportedFilterGroup.LinkwitzRileyCrossoverLowpass).ToList();
+            _butterMeUpFilters = filterList.Where(i => i.Group == SupportedFilterGroup.Butterworth).ToList();
+            _besselFilters = filterList.Where(i => i.Group == SupportedFilterGroup.Bessel).ToList();
+            _linkwitzRileyFilters = filterList.Where(i => i.Group == SupportedFilterGroup.LinkwitzRiley).ToList();
             _hardmanFilters = filterList
-                .Where(i => i.Group == SupportedFilterGroup.HardmanPinkNoiseLowpass)
+                .Where(i => i.Group == SupportedFilterGroup.Hardman)
                 .ToList();
             _miscFilters = filterList.Where(i => i.Group == SupportedFilterGroup.Miscellaneous).ToList();
             AllFilters = filterList.AsReadOnly();

@@ -96,9 +96,9 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         {
             _butterMeUpFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.Butterworth).ToList();
             _besselFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.Bessel).ToList();
-            _linkwitzRileyFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.LR).ToList();
+            _linkwitzRileyFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.LinkwitzRiley).ToList();
             _hardmanFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.Hardman).ToList();
-            _miscFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.Misc).ToList();
+            _miscFilters = allFilters.Where(i => i.Group == SupportedFilterGroup.Miscellaneous).ToList();
             // Copied into its own list so later changes to the caller's sequence do not reach it.
             AllFilters = allFilters.ToList().AsReadOnly();
 

@@ -45,26 +45,40 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             set => SetProperty(ref _curveColorHighOpacity, value);
         }
 
-        protected abstract IEnumerable<IDisposable> Observers { get; }
+        private readonly List<TrackedObserver> _observers = new List<TrackedObserver>();
 
-        protected static MultipleEntityValueHidePairObserverViewModel<TValue, THide> Observe<TValue, THide>(string id,
+        protected MultipleEntityValueHidePairObserverViewModel<TValue, THide> Observe<TValue, THide>(string id,
             Func<TValue, double> getValue, Func<THide, int> getHide, ExportLifetimeContext<IIsConcealedProvider> concealedProvider)
             where TValue : EntityBase where THide : EntityBase
         {
-            return new MultipleEntityValueHidePairObserverViewModel<TValue, THide>(id, (a, b) => getValue(a) == getValue(b), getHide, concealedProvider);
+            return Track(new MultipleEntityValueHidePairObserverViewModel<TValue, THide>(id, (a, b) => getValue(a) == getValue(b), getHide, concealedProvider));
+        }
+
+        protected MultipleEntityValueHidePairObserverViewModel<TValue, THide> Track<TValue, THide>(MultipleEntityValueHidePairObserverViewModel<TValue, THide> observer)
+            where TValue : EntityBase where THide : EntityBase
+        {
+            _observers.Add(new TrackedObserver(observer.Clear, observer.Dispose));
+            return observer;
         }
 
         /// <summary>
         /// Stops observing the channels; the next Init registers a new selection.
         /// </summary>
-        public void Clear()
-        {
-            foreach (dynamic observer in Observers) observer.Clear();
-        }
+        public void Clear() => _observers.ForEach(i => i.Clear());
 
-        public virtual void Dispose()
+        public virtual void Dispose() => _observers.ForEach(i => i.Dispose());
+
+        private sealed class TrackedObserver
         {
-            foreach (var observer in Observers) observer.Dispose();
+            public TrackedObserver(Action clear, Action dispose)
+            {
+                Clear = clear;
+                Dispose = dispose;
+            }
+
+            public Action Clear { get; }
+
+            public Action Dispose { get; }
         }
     }
 
@@ -122,7 +136,6 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             set => SetProperty(ref _isFlat, value);
         }
 
-        protected override IEnumerable<IDisposable> Observers => new IDisposable[] { Frequency, Gain, Width };
 
         protected void Load(IEnumerable<(TFrequency frequency, BellHideFrequency frequencyHide, TGain gain, BellHideGain gainHide, TWidth width, BellHideWidth widthHide)> channels)
         {
@@ -269,7 +282,6 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
         public MultipleEntityValueHidePairObserverViewModel<TSlope, THideSlope> Slope { get; }
 
-        protected override IEnumerable<IDisposable> Observers => new IDisposable[] { Frequency, Gain, Slope };
 
         protected void Load(IEnumerable<(TFrequency frequency, THideFrequency frequencyHide, TGain gain, THideGain gainHide, TSlope slope, THideSlope slopeHide)> channels)
         {
@@ -424,8 +436,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             _defaultEnable = defaultEnable;
             Frequency = Observe<EqHighShelfFirFrequencyInput, EqHighShelfFirHideFrequencyInput>("fir.high.shelf.multi.freq", e => e.Value, h => h.Value, concealedProviderFactory.CreateExport());
             Gain = Observe<EqHighShelfFirGainInput, EqHighShelfFirHideGainInput>("fir.high.shelf.multi.gain", e => e.Value, h => h.Value, concealedProviderFactory.CreateExport());
-            Enable = new MultipleEntityValueHidePairObserverViewModel<EqHighShelfFirEnableInput, EqHighShelfFirHideEnableInput>("fir.high.shelf.multi.enable",
-                (a, b) => a.Value == b.Value, h => h.Value, concealedProviderFactory.CreateExport());
+            Enable = Track(new MultipleEntityValueHidePairObserverViewModel<EqHighShelfFirEnableInput, EqHighShelfFirHideEnableInput>("fir.high.shelf.multi.enable",
+                (a, b) => a.Value == b.Value, h => h.Value, concealedProviderFactory.CreateExport()));
             Curve.EqPointAltered += Curve_EqPointAltered;
         }
 
@@ -437,7 +449,6 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
         public MultipleEntityValueHidePairObserverViewModel<EqHighShelfFirEnableInput, EqHighShelfFirHideEnableInput> Enable { get; }
 
-        protected override IEnumerable<IDisposable> Observers => new IDisposable[] { Frequency, Gain, Enable };
 
         public void Init(IEnumerable<IInputDspModel> channels)
         {
@@ -495,8 +506,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             _defaultFrequency = defaultFrequency;
             Frequency = Observe<HpfFrequency, HpfHideFrequency>("input.high.pass.multi.freq", e => e.Value, h => h.Value, concealedProvider);
             // Both observers use the one provider; only the frequency observer releases it.
-            Shape = new MultipleEntityValueHidePairObserverViewModel<HpfShape, HpfHideShape>("input.high.pass.multi.shape",
-                (a, b) => a.Value == b.Value, h => h.Value, new ExportLifetimeContext<IIsConcealedProvider>(concealedProvider.Value, () => { }));
+            Shape = Track(new MultipleEntityValueHidePairObserverViewModel<HpfShape, HpfHideShape>("input.high.pass.multi.shape",
+                (a, b) => a.Value == b.Value, h => h.Value, new ExportLifetimeContext<IIsConcealedProvider>(concealedProvider.Value, () => { })));
             FilterPalette = new MultiHighPassFilterPaletteViewModel(curve, Shape);
             Curve.PropertyChanged += Curve_PropertyChanged;
         }
@@ -509,7 +520,6 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
         public MultiHighPassFilterPaletteViewModel FilterPalette { get; }
 
-        protected override IEnumerable<IDisposable> Observers => new IDisposable[] { Frequency, Shape };
 
         public void Init(IEnumerable<IInputDspModel> channels, IEnumerable<SupportedFilterViewModel> commonFilters)
         {
@@ -595,8 +605,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             _defaultShape = defaultShape;
             _getShape = getShape;
             _setShape = setShape;
-            Frequency = frequency;
-            Shape = shape;
+            Frequency = Track(frequency);
+            Shape = Track(shape);
             _curveSide.PropertyChanged += CurveSide_PropertyChanged;
         }
 
@@ -606,7 +616,6 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
         public MultipleEntityValueHidePairObserverViewModel<TShape, THideShape> Shape { get; }
 
-        protected override IEnumerable<IDisposable> Observers => new IDisposable[] { Frequency, Shape };
 
         protected abstract MultiFilterPaletteViewModelBase Palette { get; }
 

@@ -159,7 +159,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                         if (_token.IsCancellationRequested)
                         {
                             WorkQueue.Enqueue(file);
-                            installOutcome.Outcome = InstallLibraryResult.Cancelled;
+                            installOutcome.Outcome = InstallLibraryResult.Canceled;
                             break;
                         }
 
@@ -190,7 +190,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                             StartedOn = DateTime.Now,
                             Source = file,
                         };
-                        installOutcome.Outcome = InstallLibraryResult.Cancelled;
+                        installOutcome.Outcome = InstallLibraryResult.Canceled;
                         eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(installOutcome);
                     }
                 }
@@ -209,7 +209,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                 }
                 catch (Exception ex)
                 {
-                    installOutcome.Outcome = InstallLibraryResult.UnExpected;
+                    installOutcome.Outcome = InstallLibraryResult.Failed;
                     var info = new LogExceptionInfo()
                     {
                         Exception = ex,
@@ -233,13 +233,13 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                 // Cancellation between the copy and the install leaves the outcome Cancelled.
                 if (_token.IsCancellationRequested)
                 {
-                    notificationInfo.Outcome = InstallLibraryResult.Cancelled;
+                    notificationInfo.Outcome = InstallLibraryResult.Canceled;
                     return;
                 }
 
                 var res = installer.Value.Execute(workingFile.FullName, _token);
                 notificationInfo.Outcome = res.Result;
-                if (res.Result == InstallLibraryResult.Success)
+                if (res.Result == InstallLibraryResult.Installed)
                 {
                     // The folder tree is read on this background thread; only the
                     // installed-library event goes through the GUI invoker.

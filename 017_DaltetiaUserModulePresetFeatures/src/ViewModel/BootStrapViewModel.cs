@@ -68,6 +68,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             Navigate(RegionNames.PresetTop, ViewNames.PresetToolbar);
             Navigate(RegionNames.PresetRight1, ViewNames.XOverGraphing);
             Navigate(RegionNames.RepositoryDeviceMemory, ViewNames.RepositoryDeviceMemory);
+            Navigate(RegionNames.PresetModules, ViewNames.PresetModules);
+            Navigate(RegionNames.PresetLeft, ViewNames.ModulesPresets);
             Navigate(RegionNames.SelectedItemProperties1, ViewNames.LibraryProperties);
             Navigate(RegionNames.RepositoryDeviceMemoryApply, ViewNames.RepositoryDeviceMemoryApply);
             Navigate(RegionNames.RepositoryModulePresetsApply, ViewNames.RepositoryModulePresetApply);

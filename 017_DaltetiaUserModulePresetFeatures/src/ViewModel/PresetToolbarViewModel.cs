@@ -315,8 +315,9 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         private static bool GetVisibleState(IDeviceModuleSelectionState deviceModuleSelectionState, PinnedDeviceMemoryState pinnedDeviceMemoryState)
         {
-            // Visible only in preset selection mode with no pinned device memory.
-            return deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.DriveModule && pinnedDeviceMemoryState.Model == null;
+            // Visible only in preset selection mode (no devices selected; those show their memory
+            // instead) with no pinned device memory.
+            return deviceModuleSelectionState.CurrentSelectionMode != SelectionMode.Device && pinnedDeviceMemoryState.Model == null;
         }
 
         private void AddLocalNote()

@@ -61,8 +61,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             _regionManager.RequestNavigate(RegionNames.RepoLevelsBottom, new Uri(ViewNames.RepoFolderLevels, UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.PresetModules, new Uri(ViewNames.PresetModules, UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.PresetRight2, new Uri(ViewNames.XOverGraphing, UriKind.Relative));
-            _allLibraries.Value.RefreshViewCommand.Execute(null);
             _eventAggregator.GetEvent<WorkSpaceReadyEvent>().Publish();
+            _allLibraries.Value.RefreshViewCommand.Execute(null);
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext) => Start();
