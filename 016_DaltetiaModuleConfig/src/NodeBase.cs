@@ -32,6 +32,7 @@ namespace Daltetia.ModuleConfig {
 		public DateTime _lastUpdatedOn;
 		private bool _isAltered;
 
+		[field: NonSerialized]
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>

@@ -87,7 +87,9 @@ namespace Daltetia.ModuleConfig
         /// Hides the base member named Changed, so code holding a Folder reference does not see
         /// this event.
         /// </summary>
+        [field: NonSerialized]
         public new event EventHandler? Changed;
+        [field: NonSerialized]
         public event EventHandler<SubItemsChangedEventArgs>? SubItemsRemoved;
 
         /// <summary>

@@ -206,7 +206,7 @@ namespace Daltetia.Tests
             Assert.True(_link.Connected?.Values.Single(), "RequestConnection did not connect");
             Assert.NotNull(_link.Device);
             Assert.Equal(_link.Found.DeviceHandle, _link.Device.DeviceInfo.DeviceHandle);
-            Assert.True(_link.Synced, "still synchronising");
+            Assert.True(_link.Synced, "not synchronised");
             Assert.Same(_link.Device, Assert.Single(_link.Supervisor.DevicesCopy));
         }
 
@@ -223,13 +223,11 @@ namespace Daltetia.Tests
                 var done = new ManualResetEventSlim();
                 SynchronizationCompletedEventArgs completed = null;
                 refresh.Completed += (s, e) => { completed = e; done.Set(); };
-                refresh.TimedOut += (s, e) => done.Set();
 
                 // Completes only once the device answers with the value it holds.
                 refresh.Fill(new EntityBase[] { wink });
 
-                Assert.True(done.Wait(12000), "Fill reported nothing");
-                Assert.True(completed != null, "timed out for " + value);
+                Assert.True(done.Wait(5000), "no answer from the device for " + value);
                 Assert.Same(wink, Assert.Single(completed.Items));
                 Assert.Equal(value, wink.Value);
             }

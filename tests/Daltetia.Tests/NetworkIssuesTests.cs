@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Daltetia.Branding;
 using Daltetia.IO;
 using Daltetia.NetworkConfig.Explorer.Module.Model;
 using Xunit;

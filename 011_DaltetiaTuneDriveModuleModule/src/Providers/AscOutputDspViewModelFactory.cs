@@ -80,8 +80,8 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 			using (var factLease = _filterPolicyFactory.CreateExport())
 			using (var protectMeterFactLease = _protectionMeterObserversFactory.CreateExport())
 			{
-				var thermalThresholdObserver = protectMeterFactLease.Value.Create(thermalState);
-				var excursionThresholdObserver = protectMeterFactLease.Value.Create(excursionState);
+				var thermalThresholdObserver = protectMeterFactLease.Value.Create(thermalState, ((Daltetia.IO.IDevice)model.Device).DeviceInfo.Architecture);
+				var excursionThresholdObserver = protectMeterFactLease.Value.Create(excursionState, ((Daltetia.IO.IDevice)model.Device).DeviceInfo.Architecture);
 				var gainFilterPolicy = factLease.Value.Create(gain.QuantisedValues);
 				var delayFilterPolicy = factLease.Value.Create(delayTime.QuantisedValues);
 

@@ -192,10 +192,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
                        (hide) => hide.Value,
                        (valueToPaste, valueToModify) =>
                        {
-                           // Unlike the shelf and bell lookups this matches on index alone, so any
-                           // flat state sharing the high shelf's index is taken, whatever its
-                           // curve type.
-                           var sourceCurveState = pasteData.FlattenedStates.OfType<CurveFlatStateClipboardTransferObject>().First(i => i.Index == firHighShelf.Index);
+                           var sourceCurveState = pasteData.FlattenedStates.OfType<CurveFlatStateClipboardTransferObject>().First(i => i.Curve == EqCurveType.FirHighShelf && i.Index == firHighShelf.Index);
                            var destinationCurve = channelCurves.OfType<InputFirHighShelfResponseCurveParamViewModel>().First(i => i.Index == firHighShelf.Index);
                            if (sourceCurveState.IsFlat)
                            {

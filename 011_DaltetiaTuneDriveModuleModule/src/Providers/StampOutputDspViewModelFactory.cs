@@ -120,10 +120,10 @@ namespace Daltetia.TuneDriveModule.Module.Providers
                             picker.FetchOne<DriverProtect>();
 
                         ampProtectionMeterObserver =
-                            observersProvider.Value.Create(ampProtect);
+                            observersProvider.Value.Create(ampProtect, ((Daltetia.IO.IDevice)model.Device).DeviceInfo.Architecture);
 
                         driverProtectMeterObserver =
-                            observersProvider.Value.Create(driverProtect);
+                            observersProvider.Value.Create(driverProtect, ((Daltetia.IO.IDevice)model.Device).DeviceInfo.Architecture);
 
                         gainKnobManipulationPolicy =
                             filterPolicyProvider.Value.Create(

@@ -195,7 +195,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 				curve = xOverCurveFac.Value.Create($"Tune / XOver / {channel.ChannelNo}", $"Xover #{channel.ChannelNo}", _graphingConfig.XoverChartStyle,
 					curveColor, range,
 					hpFrequency.QuantisedValues, hpFrequency.Value, channel.XOverHighPassFilters, hpShape.Value,
-					range, lpFrequency.QuantisedValues, lpFrequency.Value, channel.XOverLowPassFilters, lpShape.Value);
+					range, lpFrequency.QuantisedValues, lpFrequency.Value, channel.XOverLowPassFilters, lpShape.Value, false);
 			}
 
 			var hiddenCurveApplicator = _hideObserverViewModelFactory.Create(lpHideFrequency, i => i.Value);

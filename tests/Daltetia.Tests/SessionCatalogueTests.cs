@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using Daltetia.Branding;
+using Daltetia.Cataloguing;
+using Daltetia.Cataloguing.Providers;
+using Daltetia.Data;
+using Daltetia.Database;
+using Daltetia.Diagnostics;
+using Daltetia.Diagnostics.Providers;
+using Daltetia.IO;
+using Prism.Events;
+using Xunit;
+
+namespace Daltetia.Tests
+{
+    /// <summary>
+    /// J27-J30 sessions: Daltetia.Cataloguing.Providers captures devices, writes them to the encrypted
+    /// catalogue, organises, exports, imports and loads them back onto devices, composed by MEF beside
+    /// the database, diagnostics, data and file providers (the catalogue sits in a temporary folder).
+    /// </summary>
+    public class SessionCatalogueTests : IDisposable
+    {
+        const int Model = 3544, Interface = 2;
+
+        sealed class Info : IDeviceInfo
+        {
+            public DeviceArchitecture Architecture { get; set; } = DeviceArchitecture.Stamp;
+            public uint DeviceHandle { get; set; } = 0x0A00002A;
+            public string DeviceName => "amp";
+            public int FirmwareVersion => 0x010203;
+            public int InputChannelCount => 4;
+            public int InterfaceNo => Interface;
+            public int ReportedInterfaceNo => Interface;
+            public bool IsAuthenticated { get; set; } = true;
+            public bool IsDanteInstalled => false;
+            public int ModelNo => Model;
+            public string OemBrandId => "evtalin";
+            public string OemBrandName => "Evtalin";
+            public string OemModelName { get; set; } = "Q4";
+            public int OutputChannelCount => 4;
+        }
+
+        /// <summary>A device's layout: name, rack location and position, one output bell gain and the group blob.</summary>
+        sealed class Layout : IDeviceModelLayout
+        {
+            public readonly DevName Name = new DevName { ObjectNumber = 1, MethodNumber = 1, InboundBinding = new InboundBindingBinaryString(), OutboundBinding = new OutboundBindingBinaryString() };
+            public readonly DeviceIdRackLocation Location = new DeviceIdRackLocation { ObjectNumber = 1, MethodNumber = 2, InboundBinding = new InboundBindingBinaryString(), OutboundBinding = new OutboundBindingBinaryString() };
+            public readonly DeviceIdRackPosition Position = new DeviceIdRackPosition { ObjectNumber = 1, MethodNumber = 3, InboundBinding = new InboundBindingBinaryString(), OutboundBinding = new OutboundBindingBinaryString() };
+            public readonly BellGainOutput Gain = new BellGainOutput { ObjectNumber = 40, MethodNumber = 2, LayerNumber = 1, InboundBinding = new InboundBindingDecibels(), OutboundBinding = new OutboundBindingDecibels() };
+            public readonly ControllerData Groups = new ControllerData { ObjectNumber = 9, MethodNumber = 1, InboundBinding = new InboundBindingBinaryConvNone(), OutboundBinding = new OutboundBindingBinaryConvNone() };
+            public IInterfaceInfo InterfaceInfo => null;
+            public IReadOnlyList<IPhysicalInputChannelModel> PhysicalInputChannels => new IPhysicalInputChannelModel[0];
+            public IReadOnlyList<IInputChannel> InputChannels => new IInputChannel[0];
+            public IReadOnlyList<IOutputDspModel> OutputDsps => new IOutputDspModel[0];
+            public IReadOnlyList<EntityBase> UncategorizedEntities => AllEntities;
+            public IReadOnlyList<EntityBase> AllEntities => new EntityBase[] { Name, Location, Position, Gain, Groups };
+            public IReadOnlyList<IDevicePreset> Presets => new IDevicePreset[0];
+            public DevName DeviceName => Name;
+            public DeviceIdRackLocation RackLocation => Location;
+            public DeviceIdRackPosition RackPosition => Position;
+        }
+
+        sealed class Device : IDevice
+        {
+            public Device(string name, string location, string position, double gain, byte group = 0)
+            {
+                L.Name.Value = name;
+                L.Location.Value = location;
+                L.Position.Value = position;
+                L.Gain.Value = gain;
+                L.Groups.Value = new[] { group, (byte)0 };
+            }
+            public readonly Layout L = new Layout();
+            public readonly Info I = new Info();
+            public IDeviceInfo DeviceInfo => I;
+            public IConnection Connection => null;
+            public IDeviceModelLayout Layout => L;
+            public bool IsReady => true;
+            public bool IsConnected() => true;
+            public bool IsUnavailable => false;
+            public bool RequiresFirmwareUpdate => false;
+            public WorstAlarmSeverity WorstAlarmSeverity => default;
+            public WorstAlarmReason WorstAlarmReason => default;
+            public event EventHandler<EventArgs> Ready, Unavailable, Terminated;
+            public event EventHandler<DeviceDisconnectedEventArgs> DeviceDisconnected;
+            public event EventHandler<WorstAlarmEventArgs> WorstAlarmEvent;
+            public void Terminate() { }
+            public void CallWhenReady(Action action) => action();
+        }
+
+        /// <summary>The device is gone from the wire: nothing to refresh (the writer only refreshes preset blobs).</summary>
+        [Export(typeof(IRefreshEntitiesProvider))]
+        [PartCreationPolicy(CreationPolicy.NonShared)]
+        public sealed class NoRefresh : IRefreshEntitiesProvider
+        {
+            public event EventHandler<SynchronizationCompletedEventArgs> Completed;
+            public event EventHandler<EventArgs> TimedOut;
+            public void Fill(IEnumerable<EntityBase> item) { }
+        }
+
+        /// <summary>The model's copy list (maker data, not shipped): name, bell gain and the group blob; the rack id is not copied.</summary>
+        [Export(typeof(IDeviceCloneArchiveParseMetadataProvider))]
+        public sealed class CopyList : IDeviceCloneArchiveParseMetadataProvider
+        {
+            public DeviceCloneArchiveParseMetadata Fetch(int modelNumber, int interfaceNumber) => new DeviceCloneArchiveParseMetadata
+            {
+                ModelNumber = modelNumber,
+                InterfaceNumber = interfaceNumber,
+                DirectCopyMembers = new List<ArchiveEntityMemberInfoItem>
+                {
+                    new ArchiveEntityMemberInfoItem { ObjectNumber = 1, MethodNumber = 1 },
+                    new ArchiveEntityMemberInfoItem { ObjectNumber = 40, MethodNumber = 2, LayerNumber = 1 },
+                    new ArchiveEntityMemberInfoItem { ObjectNumber = 9, MethodNumber = 1 },
+                },
+            };
+        }
+
+        /// <summary>One installation of the program: its own container and catalogue folder.</summary>
+        sealed class Install : IDisposable
+        {
+            public readonly string Dir = Path.Combine(Path.GetTempPath(), "daltetia-catalogue-" + Guid.NewGuid().ToString("N"));
+            public readonly CompositionContainer Container;
+            public readonly CatalogueDbFactory Catalogue;
+            public readonly List<LogExceptionInfo> Errors = new List<LogExceptionInfo>();
+
+            public Install()
+            {
+                Directory.CreateDirectory(Dir);
+                var cataloguing = typeof(CatalogueDbFactory).Assembly;
+                var files = typeof(Daltetia.IO.File.Providers.DeviceState).Assembly;
+                Container = new CompositionContainer(new AggregateCatalog(
+                    new TypeCatalog(cataloguing.GetTypes().Where(t => t != typeof(CatalogueDbFactory))),
+                    new TypeCatalog(files.GetTypes().Where(t => !t.Name.EndsWith("ArchiveParseMetadataXmlProvider"))),
+                    new AssemblyCatalog(typeof(ISecureLiteDatabaseProvider).Assembly),
+                    new AssemblyCatalog(typeof(LogDbFactory).Assembly),
+                    new AssemblyCatalog(typeof(Daltetia.Data.Providers.DataContractSerializerEntityTypesProvider).Assembly),
+                    new TypeCatalog(typeof(NoRefresh), typeof(CopyList))), true);
+                var events = new EventAggregator();
+                events.GetEvent<InsertExceptionEvent>().Subscribe(e => { lock (Errors) Errors.Add(e); }, true);
+                Container.ComposeExportedValue<IEventAggregator>(events);
+                var provider = Container.GetExportedValue<ISecureLiteDatabaseProvider>();
+                Catalogue = new CatalogueDbFactory(new ExportFactory<ISecureLiteDatabaseProvider>(
+                    () => Tuple.Create<ISecureLiteDatabaseProvider, Action>(provider, () => { })), Dir);
+                Container.ComposeExportedValue(Catalogue);
+            }
+
+            public T Get<T>() => Container.GetExportedValue<T>();
+
+            /// <summary>The save command's steps: gate, capture each device, gather the session databases, write.</summary>
+            public SessionModel Save(string name, SessionFolder folder, params IDevice[] devices)
+            {
+                var gate = Get<IDeviceSessionSaveValidator>().Validate(devices);
+                Assert.Empty(gate.Failures);
+                var captured = devices.Select(d => Get<IDeviceSessionProvider>().Create(d)).ToList();
+                var files = Get<IDatabaseAggregator>().GatherFiles()?.ToList();
+                Get<ISessionFileWriter>().Save(files, captured, name, folder, new byte[0][], new Dictionary<string, string>());
+                return Find(Tree(), name);
+            }
+
+            public List<SessionTreeItem> Tree() => Get<ISessionFileReader>().GetTree().ToList();
+
+            public static SessionModel Find(IEnumerable<SessionTreeItem> items, string name)
+            {
+                foreach (var item in items)
+                {
+                    if (item is SessionModel s && s.Name == name) return s;
+                    if (item is SessionFolder f && Find(f.Items, name) is SessionModel found) return found;
+                }
+                return null;
+            }
+
+            /// <summary>Device records in the catalogue file, read as stored.</summary>
+            public int DeviceRecords()
+            {
+                using (var db = Catalogue.Open())
+                    return db.GetCollection("sessionDevices").Count();
+            }
+
+            public string ErrorText() => string.Join(" | ", Errors.Select(e => e.Title + ": " + e.Exception));
+
+            public void Dispose()
+            {
+                Container.Dispose();
+                Catalogue.Dispose();
+                Directory.Delete(Dir, true);
+            }
+        }
+
+        readonly Install _install = new Install();
+        readonly List<IDisposable> _others = new List<IDisposable>();
+        readonly string _exportDir = Path.Combine(Path.GetTempPath(), "daltetia-lsf-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            _install.Dispose();
+            foreach (var other in _others) other.Dispose();
+            if (Directory.Exists(_exportDir)) Directory.Delete(_exportDir, true);
+        }
+
+        static BellGainOutput GainOf(SessionDevice device) => device.DeviceState.AllEntities.OfType<BellGainOutput>().Single();
+
+        [Fact]
+        public void A_saved_session_reads_back_with_each_device_and_its_values()
+        {
+            var left = new Device("Stage L", "A", "01", -4.5);
+            var right = new Device("Stage R", "A", "02", 2.0) { I = { DeviceHandle = 0x0A00002B } };
+
+            var saved = _install.Save("Friday show", null, left, right);
+
+            Assert.NotNull(saved);
+            Assert.Equal(new[] { "Stage L", "Stage R" }, saved.Devices.Select(d => d.SourceInfo.DeviceName).OrderBy(n => n));
+            var loaded = _install.Get<ISessionFileReader>().Load(saved.Id);
+            Assert.True(loaded != null, _install.ErrorText());
+            Assert.Equal("Friday show", loaded.Name);
+            var stageL = loaded.SessionDevices.Single(d => d.SourceDeviceInfo.DeviceName == "Stage L");
+            Assert.Equal(-4.5, GainOf(stageL).Value);
+            Assert.Equal("A", stageL.DeviceState.DeviceInfo.RackLocation);
+            Assert.Equal("01", stageL.DeviceState.DeviceInfo.RackPosition);
+            Assert.Equal(Model, stageL.SourceDeviceInfo.ModelNo);
+            Assert.Equal(2.0, GainOf(loaded.SessionDevices.Single(d => d.SourceDeviceInfo.DeviceName == "Stage R")).Value);
+            Assert.Empty(_install.Errors);
+        }
+
+        [Fact]
+        public void Saving_is_refused_for_an_unauthenticated_device_and_one_without_a_rack_place()
+        {
+            var locked = new Device("Sub 1", "B", "04", 0) { I = { IsAuthenticated = false } };
+            var unplaced = new Device("", "00", "", 0) { I = { OemModelName = "Q4" } };
+            var placed = new Device("Sub 2", "B", "05", 0);
+
+            var result = _install.Get<IDeviceSessionSaveValidator>().Validate(new IDevice[] { locked, null, unplaced, placed });
+
+            Assert.Equal(new IDevice[] { locked, unplaced }, result.Failures.Select(f => f.Device));
+            Assert.Equal("device is not authenticated", result.Failures[0].Reason);
+            Assert.Equal("rack location and position are unset (00)", result.Failures[1].Reason);
+            Assert.Equal("Q4 (3544.2)", result.Failures[1].DeviceLabel);
+            Assert.Equal(2, result.SummaryMessage.Split('\n').Length);
+            Assert.Contains("Cannot save 'Sub 1'", result.SummaryMessage);
+        }
+
+        [Fact]
+        public void Saving_over_the_loaded_session_keeps_its_identity_and_replaces_its_devices()
+        {
+            var saved = _install.Save("Rehearsal", null, new Device("Stage L", "A", "01", -4.5), new Device("Stage R", "A", "02", 0));
+            var provider = _install.Get<IDeviceSessionProvider>();
+
+            _install.Get<ISessionFileWriter>().Overwrite(saved, new SessionDatabaseInformation[0],
+                new[] { provider.Create(new Device("Stage L", "A", "01", -9.0)) }, new byte[0][], new Dictionary<string, string>());
+
+            var tree = _install.Tree();
+            var again = Install.Find(tree, "Rehearsal");
+            Assert.Equal(saved.Id, again.Id);
+            Assert.Equal(saved.Created, again.Created);
+            Assert.Single(tree);
+            Assert.Equal(1, _install.DeviceRecords());
+            Assert.Equal(-9.0, GainOf(_install.Get<ISessionFileReader>().Load(saved.Id).SessionDevices.Single()).Value);
+        }
+
+        [Fact]
+        public void Folders_hold_sessions_and_deleting_removes_them_with_their_devices()
+        {
+            var writer = _install.Get<ISessionFileWriter>();
+            var tours = new SessionFolder { Id = Guid.NewGuid(), Name = "Tours", IsRootFolder = true };
+            writer.Save(tours);
+            var year = new SessionFolder { Id = Guid.NewGuid(), Name = "2025", ParentFolderId = tours.Id, ParentFolder = tours };
+            tours.Items.Add(year);
+            writer.Save(tours);
+            _install.Save("Arena", year, new Device("Stage L", "A", "01", -1));
+            _install.Save("Club", null, new Device("Stage L", "A", "01", -2));
+
+            var tree = _install.Tree();
+            var storedTours = tree.OfType<SessionFolder>().Single();
+            Assert.Equal("Tours", storedTours.Name);
+            var storedYear = storedTours.Items.OfType<SessionFolder>().Single();
+            Assert.Equal("2025", storedYear.Name);
+            var arena = storedYear.Items.OfType<SessionModel>().Single();
+            Assert.Equal("Arena", arena.Name);
+            Assert.Single(arena.Devices);
+            Assert.Equal(2, _install.DeviceRecords());
+
+            // Delete a session inside a folder: the file entry, then the folder saved without it.
+            writer.Delete(arena);
+            year.Items.Clear();
+            writer.Save(year);
+            Assert.Empty(_install.Tree().OfType<SessionFolder>().Single().Items.OfType<SessionFolder>().Single().Items);
+            Assert.Null(_install.Get<ISessionFileReader>().Load(arena.Id));
+            Assert.Equal(1, _install.DeviceRecords());
+
+            // Deleting a root folder takes everything under it; the root-level session stays.
+            _install.Save("Arena 2", year, new Device("Stage R", "A", "02", 0));
+            writer.Delete(tours);
+            Assert.Equal(new[] { "Club" }, _install.Tree().Select(i => i.Name));
+            Assert.Equal(1, _install.DeviceRecords());
+        }
+
+        [Fact]
+        public void An_exported_session_file_imports_into_another_catalogue()
+        {
+            var saved = _install.Save("Festival", null, new Device("Delay 1", "C", "07", -3.5));
+            Directory.CreateDirectory(_exportDir);
+            var lsf = Path.Combine(_exportDir, "Festival.lsf");
+
+            _install.Get<ISessionFileExporter>().Export(lsf, new[] { saved });
+
+            var other = new Install();
+            _others.Add(other);
+            other.Get<ISessionFileImporter>().Import(lsf);
+            var imported = Install.Find(other.Tree(), "Festival");
+            Assert.NotNull(imported);
+            Assert.Equal(saved.Id, imported.Id);
+            var device = other.Get<ISessionFileReader>().Load(imported.Id).SessionDevices.Single();
+            Assert.Equal("Delay 1", device.SourceDeviceInfo.DeviceName);
+            Assert.Equal(-3.5, GainOf(device).Value);
+
+            // Importing the same file again updates the session in place.
+            other.Get<ISessionFileImporter>().Import(lsf);
+            Assert.Single(other.Tree());
+            Assert.Equal(1, other.DeviceRecords());
+        }
+
+        [Fact]
+        public void An_exported_folder_carries_its_nested_sessions_and_their_devices()
+        {
+            var writer = _install.Get<ISessionFileWriter>();
+            var venue = new SessionFolder { Id = Guid.NewGuid(), Name = "Venue", IsRootFolder = true };
+            writer.Save(venue);
+            _install.Save("Matinee", venue, new Device("Fill", "D", "01", 1.5));
+            _install.Save("Evening", venue, new Device("Fill", "D", "01", -1.5));
+            Directory.CreateDirectory(_exportDir);
+            var lsf = Path.Combine(_exportDir, "Venue.lsf");
+
+            _install.Get<ISessionFileExporter>().Export(lsf, _install.Tree());
+
+            var other = new Install();
+            _others.Add(other);
+            other.Get<ISessionFileImporter>().Import(lsf);
+            var folder = other.Tree().OfType<SessionFolder>().Single();
+            Assert.Equal(new[] { "Evening", "Matinee" }, folder.Items.Select(i => i.Name).OrderBy(n => n));
+            var evening = folder.Items.OfType<SessionModel>().Single(s => s.Name == "Evening");
+            Assert.Equal(-1.5, GainOf(other.Get<ISessionFileReader>().Load(evening.Id).SessionDevices.Single()).Value);
+            Assert.Equal(2, other.DeviceRecords());
+        }
+
+        [Fact]
+        public void Loading_a_session_onto_a_device_writes_the_listed_values_to_it()
+        {
+            var saved = _install.Save("Show", null, new Device("Stage L", "A", "01", -4.5, group: 5));
+            var session = _install.Get<ISessionFileReader>().Load(saved.Id);
+            _install.Get<IDatabaseAggregator>().ApplyFiles(session.SessionDatabaseFiles);
+            var target = new Device("Spare amplifier", "Z", "09", 0);
+            var sent = new List<short>();
+            ((IOutboundScalarBinding)target.L.Gain.OutboundBinding).SubmitMessage += (s, e) => sent.Add(e.Payload);
+
+            var adapter = _install.Get<ISessionDeviceUpdateFactory>().Create(session.SessionDevices.Single(), target, false, false);
+            var progress = new List<double>();
+            Assert.True(adapter.Update(progress.Add));
+
+            Assert.Equal(-4.5, target.L.Gain.Value);
+            Assert.Equal(new short[] { -900 }, sent);                      // the write reaches the wire (dB x 200)
+            Assert.Equal("Stage L".PadRight("Spare amplifier".Length), target.L.Name.Value);
+            Assert.Equal("Z", target.L.Location.Value);                    // not on the model's copy list
+            Assert.Equal(new byte[] { 0, 0 }, target.L.Groups.Value);      // group membership is never copied
+            Assert.Equal(1.0, progress.Last());
+        }
+    }
+}
