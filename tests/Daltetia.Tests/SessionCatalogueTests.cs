@@ -161,7 +161,28 @@ namespace Daltetia.Tests
                 return Find(Tree(), name);
             }
 
-            public List<SessionTreeItem> Tree() => Get<ISessionFileReader>().GetTree().ToList();
+            /// <summary>The catalogue tree as the workspace reloads it after each change (parent links rebuilt).</summary>
+            public List<SessionTreeItem> Tree()
+            {
+                var tree = Get<ISessionFileReader>().GetTree().ToList();
+                foreach (var folder in tree.OfType<SessionFolder>())
+                    Link(folder);
+                return tree;
+            }
+
+            static void Link(SessionFolder folder)
+            {
+                foreach (var item in folder.Items)
+                {
+                    item.ParentFolder = folder;
+                    if (item is SessionFolder child) Link(child);
+                }
+            }
+
+            public SessionFolder Folder(string name) => Folders(Tree()).Single(f => f.Name == name);
+
+            static IEnumerable<SessionFolder> Folders(IEnumerable<SessionTreeItem> items) =>
+                items.OfType<SessionFolder>().SelectMany(f => new[] { f }.Concat(Folders(f.Items)));
 
             public static SessionModel Find(IEnumerable<SessionTreeItem> items, string name)
             {
@@ -266,33 +287,32 @@ namespace Daltetia.Tests
             var writer = _install.Get<ISessionFileWriter>();
             var tours = new SessionFolder { Id = Guid.NewGuid(), Name = "Tours", IsRootFolder = true };
             writer.Save(tours);
-            var year = new SessionFolder { Id = Guid.NewGuid(), Name = "2025", ParentFolderId = tours.Id, ParentFolder = tours };
-            tours.Items.Add(year);
+            tours = _install.Folder("Tours");
+            tours.Items.Add(new SessionFolder { Id = Guid.NewGuid(), Name = "2025", ParentFolderId = tours.Id, ParentFolder = tours });
             writer.Save(tours);
-            _install.Save("Arena", year, new Device("Stage L", "A", "01", -1));
+            _install.Save("Arena", _install.Folder("2025"), new Device("Stage L", "A", "01", -1));
+            _install.Save("Festival", _install.Folder("2025"), new Device("Stage R", "A", "02", -1));
             _install.Save("Club", null, new Device("Stage L", "A", "01", -2));
 
             var tree = _install.Tree();
-            var storedTours = tree.OfType<SessionFolder>().Single();
-            Assert.Equal("Tours", storedTours.Name);
-            var storedYear = storedTours.Items.OfType<SessionFolder>().Single();
-            Assert.Equal("2025", storedYear.Name);
-            var arena = storedYear.Items.OfType<SessionModel>().Single();
-            Assert.Equal("Arena", arena.Name);
+            Assert.Equal(new[] { "Club", "Tours" }, tree.Select(i => i.Name).OrderBy(n => n));
+            var year = _install.Folder("2025");
+            Assert.Equal("Tours", year.ParentFolder.Name);
+            Assert.Equal(new[] { "Arena", "Festival" }, year.Items.Select(i => i.Name));
+            var arena = year.Items.OfType<SessionModel>().First();
             Assert.Single(arena.Devices);
+            Assert.Equal(3, _install.DeviceRecords());
+
+            // Deleting a session inside a folder (as the workspace does): its file entry, then its folder saved without it.
+            writer.Delete(arena);
+            arena.ParentFolder.Items.Remove(arena);
+            writer.Save(arena.ParentFolder);
+            Assert.Equal(new[] { "Festival" }, _install.Folder("2025").Items.Select(i => i.Name));
+            Assert.Null(_install.Get<ISessionFileReader>().Load(arena.Id));
             Assert.Equal(2, _install.DeviceRecords());
 
-            // Delete a session inside a folder: the file entry, then the folder saved without it.
-            writer.Delete(arena);
-            year.Items.Clear();
-            writer.Save(year);
-            Assert.Empty(_install.Tree().OfType<SessionFolder>().Single().Items.OfType<SessionFolder>().Single().Items);
-            Assert.Null(_install.Get<ISessionFileReader>().Load(arena.Id));
-            Assert.Equal(1, _install.DeviceRecords());
-
-            // Deleting a root folder takes everything under it; the root-level session stays.
-            _install.Save("Arena 2", year, new Device("Stage R", "A", "02", 0));
-            writer.Delete(tours);
+            // Deleting a root folder takes everything under it; the session at the root stays.
+            writer.Delete(_install.Folder("Tours"));
             Assert.Equal(new[] { "Club" }, _install.Tree().Select(i => i.Name));
             Assert.Equal(1, _install.DeviceRecords());
         }
@@ -328,8 +348,8 @@ namespace Daltetia.Tests
             var writer = _install.Get<ISessionFileWriter>();
             var venue = new SessionFolder { Id = Guid.NewGuid(), Name = "Venue", IsRootFolder = true };
             writer.Save(venue);
-            _install.Save("Matinee", venue, new Device("Fill", "D", "01", 1.5));
-            _install.Save("Evening", venue, new Device("Fill", "D", "01", -1.5));
+            _install.Save("Matinee", _install.Folder("Venue"), new Device("Fill", "D", "01", 1.5));
+            _install.Save("Evening", _install.Folder("Venue"), new Device("Fill", "D", "01", -1.5));
             Directory.CreateDirectory(_exportDir);
             var lsf = Path.Combine(_exportDir, "Venue.lsf");
 
