@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
 using System.IO;
 using System.Linq;
 using Daltetia.Branding;
@@ -127,8 +128,12 @@ namespace Daltetia.Tests
             public readonly CatalogueDbFactory Catalogue;
             public readonly List<LogExceptionInfo> Errors = new List<LogExceptionInfo>();
 
-            public Install()
+            readonly bool _withSessionState;
+
+            /// <param name="withSessionState">Also compose the application's session state (019), whose groups are saved with a session.</param>
+            public Install(bool withSessionState = false)
             {
+                _withSessionState = withSessionState;
                 Directory.CreateDirectory(Dir);
                 var cataloguing = typeof(CatalogueDbFactory).Assembly;
                 var files = typeof(Daltetia.IO.File.Providers.DeviceState).Assembly;
@@ -138,7 +143,8 @@ namespace Daltetia.Tests
                     new AssemblyCatalog(typeof(ISecureLiteDatabaseProvider).Assembly),
                     new AssemblyCatalog(typeof(LogDbFactory).Assembly),
                     new AssemblyCatalog(typeof(Daltetia.Data.Providers.DataContractSerializerEntityTypesProvider).Assembly),
-                    new TypeCatalog(typeof(NoRefresh), typeof(CopyList))), true);
+                    new TypeCatalog(typeof(NoRefresh), typeof(CopyList)),
+                    withSessionState ? SessionState() : new TypeCatalog()), true);
                 var events = new EventAggregator();
                 events.GetEvent<InsertExceptionEvent>().Subscribe(e => { lock (Errors) Errors.Add(e); }, true);
                 Container.ComposeExportedValue<IEventAggregator>(events);
@@ -146,7 +152,22 @@ namespace Daltetia.Tests
                 Catalogue = new CatalogueDbFactory(new ExportFactory<ISecureLiteDatabaseProvider>(
                     () => Tuple.Create<ISecureLiteDatabaseProvider, Action>(provider, () => { })), Dir);
                 Container.ComposeExportedValue(Catalogue);
+                if (withSessionState)
+                {
+                    Container.ComposeExportedValue(SessionStateTests.FolderContract, Dir);
+                    var bootstrap = Container.GetExport<Daltetia.Session.IBootstrapProvider>();
+                    bootstrap.Value.Execute();
+                    Container.ReleaseExport(bootstrap);
+                }
             }
+
+            static ComposablePartCatalog SessionState() => new TypeCatalog(
+                typeof(Daltetia.Session.Providers.SessionBootstrapLiteProvider),
+                typeof(Daltetia.Session.Providers.UserCentricConn),
+                typeof(Daltetia.Session.Providers.DbUpgradeStep1_BetaDb_to_LiteDbEngine5_0_14),
+                typeof(Daltetia.Session.Providers.BackgroundDocumentUpdateProvider<,>),
+                typeof(Daltetia.Session.Providers.GroupSessionInfoProvider),
+                typeof(SessionStateTests.SessionFolderPart));
 
             public T Get<T>() => Container.GetExportedValue<T>();
 
@@ -205,6 +226,8 @@ namespace Daltetia.Tests
 
             public void Dispose()
             {
+                if (_withSessionState)
+                    (Container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
                 Container.Dispose();
                 Catalogue.Dispose();
                 Directory.Delete(Dir, true);
@@ -385,6 +408,33 @@ namespace Daltetia.Tests
             Assert.Equal("Z", target.L.Location.Value);                    // not on the model's copy list
             Assert.Equal(new byte[] { 0, 0 }, target.L.Groups.Value);      // group membership is never copied
             Assert.Equal(1.0, progress.Last());
+        }
+
+        [Fact]
+        public void Loading_a_session_brings_back_the_group_settings_saved_with_it()
+        {
+            var install = new Install(withSessionState: true);
+            _others.Add(install);
+            var groups = install.Get<Daltetia.Session.IGroupSessionInfoProvider>();
+            var subs = groups.Fetch().Single(g => g.Number == 2);
+            subs.Name = "Subs";
+            subs.SetStripState(-3.0, 0.5, false);
+            var saved = install.Save("Show", null, new Device("Stage L", "A", "01", -4.5));
+
+            subs.Name = "Renamed later";
+            subs.SetStripState(0.0, 0.0, true);
+            var session = install.Get<ISessionFileReader>().Load(saved.Id);
+            Assert.Contains(session.SessionDatabaseFiles, f => f.Usage == SessionDatabaseUsage.GroupSessionInfo);
+            install.Get<IDatabaseAggregator>().ApplyFiles(session.SessionDatabaseFiles);
+
+            var live = groups.Fetch().Single(g => g.Number == 2);
+            Assert.Same(subs, live);
+            Assert.Equal("Subs", live.Name);
+            Assert.Equal(-3.0, live.MasterGain);
+            Assert.Equal(0.5, live.MasterDelayTime);
+            Assert.False(live.IsMasterMuted);
+            Assert.Equal("Group 3", groups.Fetch().Single(g => g.Number == 3).Name);
+            Assert.True(install.Errors.Count == 0, install.ErrorText());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Daltetia.Tests
     /// </summary>
     public class SessionStateTests : IDisposable
     {
-        const string FolderContract = "daltetia.tests.session.folder";
+        internal const string FolderContract = "daltetia.tests.session.folder";
 
         /// <summary>Puts the session database in the test's folder (the default is the user's local application data).</summary>
         public sealed class SessionFolderPart

@@ -56,6 +56,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             _pasteProviders = pasteProviders;
             _copyCommand = new DelegateCommand(Copy, () => Chart is InputEqViewModel || Chart is OutputEqViewModel);
             _pasteCommand = new DelegateCommand(Paste, () => Chart is InputEqViewModel || Chart is OutputEqViewModel);
+            ShowMultipleOutputsEqCommand = new DelegateCommand(() => SetMultipleOutputsGraph(MultipleOutputChannelSelectedGraphType.Eq));
+            ShowMultipleOutputsXoverCommand = new DelegateCommand(() => SetMultipleOutputsGraph(MultipleOutputChannelSelectedGraphType.Xover));
 
             eva.GetEvent<InputChannelSelectedEvent>().Subscribe(p =>
             {
@@ -96,6 +98,20 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         public ICommand CopyCommand => _copyCommand;
 
         public ICommand PasteCommand => _pasteCommand;
+
+        /// <summary>
+        /// Choose the graph shown when several outputs are selected; the multi-output view model
+        /// follows the saved setting.
+        /// </summary>
+        public ICommand ShowMultipleOutputsEqCommand { get; }
+
+        public ICommand ShowMultipleOutputsXoverCommand { get; }
+
+        private static void SetMultipleOutputsGraph(MultipleOutputChannelSelectedGraphType type)
+        {
+            Properties.Settings.Default.MultiOutputChannelGraphMode = type;
+            Properties.Settings.Default.Save();
+        }
 
         private void ShowEq(DriveModule module)
         {

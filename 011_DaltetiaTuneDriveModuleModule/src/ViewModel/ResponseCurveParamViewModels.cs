@@ -113,19 +113,21 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
         internal void OnFrequencyChanged(double value) => Curve.Frequency = value;
 
-        internal void OnGainChanged(double value)
+        internal virtual void OnGainChanged(double value)
         {
             if (!Curve.IsFlat) Curve.Gain = value;
         }
 
         internal void OnWidthChanged(double value) => Curve.Width = value;
 
-        protected virtual void Curve_EqPointAltered(object sender, BellCurveEqPointAlteredEventArgs e)
+        private void Curve_EqPointAltered(object sender, BellCurveEqPointAlteredEventArgs e)
         {
             if (e.IsFrequencyAltered) _frequency.Value = e.Frequency;
-            if (e.IsGainAltered) _gain.Value = e.Gain;
+            if (e.IsGainAltered) _gain.Value = GainToWrite(e);
             if (e.IsWidthAltered) _width.Value = e.Width;
         }
+
+        protected virtual double GainToWrite(BellCurveEqPointAlteredEventArgs e) => e.Gain;
 
         public CurveFlatStateClipboardTransferObject FetchFlatState()
         {
@@ -191,6 +193,17 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
                 new EntityValueLink(width, () => width.Value, v => width.Value = v, v => vm.OnWidthChanged(v)));
             return vm;
         }
+
+        /// <summary>
+        /// The device marks an all-pass bell by its gain: the marker value.
+        /// </summary>
+        internal override void OnGainChanged(double value)
+        {
+            Curve.IsAllPassFilterMode = value == AllPassFilterMarker.Value;
+            if (!Curve.IsAllPassFilterMode) base.OnGainChanged(value);
+        }
+
+        protected override double GainToWrite(BellCurveEqPointAlteredEventArgs e) => e.IsAllPassFilterMode ? AllPassFilterMarker.Value : e.Gain;
 
         public bool IsAllPassFilterMode
         {
