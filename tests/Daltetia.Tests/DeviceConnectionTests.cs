@@ -74,7 +74,7 @@ namespace Daltetia.Tests
             public bool IsRunning => true;
         }
 
-        sealed class Lists : IDeviceConnectionSessionInfo
+        sealed class ConnectionLists : IDeviceConnectionSessionInfo
         {
             public List<uint> Green = new List<uint>(), Amber = new List<uint>(), Red = new List<uint>();
             public void AddAmberItems(List<uint> list) => Amber.AddRange(list);
@@ -87,7 +87,7 @@ namespace Daltetia.Tests
         [Export(typeof(IDeviceConnectionSessionInfoProvider))]
         sealed class Session : IDeviceConnectionSessionInfoProvider
         {
-            public readonly Lists Info = new Lists();
+            public readonly ConnectionLists Info = new ConnectionLists();
             public IDeviceConnectionSessionInfo Fetch() => Info;
             public EventHandler<IDeviceConnectionSessionInfo> SessionChanged { get; set; }
         }
@@ -132,7 +132,7 @@ namespace Daltetia.Tests
             typeof(AttachedDeviceSupervisors).Assembly.GetType("Daltetia.Host.Infrastructure.DeviceConnectionWatcher", true)));
 
         Discovery Net => (Discovery)_container.GetExportedValue<IDeviceDiscoveryService>();
-        Lists Lists_ => ((Session)_container.GetExportedValue<IDeviceConnectionSessionInfoProvider>()).Info;
+        ConnectionLists Lists => ((Session)_container.GetExportedValue<IDeviceConnectionSessionInfoProvider>()).Info;
 
         public void Dispose() => _container.Dispose();
 
@@ -142,7 +142,7 @@ namespace Daltetia.Tests
         [InlineData(DefaultConnectionMode.GreenByDefault, new uint[] { 1, 4, 5 })]
         public void Arrivals_are_dialled_when_green_and_unlisted_ones_only_under_green_by_default(DefaultConnectionMode mode, uint[] dialled)
         {
-            var lists = Lists_;
+            var lists = Lists;
             lists.ConnectionMode = mode;
             lists.AddGreenItems(new List<uint> { 1, 4 });
             lists.AddAmberItems(new List<uint> { 2 });
@@ -156,9 +156,23 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void A_device_made_green_in_the_session_is_dialled_when_the_session_changes()
+        {
+            Net.Devices.Add(new Found(7));
+            _container.GetExportedValue<IDeviceConnectionWatcher>();
+            Assert.Empty(Net.Dialled);
+
+            Lists.AddGreenItems(new List<uint> { 7 });
+            var session = _container.GetExportedValue<IDeviceConnectionSessionInfoProvider>();
+            session.SessionChanged?.Invoke(session, session.Fetch());
+
+            Assert.Equal(new uint[] { 7 }, Net.Dialled);
+        }
+
+        [Fact]
         public void At_start_green_devices_not_attached_are_dialled_once_and_gone_bindings_are_skipped()
         {
-            Lists_.AddGreenItems(new List<uint> { 1, 2, 3, 4 });
+            Lists.AddGreenItems(new List<uint> { 1, 2, 3, 4 });
             Net.Devices.AddRange(new IDeviceDiscoveredInfo[] { new Found(1), new Found(1), new Found(2), new Found(3), new Found(4) { LastSeen = DateTime.Now } });
             var physical = new Supervisor { Devices = { new Attached(2, unavailable: false), new Attached(3, unavailable: true) } };
             typeof(AttachedDeviceSupervisors).GetProperty(nameof(AttachedDeviceSupervisors.Physical)).SetValue(_container.GetExportedValue<AttachedDeviceSupervisors>(), physical);

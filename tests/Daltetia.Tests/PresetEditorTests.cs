@@ -63,28 +63,27 @@ namespace Daltetia.Tests
             Assert.Equal((-2.0, "-2ms"), (config.Delay, vm.DisplayDelayTime));
             vm.OemDelayTime = 2.9;
             Assert.Equal((2.0, "2ms"), (config.OemDelay, vm.OemDisplayDelayTime));
-            vm.OemGain = -0.9;
-            Assert.Equal(0.0, config.OemGain);
-            Assert.Equal(4, state);
+            vm.OemGain = -1.2;
+            Assert.Equal((-2.0, 5), (config.OemGain, state));
 
             vm.IsMuted = true;
             vm.IsMuted = true;
             vm.Polarity = true;
             vm.IsGainHidden = 1;
             vm.IsBridged = true;
-            Assert.Equal((true, true, 1, true, 8), (config.IsMuted, config.Polarity, config.IsGainHidden, config.IsBridged, state));
+            Assert.Equal((true, true, 1, true, 9), (config.IsMuted, config.Polarity, config.IsGainHidden, config.IsBridged, state));
 
             vm.Name = "Low";
-            Assert.Equal(8, state);
+            Assert.Equal(9, state);
             vm.Name = "Sub";
-            Assert.Equal(("Sub", 9), (config.Name, state));
+            Assert.Equal(("Sub", 10), (config.Name, state));
 
             vm.SelectedComponentNameInfo = new Component { Index = 2 };
             vm.SelectedComponentNameInfo = null;
-            Assert.Equal((2, 11), (config.ComponentNameIndex, state));
+            Assert.Equal((2, 12), (config.ComponentNameIndex, state));
 
             vm.IsSelected = true;
-            Assert.Equal((11, 1), (state, session));
+            Assert.Equal((12, 1), (state, session));
         }
 
         sealed class Library : IDriveModulePresetLibraryConnection
@@ -141,12 +140,14 @@ namespace Daltetia.Tests
             Assert.True(command.CanExecute(null));
             Assert.Equal(5, changes);
 
+            command.Target = null;
+            Assert.False(command.CanExecute(null));
+            Assert.Equal("exported library.lpr", command.DefaultFileName);
+
+            command.Target = root;
             Assert.Equal(2, library.Hooks);
             command.Dispose();
             Assert.Equal(0, library.Hooks);
-
-            command.Target = null;
-            Assert.False(command.CanExecute(null));
         }
     }
 }
