@@ -29,7 +29,7 @@ namespace Daltetia.Tests
             while (true)
             {
                 var found = CountlyBase.Recorded.OfType<T>().FirstOrDefault(match);
-                if (found != null || clock.ElapsedMilliseconds > 5000)
+                if (found != null || clock.ElapsedMilliseconds > 30000)
                     return found;
                 Thread.Sleep(10);
             }

@@ -137,9 +137,15 @@ namespace Daltetia.Tests
 
         public void Dispose()
         {
-            foreach (var item in _open) item.Dispose();
-            _container.Dispose();
-            Directory.Delete(_dir, true);
+            try
+            {
+                foreach (var item in _open) item.Dispose();
+                _container.Dispose();
+            }
+            finally
+            {
+                Directory.Delete(_dir, true);
+            }
         }
 
         /// <summary>Writes the device with the named writer into a new archive file, closed afterwards.</summary>

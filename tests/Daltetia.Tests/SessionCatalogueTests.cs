@@ -226,11 +226,17 @@ namespace Daltetia.Tests
 
             public void Dispose()
             {
-                if (_withSessionState)
-                    (Container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
-                Container.Dispose();
-                Catalogue.Dispose();
-                Directory.Delete(Dir, true);
+                try
+                {
+                    if (_withSessionState)
+                        (Container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+                    Container.Dispose();
+                    Catalogue.Dispose();
+                }
+                finally
+                {
+                    Directory.Delete(Dir, true);
+                }
             }
         }
 
@@ -240,9 +246,15 @@ namespace Daltetia.Tests
 
         public void Dispose()
         {
-            _install.Dispose();
-            foreach (var other in _others) other.Dispose();
-            if (Directory.Exists(_exportDir)) Directory.Delete(_exportDir, true);
+            try
+            {
+                _install.Dispose();
+                foreach (var other in _others) other.Dispose();
+            }
+            finally
+            {
+                if (Directory.Exists(_exportDir)) Directory.Delete(_exportDir, true);
+            }
         }
 
         static BellGainOutput GainOf(SessionDevice device) => device.DeviceState.AllEntities.OfType<BellGainOutput>().Single();

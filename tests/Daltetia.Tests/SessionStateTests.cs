@@ -42,10 +42,16 @@ namespace Daltetia.Tests
 
         public void Dispose()
         {
-            foreach (var container in _open.ToList())
-                Exit(container);
-            if (Directory.Exists(_dir))
-                Directory.Delete(_dir, true);
+            try
+            {
+                foreach (var container in _open.ToList())
+                    Exit(container);
+            }
+            finally
+            {
+                if (Directory.Exists(_dir))
+                    Directory.Delete(_dir, true);
+            }
         }
 
         /// <summary>Composes the session providers over the test folder and runs the start-up bootstrap.</summary>
