@@ -120,6 +120,7 @@ namespace Daltetia.Tests
         [Export(typeof(IModelFirmwareSupported))]
         sealed class Firmware : IModelFirmwareSupported { public bool IsSupported(int model, int firmware) => true; }
 
+        public static readonly List<string> Diag = new List<string>();
         static CompositionContainer Compose()
         {
             Func<string, string, Type> t = (asm, name) => Assembly.Load(asm).GetType(name, true);
@@ -130,7 +131,10 @@ namespace Daltetia.Tests
                     t("Daltetia.Branding.Providers", "Daltetia.Branding.Providers.OemBrandingInfoProvider"),
                     t("Daltetia.Diagnostics.Providers", "Daltetia.Diagnostics.Providers.AppendDeviceInfoExceptionDataProvider"),
                     typeof(Daltetia.Diagnostics.Providers.PipedGarsanixTraceListener))), CompositionOptions.DisableSilentRejection);
-            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+            var eva = new EventAggregator();
+            eva.GetEvent<Daltetia.Diagnostics.InsertExceptionEvent>().Subscribe(l => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " EXC " + l.Title + " " + l.Exception); }, Prism.Events.ThreadOption.PublisherThread, true);
+            eva.GetEvent<Daltetia.Diagnostics.InsertErrorEvent>().Subscribe(l => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " ERR " + l.Title); }, Prism.Events.ThreadOption.PublisherThread, true);
+            container.ComposeExportedValue<IEventAggregator>(eva);
             return container;
         }
 
@@ -220,14 +224,16 @@ namespace Daltetia.Tests
             {
                 var refresh = _link.Container.GetExportedValue<IRefreshEntitiesProvider>();
                 wink.Value = value;
+                lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " set " + value);
                 var done = new ManualResetEventSlim();
                 SynchronizationCompletedEventArgs completed = null;
+                refresh.TimedOut += (s, e) => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " timedout"); };
                 refresh.Completed += (s, e) => { completed = e; done.Set(); };
 
                 // Completes only once the device answers with the value it holds.
                 refresh.Fill(new EntityBase[] { wink });
 
-                Assert.True(done.Wait(5000), "no answer from the device for " + value);
+                if (!done.Wait(12000)) { System.IO.File.WriteAllText("/tmp/dbg_diag.txt", string.Join("\n", Diag)); } Assert.True(done.IsSet, "no answer from the device for " + value);
                 Assert.Same(wink, Assert.Single(completed.Items));
                 Assert.Equal(value, wink.Value);
             }

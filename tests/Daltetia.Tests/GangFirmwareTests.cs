@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -67,7 +68,7 @@ namespace Daltetia.Tests
         string Dfw(string name, ushort model, bool corrupt = false)
         {
             var bytes = new List<byte>(Encoding.ASCII.GetBytes("NGIN"));
-            bytes.AddRange(new[] { (byte)model, (byte)(model >> 8), (byte)Version, (byte)(Version >> 8), (byte)1 });
+            bytes.AddRange(new[] { (byte)model, (byte)(model >> 8), unchecked((byte)Version), (byte)(Version >> 8), (byte)1 });
             bytes.AddRange(Encoding.ASCII.GetBytes("MAI").Concat(new byte[10]));
             bytes.AddRange(Enumerable.Range(0, 40).Select(i => (byte)(i * 7)));
             var crc = Crc(bytes);

@@ -93,7 +93,7 @@ namespace Daltetia.Tests
             public void CallWhenReady(Action action) => action();
         }
 
-        /// <summary>The device is gone from the wire: nothing to refresh (the writer only refreshes preset blobs).</summary>
+        /// <summary>No device on the wire to refresh from (saving only refreshes preset blobs, which these devices lack).</summary>
         [Export(typeof(IRefreshEntitiesProvider))]
         [PartCreationPolicy(CreationPolicy.NonShared)]
         public sealed class NoRefresh : IRefreshEntitiesProvider
@@ -346,7 +346,18 @@ namespace Daltetia.Tests
             Assert.Null(_install.Get<ISessionFileReader>().Load(arena.Id));
             Assert.Equal(2, _install.DeviceRecords());
 
-            // Deleting a root folder takes everything under it; the session at the root stays.
+            // A rename is written back through the tree it sits in.
+            var festival = _install.Folder("2025").Items.Single();
+            festival.Name = "Festival (late)";
+            writer.Update(festival);
+            Assert.Equal("Festival (late)", _install.Folder("2025").Items.Single().Name);
+            Assert.Equal("Stage R", _install.Get<ISessionFileReader>().Load(festival.Id).SessionDevices.Single().SourceDeviceInfo.DeviceName);
+
+            // Deleting a folder takes the sessions under it; the folders above and the session at the root stay.
+            writer.Delete(_install.Folder("2025"));
+            Assert.Empty(_install.Folder("Tours").Items);
+            Assert.Equal(1, _install.DeviceRecords());
+            _install.Save("Arena", _install.Folder("Tours"), new Device("Stage L", "A", "01", -1));
             writer.Delete(_install.Folder("Tours"));
             Assert.Equal(new[] { "Club" }, _install.Tree().Select(i => i.Name));
             Assert.Equal(1, _install.DeviceRecords());

@@ -175,17 +175,15 @@ namespace Daltetia.Tests
             var container = Start();
             var provider = Get<IDeviceConnectionSessionInfoProvider>(container);
             var reported = new List<DeviceConnectionSnapshot>();
-            var saved = new ManualResetEventSlim();
-            provider.SessionChanged += (s, info) => { lock (reported) reported.Add(info.GetSnapshot()); saved.Set(); };
+            provider.SessionChanged += (s, info) => { lock (reported) reported.Add(info.GetSnapshot()); };
 
             var connections = provider.Fetch();
             connections.AddAmberItems(new List<uint> { 4 });
             connections.AddGreenItems(new List<uint> { 8, 4 });
 
-            Assert.True(saved.Wait(TimeSpan.FromSeconds(10)), "no save within 10 s");
-            var last = reported.Last();
-            Assert.Equal(new uint[] { 4, 8 }, last.GreenList);
-            Assert.Empty(last.AmberList);
+            Assert.True(SpinWait.SpinUntil(() => { lock (reported) return reported.Any(r => r.GreenList.SequenceEqual(new uint[] { 4, 8 })); },
+                TimeSpan.FromSeconds(10)), "no save within 10 s");
+            Assert.Empty(reported.Last().AmberList);
 
             // Read straight from the database file the Host keeps open: the record is there before any exit.
             var conn = Get<UserCentricConn>(container);
