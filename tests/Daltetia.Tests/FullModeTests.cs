@@ -73,7 +73,7 @@ namespace Daltetia.Tests
         static LegacyMethod Param(short value) => new LegacyMethod { param = value, type = 1 };
         static LegacyMethod Blob(string text) => new LegacyMethod { blob = Ascii(text), type = 2 };
 
-        [Fact(Skip = "053 fault: LegacySerializationBinder throws for System.Int32, so the object count (a boxed int) of every .ddn file fails the read")]
+        [Fact]
         public void A_ddn_file_reads_back_with_its_password_header_and_methods_keyed_by_the_low_16_bits()
         {
             var path = Ddn("amp.ddn", Encrypted("ABC", 0xBE), Info,

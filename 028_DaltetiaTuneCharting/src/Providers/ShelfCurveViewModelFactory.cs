@@ -487,7 +487,10 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 var others = _allFreqResponses.Except(new[] { s }).ToList();
 
-                _anchoredSummedResponse = Sum(others);
+                // With no other curve the anchor is zero at the altered curve's frequencies.
+                _anchoredSummedResponse = others.Any()
+                    ? Sum(others)
+                    : s.Select(i => new FreqResponseSumItem { LogFrequency = i.LogFrequency, Frequency = i.Frequency }).ToList();
 
                 _alteredFreqResponse = s;
             }

@@ -30,6 +30,9 @@ namespace Daltetia.FullMode.Module.DdnProviders
             // assembly providing these names will bind.
             if (typeName == "GarsanixLib.cMethod")
                 return typeof(LegacyMethod);
+            // The object count and the method keys are stored as boxed ints.
+            if (typeName == "System.Int32")
+                return typeof(int);
 
             // Only the mapped legacy types may be created from a .ddn file
             throw new SerializationException(

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using Daltetia.Data;
+using Daltetia.Data.Providers;
+using Daltetia.Device.Logs;
+using Daltetia.Diagnostics.Providers;
+using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Providers;
+using Daltetia.TuneDriveModule.Module.Providers;
+using Daltetia.TuneDriveModule.Module.ViewModel;
+using Daltetia.Xml;
+using LiveCharts.Defaults;
+using Prism.Events;
+using Xunit;
+
+namespace Daltetia.Tests
+{
+    /// <summary>
+    /// Daltetia.TuneDriveModule.Module: the EQ clipboard payload (J15 copy/paste) and the simulated
+    /// channel logs of a virtual device (J18). The paste providers and view models need WPF
+    /// (IsConcealedConverter is an IMultiValueConverter), so they are not run here.
+    /// </summary>
+    public class TuneTests
+    {
+        [Fact]
+        public void Copied_input_eq_survives_the_clipboard_xml_with_its_flat_states_and_eq_groups()
+        {
+            var serializer = new GroupedEntitiesSerializerProvider();
+            var groups = new List<EntityGroupBase>
+            {
+                new LowShelfEqParameters(0, new List<EntityBase>()),
+                new BellEqParameters(3, new List<EntityBase>()),
+            };
+            var copied = new InputEqClipboardData
+            {
+                DeviceInfo = new SourceDeviceInfoTransferData { OemBrandId = "evtalin" },
+                UserInfo = new UserSecurityPrincipalDataInfoTransferData { HideLevel = 2, OemId = "evtalin" },
+                EqParamsClipboardData = serializer.Serialize(groups).ToArray(),
+                FlattenedStates =
+                {
+                    new CurveFlatStateClipboardTransferObject { Curve = EqCurveType.LowShelf, Index = 0, IsFlat = true, PreviousGain = -4.5 },
+                    new CurveFlatStateClipboardTransferObject { Curve = EqCurveType.Bell, Index = 3, IsFlat = false },
+                },
+            };
+
+            Assert.True(XmlString.TryDeserialize(copied.Serialize(), out InputEqClipboardData pasted));
+
+            Assert.Equal("evtalin", pasted.DeviceInfo.OemBrandId);
+            Assert.Equal(2, pasted.UserInfo.HideLevel);
+            Assert.Equal("evtalin", pasted.UserInfo.OemId);
+            Assert.Equal(new[] { (EqCurveType.LowShelf, 0, true, -4.5), (EqCurveType.Bell, 3, false, 0.0) },
+                pasted.FlattenedStates.Select(s => (s.Curve, s.Index, s.IsFlat, s.PreviousGain)));
+            using (var stream = new MemoryStream(pasted.EqParamsClipboardData))
+            {
+                var eq = serializer.Deserialize(stream);
+                Assert.Equal(0, Assert.IsType<LowShelfEqParameters>(eq[0]).Index);
+                Assert.Equal(3, Assert.IsType<BellEqParameters>(eq[1]).Index);
+            }
+        }
+
+        sealed class Channel : IOutputDspModel
+        {
+            public Channel(params EntityBase[] values) { Values = values; }
+            public IReadOnlyList<EntityBase> Values { get; }
+            public Guid Id => Guid.Empty;
+            public IDeviceModelLayout Parent => null;
+            public int ChannelNo => 1;
+            public RouteSource Route => null;
+            public RouteDanteSource DanteRoute => null;
+            public RouteSocketSelect RouteSocket => null;
+            public IReadOnlyList<EntityGroupBase> EqCurveParameters => null;
+            public IReadOnlyList<EntityBase> LimiterValues => null;
+            public IBridgeConfiguration BridgeConfiguration => null;
+            public IReadOnlyList<ISupportedFilter> XOverHighPassFilters => null;
+            public IReadOnlyList<ISupportedFilter> XOverLowPassFilters => null;
+            public object Device => null;
+        }
+
+        [Fact]
+        public void Virtual_channel_logs_are_filled_with_readings_that_the_log_charts_parse()
+        {
+            var current = new AmpCurrentLog { InboundBinding = new InboundBindingBinaryConvNone() };
+            var impedance = new DriverImpedanceLog { InboundBinding = new InboundBindingBinaryConvNone() };
+            var channel = new Channel(current, impedance);
+
+            new MockLogDataUpdaterProvider().Update(new EntityPickerProvider(channel.Values));
+
+            // The chart side as the program composes it: 047's log factories over 022's parser and series.
+            var logs = typeof(IEntityLogDependencyFactory).Assembly;
+            var data = typeof(GroupedEntitiesSerializerProvider).Assembly;
+            var diagnostics = typeof(LogDbFactory).Assembly;
+            var container = new CompositionContainer(new TypeCatalog(
+                logs.GetType("Daltetia.Device.Logs.Providers.DriverCurrentLogObserverFactory", true),
+                logs.GetType("Daltetia.Device.Logs.Providers.DriverImpedanceLogObserverFactory", true),
+                data.GetType("Daltetia.Data.Providers.ChartTimeSeriesFactory", true),
+                data.GetType("Daltetia.Data.Providers.BarLevelConverter", true),
+                data.GetType("Daltetia.Data.Providers.BlobToArrayProvider", true),
+                diagnostics.GetType("Daltetia.Diagnostics.Providers.ContiguousHexadecimalStringFormatter", true),
+                diagnostics.GetType("Daltetia.Diagnostics.Providers.HexadecimalVectorFormatter", true)));
+            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+
+            foreach (var (name, max) in new[] { ("driver.current.log.provider", 50.0), ("driver.impedance.log.provider", 16.0) })
+            {
+                using (var chart = container.GetExportedValue<IEntityLogDependencyFactory>(name).Create(channel))
+                {
+                    var slots = chart.Values.Cast<ObservablePoint>().Select(p => p.Y).Take(48).ToList();
+                    Assert.Equal(48, slots.Count);
+                    Assert.All(slots, y => Assert.InRange(y, 0.0, max));
+                }
+            }
+        }
+    }
+}
