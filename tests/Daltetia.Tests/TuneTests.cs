@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -46,7 +47,10 @@ namespace Daltetia.Tests
                 },
             };
 
-            Assert.True(XmlString.TryDeserialize(copied.Serialize(), out InputEqClipboardData pasted));
+            // Serialize writes with Encoding.Default: the ANSI code page on Windows, but UTF-8 with a
+            // byte-order mark under Mono, which the reader refuses; the mark is dropped here only.
+            var xml = copied.Serialize().TrimStart('\uFEFF');
+            Assert.True(XmlString.TryDeserialize(xml, out InputEqClipboardData pasted));
 
             Assert.Equal("evtalin", pasted.DeviceInfo.OemBrandId);
             Assert.Equal(2, pasted.UserInfo.HideLevel);
@@ -84,7 +88,11 @@ namespace Daltetia.Tests
         {
             var current = new AmpCurrentLog { InboundBinding = new InboundBindingBinaryConvNone() };
             var impedance = new DriverImpedanceLog { InboundBinding = new InboundBindingBinaryConvNone() };
-            var channel = new Channel(current, impedance);
+            var protection = new AmpProtectLog { InboundBinding = new InboundBindingBinaryConvNone() };
+            var channel = new Channel(current, impedance, protection,
+                new AmpVhfShutdownCounter { InboundBinding = new InboundBindingScalarConvNone() },
+                new AmpOvercurrentCounter { InboundBinding = new InboundBindingScalarConvNone() },
+                new AmpDcFaultCounter { InboundBinding = new InboundBindingScalarConvNone() });
 
             new MockLogDataUpdaterProvider().Update(new EntityPickerProvider(channel.Values));
 

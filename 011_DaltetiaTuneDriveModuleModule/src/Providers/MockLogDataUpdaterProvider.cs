@@ -25,7 +25,7 @@ namespace Daltetia.TuneDriveModule.Module.Providers
         {
             Send(values.TryFetchOne<AmpCurrentLog>(), CreateLog(0.4, 0.3));
             Send(values.TryFetchOne<DriverImpedanceLog>(), CreateLog(0.5, 0.1));
-            Send(values.TryFetchOne<AmpProtectLog>(), CreateLog(0.1, 0.1));
+            Send(values.TryFetchOne<AmpProtectLog>(), CreateLog(0.1, 0.1, belowZero: true));
 
             Send(values.TryFetchOne<AmpVhfShutdownCounter>());
             Send(values.TryFetchOne<AmpOvercurrentCounter>());
@@ -34,14 +34,14 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
         /// <summary>
         /// A wave around the level (0..1 of the log's range) with the given swing, newest slot
-        /// last.
+        /// last. A log whose range lies below zero (protection limiting) gets negative readings.
         /// </summary>
-        private static byte[] CreateLog(double level, double swing)
+        private static byte[] CreateLog(double level, double swing, bool belowZero = false)
         {
             var phase = Random.NextDouble() * System.Math.PI * 2;
             var slots = Enumerable.Range(0, SlotCount)
                 .Select(i => level + swing * System.Math.Sin(phase + i * System.Math.PI / 12))
-                .Select(v => (byte)(System.Math.Max(0, System.Math.Min(1, v)) * 127));
+                .Select(v => (byte)(sbyte)((belowZero ? -1 : 1) * System.Math.Max(0, System.Math.Min(1, v)) * 127));
             return new[] { DataType, Shift }.Concat(slots).ToArray();
         }
 
