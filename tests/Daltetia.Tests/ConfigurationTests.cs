@@ -7,11 +7,15 @@ using Xunit;
 namespace Daltetia.Tests
 {
     /// <summary>Daltetia.Configuration: the discovery settings read from the application's configuration file.</summary>
-    public class ConfigurationTests
+    public class ConfigurationTests : IDisposable
     {
-        static PhysicalDeviceDiscoverySection LoadPhysical(string attributes)
+        readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        PhysicalDeviceDiscoverySection LoadPhysical(string attributes)
         {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            var file = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".config");
             File.WriteAllText(file,
                 "<?xml version=\"1.0\"?><configuration><configSections>" +
                 "<section name=\"PhysicalDeviceDiscovery\" type=\"" + typeof(PhysicalDeviceDiscoverySection).AssemblyQualifiedName + "\" />" +

@@ -120,7 +120,6 @@ namespace Daltetia.Tests
         [Export(typeof(IModelFirmwareSupported))]
         sealed class Firmware : IModelFirmwareSupported { public bool IsSupported(int model, int firmware) => true; }
 
-        public static readonly List<string> Diag = new List<string>();
         static CompositionContainer Compose()
         {
             Func<string, string, Type> t = (asm, name) => Assembly.Load(asm).GetType(name, true);
@@ -131,10 +130,7 @@ namespace Daltetia.Tests
                     t("Daltetia.Branding.Providers", "Daltetia.Branding.Providers.OemBrandingInfoProvider"),
                     t("Daltetia.Diagnostics.Providers", "Daltetia.Diagnostics.Providers.AppendDeviceInfoExceptionDataProvider"),
                     typeof(Daltetia.Diagnostics.Providers.PipedGarsanixTraceListener))), CompositionOptions.DisableSilentRejection);
-            var eva = new EventAggregator();
-            eva.GetEvent<Daltetia.Diagnostics.InsertExceptionEvent>().Subscribe(l => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " EXC " + l.Title + " " + l.Exception); }, Prism.Events.ThreadOption.PublisherThread, true);
-            eva.GetEvent<Daltetia.Diagnostics.InsertErrorEvent>().Subscribe(l => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " ERR " + l.Title); }, Prism.Events.ThreadOption.PublisherThread, true);
-            container.ComposeExportedValue<IEventAggregator>(eva);
+            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
             return container;
         }
 
@@ -144,6 +140,7 @@ namespace Daltetia.Tests
         static IDeviceDiscoveryService Discovery(CompositionContainer c) =>
             c.GetExports<IDeviceDiscoveryService, IDeviceDiscoveryServiceMetaData>().Single(s => s.Metadata.Name == "garsanix.physical.device.discovery.retail.almevio").Value;
 
+        /// <summary>The device is built and answers on the thread pool, which the whole suite keeps busy (seconds of delay seen): bounds are 10 s.</summary>
         static bool Within(int ms, Func<bool> done)
         {
             var deadline = DateTime.UtcNow.AddMilliseconds(ms);
@@ -177,12 +174,12 @@ namespace Daltetia.Tests
                 Supervisor.NewDeviceFound += (s, e) => { Device = e.Device; built.Set(); };
 
                 Supervisor.Start();
-                if (!found.Wait(5000)) return;
+                if (!found.Wait(10000)) return;
                 var request = discovery.RequestConnection(new IDeviceInfo[] { Found });
                 if (!request.Wait(15000)) return;
                 Connected = request.Result;
-                if (!built.Wait(5000)) return;
-                Synced = Within(5000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && Enums.Asked > 0);
+                if (!built.Wait(10000)) return;
+                Synced = Within(10000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && Enums.Asked > 0);
             }
 
             public void Dispose()
@@ -224,16 +221,14 @@ namespace Daltetia.Tests
             {
                 var refresh = _link.Container.GetExportedValue<IRefreshEntitiesProvider>();
                 wink.Value = value;
-                lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " set " + value);
                 var done = new ManualResetEventSlim();
                 SynchronizationCompletedEventArgs completed = null;
-                refresh.TimedOut += (s, e) => { lock (Diag) Diag.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " timedout"); };
                 refresh.Completed += (s, e) => { completed = e; done.Set(); };
 
                 // Completes only once the device answers with the value it holds.
                 refresh.Fill(new EntityBase[] { wink });
 
-                if (!done.Wait(12000)) { System.IO.File.WriteAllText("/tmp/dbg_diag.txt", string.Join("\n", Diag)); } Assert.True(done.IsSet, "no answer from the device for " + value);
+                Assert.True(done.Wait(10000), "no answer from the device for " + value);
                 Assert.Same(wink, Assert.Single(completed.Items));
                 Assert.Equal(value, wink.Value);
             }

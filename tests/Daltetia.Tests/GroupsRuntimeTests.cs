@@ -225,9 +225,10 @@ namespace Daltetia.Tests
 
         byte Bit => _device.L.Blob.Value[MembershipBlob.ByteIndexOf(G1)];
 
+        /// <summary>Ticks run on the thread pool, which the whole suite keeps busy (seconds of delay seen): a 10 s bound.</summary>
         static bool Within(Func<bool> done)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(5);
+            var deadline = DateTime.UtcNow.AddSeconds(10);
             while (!done() && DateTime.UtcNow < deadline) Thread.Sleep(20);
             return done();
         }
@@ -243,7 +244,7 @@ namespace Daltetia.Tests
             _runtime.LoadFromSession();
             _runtime.StartDevices();
 
-            Assert.True(ticked.Wait(5000), "no tick");
+            Assert.True(ticked.Wait(10000), "no tick");
             Assert.True(Within(() => Bit == 0x01 && _layers.Gain(0, 1) == -6), $"start: bit {Bit:X2}, layer gain {_layers.Gain(0, 1)}");
             Assert.True(double.IsNaN(_layers.Gain(1, 1)) || _layers.Gain(1, 1) == 0, "input 1 is not a member");
 

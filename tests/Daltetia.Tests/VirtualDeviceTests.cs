@@ -101,7 +101,7 @@ namespace Daltetia.Tests
 
             Rack(7, "Stage L");
 
-            Assert.True(found.Wait(5000), "no NewDeviceFound");
+            Assert.True(found.Wait(10000), "no NewDeviceFound");
             Assert.IsAssignableFrom<IVirtualDevice>(device);
             Assert.True(device.IsReady && device.IsConnected());
             Assert.Equal("Stage L", device.Layout.DeviceName.Value);
@@ -113,7 +113,7 @@ namespace Daltetia.Tests
 
             device.Terminate();
 
-            Assert.True(terminated.Wait(5000), "no TerminateDevice");
+            Assert.True(terminated.Wait(10000), "no TerminateDevice");
             Assert.Empty(_supervisor.DevicesCopy);
         }
 
@@ -128,7 +128,7 @@ namespace Daltetia.Tests
 
             Rack(0, "Nothing");
 
-            Assert.True(rejected.Wait(5000), "no ConnectionRejected");
+            Assert.True(rejected.Wait(10000), "no ConnectionRejected");
             Assert.IsType<DeviceNotSupportedException>(args.Exception);
             Assert.False(found);
             Assert.False(_supervisor.AnyDevices);
