@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel;
