@@ -13,13 +13,17 @@ using Daltetia.Diagnostics.Providers;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.Providers;
+using Daltetia.Host.Infrastructure.Serializeable;
 using Daltetia.ModuleConfig;
 using Daltetia.ModuleConfig.Providers;
 using Daltetia.ModulePreset.Infrastructure;
 using Daltetia.Security;
 using Daltetia.Session;
 using Daltetia.UserModulePreset.Features.Module.Events;
+using Daltetia.UserModulePreset.Features.Module.Providers;
+using Daltetia.UserModulePreset.Features.Module.ViewModel;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 using ImportFactory = Daltetia.UserModulePreset.Features.Module.ViewModel.ImportExternalFileIntoUserLibraryTaskFactory;
 using OemSort = Daltetia.OemModulePreset.Features.Module.ViewModel.OemSortLibraryCommand;
@@ -30,7 +34,8 @@ namespace Daltetia.Tests
     /// <summary>
     /// Preset libraries: the sort commands of the user (017) and OEM (026) library views (J22/J23),
     /// the import of library files into the user library (J24), and the user library files of
-    /// Daltetia.ModuleConfig.Providers (J21/J22) composed by MEF as the program does.
+    /// Daltetia.ModuleConfig.Providers (J21/J22) composed by MEF as the program does; the library screen's start after a
+    /// restart and a pasted preset's slot (J22) in the Host's catalogs.
     /// </summary>
     public class PresetLibraryTests : IDisposable
     {
@@ -298,6 +303,65 @@ namespace Daltetia.Tests
                 Assert.Equal(stored.Id, installed.Provider.FetchById(stored.Id).Id);
                 Assert.NotEqual(path, ((IDriveModulePresetLibraryConnection)installed.Provider).FilePath);
                 installed.Provider.DisposeOf();
+            }
+        }
+
+        /// <summary>
+        /// One start of the program: the Host's catalogs and session bootstrap, with the library and session folders in the
+        /// test's folder. Parts whose imports need WPF are not rejected silently, so that those which Mono can run still compose.
+        /// </summary>
+        CompositionContainer Host()
+        {
+            var container = new CompositionContainer(new AggregateCatalog(
+                HostCatalog.Create(typeof(DriveModuleLibraryFoldersProvider).FullName, typeof(Daltetia.Session.Providers.SessionDatabaseInfo).FullName),
+                new TypeCatalog(typeof(TestFolders), typeof(SessionStateTests.SessionFolderPart))),
+                CompositionOptions.DisableSilentRejection | CompositionOptions.IsThreadSafe);
+            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+            container.ComposeExportedValue<IRegionManager>(new RegionManager());
+            container.ComposeExportedValue("test.library.root", _dir);
+            container.ComposeExportedValue(SessionStateTests.FolderContract, _dir);
+            container.GetExportedValue<IBootstrapProvider>().Execute();
+            return container;
+        }
+
+        [Fact]
+        public void User_library_created_before_a_restart_is_listed_when_the_library_screen_starts_after_it()
+        {
+            using (var before = Host())
+                before.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("Kept").DisposeOf();
+
+            using (var after = Host())
+            {
+                var libraries = after.GetExportedValue<IDiscoveredPresetLibraries>();
+                Assert.Empty(libraries.UserLibraries);
+                // With a library the screen goes on to the library views; their first level needs WPF, which Mono lacks
+                // (without one it would show the no-libraries screen, which navigates quietly).
+                var shown = Record.Exception(() => after.GetExportedValue<BootStrapViewModel>().StartCommand.Execute(null));
+                Assert.Equal(new[] { "Kept" }, libraries.UserLibraries.Select(l => l.FetchFolderTree().Name));
+                Assert.Contains(typeof(AllLibrariesViewModel).FullName, shown?.Message ?? "");
+            }
+        }
+
+        [Fact]
+        public void Preset_pasted_from_another_library_is_listed_under_the_slot_it_is_stored_in()
+        {
+            using (var container = Host())
+            {
+                var create = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>();
+                var source = create.Create("Source");
+                var stored = ((IDriveModulePresetLibraryAmendable)source).Insert(Preset("Sub 18"));
+                var target = create.Create("Target").FetchFolderTree();
+                target.AddPreset("Top", 1, ((IDriveModulePresetLibraryAmendable)target.Provider).Insert(Preset("Top")).Id, 1);
+
+                // The copy provider's drop metadata needs WPF, so MEF under Mono cannot hand it to the paste command: joined here as MEF would.
+                var naming = container.GetExportedValue<ObjectNamingStrategyProvider>();
+                var copier = new CopyPresetToFolderDropProvider(new ExportFactory<ObjectNamingStrategyProvider>(() => Tuple.Create<ObjectNamingStrategyProvider, Action>(naming, () => { })));
+                var paste = new PasteRepositoryCommand(null, null, new ExportFactory<CopyPresetToFolderDropProvider>(() => Tuple.Create<CopyPresetToFolderDropProvider, Action>(copier, () => { })),
+                    null, null, container.GetExportedValue<IDiscoveredPresetLibraries>(), container.GetExportedValue<IEventAggregator>(), null) { Target = target };
+                paste.Paste(new PresetCopySource { Name = "Sub 18", Id = stored.Id, Location = ((IDriveModulePresetLibraryConnection)source).FilePath }, -1);
+
+                // Slot 1 is taken, so the copy is stored under slot 2, and the folder lists it there.
+                Assert.Equal(new[] { ("Top", 1), ("Sub 18", 2) }, target.SubItems.OfType<DriveModulePresetInfo>().Select(p => (p.Name, p.SlotNumber)));
             }
         }
 

@@ -119,7 +119,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
 					targetFolder.Commit();
 				}
 				else
-					targetFolder.AddPreset(name, srcPreset.OutputChannels.Count, locationInLibrary, slotNumber);
+					targetFolder.AddPreset(name, srcPreset.OutputChannels.Count, locationInLibrary, srcSlotNumber);
 			}
 		}
 

@@ -26,10 +26,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         private readonly IEventAggregator _eventAggregator;
         private readonly IDiscoveredPresetLibraries _libraries;
         private readonly Lazy<AllLibrariesViewModel> _allLibraries;
+        private readonly IDriveModulePresetLibraryDiscoveryProvider _discovery;
 
         [ImportingConstructor]
-        internal BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries, Lazy<AllLibrariesViewModel> allLibraries)
+        internal BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries, Lazy<AllLibrariesViewModel> allLibraries, IDriveModulePresetLibraryDiscoveryProvider discovery)
         {
+            _discovery = discovery;
             _regionManager = regionManager;
             _eventAggregator = eventAggregator;
             _libraries = libraries;
@@ -45,6 +47,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         private void Start()
         {
+            // Opens the library files on disk once; a later start finds them registered.
+            _discovery.Start();
             if (_libraries.UserLibraries.Any())
             {
                 NavigateLibraryViews();

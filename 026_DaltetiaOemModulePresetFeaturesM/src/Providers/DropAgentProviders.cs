@@ -197,7 +197,7 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers {
 						id, slotNumber, DateTime.Now);
 					targetFolder.Commit();
 				} else {
-					targetFolder.AddPreset(name, srcPreset.OutputChannels.Count, id, slotNumber);
+					targetFolder.AddPreset(name, srcPreset.OutputChannels.Count, id, slot);
 				}
 			}
 		}

@@ -26,11 +26,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         private readonly IEventAggregator _eventAggregator;
         private readonly IDiscoveredPresetLibraries _libraries;
         private readonly Lazy<AllLibrariesViewModel> _allLibraries;
+        private readonly IDriveModulePresetLibraryDiscoveryProvider _discovery;
         private bool _isDisposed;
 
         [ImportingConstructor]
-        public BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries, Lazy<AllLibrariesViewModel> allLibraries)
+        public BootStrapViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, IDiscoveredPresetLibraries libraries, Lazy<AllLibrariesViewModel> allLibraries, IDriveModulePresetLibraryDiscoveryProvider discovery)
         {
+            _discovery = discovery;
             _regionManager = regionManager;
             _eventAggregator = eventAggregator;
             _libraries = libraries;
@@ -43,6 +45,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         internal void Start()
         {
             if (CurrentUserSecuityPrincipal.UserType != AuthorisedUserType.Oem) return;
+            // Opens the library files on disk once; a later start finds them registered.
+            _discovery.Start();
 
             if (_libraries.MasterLibraries.Any(i => i.OemId == CurrentUserSecuityPrincipal.AccountId))
                 ShowLibraries();
