@@ -167,18 +167,21 @@ namespace Daltetia.Tests
                 typeof(Daltetia.Session.Providers.DbUpgradeStep1_BetaDb_to_LiteDbEngine5_0_14),
                 typeof(Daltetia.Session.Providers.BackgroundDocumentUpdateProvider<,>),
                 typeof(Daltetia.Session.Providers.GroupSessionInfoProvider),
+                typeof(Daltetia.Session.Providers.RackLocationSessionInfoProvider),
+                typeof(Daltetia.Host.Infrastructure.Providers.RackLocationNameMapProvider),
                 typeof(SessionStateTests.SessionFolderPart));
 
             public T Get<T>() => Container.GetExportedValue<T>();
 
-            /// <summary>The save command's steps: gate, capture each device, gather the session databases, write.</summary>
+            /// <summary>The save command's steps: gate, capture each device, gather the session databases, write with the rack names (when composed).</summary>
             public SessionModel Save(string name, SessionFolder folder, params IDevice[] devices)
             {
                 var gate = Get<IDeviceSessionSaveValidator>().Validate(devices);
                 Assert.Empty(gate.Failures);
                 var captured = devices.Select(d => Get<IDeviceSessionProvider>().Create(d)).ToList();
                 var files = Get<IDatabaseAggregator>().GatherFiles()?.ToList();
-                Get<ISessionFileWriter>().Save(files, captured, name, folder, new byte[0][], new Dictionary<string, string>());
+                var racks = Container.GetExportedValueOrDefault<Daltetia.Host.Infrastructure.Providers.RackLocationNameMapProvider>()?.CopyMap();
+                Get<ISessionFileWriter>().Save(files, captured, name, folder, new byte[0][], racks ?? new Dictionary<string, string>());
                 return Find(Tree(), name);
             }
 
@@ -229,7 +232,10 @@ namespace Daltetia.Tests
                 try
                 {
                     if (_withSessionState)
+                    {
                         (Container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+                        (Container.GetExportedValue<Daltetia.Session.IRackLocationSessionInfoProvider>() as IDisposable)?.Dispose();
+                    }
                     Container.Dispose();
                     Catalogue.Dispose();
                 }
@@ -457,6 +463,24 @@ namespace Daltetia.Tests
             Assert.Equal(0.5, live.MasterDelayTime);
             Assert.False(live.IsMasterMuted);
             Assert.Equal("Group 3", groups.Fetch().Single(g => g.Number == 3).Name);
+            Assert.True(install.Errors.Count == 0, install.ErrorText());
+        }
+
+        [Fact]
+        public void Loading_a_session_brings_back_the_rack_names_saved_with_it()
+        {
+            var install = new Install(withSessionState: true);
+            _others.Add(install);
+            var racks = install.Get<Daltetia.Host.Infrastructure.Providers.RackLocationNameMapProvider>();
+            racks.UpdateNames(new Dictionary<string, string> { { "01", "Stage Left" }, { "02", "Delay Tower" } });
+            var saved = install.Save("Show", null, new Device("Amp 1", "01", "01", 0), new Device("Amp 2", "02", "01", 0) { I = { DeviceHandle = 0x0A00002B } });
+
+            racks.UpdateNames(new Dictionary<string, string> { { "01", "Renamed later" } });
+            var session = install.Get<ISessionFileReader>().Load(saved.Id);
+            racks.UpdateNames(session.RackLocationNameMap); // as the load does, before the devices are applied
+
+            string Name(string rack) => racks.TryGetRackName(rack, out var name) ? name : null;
+            Assert.Equal(("Stage Left", "Delay Tower"), (Name("01"), Name("02")));
             Assert.True(install.Errors.Count == 0, install.ErrorText());
         }
     }

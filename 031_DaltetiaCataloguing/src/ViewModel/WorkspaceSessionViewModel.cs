@@ -75,6 +75,7 @@ namespace Daltetia.Cataloguing.ViewModel
         private bool _isCurrentSessionSelected;
         private object _currentViewModel;
         private readonly DialogProvider _dialogProvider;
+        private readonly RackLocationNameMapProvider _rackLocationNameMapProvider;
 
         public object CurrentViewModel
         {
@@ -124,6 +125,7 @@ namespace Daltetia.Cataloguing.ViewModel
             Daltetia.Host.Infrastructure.Providers.Groups.ISessionDeviceGroupsApplier sessionGroups)
         {
             _dialogProvider = dialogProvider;
+            _rackLocationNameMapProvider = rackLocationNameMapProvider;
 
             _databaseGatherer = gatherer;
             _sessionFileReader = sessionFileReader;
@@ -275,9 +277,7 @@ namespace Daltetia.Cataloguing.ViewModel
                     await RefreshPendingDeviceDataAsync(sessionDevices);
 
                     UpdateSaveStatus("Saving session...");
-                    var entityOriginalNamesByDeviceKey = new Dictionary<string, string>();
-
-                    _sessionFileWriter.Save(files, sessionDevices, sessionName, targetFolder, screenshots, entityOriginalNamesByDeviceKey);
+                    _sessionFileWriter.Save(files, sessionDevices, sessionName, targetFolder, screenshots, _rackLocationNameMapProvider.CopyMap());
 
                     UpdateSaveStatus("Finalizing...");
                     // The tree is reread from disk after writing, so the saved session is found as
@@ -428,7 +428,7 @@ namespace Daltetia.Cataloguing.ViewModel
                     UpdateSaveStatus("Saving session...");
                     // Overwrite keeps the loaded session's identity and place in the tree, so no
                     // tree reload or reselection follows, unlike SaveCurrentSession.
-                    _sessionFileWriter.Overwrite(target, files, sessionDevices, screenshots, new Dictionary<string, string>());
+                    _sessionFileWriter.Overwrite(target, files, sessionDevices, screenshots, _rackLocationNameMapProvider.CopyMap());
                 });
 
                 _sessionBrowseViewModel.SaveStatusMessage = "Session saved";
