@@ -141,6 +141,7 @@ namespace Daltetia.Host.ViewModel
             regionManager.RegisterViewWithRegion(RegionNames.FlyoutRegion, typeof(Views.AboutView));
             regionManager.RegisterViewWithRegion(RegionNames.FlyoutRegion, typeof(Views.UpdatesView));
             regionManager.RegisterViewWithRegion(RegionNames.FlyoutRegion, typeof(Views.BackgroundTasksView));
+            regionManager.RegisterViewWithRegion(RegionNames.FlyoutRegion, typeof(Views.GarsanixInspectorFlyoutView));
 
             CurrentUserSecuityPrincipal.SessionChanged += CurrentUserSecuityPrincipal_SessionChanged;
             // The fields are set directly, bypassing the property setters, so the starting view
