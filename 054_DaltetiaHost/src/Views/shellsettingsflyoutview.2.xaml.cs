@@ -1,4 +1,5 @@
 using System.ComponentModel.Composition;
+using System.Windows;
 using MahApps.Metro.Controls;
 namespace Daltetia.Host.Views
 {
@@ -24,5 +25,27 @@ namespace Daltetia.Host.Views
         /// Identifies this flyout by the shared name constant, so lookups by name find it.
         /// </summary>
         public string FlyoutName => FlyoutNames.ShellSettingsFlyout;
+
+        private ShellSettingsFlyoutViewModel Model => (ShellSettingsFlyoutViewModel)DataContext;
+
+        /// <summary>
+        /// A password box's SecurePassword can't be bound, so the sign-in and brand code boxes hand
+        /// theirs on from here; emptying a box clears the error shown for it.
+        /// </summary>
+        private void SignIn_Click(object sender, RoutedEventArgs e) => Model.Authenticate(SignInPassword.SecurePassword);
+
+        private void SignInPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (SignInPassword.SecurePassword.Length == 0)
+                Model.PasswordCleared();
+        }
+
+        private void Register_Click(object sender, RoutedEventArgs e) => Model.BrandRegistration.Register(BrandCode.SecurePassword);
+
+        private void BrandCode_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (BrandCode.SecurePassword.Length == 0)
+                Model.BrandRegistration.PasswordCleared();
+        }
     }
 }
