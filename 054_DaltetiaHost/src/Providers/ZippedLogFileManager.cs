@@ -10,8 +10,9 @@ namespace Daltetia.Host.Providers {
     /// <summary>
     /// The log export used outside debug sessions: the log is copied out and packed into a zip
     /// archive named after the day (LogFileBodyName with the date, e.g.
-    /// "Daltetia-web-logs-20250131.zip") in the logs folder. Without replaceFile an existing
-    /// archive is kept and the first free numbered name is used, e.g. "... (1).zip".
+    /// "Daltetia-web-logs-20250131.zip") in the logs folder, as its one entry named without the
+    /// extension. Without replaceFile an existing archive is kept and the first free numbered name
+    /// is used, e.g. "... (1).zip".
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
@@ -46,7 +47,7 @@ namespace Daltetia.Host.Providers {
                     }
                     File.Delete(filePath);
                     using (var archive = ZipFile.Open(filePath, ZipArchiveMode.Create)) {
-                        archive.CreateEntryFromFile(exportedLog, Path.GetFileName(Logging.LogPath));
+                        archive.CreateEntryFromFile(exportedLog, bodyName);
                     }
                     return true;
                 });
