@@ -1,4 +1,4 @@
-// Stand-in for NetSparkleUpdater 2.x (not served by NuGet here): downloader bases whose HTTP clients callers can replace; the stand-in updater never calls them.
+// Stand-in for NetSparkleUpdater 2.x (not served by NuGet here): downloader bases whose HTTP clients callers can replace; the stand-in updater fetches the appcast through the second and downloads no installer.
 using System;
 using System.Net.Http;
 using System.Text;

@@ -1,10 +1,17 @@
-// Stand-in for NetSparkleUpdater 2.x (not served by NuGet here): never reaches the network; a check finds no update, the loop only records that it started.
+// Stand-in for NetSparkleUpdater 2.x (not served by NuGet here): a check fetches the appcast through AppCastDataDownloader,
+// reads its items and reports those newer than the running program; signatures are not checked, no installer is
+// downloaded and no window is shown (the outcome is written to LogWriter).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Xml;
+using System.Xml.Linq;
+using NetSparkleUpdater.Downloaders;
 using NetSparkleUpdater.Enums;
 using NetSparkleUpdater.Events;
 using NetSparkleUpdater.Interfaces;
@@ -43,9 +50,9 @@ namespace NetSparkleUpdater
     }
 
     /// <summary>
-    /// The update checker. This stand-in holds its settings and runs a local installer when asked, but it
-    /// reads no feed and downloads nothing: a check reports <see cref="UpdateStatus.UpdateNotAvailable"/>,
-    /// so the download events are never raised.
+    /// The update checker. This stand-in reads the appcast (an RSS feed whose items carry a sparkle:version
+    /// and an enclosure) and compares each item's version with the running program's; it downloads nothing,
+    /// so the download events are never raised, and it runs a local installer when asked.
     /// </summary>
     public class SparkleUpdater : IDisposable
     {
@@ -89,18 +96,56 @@ namespace NetSparkleUpdater
         /// <summary>True between <see cref="StartLoop"/> and <see cref="Dispose"/>.</summary>
         public bool IsUpdateLoopRunning { get; private set; }
 
-        /// <summary>Records that the background check loop was started; no check runs from it.</summary>
+        /// <summary>Starts the loop; with <paramref name="doInitialCheck"/> the first check runs in the background.</summary>
         public void StartLoop(bool doInitialCheck, bool forceInitialCheck)
         {
             IsUpdateLoopRunning = true;
-            LogWriter?.PrintMessage("Update loop started (stand-in: no feed is read)");
+            if (doInitialCheck)
+                Task.Run(() => CheckForUpdates());
         }
 
-        /// <summary>Reports that no update is available; the feed is not read.</summary>
-        public Task<UpdateInfo> CheckForUpdatesAtUserRequest(bool ignoreSkippedVersions = false)
+        /// <summary>Reads the appcast and reports the items newer than the running program, newest first.</summary>
+        public Task<UpdateInfo> CheckForUpdatesAtUserRequest(bool ignoreSkippedVersions = false) => Task.Run(() => CheckForUpdates());
+
+        UpdateInfo CheckForUpdates()
         {
-            LogWriter?.PrintMessage("Update check at user request: {0} not read (stand-in), no update available", AppCastUrl);
-            return Task.FromResult(new UpdateInfo(UpdateStatus.UpdateNotAvailable));
+            var data = (AppCastDataDownloader ?? new WebRequestAppCastDataDownloader()).DownloadAndGetAppCastData(AppCastUrl);
+            List<AppCastItem> items;
+            try
+            {
+                items = string.IsNullOrEmpty(data) ? null : ReadAppCast(data);
+            }
+            catch (XmlException)
+            {
+                items = null;
+            }
+            if (items == null)
+            {
+                LogWriter?.PrintMessage("Update check: {0} could not be read", AppCastUrl);
+                return new UpdateInfo(UpdateStatus.CouldNotDetermine);
+            }
+
+            // The running program is the entry assembly; a host without one (a test runner) counts as this updater's assembly.
+            var running = (Assembly.GetEntryAssembly() ?? GetType().Assembly).GetName().Version;
+            var updates = items.Where(i => Version.TryParse(i.Version, out var v) && v > running)
+                               .OrderByDescending(i => Version.Parse(i.Version)).ToList();
+            LogWriter?.PrintMessage("Update check: {0} newer than {1} in {2}", updates.Count, running, AppCastUrl);
+            return updates.Count > 0 ? new UpdateInfo(UpdateStatus.UpdateAvailable, updates) : new UpdateInfo(UpdateStatus.UpdateNotAvailable);
+        }
+
+        /// <summary>Each item's version is its enclosure's sparkle:version, else its own sparkle:version element.</summary>
+        static List<AppCastItem> ReadAppCast(string data)
+        {
+            return XDocument.Parse(data).Descendants("item").Select(item =>
+            {
+                var enclosure = item.Element("enclosure");
+                return new AppCastItem
+                {
+                    Version = (string)enclosure?.Attributes().FirstOrDefault(a => a.Name.LocalName == "version")
+                              ?? (string)item.Elements().FirstOrDefault(e => e.Name.LocalName == "version"),
+                    DownloadLink = (string)enclosure?.Attribute("url")
+                };
+            }).ToList();
         }
 
         /// <summary>
