@@ -45,7 +45,7 @@ namespace Daltetia.Device.Features.Module.Behaviours
 
         private void AssociatedObject_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            var sign = Math.Sign(e.Delta);
+            var sign = System.Math.Sign(e.Delta);
             // Only upward wheel rotation acts; downward or zero delta does nothing. Each event
             // moves one step whatever its size, so a delta of 240 still moves by 1.
             if (sign == 1)

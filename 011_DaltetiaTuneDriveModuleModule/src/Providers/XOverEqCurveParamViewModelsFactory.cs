@@ -28,14 +28,14 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 		readonly SharedCurveGraphingConfiguration _graphingConfig;
 		readonly SupportedFilterViewModelFactory _filtersVmFactory;
 		readonly ExportFactory<IXOverCurveViewModelFactory> _xOverCurveFactory;
-		readonly IEnumerable<ExportFactory<IOutputDeviceLimiterFeature, IExportDeviceFeatureMetadata>> _limiterFactories;
+		readonly IEnumerable<ExportFactory<IOutputDeviceLimiterFeature, IExportDeviceLimiterFeatureMetadata>> _limiterFactories;
 
 		[ImportingConstructor]
 		public XOverEqCurveParamViewModelsFactory(IHideObserverFactory hideObserverViewModelFactory,
 			SharedCurveGraphingConfiguration graphingConfig,
 			SupportedFilterViewModelFactory filtersVmFactory,
 			ExportFactory<IXOverCurveViewModelFactory> xOverCurveFactory,
-			[ImportMany]IEnumerable<ExportFactory<IOutputDeviceLimiterFeature, IExportDeviceFeatureMetadata>> limiterFactories,
+			[ImportMany]IEnumerable<ExportFactory<IOutputDeviceLimiterFeature, IExportDeviceLimiterFeatureMetadata>> limiterFactories,
 			IOutputEqCurvesBrushFactory brushFactory)
 		{
 			_brushFactory = brushFactory;
