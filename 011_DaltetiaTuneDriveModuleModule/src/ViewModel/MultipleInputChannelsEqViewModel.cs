@@ -113,7 +113,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         public bool IsRelativeMode
         {
             get => _isRelativeMode;
-            set => SetProperty(ref _isRelativeMode, value);
+            // The channels on the canvas follow: in relative mode a gain change moves every selected gain.
+            set { if (SetProperty(ref _isRelativeMode, value)) _eva.GetEvent<RelativeModeEnabled>().Publish(value); }
         }
 
         #endregion

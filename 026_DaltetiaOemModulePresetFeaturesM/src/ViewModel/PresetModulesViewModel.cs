@@ -164,6 +164,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // stale result from overwriting state the newer call owns.
                 token.ThrowIfCancellationRequested();
                 _presetVm = presetVm;
+                // A newly selected preset opens on all its channels, as the user presets screen does.
+                _eva.GetEvent<ShowAllChannelsEvent>().Publish(presetVm);
 
                 Input = new RepositoryInputPresetViewModel(presetVm.InputDspChannel);
                 Outputs = presetVm.OutputDspChannels.Select(d => new RepositoryOutputPresetViewModel(d)).ToList();

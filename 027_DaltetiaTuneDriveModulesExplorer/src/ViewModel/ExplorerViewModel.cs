@@ -64,6 +64,7 @@ internal sealed class ExplorerViewModel : BindableBase, IDisposable
     private readonly DelegateCommand _startCommand;
 
     private ExplorerViews _view;
+    private DriveModuleQuickView _quickView;
     private GroupViewModel _groupContext;
     private bool _started;
     private bool _isDisposed;
@@ -87,7 +88,8 @@ internal sealed class ExplorerViewModel : BindableBase, IDisposable
         ExportFactory<QuantizedDecibelTicksProvider> ticksFactory,
         ResponseCurveBuilder curveBuilder,
         IInputEqCurvesBrushFactory brushFactory,
-        IThumbnailCurvesGraphingConfiguration thumbnailConfiguration)
+        IThumbnailCurvesGraphingConfiguration thumbnailConfiguration,
+        ApplicationSession applicationSession)
     {
         _eventAggregator = eventAggregator;
         _items = items;
@@ -111,6 +113,8 @@ internal sealed class ExplorerViewModel : BindableBase, IDisposable
 
         ViewSettings = new ContentViewSettings { Width = extent.Width, Height = extent.Height };
         View = ExplorerViews.Starting;
+        _quickView = applicationSession.DriveModuleQuickView;
+        _eventAggregator.GetEvent<DriveModuleQuickViewChangedEvent>().Subscribe(v => QuickView = v, ThreadOption.UIThread);
 
         _startCommand = new DelegateCommand(Start, () => !_started);
         SelectInputDspCommand = new DelegateCommand<object>(p => SelectInput(p as InputDspViewModel, GraphView.Current));
@@ -145,6 +149,15 @@ internal sealed class ExplorerViewModel : BindableBase, IDisposable
     {
         get => _view;
         private set => SetProperty(ref _view, value);
+    }
+
+    /// <summary>
+    /// What every channel on the canvas shows, as chosen with the shell's quick-view buttons.
+    /// </summary>
+    public DriveModuleQuickView QuickView
+    {
+        get => _quickView;
+        private set => SetProperty(ref _quickView, value);
     }
 
     /// <summary>
@@ -347,6 +360,11 @@ internal sealed class ExplorerViewModel : BindableBase, IDisposable
     {
         var inputs = _items.FetchInputSelection();
         var outputs = _items.FetchOutputSelection();
+
+        // Channels of several drive modules make a multi-module selection, announced before the
+        // channels themselves.
+        var modules = inputs.Select(i => i.Module).Concat(outputs.Select(o => o.Module)).Distinct().ToList();
+        if (modules.Count > 1) _eventAggregator.GetEvent<MultiDriveModulesSelectedEvent>().Publish(modules);
 
         if (inputs.Count == 1 && outputs.Count == 0)
         {

@@ -632,7 +632,7 @@ namespace Daltetia.Host.ViewModel
                                            new Uri("ModulePreset.Explorer.View", UriKind.Relative));
 
             _regionManager.RequestNavigate(RegionNames.ModulePresetsFeatureDetailRegion,
-                                           new Uri("ModulePreset.Workspace.View", UriKind.Relative));
+                                           new Uri("UserModulePreset.Workspace.View", UriKind.Relative));
 
             // The old module presets screen and the new user presets screen share the
             // UserPresetsView value.

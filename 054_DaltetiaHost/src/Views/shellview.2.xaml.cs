@@ -16,9 +16,13 @@ namespace Daltetia.Host.Views
     {
         [ImportingConstructor]
         public ShellView(IRegionManager regionManager, Lazy<Daltetia.Session.ISaveWindowStateProvider> windowState,
-            Daltetia.Host.Infrastructure.Providers.DialogProvider dialogProvider)
+            Daltetia.Host.Infrastructure.Providers.DialogProvider dialogProvider, Prism.Events.IEventAggregator eventAggregator)
         {
             this.InitializeComponent();
+            // Every key going down or up in the window is published, so CtrlShiftPressState can
+            // follow the Ctrl and Shift keys.
+            this.PreviewKeyDown += (s, e) => eventAggregator.GetEvent<Daltetia.Host.Infrastructure.Events.KeyPressedEvent>().Publish(e);
+            this.PreviewKeyUp += (s, e) => eventAggregator.GetEvent<Daltetia.Host.Infrastructure.Events.KeyPressedEvent>().Publish(e);
             // The view model finishes its set-up (event handles, first screen, UI scale) once the
             // window is loaded; MEF has set it as DataContext by then.
             this.Loaded += (s, e) => ((ShellViewModel)this.DataContext).InitializeCommand.Execute(null);
