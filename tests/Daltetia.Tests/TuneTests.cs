@@ -9,9 +9,14 @@ using Daltetia.Data.Providers;
 using Daltetia.Device.Logs;
 using Daltetia.Diagnostics.Providers;
 using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Events;
 using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.TuneDriveModule.Module.Providers;
 using Daltetia.TuneDriveModule.Module.ViewModel;
+using Daltetia.TuneDriveModules.Explorer.Module.Providers;
+using ExplorerViewModel = Daltetia.TuneDriveModules.Explorer.Module.ViewModel.ExplorerViewModel;
+using ExplorerItemsObservableCollection = Daltetia.TuneDriveModules.Explorer.Module.ViewModel.ExplorerItemsObservableCollection;
+using NoModulesViewModel = Daltetia.TuneDriveModules.Explorer.Module.ViewModel.NoModulesViewModel;
 using Daltetia.Xml;
 using LiveCharts.Defaults;
 using Prism.Events;
@@ -119,6 +124,29 @@ namespace Daltetia.Tests
                     Assert.All(slots, y => Assert.InRange(y, 0.0, max));
                 }
             }
+        }
+
+        [Fact]
+        public void The_shells_quick_view_reaches_the_canvas_that_the_drive_module_tiles_bind()
+        {
+            var container = new CompositionContainer(HostCatalog.Create(), true);
+            // Made away from xunit's synchronisation context: with no UI thread, the canvas's UIThread
+            // subscriber runs on the publishing thread.
+            var events = System.Threading.Tasks.Task.Run(() => new EventAggregator()).Result;
+            container.ComposeExportedValue<IEventAggregator>(events);
+            var session = container.GetExportedValue<ApplicationSession>();
+            session.DriveModuleQuickView = DriveModuleQuickView.Gain;
+
+            // The canvas as the Host builds it, less the collaborators that need WPF (curve brushes,
+            // thumbnails, meters) and that showing the quick view does not touch.
+            var canvas = new ExplorerViewModel(events, container.GetExportedValue<ExplorerItemsObservableCollection>(),
+                container.GetExportedValue<NoModulesViewModel>(), null, null, null, null, null, null,
+                container.GetExportedValue<ContentViewExtentProvider>(), null, null, null, null, null, null, null, null, null, session);
+            Assert.Equal(DriveModuleQuickView.Gain, canvas.QuickView);
+
+            // What ShellViewModel's ChangeQuickViewCommand publishes.
+            events.GetEvent<DriveModuleQuickViewChangedEvent>().Publish(DriveModuleQuickView.Impedance);
+            Assert.Equal(DriveModuleQuickView.Impedance, canvas.QuickView);
         }
     }
 }

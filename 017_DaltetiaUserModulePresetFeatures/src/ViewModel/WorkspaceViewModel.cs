@@ -65,6 +65,9 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             _deviceModuleSelectionState = deviceModuleSelectionState;
             _deviceModuleSelectionState.SelectionChanged += SelectionChanged;
+            // Saving the selected device's memory to the library opens the commit panel; with no
+            // device selected the subscribers hide it again.
+            SaveDeviceMemoryToRepositoryCommand = new DelegateCommand(() => _eventAggregator.GetEvent<ShowDeviceMemoryToRepositoryEvent>().Publish(_selectedDevice));
 
 
 
@@ -246,6 +249,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         }
 
         public ICommand StartCommand => _startCommand;
+
+        public ICommand SaveDeviceMemoryToRepositoryCommand { get; }
 
         public bool IsReady
         {

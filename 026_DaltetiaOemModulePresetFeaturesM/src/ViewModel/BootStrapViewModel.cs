@@ -61,6 +61,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             _regionManager.RequestNavigate(RegionNames.RepoLevelsBottom, new Uri(ViewNames.RepoFolderLevels, UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.PresetModules, new Uri(ViewNames.PresetModules, UriKind.Relative));
             _regionManager.RequestNavigate(RegionNames.PresetRight2, new Uri(ViewNames.XOverGraphing, UriKind.Relative));
+            _regionManager.RequestNavigate(RegionNames.RepositoryDeviceMemoryApply, new Uri(ViewNames.RepositoryDeviceMemoryApply, UriKind.Relative));
             _eventAggregator.GetEvent<WorkSpaceReadyEvent>().Publish();
             _allLibraries.Value.RefreshViewCommand.Execute(null);
         }

@@ -45,6 +45,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
         public ICommand StartCommand => _startCommand;
 
+        public ICommand SaveDeviceMemoryToRepositoryCommand { get; }
+
         private bool _isReady;
         public bool IsReady
         {
@@ -86,6 +88,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // Selection drives which single device is watched for availability, so the
             // subscription must exist before any selection change arrives.
             _deviceModuleSelectionState.SelectionChanged += SelectionChanged;
+            // Saving the selected device's memory to the library opens the commit panel; with no
+            // device selected the subscribers hide it again.
+            SaveDeviceMemoryToRepositoryCommand = new DelegateCommand(() => _eventAggregator.GetEvent<ShowDeviceMemoryToRepositoryEvent>().Publish(_selectedDevice));
             _startCommand = new DelegateCommand(() =>
             {
 
