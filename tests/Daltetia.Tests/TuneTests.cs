@@ -130,9 +130,12 @@ namespace Daltetia.Tests
         public void The_shells_quick_view_reaches_the_canvas_that_the_drive_module_tiles_bind()
         {
             var container = new CompositionContainer(HostCatalog.Create(), true);
-            // Made away from xunit's synchronisation context: with no UI thread, the canvas's UIThread
-            // subscriber runs on the publishing thread.
-            var events = System.Threading.Tasks.Task.Run(() => new EventAggregator()).Result;
+            // Made on a thread of its own, with no synchronisation context (a pool thread may carry one that
+            // an earlier test left): with no UI thread, the canvas's UIThread subscriber runs on the publishing thread.
+            EventAggregator events = null;
+            var maker = new System.Threading.Thread(() => events = new EventAggregator());
+            maker.Start();
+            maker.Join();
             container.ComposeExportedValue<IEventAggregator>(events);
             var session = container.GetExportedValue<ApplicationSession>();
             session.DriveModuleQuickView = DriveModuleQuickView.Gain;
