@@ -407,6 +407,14 @@ namespace Daltetia.IO.Providers
                 Details = report.ToString()
             });
 
+            // A connection still stored under the handle is closed before the dial, which would
+            // otherwise share its link and leave it open when the new one is stored.
+            if (_physicalConnections.TryRemove(deviceKey, out var replaced))
+            {
+                replaced.DeviceDisconnected -= NetNodeConnectedChanged;
+                replaced.Dispose();
+            }
+
             try
             {
                 await newConnection.Connect().ConfigureAwait(false);

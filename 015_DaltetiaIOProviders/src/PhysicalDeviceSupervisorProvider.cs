@@ -490,6 +490,10 @@ namespace Daltetia.IO.Providers
                 FirmwareVersion = requiredDeviceInfo?.FirmwareVersion ?? 0,
                 Exception = exception,
             };
+            // A refused connection is closed, and the handle's bindings with it, so it is not
+            // dialled again until the device arrives again.
+            if (requiredDeviceInfo != null)
+                _discoveryService.Close(requiredDeviceInfo.DeviceHandle);
             OnConnectionRejected(ev);
         }
 

@@ -412,11 +412,12 @@ namespace Daltetia.IO.Providers
 
 		var reader = _garsanixMessages.Reader;
         var cancelToken = _cancelConsumer.Token;
-        // The channel already exists, so messages posted before the consumer starts reading are
-        // buffered, not lost.
-        _consumerTask = Task.Run ( () => Consumer ( reader, cancelToken ) );
+        // Subscribed before the consumer sends the fetch request, so a device that answers at
+        // once is heard. The channel already exists, so messages posted before the consumer
+        // starts reading are buffered, not lost.
         _endPoint.BlobMessageReceived += EndPoint_BlobMessageReceived;
         _endPoint.ScalarMessageReceived += EndPoint_ScalarMessageReceived;
+        _consumerTask = Task.Run ( () => Consumer ( reader, cancelToken ) );
         }
 
         private void EndPoint_ScalarMessageReceived ( object sender, GarsanixScalarMessageEventArgs e )

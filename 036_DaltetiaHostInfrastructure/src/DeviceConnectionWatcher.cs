@@ -9,9 +9,10 @@ using Daltetia.Session;
 namespace Daltetia.Host.Infrastructure
 {
     /// <summary>
-    /// Connects the discovered devices that are green and not attached (or attached but
-    /// unavailable): at creation, on each arrival, when the connection session changes, and when
-    /// asked. A device is green when it is on the green list, or on no list while the mode is
+    /// Connects the discovered devices that are green and not attached: at creation, on each
+    /// arrival, when the connection session changes, and when asked. A device counts as attached
+    /// from its connection (or its place in the supervisor) until that connection raises
+    /// DeviceDisconnected, or, never built, until it is lost. A device is green when it is on the green list, or on no list while the mode is
     /// GreenByDefault; the green list wins over red, and red over amber.
     /// </summary>
     [Export(typeof(IDeviceConnectionWatcher))]
@@ -28,6 +29,18 @@ namespace Daltetia.Host.Infrastructure
         /// </summary>
         private readonly HashSet<uint> _dialling = new HashSet<uint>();
 
+        /// <summary>
+        /// Handles connected through this watcher (a refused one among them: its connection is
+        /// closed, and it is not dialled again until it is lost and arrives anew).
+        /// </summary>
+        private readonly HashSet<uint> _connected = new HashSet<uint>();
+
+        /// <summary>
+        /// Handles whose device's connection has raised DeviceDisconnected since they were last
+        /// connected.
+        /// </summary>
+        private readonly HashSet<uint> _disconnected = new HashSet<uint>();
+
         [ImportingConstructor]
         public DeviceConnectionWatcher(
             AvailableDeviceSupervisor available,
@@ -39,9 +52,27 @@ namespace Daltetia.Host.Infrastructure
             _sessionInfoProvider = sessionInfoProvider;
 
             _available.DeviceFound += (s, e) => DialUnconnectedGreens(new[] { e });
+            _available.DeviceLost += (s, e) => { lock (_dialling) _connected.Remove(e.DeviceHandle); };
             _sessionInfoProvider.SessionChanged += (s, e) => DialUnconnectedGreens();
+            if (_attached.Physical != null)
+            {
+                _attached.Physical.NewDeviceFound += (s, e) => Watch(e.Device);
+                _attached.Physical.DevicesCopy.ForEach(Watch);
+            }
 
             DialUnconnectedGreens();
+        }
+
+        private void Watch(IDevice device)
+        {
+            device.DeviceDisconnected -= Device_DeviceDisconnected;
+            device.DeviceDisconnected += Device_DeviceDisconnected;
+        }
+
+        private void Device_DeviceDisconnected(object sender, DeviceDisconnectedEventArgs e)
+        {
+            lock (_dialling)
+                _disconnected.Add(e.DeviceHandle);
         }
 
         public void DialUnconnectedGreens()
@@ -60,15 +91,17 @@ namespace Daltetia.Host.Infrastructure
             bool IsGreen(uint handle) => green.Contains(handle)
                 || (!red.Contains(handle) && !amber.Contains(handle) && greenByDefault);
 
-            // A device whose connection dropped stays attached but unavailable: dialling it again
-            // hands the supervisor the new connection.
+            // A device stays in the supervisor when its connection drops, and it is unavailable
+            // until authenticated: it counts as attached until its connection has raised
+            // DeviceDisconnected, and dialling it again then hands the supervisor the new connection.
             var attached = new HashSet<uint>((_attached.Physical?.DevicesCopy ?? new List<IDevice>())
-                .Where(d => !d.IsUnavailable)
                 .Select(d => d.DeviceInfo.DeviceHandle));
 
             List<IDeviceDiscoveredInfo> toDial;
             lock (_dialling)
             {
+                attached.UnionWith(_connected);
+                attached.ExceptWith(_disconnected);
                 // Bindings already gone (LastSeen set) cannot be connected through.
                 toDial = connectFrom
                     .Where(d => !d.LastSeen.HasValue && IsGreen(d.DeviceHandle))
@@ -88,6 +121,12 @@ namespace Daltetia.Host.Infrastructure
             try
             {
                 var result = await _available.RequestConnection(devices).ConfigureAwait(false);
+                lock (_dialling)
+                    foreach (var handle in result.Where(r => r.Value).Select(r => r.Key.DeviceHandle))
+                    {
+                        _connected.Add(handle);
+                        _disconnected.Remove(handle);
+                    }
                 foreach (var failed in result.Where(r => !r.Value))
                     Console.WriteLine($"DeviceConnectionWatcher: connecting to {failed.Key.DeviceHandle:x} failed");
             }

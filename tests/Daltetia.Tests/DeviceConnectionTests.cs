@@ -110,6 +110,7 @@ namespace Daltetia.Tests
             public event EventHandler<WorstAlarmEventArgs> WorstAlarmEvent;
             public void Terminate() { }
             public void CallWhenReady(Action action) { }
+            public void Drop() => DeviceDisconnected?.Invoke(this, new DeviceDisconnectedEventArgs("dropped", DeviceInfo.DeviceHandle));
         }
 
         sealed class Supervisor : IDeviceSupervisorProvider
@@ -174,13 +175,35 @@ namespace Daltetia.Tests
         {
             Lists.AddGreenItems(new List<uint> { 1, 2, 3, 4 });
             Net.Devices.AddRange(new IDeviceDiscoveredInfo[] { new Found(1), new Found(1), new Found(2), new Found(3), new Found(4) { LastSeen = DateTime.Now } });
-            var physical = new Supervisor { Devices = { new Attached(2, unavailable: false), new Attached(3, unavailable: true) } };
-            typeof(AttachedDeviceSupervisors).GetProperty(nameof(AttachedDeviceSupervisors.Physical)).SetValue(_container.GetExportedValue<AttachedDeviceSupervisors>(), physical);
+            Attach(new Attached(2, unavailable: false), new Attached(3, unavailable: true));
 
             _container.GetExportedValue<IDeviceConnectionWatcher>();
 
-            // 1 once though heard twice; 2 is attached; 3 is attached but unavailable; 4's binding is gone.
-            Assert.Equal(new uint[] { 1, 3 }, Net.Dialled.OrderBy(h => h));
+            // 1 once though heard twice; 2 is attached; 3 is attached though unavailable; 4's binding is gone.
+            Assert.Equal(new uint[] { 1 }, Net.Dialled.OrderBy(h => h));
         }
+
+        [Fact]
+        public void Connected_devices_are_dialled_again_on_arrival_only_once_their_connection_has_dropped()
+        {
+            Lists.ConnectionMode = DefaultConnectionMode.GreenByDefault;
+            var unavailable = new Attached(3, unavailable: true);
+            Attach(unavailable);
+            _container.GetExportedValue<IDeviceConnectionWatcher>();
+            Net.Arrive(new Found(5));
+
+            // 3 is unavailable until authenticated, 5 connected but not (yet) built: neither is dialled again.
+            Net.Arrive(new Found(3));
+            Net.Arrive(new Found(5));
+            Assert.Equal(new uint[] { 5 }, Net.Dialled);
+
+            unavailable.Drop();
+            Net.Arrive(new Found(3));
+            Assert.Equal(new uint[] { 5, 3 }, Net.Dialled);
+        }
+
+        void Attach(params IDevice[] devices) =>
+            typeof(AttachedDeviceSupervisors).GetProperty(nameof(AttachedDeviceSupervisors.Physical))
+                .SetValue(_container.GetExportedValue<AttachedDeviceSupervisors>(), new Supervisor { Devices = devices.ToList() });
     }
 }
