@@ -7,8 +7,10 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Daltetia.Data;
 using Daltetia.IO;
+using Daltetia.IO.Providers;
 using Prism.Events;
 using Xunit;
 
@@ -231,6 +233,40 @@ namespace Daltetia.Tests
                 Assert.True(done.Wait(10000), "no answer from the device for " + value);
                 Assert.Same(wink, Assert.Single(completed.Items));
                 Assert.Equal(value, wink.Value);
+            }
+        }
+
+        /// <summary>
+        /// The first sync's audit: the device answers within the fetch request (the stand-in answers on the caller's thread),
+        /// so the auditor must listen before its consumer sends the request. Ten runs, each heard before its timeout.
+        /// </summary>
+        [Fact]
+        public void The_sync_auditor_hears_a_device_that_answers_within_the_fetch_request()
+        {
+            Assert.True(_link.Synced, "the device never came up");
+            var endpoint = _link.Device.Connection;
+            var io = endpoint.GetType().Assembly;
+            var auditorType = io.GetType("Daltetia.IO.Providers.SynchronisationAuditorProvider", true);
+            var itemType = io.GetType("Daltetia.IO.Providers.SyncTrackingItem", true);
+            var wink = _link.Device.Layout.AllEntities.OfType<Wink>().First();
+            endpoint.GetType().GetMethod("SetState", new[] { typeof(uint), typeof(uint), typeof(uint), typeof(ushort), typeof(short) })
+                .Invoke(endpoint, new object[] { wink.ObjectNumber, wink.MethodNumber, wink.MethodDataType, (ushort)0, (short)1 });
+            var fetch = endpoint.GetType().GetMethod("FetchState");
+            Action request = () => fetch.Invoke(endpoint, new object[] { wink.ObjectNumber, wink.MethodNumber, wink.MethodDataType, (ushort)0 });
+
+            for (var run = 0; run < 10; run++)
+            {
+                var auditor = (IDisposable)Activator.CreateInstance(auditorType);
+                var outcome = new TaskCompletionSource<bool>();
+                auditorType.GetEvent("Synchronized").AddEventHandler(auditor, new EventHandler<SynchronizedEventArgs>((s, e) => outcome.TrySetResult(true)));
+                auditorType.GetEvent("TimedOut").AddEventHandler(auditor, new EventHandler<TimeOutEventArgs>((s, e) => outcome.TrySetResult(false)));
+                var items = Array.CreateInstance(itemType, 1);
+                items.SetValue(Activator.CreateInstance(itemType, wink.ObjectNumber, wink.MethodNumber), 0);
+
+                auditorType.GetMethod("Start").Invoke(auditor, new object[] { endpoint, items, TimeSpan.FromSeconds(2), request });
+
+                Assert.True(outcome.Task.Wait(10000) && outcome.Task.Result, "run " + run + ": the answer went unheard");
+                auditor.Dispose();
             }
         }
 
