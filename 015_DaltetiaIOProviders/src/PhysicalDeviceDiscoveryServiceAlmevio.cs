@@ -407,8 +407,8 @@ namespace Daltetia.IO.Providers
                 Details = report.ToString()
             });
 
-            // A connection still stored under the handle is closed before the dial, which would
-            // otherwise share its link and leave it open when the new one is stored.
+            // A connection still stored under the handle is closed before the dial: the new one
+            // would share its link, and storing the new one would leave it open.
             if (_physicalConnections.TryRemove(deviceKey, out var replaced))
             {
                 replaced.DeviceDisconnected -= NetNodeConnectedChanged;

@@ -12,8 +12,9 @@ namespace Daltetia.Host.Infrastructure
     /// Connects the discovered devices that are green and not attached: at creation, on each
     /// arrival, when the connection session changes, and when asked. A device counts as attached
     /// from its connection (or its place in the supervisor) until that connection raises
-    /// DeviceDisconnected, or, never built, until it is lost. A device is green when it is on the green list, or on no list while the mode is
-    /// GreenByDefault; the green list wins over red, and red over amber.
+    /// DeviceDisconnected, or, if it was never built, until it is lost. A device is green when it
+    /// is on the green list, or on no list while the mode is GreenByDefault; the green list wins
+    /// over red, and red over amber.
     /// </summary>
     [Export(typeof(IDeviceConnectionWatcher))]
     [PartCreationPolicy(CreationPolicy.Shared)]

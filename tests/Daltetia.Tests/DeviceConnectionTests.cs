@@ -66,6 +66,7 @@ namespace Daltetia.Tests
             public void Close(uint handle) { }
             public ReadOnlyCollection<IDeviceDiscoveredInfo> DiscoveredDevices() => Devices.AsReadOnly();
             public void Arrive(Found f) { Devices.Add(f); DeviceFound?.Invoke(this, f); }
+            public void Lose(Found f) => DeviceLost?.Invoke(this, f);
             public event EventHandler<IDeviceDiscoveredInfo> DeviceFound;
             public event EventHandler<IDeviceDiscoveredInfo> DeviceLost;
             public event EventHandler<DeviceConnectedEventArgs> DeviceConnected;
@@ -184,7 +185,7 @@ namespace Daltetia.Tests
         }
 
         [Fact]
-        public void Connected_devices_are_dialled_again_on_arrival_only_once_their_connection_has_dropped()
+        public void Connected_devices_are_dialled_again_on_arrival_only_once_their_connection_dropped_or_they_were_lost()
         {
             Lists.ConnectionMode = DefaultConnectionMode.GreenByDefault;
             var unavailable = new Attached(3, unavailable: true);
@@ -199,7 +200,9 @@ namespace Daltetia.Tests
 
             unavailable.Drop();
             Net.Arrive(new Found(3));
-            Assert.Equal(new uint[] { 5, 3 }, Net.Dialled);
+            Net.Lose(new Found(5));
+            Net.Arrive(new Found(5));
+            Assert.Equal(new uint[] { 5, 3, 5 }, Net.Dialled);
         }
 
         void Attach(params IDevice[] devices) =>
