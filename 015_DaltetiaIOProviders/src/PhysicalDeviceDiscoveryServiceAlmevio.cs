@@ -407,6 +407,14 @@ namespace Daltetia.IO.Providers
                 Details = report.ToString()
             });
 
+            // A connection still stored under the handle is closed before the dial: the new one
+            // would share its link, and storing the new one would leave it open.
+            if (_physicalConnections.TryRemove(deviceKey, out var replaced))
+            {
+                replaced.DeviceDisconnected -= NetNodeConnectedChanged;
+                replaced.Dispose();
+            }
+
             try
             {
                 await newConnection.Connect().ConfigureAwait(false);
