@@ -90,6 +90,9 @@ namespace Daltetia.Diagnostics.Providers
             {
                 try
                 {
+                    // Records still in the database's write-ahead log are moved into the file first.
+                    using (var db = _dbFactory.Open())
+                        db.Checkpoint();
                     File.Copy(_dbFactory.DbFilePath, filePath, true);
                     return true;
                 }
@@ -116,6 +119,9 @@ namespace Daltetia.Diagnostics.Providers
             {
                 try
                 {
+                    // Records still in the database's write-ahead log are moved into the file first.
+                    using (var db = _dbFactory.Open())
+                        db.Checkpoint();
                     File.Copy(_dbFactory.DbFilePath, filePath, true);
                     return true;
                 }
