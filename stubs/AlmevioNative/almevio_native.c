@@ -7,12 +7,16 @@
  *
  *     ALMEVIO_DEVICES="amp1@127.0.0.1;amp2@127.0.0.2,model=1201,interface=3"
  *
- *   entry      = NAME "@" IPV4 *( "," KEY "=" INTEGER )      entries are separated by ";"
+ *   entry      = NAME "@" IPV4 *( "," KEY "=" INTEGER / "," "password=" TEXT )   entries are separated by ";"
  *   NAME       = 1 to 63 characters other than "@", ";" and ","; it is the device's identity:
  *                its GarsanixHandle is the 32-bit FNV-1a hash of NAME (top bit cleared, never 0),
  *                so one NAME listed at two addresses is one device reached two ways
  *   IPV4       = dotted address of the device; use addresses on this machine (127.0.0.0/8)
  *   KEY        = model | firmware | interface | lindex | port   (defaults 0, 0, 1, 0, 3039)
+ *   TEXT       = up to 63 characters other than ";" and ","; the device's OEM password (default empty).
+ *                A connected device holds it, NUL-terminated, as a blob at object 1, method 9,
+ *                layer 0 (data type 63) until something else is set there; the mediator reads it
+ *                from there and checks it.
  *   Malformed entries are skipped with a warning on the log handlers.
  *
  * Optional timing settings: ALMEVIO_ANNOUNCE_MS (default 1000), how often a started discovery
@@ -249,6 +253,7 @@ typedef struct {
     char name[64];
     uint8_t ip[4];
     int32_t handle, model, firmware, interface_version, lindex, port;
+    char password[64];
 } listed_device;
 
 #define MAX_LISTED 64
@@ -398,6 +403,10 @@ static int read_listing(listed_device *out, int max)
                 v = strtol(trim(eq + 1), &end, 10);
             }
             char *key = trim(opt);
+            if (eq != NULL && strcmp(key, "password") == 0) {
+                snprintf(d.password, sizeof d.password, "%s", trim(eq + 1));
+                continue;
+            }
             int32_t *field = NULL;
             if (strcmp(key, "model") == 0) field = &d.model;
             else if (strcmp(key, "firmware") == 0) field = &d.firmware;
@@ -417,14 +426,18 @@ static int read_listing(listed_device *out, int max)
     return n;
 }
 
-/* Whether a device with this handle is listed at this address right now. */
-static int is_listed(int32_t handle, const uint8_t ip[4])
+/* Whether a device with this handle is listed at this address right now; its entry goes to
+ * `found` when that is not NULL. */
+static int is_listed(int32_t handle, const uint8_t ip[4], listed_device *found)
 {
     listed_device list[MAX_LISTED];
     int n = read_listing(list, MAX_LISTED);
     for (int i = 0; i < n; i++)
-        if (list[i].handle == handle && memcmp(list[i].ip, ip, 4) == 0)
+        if (list[i].handle == handle && memcmp(list[i].ip, ip, 4) == 0) {
+            if (found != NULL)
+                *found = list[i];
             return 1;
+        }
     return 0;
 }
 
@@ -601,6 +614,29 @@ static uint64_t next_assignment_due(const device *d, uint64_t fallback)
     return fallback;
 }
 
+/* g_lock held: the listed OEM password, NUL-terminated, at object 1, method 9, layer 0, unless
+ * something is held there already. Nothing is reported: the program asks for it. */
+static void hold_password(device *d, const char *password)
+{
+    if (find_param(d, 1, 9, 0) != NULL)
+        return;
+    int32_t len = (int32_t)strlen(password) + 1;
+    uint8_t *blob = malloc((size_t)len);
+    if (blob == NULL || !grow((void **)&d->params, &d->cap_params, d->nparams, sizeof *d->params)) {
+        free(blob);
+        return;
+    }
+    memcpy(blob, password, (size_t)len);
+    param_entry *p = &d->params[d->nparams++];
+    memset(p, 0, sizeof *p);
+    p->object = 1;
+    p->method = 9;
+    p->data_type = 63;
+    p->is_blob = 1;
+    p->blob = blob;
+    p->blob_len = len;
+}
+
 static void *connection_worker(void *arg)
 {
     connection *c = arg;
@@ -608,12 +644,15 @@ static void *connection_worker(void *arg)
     int32_t handle = d->handle;
     uint8_t ip[4] = { c->details.DeviceIpAddressBytes.byte1, c->details.DeviceIpAddressBytes.byte2,
                       c->details.DeviceIpAddressBytes.byte3, c->details.DeviceIpAddressBytes.byte4 };
-    int listed = is_listed(handle, ip);
+    listed_device entry;
+    int listed = is_listed(handle, ip, &entry);
 
     lock();
     int closing = c->state == CONN_CLOSING;
     if (!closing)
         c->state = listed ? CONN_OPEN : CONN_ENDED;
+    if (!closing && listed)
+        hold_password(d, entry.password);
     unlock();
     if (closing)
         return NULL;
@@ -640,7 +679,7 @@ static void *connection_worker(void *arg)
         int beat = 0;
         if (now >= next_heartbeat) {
             unlock();
-            listed = is_listed(handle, ip);
+            listed = is_listed(handle, ip, NULL);
             lock();
             if (c->state != CONN_OPEN)
                 break;
