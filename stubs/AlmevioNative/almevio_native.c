@@ -5,7 +5,7 @@
  * Devices. The devices that discovery reports come from the environment variable ALMEVIO_DEVICES
  * (none when it is unset or empty), read again on every announce and heartbeat:
  *
- *     ALMEVIO_DEVICES="amp1@127.0.0.1;amp2@127.0.0.2,model=1201,interface=3"
+ *     ALMEVIO_DEVICES="amp1@127.0.0.1;amp2@127.0.0.2,model=3548,interface=2,password=abc"
  *
  *   entry      = NAME "@" IPV4 *( "," KEY "=" INTEGER / "," "password=" TEXT )   entries are separated by ";"
  *   NAME       = 1 to 63 characters other than "@", ";" and ","; it is the device's identity:
