@@ -2,92 +2,63 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Daltetia.Branding;
 using Daltetia.Data;
+using Daltetia.Devices.Explorer.Module.Commands;
+using Daltetia.Devices.Explorer.Module.Providers;
 using Daltetia.Diagnostics;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.IO;
+using Daltetia.Session;
 using Prism.Events;
 using Xunit;
 
 namespace Daltetia.Tests
 {
-    /// <summary>J12 (004): a virtual device put in a rack is built by the virtual supervisor as the Host composes it.</summary>
+    /// <summary>
+    /// J12 (004): a virtual device put in a rack is built by the virtual supervisor from the shipped 3548/2 data,
+    /// through the program's own device model factory, with the Host's catalogs (after the session bootstrap).
+    /// </summary>
     [Collection(DeviceSupervisionCollection.Name)]
     public sealed class VirtualDeviceTests : IDisposable
     {
-        /// <summary>The model data the tree lacks: one device name and the rack fields; model 0 has none.</summary>
-        sealed class Layout : IDeviceModelLayout
-        {
-            public Layout() => AllEntities = new EntityBase[] { DeviceName, RackLocation, RackPosition };
-            public IInterfaceInfo InterfaceInfo => null;
-            public IReadOnlyList<IPhysicalInputChannelModel> PhysicalInputChannels => new IPhysicalInputChannelModel[0];
-            public IReadOnlyList<IInputChannel> InputChannels => new IInputChannel[0];
-            public IReadOnlyList<IOutputDspModel> OutputDsps => new IOutputDspModel[0];
-            public IReadOnlyList<EntityBase> UncategorizedEntities => AllEntities;
-            public IReadOnlyList<EntityBase> AllEntities { get; }
-            public IReadOnlyList<IDevicePreset> Presets => new IDevicePreset[0];
-            public DevName DeviceName { get; } = new DevName();
-            public DeviceIdRackLocation RackLocation { get; } = new DeviceIdRackLocation();
-            public DeviceIdRackPosition RackPosition { get; } = new DeviceIdRackPosition();
-        }
-
-        [Export(typeof(IDeviceModelFactory))]
-        sealed class Models : IDeviceModelFactory
-        {
-            public IDeviceModelLayout Create(int model, int iface, bool dante) => model == 0 ? throw new DeviceNotSupportedException() : new Layout();
-            public IEnumerable<EntityLegalRange> FetchEntityValueLimits(int model, int iface) => new EntityLegalRange[0];
-            public IEnumerable<IInterfaceInfo> FetchAllInterfaceInfo() => new IInterfaceInfo[0];
-            public IInterfaceInfo FetchInterfaceInfo(int model, int iface) => null;
-        }
-
-        [Export(typeof(IInitialiseDeviceEntityProvider))]
-        sealed class Init : IInitialiseDeviceEntityProvider { public void Parse(int m, int i, IEnumerable<EntityBase> e) { } }
-
-        [Export(typeof(IInitialiseChannelLayerEntityProvider))]
-        sealed class LayerInit : IInitialiseChannelLayerEntityProvider { public void Parse(int m, int i, int c, int l, IEnumerable<EntityBase> e) { } }
-
-        [Export(typeof(IDeviceModelLayoutBindingProvider))]
-        sealed class Binder : IDeviceModelLayoutBindingProvider
-        {
-            public void BindDevice(object device, IDeviceModelLayout model) { foreach (var e in model.AllEntities) e.Device = device; }
-        }
-
-        [Export(typeof(IOemComponentNamesProvider))]
-        sealed class Names : IOemComponentNamesProvider { public IEnumerable<IOemComponentName> Fetch() => new IOemComponentName[0]; }
-
-        [Export(typeof(IAppendDeviceInfoToExceptionDataProvider))]
-        sealed class ExceptionData : IAppendDeviceInfoToExceptionDataProvider
-        {
-            public void Append(IDevice d, Exception e, string p = "device") { }
-            public void Append(IDeviceInfo d, Exception e, string p = "device") { }
-        }
-
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "daltetia-virtual-" + Guid.NewGuid().ToString("N"));
         readonly CompositionContainer _container;
         readonly EventAggregator _events = new EventAggregator();
         readonly IDeviceSupervisorProvider _supervisor;
 
         public VirtualDeviceTests()
         {
-            var asm = System.Reflection.Assembly.Load("Daltetia.IO.Virtual.Providers");
-            Func<string, Type> t = n => asm.GetType("Daltetia.IO.Virtual.Providers." + n, true);
-            _container = new CompositionContainer(new TypeCatalog(
-                t("VirtualDeviceSupervisorProvider"), t("VirtualDeviceDiscoveryProvider"), t("VirtualDevice"), t("MeterEnvelopeLibrary"), t("MeterNoiseScheduler"),
-                typeof(MeterEnvelopePlaybackSettings), typeof(Models), typeof(Init), typeof(LayerInit), typeof(Binder), typeof(Names), typeof(ExceptionData)));
+            _container = new CompositionContainer(new AggregateCatalog(
+                HostCatalog.Create("Daltetia.Session.Providers.SessionDatabaseInfo"), new TypeCatalog(typeof(SessionStateTests.SessionFolderPart))), true);
             _container.ComposeExportedValue<IEventAggregator>(_events);
+            _container.ComposeExportedValue(SessionStateTests.FolderContract, _dir);
+            _container.GetExportedValue<IBootstrapProvider>().Execute();
             _supervisor = _container.GetExports<IDeviceSupervisorProvider, IDeviceSupervisorProviderMetaData>()
                 .Single(s => s.Metadata.IsVirtual && s.Metadata.Name == "virtual.device.supervisor.1").Value;
             _supervisor.Start();
         }
 
-        public void Dispose() => _container.Dispose();
+        public void Dispose()
+        {
+            // Devices left in the rack are terminated first: the supervisor releases each one's exports on disposal,
+            // which MEF has closed by then.
+            foreach (var device in _supervisor.DevicesCopy)
+                device.Terminate();
+            SpinWait.SpinUntil(() => !_supervisor.AnyDevices, 10000);
+            (_container.GetExportedValue<IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+            _container.Dispose();
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
 
         void Rack(int model, string name) => _events.GetEvent<CreateVirtualDeviceInRackEvent>().Publish(new NewRackedVirtualDeviceInfo
         {
-            ModelNo = model, InterfaceNo = 1, DeviceName = name, OemModelName = "V", RackLocation = "03", RackPosition = "07"
+            ModelNo = model, InterfaceNo = 2, DeviceName = name, OemModelName = "V", RackLocation = "03", RackPosition = "07"
         });
 
         [Fact]
@@ -99,7 +70,7 @@ namespace Daltetia.Tests
             var terminated = new ManualResetEventSlim();
             _supervisor.TerminateDevice += (s, e) => terminated.Set();
 
-            Rack(7, "Stage L");
+            Rack(3548, "Stage L");
 
             Assert.True(found.Wait(10000), "no NewDeviceFound");
             Assert.IsAssignableFrom<IVirtualDevice>(device);
@@ -115,6 +86,24 @@ namespace Daltetia.Tests
 
             Assert.True(terminated.Wait(10000), "no TerminateDevice");
             Assert.Empty(_supervisor.DevicesCopy);
+        }
+
+        [Fact]
+        public void The_flyouts_3548_inserted_through_029s_command_is_supervised_with_two_inputs_and_two_outputs()
+        {
+            var found = new ManualResetEventSlim();
+            IDevice device = null;
+            _supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+            var brand = _container.GetExportedValue<IOemBrandingInfoProvider>().Fetch().First(b => b.SupportedModels.Any(m => m.ModelNumber == 3548));
+            var entry = _container.GetExportedValue<VirtualDevicesFactory>().FetchAll(brand.Id).Single(v => v.ModelNumber == 3548);
+
+            _container.GetExportedValue<InsertVirtualDeviceCommand>().Execute(entry);
+
+            Assert.True(found.Wait(10000), "no NewDeviceFound");
+            Assert.Equal(2, entry.InterfaceNo);
+            Assert.Equal(new[] { 1, 2 }, device.Layout.InputChannels.Select(c => c.ChannelNo));
+            Assert.Equal(new[] { 1, 2 }, device.Layout.OutputDsps.Select(c => c.ChannelNo));
+            Assert.Equal(entry.ModelName + " (1)", device.Layout.DeviceName.Value);
         }
 
         [Fact]
