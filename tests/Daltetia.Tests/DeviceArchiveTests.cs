@@ -259,4 +259,85 @@ namespace Daltetia.Tests
             }
         }
     }
+    /// <summary>
+    /// J44 with the shipped data: a virtual 3548/2, built from 022's model by the Host's catalogs, is written by the
+    /// settings writer, read back, and restored onto another 3548/2 through 033's shipped copy list for that model.
+    /// </summary>
+    [Collection(DeviceSupervisionCollection.Name)]
+    public sealed class VirtualDeviceArchiveTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "daltetia-varchive-" + Guid.NewGuid().ToString("N"));
+        readonly CompositionContainer _container;
+        readonly EventAggregator _events = new EventAggregator();
+        readonly IDeviceSupervisorProvider _supervisor;
+
+        public VirtualDeviceArchiveTests()
+        {
+            _container = new CompositionContainer(new AggregateCatalog(
+                HostCatalog.Create("Daltetia.Session.Providers.SessionDatabaseInfo"), new TypeCatalog(typeof(SessionStateTests.SessionFolderPart))), true);
+            _container.ComposeExportedValue<IEventAggregator>(_events);
+            _container.ComposeExportedValue(SessionStateTests.FolderContract, _dir);
+            _container.GetExportedValue<Daltetia.Session.IBootstrapProvider>().Execute();
+            _supervisor = _container.GetExports<IDeviceSupervisorProvider, IDeviceSupervisorProviderMetaData>()
+                .Single(s => s.Metadata.IsVirtual && s.Metadata.Name == "virtual.device.supervisor.1").Value;
+            _supervisor.Start();
+        }
+
+        public void Dispose()
+        {
+            foreach (var device in _supervisor.DevicesCopy)
+                device.Terminate();
+            System.Threading.SpinWait.SpinUntil(() => !_supervisor.AnyDevices, 10000);
+            (_container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+            _container.Dispose();
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
+
+        IDevice Rack(string name, string location)
+        {
+            IDevice device = null;
+            var found = new System.Threading.ManualResetEventSlim();
+            EventHandler<NewDeviceFoundEventArgs> handler = (s, e) => { if (e.Device.DeviceInfo.DeviceName == name) { device = e.Device; found.Set(); } };
+            _supervisor.NewDeviceFound += handler;
+            _events.GetEvent<Daltetia.Host.Infrastructure.Events.CreateVirtualDeviceInRackEvent>().Publish(new Daltetia.Host.Infrastructure.Events.NewRackedVirtualDeviceInfo
+            {
+                ModelNo = 3548, InterfaceNo = 2, DeviceName = name, OemModelName = "V", RackLocation = location, RackPosition = "01"
+            });
+            Assert.True(found.Wait(10000), "no NewDeviceFound for " + name);
+            _supervisor.NewDeviceFound -= handler;
+            return device;
+        }
+
+        static OutputGain Gain(IDevice device) => device.Layout.AllEntities.OfType<OutputGain>().Last();
+
+        [Fact]
+        public async Task A_virtual_3548s_settings_archive_reads_back_and_restores_its_settings_but_not_its_rack_place()
+        {
+            var source = Rack("Stage L", "03");
+            var target = Rack("Spare", "09");
+            Gain(source).Value = -6;
+            var path = Path.Combine(_dir, "stage-l.settings");
+
+            // The factory and reader are released before the container goes: MEF closes its export provider before disposing them.
+            var factory = _container.GetExport<IArchiveFactoryProvider>();
+            using (var archive = factory.Value.Create(path, "stage-l"))
+                _container.GetExportedValue<IDeviceArchiveStateWriterProvider>("device.settings.writer").Save(source, archive);
+            _container.ReleaseExport(factory);
+            var reader = _container.GetExport<IArchiveReaderFactoryProvider>();
+            var open = await reader.Value.OpenAsync(path);
+            _container.ReleaseExport(reader);
+            using (open.Provider)
+            {
+                Assert.Equal(ArchiveContentType.DeviceSettings, open.ContentType);
+                var restorer = _container.GetExports<IDeviceBulkUpdateAdapterFactoryProvider, IDeviceBulkUpdateAdapterFactoryProviderMetadata>()
+                    .First(e => e.Metadata.ContentType == open.ContentType).Value;
+                Assert.True(restorer.Create(open.Provider, target, true).Update(null));
+            }
+
+            Assert.Equal(-6, Gain(target).Value);
+            Assert.Equal("Stage L", target.Layout.DeviceName.Value);
+            Assert.Equal("09", target.Layout.RackLocation.Value);
+        }
+    }
 }
