@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Threading;
 using Daltetia.Data;
+using Daltetia.Diagnostics;
 using Daltetia.IO;
 using Prism.Events;
 using Xunit;
@@ -25,111 +25,19 @@ namespace Daltetia.Tests
     }
 
     /// <summary>
-    /// J6 and J9 through 015 as the Host composes it: the physical supervisor starts the discovery service named in
-    /// App.config, a device listed for the stand-in is found, connected and built, and a Wink (locate) set on it goes
-    /// out to the device.
+    /// J6 and J9 with the Host's catalogs and the shipped 3548/2 data: the physical supervisor starts the discovery service
+    /// named in App.config, a device listed for the stand-in as model 3548, interface 2 is found, connected, built by 022's
+    /// model factory and synchronised; then the OEM password it holds is refused (no device passwords ship), so it stays
+    /// not ready. A Wink (locate) set on it still goes out to the device.
     /// </summary>
     [Collection(DeviceSupervisionCollection.Name)]
     public sealed class DeviceLinkTests : IClassFixture<DeviceLinkTests.Link>
     {
         const string DeviceName = "locate-me";
 
-        /// <summary>The model data the tree lacks: the four special entities, three Winks and three device names.</summary>
-        [Export(typeof(IDeviceModelFactory))]
-        sealed class Models : IDeviceModelFactory
-        {
-            static T E<T>(uint obj, uint method, uint type) where T : EntityBase, new() => new T { ObjectNumber = obj, MethodNumber = method, MethodDataType = type };
-
-            public IDeviceModelLayout Create(int model, int iface, bool dante)
-            {
-                var none = new OutboundBindingScalarConvNone();
-                var all = new List<EntityBase>();
-                EntityBase Special<T>(uint method) where T : EntityBase, new()
-                {
-                    var e = E<T>(1, method, 1);
-                    e.InboundBinding = new InboundBindingScalarConvNone();
-                    e.OutboundBinding = none;
-                    return e;
-                }
-                all.Add(Special<GetAll>(20));
-                all.Add(Special<GetAllModule>(21));
-                all.Add(Special<IdenticalObjectAssignToAll>(22));
-                all.Add(Special<OverlayFlush>(23));
-                var bools = new OutboundBindingBool();
-                for (uint i = 0; i < 3; i++) { var w = E<Wink>(2 + i, 4, 48); w.InboundBinding = new InboundBindingBool(); w.OutboundBinding = bools; all.Add(w); }
-                var strings = new OutboundBindingBinaryString();
-                for (uint i = 0; i < 3; i++) { var d = E<DevName>(10 + i, 5, 63); d.InboundBinding = new InboundBindingBinaryString(); d.OutboundBinding = strings; all.Add(d); }
-                return new Layout(all);
-            }
-
-            public IEnumerable<EntityLegalRange> FetchEntityValueLimits(int model, int iface) => new EntityLegalRange[0];
-            public IEnumerable<IInterfaceInfo> FetchAllInterfaceInfo() => new[] { new Iface() };
-            public IInterfaceInfo FetchInterfaceInfo(int model, int iface) => new Iface();
-        }
-
-        sealed class Iface : IInterfaceInfo { public int InterfaceNumber => 3; public int ModelNumber => 1201; public string Remarks => ""; }
-
-        sealed class Layout : IDeviceModelLayout
-        {
-            public Layout(IReadOnlyList<EntityBase> all) => AllEntities = all;
-            public IInterfaceInfo InterfaceInfo => null;
-            public IReadOnlyList<IPhysicalInputChannelModel> PhysicalInputChannels => new IPhysicalInputChannelModel[0];
-            public IReadOnlyList<IInputChannel> InputChannels => new IInputChannel[0];
-            public IReadOnlyList<IOutputDspModel> OutputDsps => new IOutputDspModel[0];
-            public IReadOnlyList<EntityBase> UncategorizedEntities => AllEntities;
-            public IReadOnlyList<EntityBase> AllEntities { get; }
-            public IReadOnlyList<IDevicePreset> Presets => new IDevicePreset[0];
-            public DevName DeviceName => null;
-            public DeviceIdRackLocation RackLocation => null;
-            public DeviceIdRackPosition RackPosition => null;
-        }
-
-        [Export(typeof(IDeviceModelLayoutBindingProvider))]
-        sealed class Binder : IDeviceModelLayoutBindingProvider
-        {
-            public void BindDevice(object device, IDeviceModelLayout model) { foreach (var e in model.AllEntities) e.Device = device; }
-        }
-
-        [Export(typeof(IDeviceSyncInfoFactory))]
-        sealed class Syncs : IDeviceSyncInfoFactory
-        {
-            public IDeviceLayerSyncInfo Fetch(int model, int iface) => new Sync();
-            sealed class Sync : IDeviceLayerSyncInfo
-            {
-                public string Description => "test";
-                public IReadOnlyList<ILayerMemberInfo> LayerMembers => new ILayerMemberInfo[] { new Member() };
-                public IReadOnlyList<IPeriodicAssignment> Periodics => new IPeriodicAssignment[0];
-            }
-            sealed class Member : ILayerMemberInfo { public uint ObjectNumber => 10; public uint MethodNumber => 5; }
-        }
-
-        /// <summary>The model's input routing lists (not in the tree); the corrector that runs once the synchronised device writes again asks for them.</summary>
-        [Export(typeof(IDeviceInputChannelEnumsProvider))]
-        sealed class Enums : IDeviceInputChannelEnumsProvider
-        {
-            public static int Asked;
-            static List<EnumValueItem> Items => new List<EnumValueItem> { new EnumValueItem { Key = "Analogue", Value = 0 } };
-            public IEnumerable<InputSourceChannelItem> FetchInputTypeEnumValues(int model) => new[] { new InputSourceChannelItem { ChannelNumber = 1, Items = Items } };
-            public IEnumerable<FallOverChannelItem> FetchFallOverEnumValues(int model, int iface)
-            {
-                Interlocked.Increment(ref Asked);
-                return new[] { new FallOverChannelItem { ChannelNumber = 1, Items = Items } };
-            }
-        }
-
-        [Export(typeof(IModelFirmwareSupported))]
-        sealed class Firmware : IModelFirmwareSupported { public bool IsSupported(int model, int firmware) => true; }
-
         static CompositionContainer Compose()
         {
-            Func<string, string, Type> t = (asm, name) => Assembly.Load(asm).GetType(name, true);
-            var io = typeof(Daltetia.IO.Providers.RefreshEntitiesProvider).Assembly.GetTypes().Where(x => x.Name != "ModelFirmwareSupported");
-            var container = new CompositionContainer(new AggregateCatalog(
-                new TypeCatalog(io),
-                new TypeCatalog(typeof(Models), typeof(Binder), typeof(Syncs), typeof(Enums), typeof(Firmware), typeof(Daltetia.Security.OemPasswordAutenticationProvider),
-                    t("Daltetia.Branding.Providers", "Daltetia.Branding.Providers.OemBrandingInfoProvider"),
-                    t("Daltetia.Diagnostics.Providers", "Daltetia.Diagnostics.Providers.AppendDeviceInfoExceptionDataProvider"),
-                    typeof(Daltetia.Diagnostics.Providers.PipedGarsanixTraceListener))), CompositionOptions.DisableSilentRejection);
+            var container = new CompositionContainer(HostCatalog.Create(), true);
             container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
             return container;
         }
@@ -156,16 +64,19 @@ namespace Daltetia.Tests
             public IDeviceDiscoveredInfo Found;
             public Dictionary<IDeviceInfo, bool> Connected;
             public IDevice Device;
-            /// <summary>Synchronised and writing again (its value correctors, which follow, have run).</summary>
-            public bool Synced;
+            /// <summary>Synchronised, then refused for its OEM password.</summary>
+            public bool Synced, Refused;
+            public SecurityException Refusal;
 
             public Link()
             {
                 // test.sh builds the native link's stand-in beside the test assemblies; xunit runs them from a shadow copy (removed after the run).
                 var native = Path.Combine(Path.GetDirectoryName(typeof(Almevio.NET.AlmeVio).Assembly.Location), "libAlmevioNative.so");
                 if (!File.Exists(native)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAlmevioNative.so"), native);
-                Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", DeviceName + "@127.0.0.3,model=1201,interface=3,firmware=5");
+                Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", DeviceName + "@127.0.0.3,model=3548,interface=2,firmware=5,password=abc");
                 Environment.SetEnvironmentVariable("ALMEVIO_ANNOUNCE_MS", "200");
+                Container.GetExportedValue<IEventAggregator>().GetEvent<InsertExceptionEvent>()
+                    .Subscribe(e => { if (e.Exception is SecurityException x) Refusal = x; }, ThreadOption.PublisherThread, true);
                 Supervisor = DeviceLinkTests.Supervisor(Container);
                 var discovery = Discovery(Container);
                 var found = new ManualResetEventSlim();
@@ -179,7 +90,8 @@ namespace Daltetia.Tests
                 if (!request.Wait(15000)) return;
                 Connected = request.Result;
                 if (!built.Wait(10000)) return;
-                Synced = Within(10000, () => !((IDeviceSynchronizable)Device).IsSynchronizing && Enums.Asked > 0);
+                Synced = Within(10000, () => !((IDeviceSynchronizable)Device).IsSynchronizing);
+                Refused = Within(10000, () => Device.IsUnavailable);
             }
 
             public void Dispose()
@@ -199,22 +111,31 @@ namespace Daltetia.Tests
         public DeviceLinkTests(Link link) => _link = link;
 
         [Fact]
-        public void A_listed_device_is_discovered_connected_and_built_by_the_physical_supervisor()
+        public void A_listed_3548_is_built_and_synchronised_then_refused_for_its_OEM_password()
         {
             Assert.NotNull(_link.Found);
             Assert.Equal("127.0.0.3", _link.Found.LocalIpAddress.ToString());
-            Assert.Equal(1201, _link.Found.ModelNo);
+            Assert.Equal(3548, _link.Found.ModelNo);
             Assert.True(_link.Connected?.Values.Single(), "RequestConnection did not connect");
             Assert.NotNull(_link.Device);
             Assert.Equal(_link.Found.DeviceHandle, _link.Device.DeviceInfo.DeviceHandle);
+            Assert.Equal(2, _link.Device.Layout.InputChannels.Count);
+            Assert.Equal(2, _link.Device.Layout.OutputDsps.Count);
             Assert.True(_link.Synced, "not synchronised");
             Assert.Same(_link.Device, Assert.Single(_link.Supervisor.DevicesCopy));
+
+            Assert.True(_link.Refused, "no verdict on the OEM password");
+            Assert.False(_link.Device.IsReady);
+            Assert.False(_link.Device.DeviceInfo.IsAuthenticated);
+            // The password the device holds (abc) reached the check, against no known passwords.
+            Assert.Equal("3", _link.Refusal?.Data["PasswordLength"]);
+            Assert.Equal("0", _link.Refusal.Data["KnownOemPasswordCount"]);
         }
 
         [Fact]
         public void A_wink_set_on_the_device_reaches_it_and_reads_back()
         {
-            Assert.True(_link.Synced, "the device never came up");
+            Assert.True(_link.Synced, "the device never synchronised");
             var wink = _link.Device.Layout.AllEntities.OfType<Wink>().First();
 
             foreach (var value in new[] { true, false })
