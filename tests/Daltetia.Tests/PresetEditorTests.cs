@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using Daltetia.Branding;
@@ -17,6 +18,32 @@ namespace Daltetia.Tests
     /// <summary>J21/J25 (023): the preset editor's channel values, the "add new preset" choices and the export command's target.</summary>
     public class PresetEditorTests
     {
+        [Fact]
+        public void The_editor_offers_the_filter_shapes_the_shipped_devices_share_each_named_and_ranges_that_are_not_empty()
+        {
+            using var container = new CompositionContainer(HostCatalog.Create(), true);
+            var events = new EventAggregator();
+            container.ComposeExportedValue<IEventAggregator>(events);
+            var missing = new List<string>();
+            events.GetEvent<Daltetia.Diagnostics.InsertWarningEvent>().Subscribe(w => missing.Add(w.Details), ThreadOption.PublisherThread, true);
+            var limits = container.GetExportedValue<IPresetConfigRangeProvider>();
+            var shared = container.GetExportedValue<IFetchAllDeviceFiltersProvider>().Fetch();
+            var strings = container.GetExportedValue<CommonStringsProvider>();
+
+            Assert.Equal(shared.CommonInputHighPassFilters.Select(f => f.DeviceValue), limits.InputHighPassFilters.Select(f => f.DeviceValue));
+            Assert.Equal(shared.CommonXOverHighPassFilters.Select(f => f.DeviceValue), limits.XOverHighPassFilters.Select(f => f.DeviceValue));
+            Assert.Equal(shared.CommonXOverLowPassFilters.Select(f => f.DeviceValue), limits.XOverLowPassFilters.Select(f => f.DeviceValue));
+            Assert.NotEmpty(limits.XOverLowPassFilters);
+            foreach (var filter in limits.InputHighPassFilters.Concat(limits.XOverHighPassFilters).Concat(limits.XOverLowPassFilters))
+            {
+                strings.FetchFilterCaption(filter.Name);
+                strings.FetchFilterFullName(filter.Name);
+            }
+            Assert.Empty(missing);
+            foreach (var range in new[] { limits.BellGainRange, limits.EqFrequencyRange, limits.InputBellWidthRange, limits.InputLowShelfSlopeRange, limits.LowPassXoverFrequencyRange })
+                Assert.True(range.Lower < range.Upper);
+        }
+
         [Fact]
         public void Add_new_preset_offers_one_choice_per_output_count_from_one_to_the_maximum()
         {
