@@ -19,7 +19,7 @@ namespace Daltetia.Tests
     public sealed class GroupBootstrapTests : IDisposable
     {
         /// <summary>Mono has no WPF dispatcher: the groups' posts run inline, as on the UI thread.</summary>
-        sealed class InlinePoster : GroupsUiMarshaller.IUiPoster
+        internal sealed class InlinePoster : GroupsUiMarshaller.IUiPoster
         {
             public bool HasAccess => true;
             public void Post(Action action) => action();

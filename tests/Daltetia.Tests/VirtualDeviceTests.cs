@@ -10,7 +10,9 @@ using Daltetia.Data;
 using Daltetia.Devices.Explorer.Module.Commands;
 using Daltetia.Devices.Explorer.Module.Providers;
 using Daltetia.Diagnostics;
+using Daltetia.Groups.Core;
 using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Providers.Groups;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.IO;
 using Daltetia.Session;
@@ -30,6 +32,7 @@ namespace Daltetia.Tests
         readonly CompositionContainer _container;
         readonly EventAggregator _events = new EventAggregator();
         readonly IDeviceSupervisorProvider _supervisor;
+        readonly GroupsUiMarshaller.IUiPoster _poster = GroupsUiMarshaller.Poster;
 
         public VirtualDeviceTests()
         {
@@ -45,6 +48,7 @@ namespace Daltetia.Tests
 
         public void Dispose()
         {
+            GroupsUiMarshaller.Poster = _poster;
             // Devices left in the rack are terminated first: the supervisor releases each one's exports on disposal,
             // which MEF has closed by then.
             foreach (var device in _supervisor.DevicesCopy)
@@ -104,6 +108,39 @@ namespace Daltetia.Tests
             Assert.Equal(new[] { 1, 2 }, device.Layout.InputChannels.Select(c => c.ChannelNo));
             Assert.Equal(new[] { 1, 2 }, device.Layout.OutputDsps.Select(c => c.ChannelNo));
             Assert.Equal(entry.ModelName + " (1)", device.Layout.DeviceName.Value);
+        }
+
+        [Fact]
+        public void A_racked_3548s_first_input_joined_to_group_1_takes_the_groups_gain_on_its_layer_1()
+        {
+            var found = new ManualResetEventSlim();
+            IDevice device = null;
+            _supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+            GroupsUiMarshaller.Poster = new GroupBootstrapTests.InlinePoster();
+            // As the start-up's StartDeviceDiscoveryServicesExecutor does: the groups reach devices through the attached supervisors.
+            typeof(AttachedDeviceSupervisors).GetProperty(nameof(AttachedDeviceSupervisors.Virtual)).SetValue(_container.GetExportedValue<AttachedDeviceSupervisors>(), _supervisor);
+            var runtime = _container.GetExportedValue<GroupsRuntime>();
+            runtime.AuditPeriod = TimeSpan.Zero;
+            runtime.Debounce = TimeSpan.Zero;
+            runtime.LoadFromSession();
+            runtime.StartDevices();
+            var ticked = new SemaphoreSlim(0);
+            runtime.Ticked += (s, e) => ticked.Release();
+
+            Rack(3548, "Stage L");
+            Assert.True(found.Wait(10000), "no NewDeviceFound");
+            Assert.True(ticked.Wait(10000), "no first tick");   // first sight: the device's own membership is read in first
+            var key = DaltetiaDeviceKey.Of(device);
+            var g1 = new GroupId(1);
+            runtime.Store.Update(d => d.AddMember(g1, new ChannelRef(key, 0)).UpdateValues(g1, v => v.With(OverlayParam.Gain, -6)));
+
+            // The layer as the groups read it back from the device (3548/2's group input layer 1 on input channel 0).
+            GroupValues layer = null;
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                var state = runtime.LiveGateway(key)?.ObserveAsync(CancellationToken.None).Result;
+                return state != null && state.LayerValues.TryGetValue(new LayerKey(0, g1), out layer) && layer[OverlayParam.Gain] == -6;
+            }, 10000), "layer 1 of input 1: " + layer?[OverlayParam.Gain]);
         }
 
         [Fact]
