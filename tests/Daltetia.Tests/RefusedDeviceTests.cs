@@ -47,7 +47,7 @@ namespace Daltetia.Tests
         {
             var native = Path.Combine(Path.GetDirectoryName(typeof(Almevio.NET.AlmeVio).Assembly.Location), "libAlmevioNative.so");
             if (!File.Exists(native)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAlmevioNative.so"), native);
-            Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", DeviceName + "@127.0.0.4,model=3548,interface=2,firmware=5");
+            Environment.SetEnvironmentVariable("ALMEVIO_DEVICES", DeviceName + "@127.0.0.4,model=1201,interface=3,firmware=5");
             Environment.SetEnvironmentVariable("ALMEVIO_ANNOUNCE_MS", "200");
             _container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
             _container.ComposeExportedValue(SessionStateTests.FolderContract, _dir);
