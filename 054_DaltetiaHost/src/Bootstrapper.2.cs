@@ -371,6 +371,8 @@ namespace Daltetia.Host
                     ControlledDisposal<IEqToggleSessionInfoProvider>();
                     ControlledDisposal<IDeviceConnectionSessionInfoProvider>();
                     ControlledDisposal<INetworkConnectionSessionInfoProvider>();
+                    ControlledDisposal<GroupsSupervisorProvider>();
+                    ControlledDisposal<DriveModulesObserverProvider>();
                     Container.Dispose();
                 }
                 _isDisposed = true;

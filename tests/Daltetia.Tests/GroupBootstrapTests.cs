@@ -50,14 +50,16 @@ namespace Daltetia.Tests
                 container.GetExportedValue<IBootstrapProvider>().Execute();
 
                 var groups = container.GetExportedValue<GroupsSupervisorProviderBootStrapper>().Create();
+                container.GetExportedValue<GroupsSupervisorProvider>().Start(groups);
 
                 Assert.Equal(GroupId.All.Length, groups.Count);
             }
             finally
             {
-                // The session database closes as on the Host's exit. The container is left: disposing it stops in
-                // GroupModel.Dispose, whose invoker's export provider MEF has closed first (not this test's job).
+                // As on the Host's exit: the session database closes, the groups go before the container that made them.
                 (container.GetExportedValue<IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+                container.GetExportedValue<GroupsSupervisorProvider>().Dispose();
+                container.Dispose();
             }
         }
     }
