@@ -39,6 +39,7 @@ namespace Daltetia.Tests
         readonly string _dir = Path.Combine(Path.GetTempPath(), "daltetia-start-" + Guid.NewGuid().ToString("N"));
         readonly GroupsUiMarshaller.IUiPoster _poster = GroupsUiMarshaller.Poster;
         readonly Logger _root = ((Hierarchy)LogManager.GetRepository()).Root;
+        IAppender _logDb;
 
         public StartupTests()
         {
@@ -51,7 +52,7 @@ namespace Daltetia.Tests
         {
             GroupsUiMarshaller.Poster = _poster;
             CurrentSessionConfiguration.SetShowOutputFlyoutOnException(false);
-            _root.RemoveAllAppenders();
+            if (_logDb != null) _root.RemoveAppender(_logDb);
             if (Directory.Exists(_dir))
                 Directory.Delete(_dir, true);
         }
@@ -110,6 +111,9 @@ namespace Daltetia.Tests
 
             // InitializeShell
             CountlyAnalytics.CountlySdkSetup.Initialise(BuildInfo.BuildNo, BuildInfo.IsPublic);
+            if (PhysicalDeviceDiscoverySection.Default.TracingEnabled)
+                container.GetExportedValue<IGarsanixTraceListener>();
+            typeof(Bootstrapper).GetMethod("MigrateLegacyMeterIntervalDefaults", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             // The supervisors start; the availability they then report goes through the WPF dispatcher (SafeGuiInvoker).
             NeedsWpf(() => container.GetExportedValue<IStartDeviceDiscoveryServicesExecutor>().Execute());
             var logging = container.GetExport<ILoggingBootStrapProvider>();
@@ -117,11 +121,10 @@ namespace Daltetia.Tests
             container.ReleaseExport(logging);
             container.GetExport<Host.ViewModel.OutputFlyoutViewModel>();
             container.GetExportedValue<ILoggingProvider>().Start();
-            var almevioLogger = container.GetExport<IAlmevioLoggingProvider>().Value;
-            var apSk = (AppenderSkeleton)almevioLogger;
-            apSk.AddFilter(new LevelRangeFilter { LevelMin = Level.Warn, LevelMax = Level.Fatal, AcceptOnMatch = true });
-            apSk.AddFilter(new DenyAllFilter());
-            _root.AddAppender(almevioLogger);
+            var almevioLogger = (AppenderSkeleton)container.GetExport<IAlmevioLoggingProvider>().Value;
+            almevioLogger.AddFilter(new LevelRangeFilter { LevelMin = Level.Warn, LevelMax = Level.Fatal, AcceptOnMatch = true });
+            almevioLogger.AddFilter(new DenyAllFilter());
+            _root.AddAppender(_logDb = almevioLogger);
             _root.Level = Level.Debug;
             var updates = container.GetExport<ApplyDatabaseUpdates>();
             Assert.True(updates.Value.Execute(container));
@@ -158,6 +161,7 @@ namespace Daltetia.Tests
             CurrentSessionConfiguration.SetShowOutputFlyoutOnException(true);
             container.GetExportedValue<IDeviceConnectionWatcher>();
 
+            Assert.Equal(DiscoveryServiceAvailability.Full, container.GetExportedValue<AttachedDeviceSupervisors>().Availability);
             Assert.Equal(Groups.Core.GroupId.All.Length, groups.Count);
             groups.Single(g => g.GroupNumber == 3).Name = "Stage left";
             container.GetExportedValue<WindowFileDialogMemosProvider>().Fetch("startup.test", 2, _dir);
