@@ -122,8 +122,8 @@ namespace Daltetia.Tests
             Assert.True(_link.Connected?.Values.Single(), "RequestConnection did not connect");
             Assert.NotNull(_link.Device);
             Assert.Equal(_link.Found.DeviceHandle, _link.Device.DeviceInfo.DeviceHandle);
-            Assert.Equal(2, _link.Device.Layout.InputChannels.Count);
-            Assert.Equal(2, _link.Device.Layout.OutputDsps.Count);
+            Assert.Equal(4, _link.Device.Layout.InputChannels.Count);
+            Assert.Equal(8, _link.Device.Layout.OutputDsps.Count);
             Assert.True(_link.Synced, "not synchronised");
             Assert.Same(_link.Device, Assert.Single(_link.Supervisor.DevicesCopy));
 

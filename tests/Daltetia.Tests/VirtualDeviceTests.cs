@@ -93,7 +93,7 @@ namespace Daltetia.Tests
         }
 
         [Fact]
-        public void The_flyouts_3548_inserted_through_029s_command_is_supervised_with_two_inputs_and_two_outputs()
+        public void The_flyouts_3548_inserted_through_029s_command_is_supervised_with_four_inputs_and_eight_outputs()
         {
             var found = new ManualResetEventSlim();
             IDevice device = null;
@@ -105,8 +105,8 @@ namespace Daltetia.Tests
 
             Assert.True(found.Wait(10000), "no NewDeviceFound");
             Assert.Equal(2, entry.InterfaceNo);
-            Assert.Equal(new[] { 1, 2 }, device.Layout.InputChannels.Select(c => c.ChannelNo));
-            Assert.Equal(new[] { 1, 2 }, device.Layout.OutputDsps.Select(c => c.ChannelNo));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, device.Layout.InputChannels.Select(c => c.ChannelNo));
+            Assert.Equal(Enumerable.Range(1, 8), device.Layout.OutputDsps.Select(c => c.ChannelNo));
             Assert.Equal(entry.ModelName + " (1)", device.Layout.DeviceName.Value);
         }
 
