@@ -294,18 +294,21 @@ namespace Daltetia.Tests
                 Directory.Delete(_dir, true);
         }
 
-        IDevice Rack(string name, string location)
+        IDevice Rack(string name, string location) => Rack(_supervisor, _events, name, location);
+
+        /// <summary>A virtual 3548/2 racked at the location's position 01 through the Host's event, once its supervisor reports it.</summary>
+        internal static IDevice Rack(IDeviceSupervisorProvider supervisor, IEventAggregator events, string name, string location)
         {
             IDevice device = null;
             var found = new System.Threading.ManualResetEventSlim();
             EventHandler<NewDeviceFoundEventArgs> handler = (s, e) => { if (e.Device.DeviceInfo.DeviceName == name) { device = e.Device; found.Set(); } };
-            _supervisor.NewDeviceFound += handler;
-            _events.GetEvent<Daltetia.Host.Infrastructure.Events.CreateVirtualDeviceInRackEvent>().Publish(new Daltetia.Host.Infrastructure.Events.NewRackedVirtualDeviceInfo
+            supervisor.NewDeviceFound += handler;
+            events.GetEvent<Daltetia.Host.Infrastructure.Events.CreateVirtualDeviceInRackEvent>().Publish(new Daltetia.Host.Infrastructure.Events.NewRackedVirtualDeviceInfo
             {
                 ModelNo = 3548, InterfaceNo = 2, DeviceName = name, OemModelName = "V", RackLocation = location, RackPosition = "01"
             });
             Assert.True(found.Wait(10000), "no NewDeviceFound for " + name);
-            _supervisor.NewDeviceFound -= handler;
+            supervisor.NewDeviceFound -= handler;
             return device;
         }
 

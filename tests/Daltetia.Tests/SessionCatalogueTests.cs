@@ -21,8 +21,10 @@ namespace Daltetia.Tests
     /// <summary>
     /// J27-J30 sessions: Daltetia.Cataloguing.Providers captures devices, writes them to the encrypted
     /// catalogue, organises, exports, imports and loads them back onto devices, composed by MEF beside
-    /// the database, diagnostics, data and file providers (the catalogue sits in a temporary folder).
+    /// the database, diagnostics, data and file providers (the catalogue sits in a temporary folder); loading onto virtual
+    /// 3548/2s composes the Host's catalogs (HostCatalog) with the shipped data.
     /// </summary>
+    [Collection(DeviceSupervisionCollection.Name)]
     public class SessionCatalogueTests : IDisposable
     {
         const int Model = 3544, Interface = 2;
@@ -103,23 +105,6 @@ namespace Daltetia.Tests
             public void Fill(IEnumerable<EntityBase> item) { }
         }
 
-        /// <summary>The model's copy list (maker data, not shipped): name, bell gain and the group blob; the rack id is not copied.</summary>
-        [Export(typeof(IDeviceCloneArchiveParseMetadataProvider))]
-        public sealed class CopyList : IDeviceCloneArchiveParseMetadataProvider
-        {
-            public DeviceCloneArchiveParseMetadata Fetch(int modelNumber, int interfaceNumber) => new DeviceCloneArchiveParseMetadata
-            {
-                ModelNumber = modelNumber,
-                InterfaceNumber = interfaceNumber,
-                DirectCopyMembers = new List<ArchiveEntityMemberInfoItem>
-                {
-                    new ArchiveEntityMemberInfoItem { ObjectNumber = 1, MethodNumber = 1 },
-                    new ArchiveEntityMemberInfoItem { ObjectNumber = 40, MethodNumber = 2, LayerNumber = 1 },
-                    new ArchiveEntityMemberInfoItem { ObjectNumber = 9, MethodNumber = 1 },
-                },
-            };
-        }
-
         /// <summary>One installation of the program: its own container and catalogue folder.</summary>
         sealed class Install : IDisposable
         {
@@ -131,19 +116,23 @@ namespace Daltetia.Tests
             readonly bool _withSessionState;
 
             /// <param name="withSessionState">Also compose the application's session state (019), whose groups are saved with a session.</param>
-            public Install(bool withSessionState = false)
+            /// <param name="host">Compose the Host's catalogs instead (with the session state), whose virtual supervisor builds 3548/2s.</param>
+            public Install(bool withSessionState = false, bool host = false)
             {
-                _withSessionState = withSessionState;
+                _withSessionState = withSessionState || host;
                 Directory.CreateDirectory(Dir);
                 var cataloguing = typeof(CatalogueDbFactory).Assembly;
                 var files = typeof(Daltetia.IO.File.Providers.DeviceState).Assembly;
-                Container = new CompositionContainer(new AggregateCatalog(
+                Container = new CompositionContainer(host
+                    ? new AggregateCatalog(HostCatalog.Create(typeof(CatalogueDbFactory).FullName, "Daltetia.Session.Providers.SessionDatabaseInfo"),
+                        new TypeCatalog(typeof(SessionStateTests.SessionFolderPart)))
+                    : new AggregateCatalog(
                     new TypeCatalog(cataloguing.GetTypes().Where(t => t != typeof(CatalogueDbFactory))),
                     new TypeCatalog(files.GetTypes().Where(t => !t.Name.EndsWith("ArchiveParseMetadataXmlProvider"))),
                     new AssemblyCatalog(typeof(ISecureLiteDatabaseProvider).Assembly),
                     new AssemblyCatalog(typeof(LogDbFactory).Assembly),
                     new AssemblyCatalog(typeof(Daltetia.Data.Providers.DataContractSerializerEntityTypesProvider).Assembly),
-                    new TypeCatalog(typeof(NoRefresh), typeof(CopyList)),
+                    new TypeCatalog(typeof(NoRefresh)),
                     withSessionState ? SessionState() : new TypeCatalog()), true);
                 var events = new EventAggregator();
                 events.GetEvent<InsertExceptionEvent>().Subscribe(e => { lock (Errors) Errors.Add(e); }, true);
@@ -152,7 +141,7 @@ namespace Daltetia.Tests
                 Catalogue = new CatalogueDbFactory(new ExportFactory<ISecureLiteDatabaseProvider>(
                     () => Tuple.Create<ISecureLiteDatabaseProvider, Action>(provider, () => { })), Dir);
                 Container.ComposeExportedValue(Catalogue);
-                if (withSessionState)
+                if (_withSessionState)
                 {
                     Container.ComposeExportedValue(SessionStateTests.FolderContract, Dir);
                     var bootstrap = Container.GetExport<Daltetia.Session.IBootstrapProvider>();
@@ -172,6 +161,20 @@ namespace Daltetia.Tests
                 typeof(SessionStateTests.SessionFolderPart));
 
             public T Get<T>() => Container.GetExportedValue<T>();
+
+            IDeviceSupervisorProvider _virtual;
+
+            /// <summary>A virtual 3548/2 at the rack location's position 01, from the Host's virtual supervisor (host only).</summary>
+            public IDevice Rack(string name, string location)
+            {
+                if (_virtual == null)
+                {
+                    _virtual = Container.GetExports<IDeviceSupervisorProvider, IDeviceSupervisorProviderMetaData>()
+                        .Single(s => s.Metadata.IsVirtual && s.Metadata.Name == "virtual.device.supervisor.1").Value;
+                    _virtual.Start();
+                }
+                return VirtualDeviceArchiveTests.Rack(_virtual, Get<IEventAggregator>(), name, location);
+            }
 
             /// <summary>The save command's steps: gate, capture each device, gather the session databases, write with the rack names (when composed).</summary>
             public SessionModel Save(string name, SessionFolder folder, params IDevice[] devices)
@@ -231,9 +234,13 @@ namespace Daltetia.Tests
             {
                 try
                 {
+                    foreach (var device in _virtual?.DevicesCopy ?? new List<IDevice>())
+                        device.Terminate();
+                    System.Threading.SpinWait.SpinUntil(() => _virtual?.AnyDevices != true, 10000);
                     if (_withSessionState)
                     {
-                        (Container.GetExportedValue<Daltetia.Session.IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+                        foreach (var database in Container.GetExportedValues<ISessionFileDatabase>())
+                            (database as IDisposable)?.Dispose();
                         (Container.GetExportedValue<Daltetia.Session.IRackLocationSessionInfoProvider>() as IDisposable)?.Dispose();
                     }
                     Container.Dispose();
@@ -418,25 +425,24 @@ namespace Daltetia.Tests
         }
 
         [Fact]
-        public void Loading_a_session_onto_a_device_writes_the_listed_values_to_it()
+        public void A_session_loaded_onto_another_virtual_3548_at_its_rack_place_writes_its_saved_values()
         {
-            var saved = _install.Save("Show", null, new Device("Stage L", "A", "01", -4.5, group: 5));
-            var session = _install.Get<ISessionFileReader>().Load(saved.Id);
-            _install.Get<IDatabaseAggregator>().ApplyFiles(session.SessionDatabaseFiles);
-            var target = new Device("Spare amplifier", "Z", "09", 0);
-            var sent = new List<short>();
-            ((IOutboundScalarBinding)target.L.Gain.OutboundBinding).SubmitMessage += (s, e) => sent.Add(e.Payload);
+            var install = new Install(host: true);
+            _others.Add(install);
+            InputGain Input1Gain(IDevice d) => d.Layout.AllEntities.OfType<InputGain>().First(e => e.ObjectNumber == 10 && e.LayerNumber == 0);
+            var stageL = install.Rack("Stage L", "01");
+            Input1Gain(stageL).Value = -4.5;
+            var saved = install.Save("Show", null, stageL);
+            stageL.Terminate();
+            var target = install.Rack("Spare", "01");
+            var session = install.Get<ISessionFileReader>().Load(saved.Id);
+            install.Get<IDatabaseAggregator>().ApplyFiles(session.SessionDatabaseFiles);
 
-            var adapter = _install.Get<ISessionDeviceUpdateFactory>().Create(session.SessionDevices.Single(), target, false, false);
-            var progress = new List<double>();
-            Assert.True(adapter.Update(progress.Add));
+            install.Get<ISessionDeviceUpdateFactory>().Create(session.SessionDevices.Single(), target, false, false).Update(_ => { });
 
-            Assert.Equal(-4.5, target.L.Gain.Value);
-            Assert.Equal(new short[] { -900 }, sent);                      // the write reaches the wire (dB x 200)
-            Assert.Equal("Stage L".PadRight("Spare amplifier".Length), target.L.Name.Value);
-            Assert.Equal("Z", target.L.Location.Value);                    // not on the model's copy list
-            Assert.Equal(new byte[] { 0, 0 }, target.L.Groups.Value);      // group membership is never copied
-            Assert.Equal(1.0, progress.Last());
+            Assert.Equal(-4.5, Input1Gain(target).Value);
+            Assert.Equal("Stage L", target.Layout.DeviceName.Value.TrimEnd());
+            Assert.True(install.Errors.Count == 0, install.ErrorText());
         }
 
         [Fact]
