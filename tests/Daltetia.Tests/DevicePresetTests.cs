@@ -83,6 +83,9 @@ namespace Daltetia.Tests
             var parsed = _container.GetExportedValue<IDevicePresetParser>().Parse(slot.Value);
             Assert.Equal(2, parsed.OutputCount);
             Assert.Equal((short)-1200, parsed.Items.Single(i => i.ObjectNumber == 10 && i.MethodNumber == 1).Value);
+            // Every value reads back onto one of the device's own entities (the output paths too), names as blobs.
+            Assert.All(parsed.Items, i => Assert.Contains(device.Layout.AllEntities, e => e.ObjectNumber == i.ObjectNumber && e.MethodNumber == i.MethodNumber));
+            Assert.Equal(2, parsed.Items.Count(i => i.Value is byte[] && i.ObjectNumber != 10));
         }
     }
 }

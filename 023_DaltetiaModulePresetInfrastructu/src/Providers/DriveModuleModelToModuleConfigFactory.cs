@@ -482,7 +482,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
             var entites = new EntityPickerProvider(inputDsp.Values);
             var input = new InputDspConfig
                 {
-                    Name = string.IsNullOrWhiteSpace(entites.FetchOne<BandInfoPath>().Value) ? Resources.InputChannelNameFallBackIfEmpty : entites.FetchOne<BandInfoPath>().Value.Trim(),
+                    Name = string.IsNullOrWhiteSpace(entites.FetchOne<BandInfoPath>().Value.Trim()) ? Resources.InputChannelNameFallBackIfEmpty : entites.FetchOne<BandInfoPath>().Value.Trim(),
                     Delay = entites.FetchOne<InputDelayTime>().Value,
                     Gain = entites.FetchOne<InputGain>().Value,
                     IsDelayHidden = entites.FetchOne<InputHideDelay>().Value,
