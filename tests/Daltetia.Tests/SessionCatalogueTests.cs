@@ -438,7 +438,7 @@ namespace Daltetia.Tests
             var session = install.Get<ISessionFileReader>().Load(saved.Id);
             install.Get<IDatabaseAggregator>().ApplyFiles(session.SessionDatabaseFiles);
 
-            install.Get<ISessionDeviceUpdateFactory>().Create(session.SessionDevices.Single(), target, false, false).Update(_ => { });
+            Assert.True(install.Get<ISessionDeviceUpdateFactory>().Create(session.SessionDevices.Single(), target, false, false).Update(_ => { }));
 
             Assert.Equal(-4.5, Input1Gain(target).Value);
             Assert.Equal("Stage L", target.Layout.DeviceName.Value.TrimEnd());
