@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Daltetia.Data;
+using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Events;
+using Daltetia.IO;
+using Daltetia.ModuleConfig;
+using Daltetia.ModuleConfig.Providers;
+using Daltetia.ModulePreset.Infrastructure;
+using Daltetia.Session;
+using Daltetia.UserModulePreset.Features.Module.DevicePresets;
+using Daltetia.UserModulePreset.Features.Module.Providers;
+using Daltetia.UserModulePreset.Features.Module.ViewModel;
+using Prism.Events;
+using Prism.Regions;
+using Xunit;
+
+namespace Daltetia.Tests
+{
+    /// <summary>
+    /// A new preset from scratch (023's factory on the OEM model of 4 inputs and 8 outputs, 3548/2) added to a user library by
+    /// 017's command, the library toolbars, and a virtual 3548/2's device memory copied into a user library (017), in the
+    /// Host's catalogs with the shipped data.
+    /// </summary>
+    [Collection(DeviceSupervisionCollection.Name)]
+    public sealed class NewPresetTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "daltetia-newpreset-" + Guid.NewGuid().ToString("N"));
+
+        public NewPresetTests() => Directory.CreateDirectory(_dir);
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        /// <summary>The Host's catalogs after its security and session start, with the library and session folders in the test's folder.</summary>
+        CompositionContainer Host()
+        {
+            var container = new CompositionContainer(new AggregateCatalog(
+                HostCatalog.Create(typeof(DriveModuleLibraryFoldersProvider).FullName, typeof(Daltetia.Session.Providers.SessionDatabaseInfo).FullName),
+                new TypeCatalog(typeof(PresetLibraryTests.TestFolders), typeof(SessionStateTests.SessionFolderPart))),
+                CompositionOptions.DisableSilentRejection | CompositionOptions.IsThreadSafe);
+            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+            container.ComposeExportedValue<IRegionManager>(new RegionManager());
+            container.ComposeExportedValue("test.library.root", _dir);
+            container.ComposeExportedValue(SessionStateTests.FolderContract, _dir);
+            container.GetExportedValue<Daltetia.Security.BootstrapProvider>().Execute();
+            container.GetExportedValue<IBootstrapProvider>().Execute();
+            return container;
+        }
+
+        /// <summary>The imports of <paramref name="part"/> that do not compose (by contract's last name).</summary>
+        static IEnumerable<string> Uncomposed(CompositionContainer container, Type part) =>
+            new TypeCatalog(part).Parts.Single().ImportDefinitions
+                .Where(i => Record.Exception(() => container.GetExports(i).ToList().ForEach(e => _ = e.Value)) != null)
+                .Select(i => i.ContractName.Split('.').Last());
+
+        static IUserDriveModulePresetLibraryProvider Reopen(CompositionContainer container, IUserDriveModulePresetLibraryProvider library)
+        {
+            var path = ((IDriveModulePresetLibraryConnection)library).FilePath;
+            library.DisposeOf();
+            Assert.True(container.GetExportedValue<IDriveModulePresetLibraryConnectionFactoryProvider>().TryOpen(path, out var reopened));
+            return (IUserDriveModulePresetLibraryProvider)reopened;
+        }
+
+        [Fact]
+        public void New_presets_have_the_outputs_asked_for_and_one_added_to_a_user_library_reads_back_after_reopening()
+        {
+            using (var container = Host())
+            {
+                var factory = container.GetExportedValue<INewDriveModuleLibraryPresetFactory>();
+                Assert.Equal((1, 8), (factory.Create("Top", 1).OutputChannels.Count, factory.Create("Top", 8).OutputChannels.Count));
+
+                var library = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("Mine");
+                var root = library.FetchFolderTree();
+                var add = container.GetExportedValue<AddNewPresetCommand>();
+                add.TargetFolder = root;
+                add.Execute(new AddModuleConfigItem(8));
+                Assert.True(SpinWait.SpinUntil(() => root.SubItems.OfType<DriveModulePresetInfo>().Any(), 10000), "no preset added");
+                ((IDriveModulePresetLibraryAmendable)library).Update(root);   // as the library view's autosave does
+
+                var reopened = Reopen(container, library);
+                var info = (DriveModulePresetInfo)reopened.FetchFolderTree().SubItems.Single();
+                Assert.Equal((8, 8), (info.OutputCount, reopened.FetchById(info.Id).OutputChannels.Count));
+                reopened.DisposeOf();
+
+                // The library toolbars: every import composes but those needing WPF, which Mono lacks (file dialogs, the
+                // paste's drop provider, the background tasks view).
+                Assert.Equal(new[] { "PasteRepositoryCommand", "UserImportPresetLibraryCommand", "ConvertToOemRepoCommand", "UserExportPresetLibraryCommand" },
+                    Uncomposed(container, typeof(RepositoryToolbarViewModel)));
+                Assert.Equal(new[] { "OemExportPresetLibraryCommand", "PasteRepositoryCommand" },
+                    Uncomposed(container, typeof(Daltetia.OemModulePreset.Features.Module.ViewModel.RepositoryToolbarViewModel)));
+            }
+        }
+
+        [Fact]
+        public void A_virtual_3548s_device_memory_preset_is_stored_in_a_user_library_and_reads_back()
+        {
+            using (var container = Host())
+            {
+                var supervisor = container.GetExports<IDeviceSupervisorProvider, IDeviceSupervisorProviderMetaData>()
+                    .Single(s => s.Metadata.IsVirtual && s.Metadata.Name == "virtual.device.supervisor.1").Value;
+                supervisor.Start();
+                IDevice device = null;
+                var found = new ManualResetEventSlim();
+                supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+                container.GetExportedValue<IEventAggregator>().GetEvent<CreateVirtualDeviceInRackEvent>().Publish(new NewRackedVirtualDeviceInfo
+                {
+                    ModelNo = 3548, InterfaceNo = 2, DeviceName = "Stage L", OemModelName = "V", RackLocation = "03", RackPosition = "01"
+                });
+                Assert.True(found.Wait(10000), "no NewDeviceFound");
+                try
+                {
+                    // The first memory slot takes a 4-output library preset as 017's memory apply writes it; the second stays empty.
+                    var create = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>();
+                    var source = create.Create("Source");
+                    var top = container.GetExportedValue<INewDriveModuleLibraryPresetFactory>().Create("Top", 4);
+                    top.InputChannel.Gain = -6;
+                    var stored = source.FetchById(((IDriveModulePresetLibraryAmendable)source).Insert(top).Id);
+                    var slots = device.Layout.Presets.Select(p => new DevicePresetName(p)).ToList();
+                    slots[0].SetPresetData(container.GetExportedValue<IPresetBuilder>().Build(device.DeviceInfo, () => stored, true));
+                    slots[0].PresetName = "Top";
+                    slots[0].SetModuleType(4);
+                    source.DisposeOf();
+
+                    // The slots copied into a device folder of a new library, as 017's memory apply does.
+                    var library = create.Create("Mine");
+                    var root = library.FetchFolderTree();
+                    var folder = root.AddFolder("Stage L", true);
+                    folder.IsDeviceFolder = true;
+                    var copy = container.GetExportedValue<CopyDevicePreset2FolderLevelProvider>();
+                    CopyDevicePreset2FolderResult result = null;
+                    copy.CompleteDevice += (s, r) => result = r;
+                    copy.Apply(slots.Select(d => new DeviceDragDropPreset
+                    {
+                        Name = d.PresetName, LockedFlag = d.LockedFlag, SlotNumber = d.SlotNumber, PresetData = d.GetPresetData(), PresetComponentNameIndices = d.PresetComponentNameIndices
+                    }).ToList(), device, folder, CancellationToken.None);
+                    ((IDriveModulePresetLibraryAmendable)library).Update(root);
+
+                    // The stored preset's folder entry is added through the WPF dispatcher, which Mono lacks: that step alone fails.
+                    var failure = Assert.Single(result.Exceptions);
+                    Assert.Contains("PresentationFramework", failure.InnerException.Message);
+                    var reopened = Reopen(container, library);
+                    var empty = (DriveModulePresetInfo)reopened.FetchFolderTree().SubItems.OfType<Folder>().Single().SubItems.Single();
+                    Assert.Equal(2, empty.SlotNumber);
+                    // The device's preset is the first one stored in the new library.
+                    var back = reopened.FetchById(1);
+                    Assert.Equal((4, -6.0), (back.OutputChannels.Count, back.InputChannel.Gain));
+                    reopened.DisposeOf();
+                }
+                finally
+                {
+                    device.Terminate();
+                    SpinWait.SpinUntil(() => !supervisor.AnyDevices, 10000);
+                    (container.GetExportedValue<IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
+                }
+            }
+        }
+    }
+}
