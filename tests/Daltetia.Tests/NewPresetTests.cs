@@ -6,12 +6,17 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Daltetia.Data;
+using Daltetia.Devices.Explorer.Module.Commands;
+using Daltetia.Devices.Explorer.Module.Providers;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Host.Infrastructure.Events;
+using Daltetia.Host.Infrastructure.IoC;
+using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.IO;
 using Daltetia.ModuleConfig;
 using Daltetia.ModuleConfig.Providers;
 using Daltetia.ModulePreset.Infrastructure;
+using Daltetia.Security;
 using Daltetia.Session;
 using Daltetia.UserModulePreset.Features.Module.DevicePresets;
 using Daltetia.UserModulePreset.Features.Module.Providers;
@@ -96,68 +101,139 @@ namespace Daltetia.Tests
             }
         }
 
-        [Fact]
-        public void A_virtual_3548s_device_memory_preset_is_stored_in_a_user_library_and_reads_back()
+        /// <summary>
+        /// Runs <paramref name="job"/> on a virtual 3548/2 inserted by 029's command, after
+        /// start-up has started the discovery services and the drive modules observer.
+        /// </summary>
+        void OnVirtual3548(Action<CompositionContainer, IDevice, IModulesObserver> job)
         {
             using (var container = Host())
             {
-                var supervisor = container.GetExports<IDeviceSupervisorProvider, IDeviceSupervisorProviderMetaData>()
-                    .Single(s => s.Metadata.IsVirtual && s.Metadata.Name == "virtual.device.supervisor.1").Value;
-                supervisor.Start();
+                var modules = container.GetExportedValue<DriveModulesObserverProvider>();
                 IDevice device = null;
-                var found = new ManualResetEventSlim();
-                supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
-                container.GetExportedValue<IEventAggregator>().GetEvent<CreateVirtualDeviceInRackEvent>().Publish(new NewRackedVirtualDeviceInfo
-                {
-                    ModelNo = 3548, InterfaceNo = 2, DeviceName = "Stage L", OemModelName = "V", RackLocation = "03", RackPosition = "01"
-                });
-                Assert.True(found.Wait(10000), "no NewDeviceFound");
                 try
                 {
-                    // The first memory slot takes a 4-output library preset as 017's memory apply writes it; the second stays empty.
-                    var create = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>();
-                    var source = create.Create("Source");
-                    var top = container.GetExportedValue<INewDriveModuleLibraryPresetFactory>().Create("Top", 4);
-                    top.InputChannel.Gain = -6;
-                    var stored = source.FetchById(((IDriveModulePresetLibraryAmendable)source).Insert(top).Id);
-                    var slots = device.Layout.Presets.Select(p => new DevicePresetName(p)).ToList();
-                    slots[0].SetPresetData(container.GetExportedValue<IPresetBuilder>().Build(device.DeviceInfo, () => stored, true));
-                    slots[0].PresetName = "Top";
-                    slots[0].SetModuleType(4);
-                    source.DisposeOf();
-
-                    // The slots copied into a device folder of a new library, as 017's memory apply does.
-                    var library = create.Create("Mine");
-                    var root = library.FetchFolderTree();
-                    var folder = root.AddFolder("Stage L", true);
-                    folder.IsDeviceFolder = true;
-                    var copy = container.GetExportedValue<CopyDevicePreset2FolderLevelProvider>();
-                    CopyDevicePreset2FolderResult result = null;
-                    copy.CompleteDevice += (s, r) => result = r;
-                    copy.Apply(slots.Select(d => new DeviceDragDropPreset
-                    {
-                        Name = d.PresetName, LockedFlag = d.LockedFlag, SlotNumber = d.SlotNumber, PresetData = d.GetPresetData(), PresetComponentNameIndices = d.PresetComponentNameIndices
-                    }).ToList(), device, folder, CancellationToken.None);
-                    ((IDriveModulePresetLibraryAmendable)library).Update(root);
-
-                    // The stored preset's folder entry is added through the WPF dispatcher, which Mono lacks: that step alone fails.
-                    var failure = Assert.Single(result.Exceptions);
-                    Assert.Contains("PresentationFramework", failure.InnerException.Message);
-                    var reopened = Reopen(container, library);
-                    var empty = (DriveModulePresetInfo)reopened.FetchFolderTree().SubItems.OfType<Folder>().Single().SubItems.Single();
-                    Assert.Equal(2, empty.SlotNumber);
-                    // The device's preset is the first one stored in the new library.
-                    var back = reopened.FetchById(1);
-                    Assert.Equal((4, -6.0), (back.OutputChannels.Count, back.InputChannel.Gain));
-                    reopened.DisposeOf();
+                    // Start-up's order: the discovery services start (the availability they then report needs WPF), then the observer.
+                    StartupTests.PlaceNativeLink();
+                    StartupTests.NeedsWpf(() => container.GetExportedValue<IStartDeviceDiscoveryServicesExecutor>().Execute());
+                    modules.Start();
+                    var found = new ManualResetEventSlim();
+                    container.GetExportedValue<AttachedDeviceSupervisors>().Virtual.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+                    // As the flyout's insert: 029's list for the current brand, then its command.
+                    var entry = container.GetExportedValue<VirtualDevicesFactory>().FetchAll(CurrentBrandPrincipal.CurrentBrand.Id).Single(v => v.ModelNumber == 3548);
+                    container.GetExportedValue<InsertVirtualDeviceCommand>().Execute(entry);
+                    Assert.True(found.Wait(10000), "no NewDeviceFound");
+                    Assert.True(SpinWait.SpinUntil(() => modules.Virtual.ActiveModules.Count() == 4, 10000), "no 4 active modules");
+                    job(container, device, modules.Virtual);
                 }
                 finally
                 {
-                    device.Terminate();
-                    SpinWait.SpinUntil(() => !supervisor.AnyDevices, 10000);
+                    // As the Host's exit: the observer goes first (a module removed while it runs is announced through WPF).
+                    modules.Dispose();
+                    device?.Terminate();
+                    SpinWait.SpinUntil(() => !container.GetExportedValue<AttachedDeviceSupervisors>().AnyDevices, 10000);
                     (container.GetExportedValue<IGroupSessionInfoProvider>() as IDisposable)?.Dispose();
                 }
             }
+        }
+
+        static InputGain Input1Gain(IDevice device) => device.Layout.AllEntities.OfType<InputGain>().First(e => e.ObjectNumber == 10 && e.LayerNumber == 0);
+
+        [Fact]
+        public void A_virtual_3548s_input_1_module_saved_to_a_user_library_reads_back_with_its_gain_and_2_outputs()
+        {
+            OnVirtual3548((container, device, modules) =>
+            {
+                // Output k is routed from input (k + 1) / 2.
+                Assert.Equal(new[] { "1:1,2", "2:3,4", "3:5,6", "4:7,8" }, modules.ActiveModules
+                    .Select(m => m.Input.ChannelNo + ":" + string.Join(",", m.Outputs.Select(o => o.ChannelNo).OrderBy(n => n))).OrderBy(n => n));
+                Input1Gain(device).Value = -3.5;
+
+                // As the save branch of 017's apply dialog hands a selected module on.
+                var library = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("Mine");
+                var root = library.FetchFolderTree();
+                var module = modules.ActiveModules.Single(m => m.Input.ChannelNo == 1);
+                container.GetExportedValue<CopyDriveModule2FolderLevelProvider>().Apply(new DriveModuleDragDropPayload(module) { ActualName = " Stage L main " }, root);
+                ((IDriveModulePresetLibraryAmendable)library).Update(root);
+
+                var reopened = Reopen(container, library);
+                var info = (DriveModulePresetInfo)reopened.FetchFolderTree().SubItems.Single();
+                var back = reopened.FetchById(info.Id);
+                Assert.Equal(("Stage L main", 2, -3.5), (info.Name, back.OutputChannels.Count, back.InputChannel.Gain));
+                reopened.DisposeOf();
+            });
+        }
+
+        [Fact]
+        public void A_library_preset_loads_onto_a_virtual_3548s_module_of_as_many_outputs_and_is_refused_by_others()
+        {
+            OnVirtual3548((container, device, modules) =>
+            {
+                var module = modules.ActiveModules.Single(m => m.Input.ChannelNo == 1);
+                var library = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("Mine");
+                var factory = container.GetExportedValue<INewDriveModuleLibraryPresetFactory>();
+                IDriveModuleLibraryPreset Stored(NewDriveModuleLibraryPreset preset) =>
+                    ((IProvisionalPresetRepositoryProvider)library).FetchCurrent(((IDriveModulePresetLibraryAmendable)library).Insert(preset).Id);
+
+                // As the load branch of 017's apply dialog runs a selected module, with a preset stored from this brand's module.
+                var two = factory.Create(module);
+                two.InputChannel.Gain = -7;
+                var stored = Stored(two);
+                Assert.True(module.CanApply(stored, out var reason), reason.ToString());
+                var configurator = container.GetExportedValue<DriveModuleModelConfigurator>();
+                var model = (SupportedModelTypes)device.DeviceInfo.ModelNo;
+                Assert.True(string.IsNullOrWhiteSpace(configurator.Validate(stored, module, model)));
+                configurator.Apply(stored, module, model, false);
+                Assert.Equal(-7.0, Input1Gain(device).Value);
+
+                Assert.False(module.CanApply(Stored(factory.Create("Top", 8)), out reason));
+                Assert.Equal(DriveModulePresetApplicationReason.OutputChannelsMismatched, reason);
+                library.DisposeOf();
+            });
+        }
+
+        [Fact]
+        public void A_virtual_3548s_device_memory_preset_is_stored_in_a_user_library_and_reads_back()
+        {
+            OnVirtual3548((container, device, modules) =>
+            {
+                // The first memory slot takes a 4-output library preset as 017's memory apply writes it; the second stays empty.
+                var create = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>();
+                var source = create.Create("Source");
+                var top = container.GetExportedValue<INewDriveModuleLibraryPresetFactory>().Create("Top", 4);
+                top.InputChannel.Gain = -6;
+                var stored = source.FetchById(((IDriveModulePresetLibraryAmendable)source).Insert(top).Id);
+                var slots = device.Layout.Presets.Select(p => new DevicePresetName(p)).ToList();
+                slots[0].SetPresetData(container.GetExportedValue<IPresetBuilder>().Build(device.DeviceInfo, () => stored, true));
+                slots[0].PresetName = "Top";
+                slots[0].SetModuleType(4);
+                source.DisposeOf();
+
+                // The slots copied into a device folder of a new library, as 017's memory apply does.
+                var library = create.Create("Mine");
+                var root = library.FetchFolderTree();
+                var folder = root.AddFolder("Stage L", true);
+                folder.IsDeviceFolder = true;
+                var copy = container.GetExportedValue<CopyDevicePreset2FolderLevelProvider>();
+                CopyDevicePreset2FolderResult result = null;
+                copy.CompleteDevice += (s, r) => result = r;
+                copy.Apply(slots.Select(d => new DeviceDragDropPreset
+                {
+                    Name = d.PresetName, LockedFlag = d.LockedFlag, SlotNumber = d.SlotNumber, PresetData = d.GetPresetData(), PresetComponentNameIndices = d.PresetComponentNameIndices
+                }).ToList(), device, folder, CancellationToken.None);
+                ((IDriveModulePresetLibraryAmendable)library).Update(root);
+
+                // The stored preset's folder entry is added through the WPF dispatcher, which Mono lacks: that step alone fails.
+                var failure = Assert.Single(result.Exceptions);
+                Assert.Contains("PresentationFramework", failure.InnerException.Message);
+                var reopened = Reopen(container, library);
+                var empty = (DriveModulePresetInfo)reopened.FetchFolderTree().SubItems.OfType<Folder>().Single().SubItems.Single();
+                Assert.Equal(2, empty.SlotNumber);
+                // The device's preset is the first one stored in the new library.
+                var back = reopened.FetchById(1);
+                Assert.Equal((4, -6.0), (back.OutputChannels.Count, back.InputChannel.Gain));
+                reopened.DisposeOf();
+            });
         }
     }
 }

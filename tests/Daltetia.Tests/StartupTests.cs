@@ -44,6 +44,12 @@ namespace Daltetia.Tests
         public StartupTests()
         {
             GroupsUiMarshaller.Poster = new GroupBootstrapTests.InlinePoster();
+            PlaceNativeLink();
+        }
+
+        /// <summary>The native device link's stand-in beside the link's assembly, where the physical discovery loads it.</summary>
+        internal static void PlaceNativeLink()
+        {
             var native = Path.Combine(Path.GetDirectoryName(typeof(Almevio.NET.AlmeVio).Assembly.Location), "libAlmevioNative.so");
             if (!File.Exists(native)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAlmevioNative.so"), native);
         }
@@ -75,7 +81,7 @@ namespace Daltetia.Tests
         }
 
         /// <summary>Runs a step whose last part needs WPF, which Mono lacks: that part alone fails, on loading PresentationFramework.</summary>
-        static void NeedsWpf(Action step)
+        internal static void NeedsWpf(Action step)
         {
             var e = Record.Exception(step);
             Assert.Contains("PresentationFramework", (e as FileNotFoundException)?.Message ?? e?.ToString() ?? "ran");
