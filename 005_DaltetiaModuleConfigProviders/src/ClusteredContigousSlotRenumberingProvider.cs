@@ -48,7 +48,7 @@ namespace Daltetia.ModuleConfig.Providers
             var displaced = presets.Except(map.Select(i => i.Item2)).ToList();
             foreach(var i in displaced)
             {
-                var actualSlot = freeSlots.First();
+                var actualSlot = freeSlots.FirstOrDefault();
                 map.Add(new Tuple<int, DriveModulePresetInfo>(actualSlot, i));
                 freeSlots.Remove(actualSlot);
             }
