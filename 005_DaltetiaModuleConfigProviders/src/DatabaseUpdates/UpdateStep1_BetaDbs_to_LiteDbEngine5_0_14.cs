@@ -121,7 +121,7 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
 
 		/// <summary>
 		/// Step 1 must receive a null context and it throws if one is passed in. The new ctx is
-		/// built but the incoming context (null) is what gets returned.
+		/// built and returned for later steps.
 		/// </summary>
 		public AggregatedUpdateContextBase Execute(AggregatedUpdateContextBase context)
 		{
@@ -167,9 +167,10 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
                                         // the moved file and copies the backup to the original
                                         // path.
                                         case UpgradeDatabaseResults.Success:
+                                            var originalFilePath = file.FullName;
                                             var movedFile = MoveTo(file, destinationFolder);
                                             var movedFiletoBack = MoveTo(upgradeResult.BackupFilePath, _backUpFolder);
-                                            _rollBackFiles.Add(new UpdateStep1RollBackFiles(new FileInfo(movedFile), new FileInfo(movedFiletoBack), file.FullName));
+                                            _rollBackFiles.Add(new UpdateStep1RollBackFiles(new FileInfo(movedFile), new FileInfo(movedFiletoBack), originalFilePath));
 			                                break;
                                         case UpgradeDatabaseResults.WrongFormat:
                                             MoveToUnsuportedFolder(file);
@@ -205,7 +206,7 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
                 // MoveToUnsuportedFolder must not be called after Execute returns.
                 _fileNaming.Dispose(); 
             }
-			return context;
+			return ctx;
 		}
 
 	    public AggregatedUpdateContextBase Rollback(AggregatedUpdateContextBase context)
@@ -255,9 +256,10 @@ namespace Daltetia.ModuleConfig.Providers.DatabaseUpdates
         {
             var fileName = _fileNaming.Value.NextName(_unsupportedRepoFolder.EnumerateFiles("*", SearchOption.TopDirectoryOnly).ToList(), sourceFile.Name);
             var moveTo = Path.Combine(_unsupportedRepoFolder.FullName,fileName);
+            var originalFilePath = sourceFile.FullName;
             WriteToLog(String.Format(Resources.MovingFile, sourceFile.FullName, moveTo));
             sourceFile.MoveTo(moveTo);
-            _rollBackFiles.Add(new UpdateStep1RollBackFiles(new FileInfo(moveTo), sourceFile.FullName));
+            _rollBackFiles.Add(new UpdateStep1RollBackFiles(new FileInfo(moveTo), originalFilePath));
             // The warning is shown once per run, however many files are unsupported.
             if (!_notSupportedNotified)
             {
