@@ -350,7 +350,7 @@ namespace Daltetia.ModuleConfig.Providers {
                         } else {
                             bw.Write( _reverseEndian.Parse( (short) 1 ) );
                         }
-                        var value = item.GarsanixBinaryValue ?? new byte[1] { 0 };
+                        var value = item.GarsanixBinaryValue != null && item.GarsanixBinaryValue.Length > 0 ? item.GarsanixBinaryValue : new byte[1] { 0 };
                         bw.Write( value );
                         continue;
                     }
