@@ -77,7 +77,7 @@ namespace Daltetia.ModuleConfig.Providers
             {
                 lock (_userLibLock)
                 {
-                    return _userLibraries;
+                    return _userLibraries.ToList();
                 }
             }
         }
@@ -96,7 +96,7 @@ namespace Daltetia.ModuleConfig.Providers
             {
                 lock (_masterLibLock)
                 {
-                    return _masterLibraries;
+                    return _masterLibraries.ToList();
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Daltetia.ModuleConfig.Providers
                 {
                     lock (_userLibLock)
                     {
-                        return UnsafeAllLibraries;
+                        return UnsafeAllLibraries.ToList();
                     }
                 }
             }
