@@ -75,12 +75,12 @@ namespace Daltetia.ModuleConfig.Providers
                         {
                             if (apBridge.Value)
                             {
-                                // A bridged output advances the counter by two and takes the
-                                // advanced value.
+                                // A bridged output takes the current value and advances the
+                                // counter by two.
                                 return new
                                 {
                                     OutputChannel = c,
-                                    ChannelNo = (channelNo += 2)
+                                    ChannelNo = (channelNo += 2) - 2
                                 };
                             }
                         }
