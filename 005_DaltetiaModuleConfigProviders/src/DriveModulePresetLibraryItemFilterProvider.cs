@@ -44,7 +44,7 @@ namespace Daltetia.ModuleConfig.Providers
     private static void RemoveUnusedPresetInfo(ILiteDatabase conn, int[] presetsInFolder)
     {
       var presetsInFolderEx = new BsonArray(presetsInFolder.Select(a => new BsonValue(a)));
-            var deleteQuery = Query.Not("_id", presetsInFolderEx);
+            var deleteQuery = BsonExpression.Create("(_id IN @0) = false", presetsInFolderEx);
 
       var pac = conn.GetCollection<DriveModuleLibraryPresetAttachmentsInfoLiteDb>(Properties.Resources.PresetAttachmentsInfoCollection);
       pac.DeleteMany(deleteQuery);
