@@ -93,7 +93,19 @@ namespace Daltetia.ModuleConfig.Providers
         {
             // The token is checked only between steps inside Work, so a cancel takes effect at the
             // next check and not mid-copy.
-            Task.Run(() => Work(token));
+            Task.Run(() =>
+            {
+                try
+                {
+                    Work(token);
+                }
+                catch (Exception)
+                {
+                    // The task queue's Failed needs a result view model, which this task has none
+                    // of, so a failure ends the task as cancelled.
+                    Cancelled();
+                }
+            });
         }
 
         private void Work(CancellationToken token)
