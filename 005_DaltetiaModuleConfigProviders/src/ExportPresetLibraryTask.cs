@@ -76,9 +76,20 @@ namespace Daltetia.ModuleConfig.Providers
 
         public void Start(CancellationToken token)
         {
-            // The token is also passed to Task.Run, so a cancel before scheduling skips Work and
-            // neither Cancelled nor Completed is raised.
-            Task.Run(() => Work(token), token);
+            // The token is checked inside Work, so a cancel before scheduling still raises Cancelled.
+            Task.Run(() =>
+            {
+                try
+                {
+                    Work(token);
+                }
+                catch (Exception)
+                {
+                    // The task queue's Failed needs a result view model, which this task has none
+                    // of, so a failure ends the task as cancelled.
+                    Cancelled();
+                }
+            });
         }
 
         public void Work(CancellationToken token)
