@@ -65,7 +65,7 @@ namespace Daltetia.ModuleConfig.Providers
 			try
 			{
 				// Disposing this export context does not close db: on success the database is
-				// handed on to the returned repo, and only the catch block disposes it.
+				// handed on to the returned repo, and otherwise it is disposed below.
 				using (ExportLifetimeContext<ISecureLiteDatabaseProvider> ctx = _dbFactory.CreateExport())
 				{
 					db = ctx.Value.Open(filename);
@@ -99,7 +99,8 @@ namespace Daltetia.ModuleConfig.Providers
 				}
 
 				// Neither identity collection exists, so the file is not a preset library; the
-				// database stays open here because db is only disposed on failure.
+				// database is released here because no repo takes ownership of it.
+				db.Dispose();
 				connection = null;
 				return false;
 			}
