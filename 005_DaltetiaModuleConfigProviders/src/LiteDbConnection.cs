@@ -31,20 +31,26 @@ namespace Daltetia.ModuleConfig.Providers
 
 		/// <summary>
 		/// The source file stays locked while open, so it is closed first and only reopened after
-		/// the copy. If File.Copy throws, Db is left disposed and the collections still point at
-		/// it.
+		/// the copy. Db is reopened and the collections fetched again even when the copy fails.
 		/// </summary>
 		public void CopyTo(string destinationFilePath)
 		{
 			{
 				Db.Dispose(); // releases all locks
-				File.Copy(Path, destinationFilePath, true);
 
 				using (ExportLifetimeContext<ISecureLiteDatabaseProvider> ctx = _dbFactory.CreateExport())
 				{
-					// Opening the copy and disposing it straight away only checks that the copy
-					// can be opened.
-					using (LiteDB.ILiteDatabase dest = ctx.Value.Open(destinationFilePath))
+					try
+					{
+						File.Copy(Path, destinationFilePath, true);
+
+						// Opening the copy and disposing it straight away only checks that the copy
+						// can be opened.
+						using (LiteDB.ILiteDatabase dest = ctx.Value.Open(destinationFilePath))
+						{
+						}
+					}
+					finally
 					{
 						// Reopening replaces Db, so every collection must be fetched again from
 						// the new instance.
