@@ -246,7 +246,7 @@ namespace Daltetia.ModuleConfig.Providers
                         attcInf.DeletedAttachments.ToList().ForEach(a => _connection.ProvisionalPresetNoteAttachments.Delete(a.Id));
                     }
                 }
-                _connection.ProvisionalPresetNoteAttachments.Delete(i.Id);
+                _connection.ProvisionalPresetsAttachmentsInfo.Delete(i.Id);
             });
         }
 
@@ -364,7 +364,7 @@ namespace Daltetia.ModuleConfig.Providers
             if (!versionDirectory.Exists) Directory.CreateDirectory(versionDirectory.FullName);
             var files = FindVersionBackups(versionDirectory);
             // only keep 10 versions
-            foreach (var f in files.OrderBy(a => a.LastWriteTime).Skip(10))  TryDelete(f.FullName);
+            foreach (var f in files.OrderByDescending(a => a.LastWriteTime).Skip(10))  TryDelete(f.FullName);
             File.Copy(FilePath, fileVersionPath, true);
         }
 
@@ -682,13 +682,19 @@ namespace Daltetia.ModuleConfig.Providers
         #endregion
 
         /// <summary>
-        /// If CopyTo throws, IsReady stays false.
+        /// IsReady is restored even if CopyTo throws.
         /// </summary>
         public void CopyTo(string destinationFilePath)
         {
             IsReady = false;
-            _connection.CopyTo(destinationFilePath);
-            IsReady = true;
+            try
+            {
+                _connection.CopyTo(destinationFilePath);
+            }
+            finally
+            {
+                IsReady = true;
+            }
         }
 
         /// <summary>
