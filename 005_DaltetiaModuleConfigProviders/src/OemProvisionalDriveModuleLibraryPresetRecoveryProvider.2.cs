@@ -116,7 +116,14 @@ namespace Daltetia.ModuleConfig.Providers
                 var retrieve = new RetrieveDriveModulePresetProvider();
                 var connectedPreset = retrieve.Fetch(this._connection, this.Preset.Id);
                 // If the guard rejects the preset, nothing is written to the provisional store.
-                _guardExport.Value.Assert(this.Preset, nameof(Preset));
+                try
+                {
+                    _guardExport.Value.Assert(this.Preset, nameof(Preset));
+                }
+                catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.Security.SecurityException)
+                {
+                    return;
+                }
                 var update = new UpdateProvisionalPresetProvider();
                 update.Update(
                     this._connection,
