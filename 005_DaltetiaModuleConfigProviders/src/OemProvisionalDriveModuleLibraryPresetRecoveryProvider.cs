@@ -143,7 +143,14 @@ namespace Daltetia.ModuleConfig.Providers
 
                 // The guard checks the preset before the write, so the update runs only if Assert
                 // returns normally.
-                _guardExport.Value.Assert(Preset, nameof(Preset));
+                try
+                {
+                    _guardExport.Value.Assert(Preset, nameof(Preset));
+                }
+                catch (Exception)
+                {
+                    return;
+                }
 
                 var updater = new UpdateProvisionalPresetProvider();
                 updater.Update(_connection, (DriveModuleLibraryPreset)Preset);
