@@ -62,7 +62,7 @@ namespace Daltetia.ModuleConfig.Providers
         private static void RemoveUnusedPresetInfo(LiteDB.ILiteDatabase conn, int[] presetsInFolder)
         {
             LiteDB.BsonArray values = new LiteDB.BsonArray(presetsInFolder.Select(a => new LiteDB.BsonValue(a)));
-            var deleteOtherPresetsExpression = LiteDB.Query.Not("_id", values);
+            var deleteOtherPresetsExpression = LiteDB.BsonExpression.Create("(_id IN @0) = false", values);
 
             LiteDB.ILiteCollection<DriveModuleLibraryPresetAttachmentsInfoLiteDb> attachs = conn.GetCollection<DriveModuleLibraryPresetAttachmentsInfoLiteDb>(Daltetia.ModuleConfig.Providers.Properties.Resources.PresetAttachmentsInfoCollection);
             attachs.DeleteMany(deleteOtherPresetsExpression);
