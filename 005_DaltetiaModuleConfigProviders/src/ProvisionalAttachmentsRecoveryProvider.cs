@@ -110,6 +110,7 @@ namespace Daltetia.ModuleConfig.Providers
                     //Again, this change will not persist after close.
                     _attachmentsInfoSubject.IsAltered = true;
                     _connection.ProvisionalPresetsAttachmentsInfo.Update(_attachmentsInfoSubject);
+                    _models.Remove(note);
                     note.Dispose();
                 }
 
@@ -232,9 +233,9 @@ namespace Daltetia.ModuleConfig.Providers
                         default:
                             throw new NotImplementedException();
                     }
-
-                    _connection.ProvisionalPresetsAttachmentsInfo.DeleteMany(i => i.PresetId == _attachmentsInfoSubject.PresetId);
                 }
+
+                _connection.ProvisionalPresetsAttachmentsInfo.DeleteMany(i => i.PresetId == _attachmentsInfoSubject.PresetId);
             }
         }
 
