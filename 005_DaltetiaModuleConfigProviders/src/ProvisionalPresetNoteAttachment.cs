@@ -108,6 +108,11 @@ namespace Daltetia.ModuleConfig.Providers
         {
             lock (SyncRoot)
             {
+                if (_isDisposed)
+                {
+                    return;
+                }
+
                 // Disarms the timer so it fires again only after another edit.
                 _autoSaveTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
@@ -151,14 +156,12 @@ namespace Daltetia.ModuleConfig.Providers
                 {
                     // System.Threading.Timer.Dispose() returns without waiting for a callback
                     // already running.
-                    _autoSaveTimer.DisposeOf();
                     //Ensure to finish current save and then dispose
                     lock (SyncRoot)
                     {
-
+                        _autoSaveTimer.DisposeOf();
+                        _isDisposed = true;
                     }
-
-                    _isDisposed = true;
                 }
             }
         }
