@@ -339,10 +339,8 @@ namespace Daltetia.ModuleConfig.Providers
                             attSubject.DeletedAttachments.ToList().ForEach(
                                 a => _connection.ProvisionalPresetNoteAttachments.Delete(a.Id));
                         }
+                        _connection.ProvisionalPresetsAttachmentsInfo.Delete(i.Id);
                     }                    
-                    // Also deletes any draft note whose id equals the preset id. Attachment ids
-                    // and preset ids share this key space here.
-                    _connection.ProvisionalPresetNoteAttachments.Delete(i.Id);
                 });
         }
 
@@ -444,8 +442,14 @@ namespace Daltetia.ModuleConfig.Providers
         public void CopyTo(string destinationFilePath)
         {
             IsReady = false;
-            _connection.CopyTo(destinationFilePath);
-            IsReady = true;
+            try
+            {
+                _connection.CopyTo(destinationFilePath);
+            }
+            finally
+            {
+                IsReady = true;
+            }
         }
 
         public async Task<IPresetLibraryManuscript> CreateManuscript(
