@@ -354,7 +354,7 @@ namespace Daltetia.ModuleConfig.Providers
 					nacentAtt.Attachments?.ToList().ForEach(a => _connection.ProvisionalPresetNoteAttachments.Delete(a.Id));
 					nacentAtt.DeletedAttachments?.ToList().ForEach(a => _connection.ProvisionalPresetNoteAttachments.Delete(a.Id));
 				}
-				_connection.ProvisionalPresetNoteAttachments.Delete(i.Id);
+				_connection.ProvisionalPresetsAttachmentsInfo.Delete(i.Id);
 			});
 		}
 
@@ -458,8 +458,14 @@ namespace Daltetia.ModuleConfig.Providers
 		{
 			// The library reports not ready while its file is being copied.
 			IsReady = false;
-			_connection.CopyTo(destinationFilePath);
-			IsReady = true;
+			try
+			{
+				_connection.CopyTo(destinationFilePath);
+			}
+			finally
+			{
+				IsReady = true;
+			}
 		}
 
 		public async Task<IPresetLibraryManuscript> CreateManuscript(string repositoryName, string companyName,
