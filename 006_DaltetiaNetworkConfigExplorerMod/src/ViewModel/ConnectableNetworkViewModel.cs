@@ -24,7 +24,7 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
         /// Fixed values: this type never holds devices; the WithDevices wrapper keeps the real
         /// list.
         /// </summary>
-        public bool HasDevices => true;
+        public bool HasDevices => false;
         /// <summary>
         /// A new empty list is returned on each read, so items added to it are lost.
         /// </summary>
