@@ -23,9 +23,9 @@ namespace Daltetia.Graphing.Services
                 var sum = default(Complex);
                 var lastTap = firCoeffs.Length - 1;
 
-                // The last tap is excluded from the sum. An empty coefficient array gives a sum of
+                // Every tap, the last included, is summed. An empty coefficient array gives a sum of
                 // 0, which clamps to -1000 dB.
-                for (var tap = 0; tap < lastTap; tap++)
+                for (var tap = 0; tap <= lastTap; tap++)
                 {
                     var coeff = new Complex(firCoeffs[tap], 0);
                     var angle = tap * w;
