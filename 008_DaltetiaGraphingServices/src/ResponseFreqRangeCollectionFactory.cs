@@ -123,6 +123,10 @@ namespace Daltetia.Graphing.Services
                 throw new ArgumentOutOfRangeException(nameof(startFrequency), 
                                                       startFrequency,
                                                       ExceptionMessages.NegativeFrequencyNotPermitted);
+            if(startFrequency == 0)
+                throw new ArgumentOutOfRangeException(nameof(startFrequency), 
+                                                      startFrequency,
+                                                      string.Format(ExceptionMessages.GreaterThanValue, "0"));
             // Points are sorted first, so both the duplicate check and the slice order follow
             // ascending frequency.
             var pointsToProcess = endFrequencyPoints.OrderBy(i => i).ToList();
