@@ -103,7 +103,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.Providers
     private int CompareIpAddressesNumerically(int[] a, int[] b)
     {
       return a.Zip(b,
-          (aa, bb) => bb - aa)
+          (aa, bb) => aa - bb)
           .FirstOrDefault(e => e != 0);
     }
 
