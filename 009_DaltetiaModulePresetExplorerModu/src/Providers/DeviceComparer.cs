@@ -107,13 +107,13 @@ namespace Daltetia.ModulePreset.Explorer.Module.Providers
         }
 
         /// <summary>
-        /// The result is the first nonzero difference b - a. For a = [10,0,0,5] and b = [10,0,0,2]
-        /// it is -3. Zip stops at the shorter array, and equal prefixes give 0.
+        /// The result is the first nonzero difference a - b. For a = [10,0,0,5] and b = [10,0,0,2]
+        /// it is 3. Zip stops at the shorter array, and equal prefixes give 0.
         /// </summary>
         private int CompareIpAddressesNumerically(int[] a, int[] b)
         {
             return a
-                .Zip(b, (aa, bb) => bb - aa)
+                .Zip(b, (aa, bb) => aa - bb)
                 .FirstOrDefault(e => e != 0);
         }
 
