@@ -62,11 +62,11 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 () =>
                     {
                         // Indeterminate only makes sense for a partial selection; with none or all
-                        // selected the cycle falls back to Deselect, so the next click starts
-                        // over.
+                        // selected the cycle moves on to Select.
                         if (SelectedDevicePresetNames.Count == 0 || SelectedDevicePresetNames.Count == PresetNames.Count)
                         {
-                            CheckboxState = CheckboxState.Deselect;
+                            SetIsSelectedProperty(true);
+                            CheckboxState = CheckboxState.Select;
                         }
                         else
                         {
@@ -273,7 +273,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
                 //There's either read only slots to be overwritten or not enough free slots to accomodate unassigned presets
                 List<DevicePresetName> unoccupiedSlots = slots
-                    .Where(i => i.IsEmpty)
+                    .Where(i => i.IsEmpty && requiredSlots.All(r => r.SlotNumber != i.SlotNumber))
                     .ToList();
 
                 // For example, requests for slots 2 and 5 with slot 5 locked report "Slot(s) [5]
@@ -306,8 +306,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                                          "] not allowed");
                 }
 
-                // Free slots are counted before any placement, so a requested slot that is
-                // currently empty still counts as free here. For example, 3 unnumbered presets and
+                // Free slots are counted before any placement, and a requested slot that is
+                // currently empty does not count as free here. For example, 3 unnumbered presets and
                 // 2 empty slots are rejected.
                 if (unassignedSlots.Count > unoccupiedSlots.Count)
                 {
@@ -425,10 +425,10 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 }
 
                 SelectedDevicePresetNames.Add(item);
+                SetIndeterminateIsSelectedProperty();
                 CheckboxState = SelectedDevicePresetNames.Count == PresetNames.Count
                     ? CheckboxState.Select
                     : CheckboxState.Indeterminate;
-                SetIndeterminateIsSelectedProperty();
             }
             else
             {
