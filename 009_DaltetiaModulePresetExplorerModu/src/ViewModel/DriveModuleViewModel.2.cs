@@ -195,7 +195,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                     // Only the first dragged slot is recalled; with an empty slot list nothing
                     // changes.
                     var presetNo = dev.Presets.FirstOrDefault()?.SlotNumber;
-                    if (presetNo != null)
+                    if (presetNo != null && _presetNumber != null)
                         _presetNumber.Value = (int) presetNo;
                     return;
 
