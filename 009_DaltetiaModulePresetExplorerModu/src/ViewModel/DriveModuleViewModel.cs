@@ -99,6 +99,11 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         /// </summary>
         public void Init(DriveModule module)
         {
+            if (_subject != null)
+            {
+                _subject.RouteAdded -= Subject_RouteAdded;
+                _subject.RouteRemoved -= Subject_RouteRemoved;
+            }
             _subject = module;
             lock (Outputs)
             {
@@ -128,9 +133,12 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             Subject.RouteAdded += Subject_RouteAdded;
             Subject.RouteRemoved += Subject_RouteRemoved;
 
+            _deviceModuleSelectionState.SelectionChanged -= ExplorerSelectionChanged;
+            _ctrlShiftPressStateLtc.Value.CtrlOrShiftPressedEvent -= CtrlShiftPressState_CtrlOrShiftPressedEvent;
             _deviceModuleSelectionState.SelectionChanged += ExplorerSelectionChanged;
             _ctrlShiftPressStateLtc.Value.CtrlOrShiftPressedEvent += CtrlShiftPressState_CtrlOrShiftPressedEvent;
             // Only DSP inputs carry a preset number. For other inputs _presetNumber stays unset.
+            _presetNumber = null;
             if (module.Input is IInputDspModel i2)
             {
                 _presetNumber = i2.PresetNumber;
@@ -254,7 +262,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                         // Only the slot of the first dropped preset is used. An empty preset list
                         // changes nothing.
                         var newPresetNumber = devicePresetDropDataObject.Presets.FirstOrDefault()?.SlotNumber;
-                        if (newPresetNumber.HasValue)
+                        if (newPresetNumber.HasValue && _presetNumber != null)
                         {
                             _presetNumber.Value = newPresetNumber.Value;
                         }
