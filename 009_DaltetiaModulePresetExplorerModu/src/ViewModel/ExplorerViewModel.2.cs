@@ -64,8 +64,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             _itemsView.Filter = DefaultFilter;
             _itemsView.CurrentChanged += SelectedModuleChanged;
             _itemsView.CollectionChanged += (s, e) => RefreshView();
-            // StartCommand reports it can run again until _started is set at the end of StartUp;
-            // CanExecute is not re-raised here.
+            // StartCommand reports it can run until _started is set when StartUp begins;
+            // CanExecute is re-raised there.
             _startCommand = new DelegateCommand(async () => await StartUp(), () => !_started);
             _locateCommand = new DelegateCommand<DeviceViewModelBase>((deviceVm) =>
             {
@@ -100,6 +100,9 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
         private async Task StartUp()
         {
+            if (_started) return;
+            _started = true;
+            _startCommand.RaiseCanExecuteChanged();
             View = ExplorerViews.Starting;
 
             // With no discovery services, StartUp stops before modules are loaded or any events
@@ -181,9 +184,9 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             }, true);
             _modulesObserver.Physical.ModuleRemoved += (s, e) => Application.Current?.Dispatcher?.Invoke(() =>
             {
-                // First throws if the device is not listed; the removed module's device must
-                // already be in _items.
-                var deviceVm = _items.First(i => i.Device == e.Module.SourceDevice);
+                // A module whose device is not in _items is ignored.
+                var deviceVm = _items.FirstOrDefault(i => i.Device == e.Module.SourceDevice);
+                if (deviceVm == null) return;
                 var toRemoveMi = deviceVm.Modules.FirstOrDefault(i => i.Equals(e.Module));
                 if (toRemoveMi == null) return;
                 deviceVm.Modules.Remove(toRemoveMi);
@@ -218,7 +221,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             });
             _modulesObserver.Virtual.ModuleRemoved += (s, e) => Application.Current?.Dispatcher?.Invoke(() =>
             {
-                var deviceVm = _items.First(i => i.Device == e.Module.SourceDevice);
+                var deviceVm = _items.FirstOrDefault(i => i.Device == e.Module.SourceDevice);
+                if (deviceVm == null) return;
                 var toRemoveMi = deviceVm.Modules.FirstOrDefault(i => i.Equals(e.Module));
                 if (toRemoveMi == null) return;
                 var result = deviceVm.Modules.Remove(toRemoveMi);
@@ -236,7 +240,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 var currentItem = (DeviceViewModelBase) _itemsView.CurrentItem;
             };
             // Waits three seconds on a pool thread, then refreshes View on the UI thread so late
-            // devices are shown before _started is set.
+            // devices are shown.
             var wait = Task.Factory.StartNew(() => Task.Delay(TimeSpan.FromSeconds(3)).Wait());
             await wait.ContinueWith(r => { RefreshView(); },
                 TaskScheduler.FromCurrentSynchronizationContext());
