@@ -327,6 +327,9 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
         private async Task StartUp()
         {
+            if (_started) return;
+            _started = true;
+            _startCommand.RaiseCanExecuteChanged();
             View = ExplorerViews.Starting;
 
             if (CurrentSessionConfiguration.CurrentSortOrder != PrepareDriveModuleSortTypeEnum.NameAscending)
@@ -416,8 +419,8 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
                 RefreshView();
             }, TaskScheduler.FromCurrentSynchronizationContext());
 
-            // Only now does the start command's condition turn false; the faulty-discovery path
-            // sets it at once.
+            // The start command's condition turned false when start-up began; the
+            // faulty-discovery path sets it again.
             _started = true;
 
         }
@@ -472,7 +475,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
         private System.Collections.Generic.List<DriveModuleViewModel> GetDriveViewModels()
         {
-            System.Collections.Generic.List<DeviceViewModelBase>  items = _items.ToList();
+            System.Collections.Generic.List<DeviceViewModelBase>  items;
             lock (_items)
             {
                 items = _items.ToList();
