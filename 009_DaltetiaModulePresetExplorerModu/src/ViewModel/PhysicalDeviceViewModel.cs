@@ -153,9 +153,12 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
         private void SyncInterface_Completed(object sender, EventArgs e)
         {
-            // Completed only sets progress to 100; IsSynchronizing is cleared by Timeout or
-            // Terminated alone.
-            _ = System.Windows.Application.Current?.Dispatcher?.Invoke(() => SyncProgress = 100);
+            // Completed sets progress to 100 and clears IsSynchronizing.
+            System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
+            {
+                SyncProgress = 100;
+                IsSynchronizing = false;
+            });
         }
 
         private void Device_Unavailable(object sender, EventArgs e)
