@@ -134,6 +134,7 @@ namespace Almevio.NET
             {
                 _connDetails.Disconnect();
             }
+            GC.SuppressFinalize(this);
         }
     }
 
