@@ -87,6 +87,10 @@ namespace Almevio.NET
             AlmevioNative.RegisterLogLevelHandler(Marshal.GetFunctionPointerForDelegate(_loggingDelegate));
  
             _lastIahCheck = DateTime.UtcNow;
+            if (_cancellationTokenSource == null)
+            {
+                _cancellationTokenSource = new CancellationTokenSource();
+            }
             // The monitor runs even when no announcements arrive, so silent devices still expire.
             Task.Run(() => MonitorDevicesAsync(), _cancellationTokenSource.Token);
         }
