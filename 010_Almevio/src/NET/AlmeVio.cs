@@ -87,6 +87,8 @@ namespace Almevio.NET {
             _lastIahCheck = DateTime.UtcNow;
             // The token only keeps the task from starting if it is already cancelled. After that
             // MonitorDevicesAsync watches it itself.
+            if (_cancellationTokenSource == null)
+                _cancellationTokenSource = new CancellationTokenSource();
             Task.Run(MonitorDevicesAsync, _cancellationTokenSource.Token);
         }
         
