@@ -86,6 +86,8 @@ namespace Almevio.NET
                         Marshal.GetFunctionPointerForDelegate(_deviceListener.OnDisconnect),
                         retryCount))
                     {
+                        _deviceListener.Dispose();
+                        _deviceListener = null;
                         _almeVio.NotifyDeviceConnectionLost(GarsanixHandle);
                         throw new ExternalException($"{HostName} failed to connect.");
                     }
@@ -110,6 +112,8 @@ namespace Almevio.NET
                         Marshal.GetFunctionPointerForDelegate(_deviceListener.OnDisconnect),
                         Marshal.GetFunctionPointerForDelegate(_deviceListener.OnConnected)))
                     {
+                        _deviceListener.Dispose();
+                        _deviceListener = null;
                         _almeVio.NotifyDeviceConnectionLost(GarsanixHandle);
                         throw new ExternalException($"{HostName} failed to connect.");
                     }
