@@ -21,7 +21,8 @@ namespace Almevio.NET.Logging
 
         /// <summary>
         /// structure must not be null, because GetType is called on it. Primitives and strings
-        /// print inline. Other types list their public properties, then their public fields.
+        /// print inline. Other types list their public properties, then their public fields,
+        /// skipping members of a value type's own type.
         /// </summary>
         internal static string GetStructAsString(object structure, int tabCount = 0)
         {
@@ -33,11 +34,15 @@ namespace Almevio.NET.Logging
             builder.AppendLine($"{tabs}{{");
             foreach (PropertyInfo propertyInfo in type.GetProperties())
             {
+                if (type.IsValueType && propertyInfo.PropertyType == type)
+                    continue;
                 var labelAndValueStr = PrintLabelAndValue(propertyInfo.PropertyType, propertyInfo.Name, propertyInfo.GetValue(structure), tabCount + 1);
                 builder.AppendLine(labelAndValueStr);
             }
             foreach (FieldInfo fieldInfo in type.GetFields())
             {
+                if (type.IsValueType && fieldInfo.FieldType == type)
+                    continue;
                 var labelAndValueStr = PrintLabelAndValue(fieldInfo.FieldType, fieldInfo.Name, fieldInfo.GetValue(structure), tabCount + 1);
                 builder.AppendLine(labelAndValueStr);
             }
@@ -63,7 +68,7 @@ namespace Almevio.NET.Logging
                     foreach (var c in collection)
                     {
                         // Elements are printed at the label's indent, not one level deeper.
-                        builder.AppendLine(GetStructAsString(c, tabCount) ?? "");
+                        builder.AppendLine(c == null ? tabs + "null" : GetStructAsString(c, tabCount) ?? "");
                     }
                     builder.AppendLine($"{tabs}]");
                 }
