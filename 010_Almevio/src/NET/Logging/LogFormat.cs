@@ -19,8 +19,8 @@ namespace Almevio.NET.Logging
         /// <returns>A string containing the formatted name/value pairs (JSON-like)</returns>
         internal static string GetStructAsString(object structure, int tabCount = 0)
         {
-            // structure must not be null, since GetType would throw. This includes each item of a
-            // printed collection.
+            // structure must not be null, since GetType would throw. A null item of a printed
+            // collection prints as null instead.
             var type = structure.GetType();
             string thisTab = IndentForTabs(tabCount);
             if (type.IsPrimitive || type == typeof(string))
@@ -78,10 +78,10 @@ namespace Almevio.NET.Logging
             {
                 sb.AppendLine(tab + name + ": [");
                 foreach (var obj in collection)
-                    sb.AppendLine(GetStructAsString(obj, tabCount) ?? "");
+                    sb.AppendLine(obj == null ? tab + "null" : GetStructAsString(obj, tabCount) ?? "");
                 sb.AppendLine(tab + "]");
             }
-            else if (type.IsPrimitive || type == typeof(string))
+            else if (type.IsPrimitive || type == typeof(string) || value is Enum || value is decimal || value is DateTime)
             {
                 sb.Append(string.Format("{0}{1}: {2}", tab, name, value));
             }
