@@ -26,7 +26,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
             _meterLevelVisual = new DrawingVisual();
             _peakVisual = new DrawingVisual();
             // Child order sets the drawing order: the level bar first, then the peak bar on top.
-            // The background visual is added after these, so it is drawn last.
+            // The background visual is inserted before these, so it is drawn first, underneath.
             _visualChildren = new VisualCollection(this) { _meterLevelVisual, _peakVisual };
             Opacity = 0.75;
             // Creates the background visual for the default brush before any binding sets
@@ -295,7 +295,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
             if (createVisual)
             {
                 _backgroundVisual = new DrawingVisual();
-                _visualChildren.Add(_backgroundVisual);
+                _visualChildren.Insert(0, _backgroundVisual);
                 _drawBackgound = true;
             }
             else
@@ -311,9 +311,10 @@ namespace Daltetia.TuneDriveModule.Module.Controls
         {
             if (!_drawBackgound || _isRectangleEmpty) return;
 
+            var backgroundVisual = _backgroundVisual;
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                using (var dc = _backgroundVisual.RenderOpen())
+                using (var dc = backgroundVisual.RenderOpen())
                 {
                     dc.DrawRectangle(BackgroundBrush, null, _controlRectangle);
                 }
