@@ -333,7 +333,7 @@ namespace Daltetia.TuneDriveModule.Module.Controls
             if (useBackgroundBrush)
             {
                 _backgroundVisual = new DrawingVisual();
-                _visualChildren.Add(_backgroundVisual);
+                _visualChildren.Insert(0, _backgroundVisual);
                 _drawBackgound = true;
             }
             else
@@ -353,11 +353,13 @@ namespace Daltetia.TuneDriveModule.Module.Controls
         {
             if (_drawBackgound && !_isRectangleEmpty)
             {
+                var backgroundVisual = _backgroundVisual;
+
                 // Dispatcher is used to avoid cross thread manipulating the DrawingVisuals
                 Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
-                        using (DrawingContext dc = _backgroundVisual.RenderOpen())
+                        using (DrawingContext dc = backgroundVisual.RenderOpen())
                         {
                             dc.DrawRectangle(BackgroundBrush, null, _controlRectangle);
                         }
