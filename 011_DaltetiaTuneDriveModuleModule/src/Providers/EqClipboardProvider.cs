@@ -144,9 +144,9 @@ namespace Daltetia.TuneDriveModule.Module.Providers
                         }
 
                         copiedObject = null;
-                        // A matching format whose XML fails to deserialise still returns true,
-                        // with a null result, so callers must check copiedObject for null.
-                        return true;
+                        // A matching format whose XML fails to deserialise returns false,
+                        // with a null result.
+                        return false;
                     }
                     catch (Exception)
                     {
