@@ -57,10 +57,12 @@ namespace Daltetia.TuneDriveModule.Module.Providers
         
         public void Start()
         {
+            // With no values there is nothing to judge and the callbacks are not invoked.
+            if (!_observer.Values.Any()) return;
+
             _observer.Start();
 
             // Start evaluates at once, so the callbacks should be assigned before Start is called.
-            // When values are unambiguous and the set is empty, First() throws.
             if (_observer.AreValuesAmbigious)
                 Evaluate();
             else
@@ -152,10 +154,10 @@ namespace Daltetia.TuneDriveModule.Module.Providers
 
                 //If value(s) is prohibited to be seen by the user, is his level high?
                 //If exists at least one prohibited value and nobody else other than him can see these values
-                //then we care the minimum value and the rest do not matter
+                //then we care the maximum value and the rest do not matter
                 if (otherwiseInvisibles.Any() && hideLevelOemIds.Length == 1)
                 {
-                    var hideLevel = otherwiseInvisibles.Min();
+                    var hideLevel = otherwiseInvisibles.Max();
                 otherwiseVisible = (hideLevel <= CurrentUserSecuityPrincipal.HideLevel &&
                             CurrentUserSecuityPrincipal.AccountId == hideLevelOemIds.Single());
                 }
