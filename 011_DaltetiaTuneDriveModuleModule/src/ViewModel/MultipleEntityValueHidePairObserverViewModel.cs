@@ -286,11 +286,11 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         }
         private void Clear(int finalState)
         {
-            // Already cleared or disposed: nothing to detach, and items stay as they are.
-            if (_fsm.CurrentState == FSM.Closing || _fsm.CurrentState == FSM.Closed || _fsm.CurrentState == FSM.Disposed) return;
+            // Already closing or disposed: nothing to detach, and items stay as they are.
+            if (_fsm.CurrentState == FSM.Closing || _fsm.CurrentState == FSM.Disposed) return;
 
             SpinWait sw = new SpinWait();
-            while (!_fsm.TryTransition(FSM.Active, FSM.Closing)) sw.SpinOnce();
+            while (!_fsm.TryTransition(FSM.Active, FSM.Closing) && !_fsm.TryTransition(FSM.Closed, FSM.Closing)) sw.SpinOnce();
 
             _currentRegistrar = _closedRegistrator; //cant register after starting
             // An empty selection is presented as hidden until new pairs are registered and
