@@ -343,6 +343,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         private async Task Load(IEnumerable<Tuple<IInputChannel, IRelativeDeadbandObserver<RelativeGainDeadband>>> selection)
         {
             _busyIndicator.ViewBusy(this);
+            try
+            {
 
             // Curves and parameter rows are built once, from the first selected channel's model,
             // and reused for every later selection. Every selected channel must therefore expose
@@ -467,9 +469,13 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
 
             _highShelfFirParams.Init(dsps);
 
-            // ViewReady is not reached if any lookup above throws, so the busy state set at the
-            // start of Load stays on in that case.
-            _busyIndicator.ViewReady(this);
+            }
+            finally
+            {
+                // ViewReady is reached even if any lookup above throws, so the busy state set at
+                // the start of Load is always cleared.
+                _busyIndicator.ViewReady(this);
+            }
         }
 
         private void ClearSelection()
