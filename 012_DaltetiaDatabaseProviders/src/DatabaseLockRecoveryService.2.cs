@@ -276,6 +276,10 @@ namespace Daltetia.Database.Providers
                 if (!File.Exists(lockFilePath))
                     return false;
 
+                // A journal holds rollback data for an interrupted write, so it is never removed here.
+                if (lockFilePath.EndsWith("-journal", StringComparison.OrdinalIgnoreCase))
+                    return false;
+
                 var fileInfo = new System.IO.FileInfo(lockFilePath);
                 // Age uses local LastWriteTime, so a file written in the future gives a negative
                 // age and is never treated as stale.
