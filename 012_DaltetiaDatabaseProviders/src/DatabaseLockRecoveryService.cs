@@ -239,6 +239,10 @@ namespace Daltetia.Database.Providers
                 if (!File.Exists(lockFilePath))
                     return false;
 
+                // A rollback journal holds data needed to recover the database; it is never removed here.
+                if (lockFilePath.EndsWith("-journal", StringComparison.OrdinalIgnoreCase))
+                    return false;
+
                 var lockFileInfo = new FileInfo(lockFilePath);
                 var lockAge = DateTime.Now - lockFileInfo.LastWriteTime;
 
