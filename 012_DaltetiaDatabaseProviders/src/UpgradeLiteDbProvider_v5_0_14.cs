@@ -178,6 +178,8 @@ namespace Daltetia.Database.Providers
                 SafeFeedBack(new UpgradeStepInfo(UpgradeStep.RebuildUpgradeProcess, tempWorkingFile.FullName, upgradeWorkingDoneFilepath));
                 // Disposing here closes the Direct connection so the same file can be reopened for
                 // verification.
+                try
+                {
                 using (upgradedDb)
                 {
                     // Do this step only on working file copy, as it may take a while.
@@ -219,6 +221,13 @@ namespace Daltetia.Database.Providers
                                     tempWorkingFile.FullName, "engine", Resources.v5_0_14_VersionInfo));
                         }
                     }
+                }
+                }
+                catch
+                {
+                    _sourceDbLock.Unlock();
+                    tempWorkingFile.Delete();
+                    throw;
                 }
 
                 // so far so good, so back up the original file and
