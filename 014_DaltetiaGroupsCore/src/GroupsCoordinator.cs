@@ -125,7 +125,8 @@ public sealed class GroupsCoordinator : IDisposable
     /// </summary>
     public async Task<IReadOnlyList<DeviceTickResult>> TickAsync(CancellationToken ct = default, ObserveScope scope = default)
     {
-        // Ordinal order fixes the result layout: in both paths results[i] belongs to keys[i].
+        // Ordinal order fixes the result layout: in both paths results follow the order of keys,
+        // and a key removed after the snapshot has no result.
         var keys = _devices.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
         if (keys.Count == 0) return Array.Empty<DeviceTickResult>();
         // Values below 1 are treated as 1, so the semaphore always admits at least one tick.
@@ -136,11 +137,15 @@ public sealed class GroupsCoordinator : IDisposable
         {
             var seq = new List<DeviceTickResult>(keys.Count);
             foreach (string key in keys)
-                seq.Add(await TickDeviceAsync(key, ct, scope).ConfigureAwait(false));
+            {
+                try { seq.Add(await TickDeviceAsync(key, ct, scope).ConfigureAwait(false)); }
+                catch (KeyNotFoundException) when (!_devices.ContainsKey(key)) { }
+            }
             return seq;
         }
 
         var results = new DeviceTickResult[keys.Count];
+        var ticked = new bool[keys.Count];
         using var gate = new SemaphoreSlim(max, max);
         // Every task is started at once; the semaphore, not this loop, limits how many ticks run.
         var tasks = new Task[keys.Count];
@@ -155,14 +160,18 @@ public sealed class GroupsCoordinator : IDisposable
                 await gate.WaitAsync(ct).ConfigureAwait(false);
                 // Released in finally so a failing tick does not hold a slot. Its exception
                 // surfaces from WhenAll.
-                try { results[idx] = await TickDeviceAsync(key, ct, scope).ConfigureAwait(false); }
+                try
+                {
+                    results[idx] = await TickDeviceAsync(key, ct, scope).ConfigureAwait(false);
+                    ticked[idx] = true;
+                }
+                catch (KeyNotFoundException) when (!_devices.ContainsKey(key)) { }
                 finally { gate.Release(); }
             }, ct);
         }
-        // A key removed after the snapshot above makes its tick throw KeyNotFoundException, which
-        // WhenAll rethrows.
+        // A key removed after the snapshot above is skipped and leaves no result.
         await Task.WhenAll(tasks).ConfigureAwait(false);
-        return results;
+        return results.Where((_, i) => ticked[i]).ToList();
     }
 
     /// <summary>
