@@ -96,13 +96,14 @@ namespace Daltetia.IO.Providers
                 if (ret != NO_ERROR || pTable == IntPtr.Zero)
                     return string.Empty;
 
-                // The table begins with a 32-bit entry count, and the rows follow it.
+                // The table begins with a 32-bit entry count, and the rows follow it at the next
+                // 8-byte boundary because each row holds a 64-bit field.
                 uint numEntries = (uint)Marshal.ReadInt32(pTable);
                 if (numEntries == 0)
                     return string.Empty;
 
                 int rowSize = Marshal.SizeOf<MIB_IPNET_ROW2>();
-                IntPtr rowPtr = IntPtr.Add(pTable, Marshal.SizeOf<uint>());
+                IntPtr rowPtr = IntPtr.Add(pTable, sizeof(ulong));
 
                 for (int i = 0; i < numEntries; i++)
                 {
