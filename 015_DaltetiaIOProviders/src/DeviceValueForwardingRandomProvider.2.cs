@@ -17,8 +17,8 @@ namespace Daltetia.IO.Providers
     internal sealed class DeviceValueForwardingRandomProvider : IDeviceCurrentStateForwardingProvider
     {
         /// <summary>
-        /// One host per destination; TryAdd ignores a second Forward for the same device, but that
-        /// call still subscribes and starts a second host that is not tracked here.
+        /// One host per destination; a second Forward for the same device restarts the host that
+        /// is already tracked here.
         /// </summary>
         private readonly ConcurrentDictionary<IDevice, Host> _forwardingHosts;
 
@@ -41,6 +41,13 @@ namespace Daltetia.IO.Providers
                 throw new ArgumentNullException(nameof(options));
             }
 
+            if (_forwardingHosts.TryGetValue(destination, out Host existing))
+            {
+                existing.Stop();
+                existing.Start();
+                return;
+            }
+
             // Subscribing before the host is stored means a termination raised during setup finds
             // no entry to remove.
             destination.Terminated += Destination_Terminated;
@@ -54,7 +61,7 @@ namespace Daltetia.IO.Providers
             (sender as IDevice).Terminated -= Destination_Terminated;
             // Removes the host so a terminated device is no longer referenced by this provider.
             _ = _forwardingHosts.TryRemove(sender as IDevice, out Host host);
-            host.Dispose();
+            host?.Dispose();
         }
 
 
