@@ -215,11 +215,12 @@ namespace Daltetia.IO.Providers
         {
             if (destination is null) throw new ArgumentNullException(nameof(destination));
             if (options is null) throw new ArgumentNullException(nameof(options));
+            destination.Terminated -= Destination_Terminated;
             destination.Terminated += Destination_Terminated;
 
             Host host = new Host(destination);
-            // If the device already has a host, TryAdd leaves the stored one in place.
-            _forwardingHosts.TryAdd(destination, host);
+            // If the device already has a host, the stored one is disposed and replaced.
+            _forwardingHosts.AddOrUpdate(destination, host, (d, old) => { old.Dispose(); return host; });
             host.Start();
         }
 
