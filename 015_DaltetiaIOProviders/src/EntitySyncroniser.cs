@@ -30,10 +30,11 @@ namespace Daltetia.IO.Providers
         public bool IsSynchronizing { get; internal set; }
 
         /// <summary>
-        /// Counts unsynchronised entities, so with 10 entities and 3 outstanding this gives 30. It
-        /// throws if UnsynchronisedEntities is null, or divides by zero when Entities is empty.
+        /// Counts synchronised entities, so with 10 entities and 3 outstanding this gives 70. It
+        /// gives 0 if UnsynchronisedEntities is null or Entities is empty.
         /// </summary>
-        public int Progress => UnsynchronisedEntities.Count() * 100 / Entities.Count();
+        public int Progress => (UnsynchronisedEntities == null || !Entities.Any()) ? 0
+            : (Entities.Count() - UnsynchronisedEntities.Count()) * 100 / Entities.Count();
 
         public IEnumerable<EntityBase> Entities { get; internal set; }
         public IEnumerable<EntityBase> UnsynchronisedEntities { get; internal set; }
