@@ -97,6 +97,10 @@ namespace Daltetia.IO.Providers
             // Distinct keeps a binding shared by several entities from being subscribed twice and
             // sending each change twice.
             var revisedBoundScalars = allBoundOutputScalars.Distinct().ToList();
+            if (_outboundScalarBindingsIndex.TryRemove(layer, out var previousScalars))
+            {
+                previousScalars.ForEach(b => b.SubmitMessage -= Outbound_scalarChanged);
+            }
             
             // Binder responsibility: update wiring to use latest layer state.
             revisedBoundScalars.ToList().ForEach(b => b.SubmitMessage += Outbound_scalarChanged);                
