@@ -141,9 +141,15 @@ namespace Daltetia.IO.Providers
             var receivedRouteKey = _keyFormatter.Format(e);
             IInboundScalarBinding destination;
 
-            // The route lookup happens outside the lock, so it can run while Attach or Remove is
+            // The route lookup happens inside the lock, so it cannot run while Attach or Remove is
             // changing the dictionary.
-            if (_inboundScalarRoutes.TryGetValue(receivedRouteKey, out destination))
+            bool routeFound;
+            lock (_padlock)
+            {
+                routeFound = _inboundScalarRoutes.TryGetValue(receivedRouteKey, out destination);
+            }
+
+            if (routeFound)
             {
                 /// Important - place lock around the 'Parse' because we are updating the target binding's state.
                 /// This should be perfectly safe because the design of the system is such that no two IInboundBindings
