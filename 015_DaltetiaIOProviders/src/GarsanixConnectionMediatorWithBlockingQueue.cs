@@ -58,11 +58,13 @@ namespace Daltetia.IO.Providers
                         di.OemBrandName = Properties.Resources.UnknownBrand;
                         if (_connection.DeviceInfo.IsAuthenticated)
                         {
-                            // First throws if the authenticator returns a brand id that the
-                            // branding provider does not list.
+                            // A brand id that the branding provider does not list leaves the
+                            // unknown brand in place.
                             var brand = _oemBrandingProvider
                                 .Fetch()
-                                .First(i => i.Id == brandId);
+                                .FirstOrDefault(i => i.Id == brandId);
+                            if (brand != null)
+                            {
                             di.OemBrandId = brandId;
                             di.OemBrandName = brand.OemName;
                             // se non è in modalità service, sarà vuoto, e si
@@ -77,6 +79,7 @@ namespace Daltetia.IO.Providers
                                 {
                                     di.OemModelName = model.ModelName;
                                 }
+                            }
                             }
                         }
                         // Disposed only on the normal path; an exception above skips both
@@ -317,15 +320,21 @@ namespace Daltetia.IO.Providers
             {
                 return;
             }
-            // Only unsubscribes; the queues, token source and reset events are not released here.
+            // Stops the consumers, unsubscribes, and releases the queues, token source and reset events.
             if (disposing)
             {
+                StopInbound();
                 _endpoint.BlobMessageReceived -=
                     Endpoint_BlobMessageReceived;
                 _endpoint.ScalarMessageReceived -=
                     Endpoint_ScalarMessageReceived;
                 _outboundBlobBindings.ForEach(b => b.SubmitMessage -= Outbound_blobChanged);
                 _outboundScalarBindings.ForEach(b => b.SubmitMessage -= Outbound_scalarChanged);
+                _receivedScalars.Dispose();
+                _receivedBinaries.Dispose();
+                _stopconsumers?.Dispose();
+                _consumeScalarsStarted?.Dispose();
+                _consumeBinariesStarted?.Dispose();
             }
             _disposed = true;
         }
