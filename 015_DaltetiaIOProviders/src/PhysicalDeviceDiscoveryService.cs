@@ -241,10 +241,13 @@ namespace Daltetia.IO.Providers
             /// Create network without sound bite.
             network = new cNetworkOip(FileVersionInfo.GetVersionInfo(typeof(PhysicalDeviceDiscoveryService).Assembly.Location));
             network.NetNodeAddedEventHandler += NewNetworkNodeAddedEventHandler;
-            // Branding is read once per Start and the provider is then released, so a second Start
-            // would throw.
-            _oemInfo = _brandInfoProvider.Fetch().ToList();
-            _brandInfoProvider = null;
+            // Branding is read on the first Start and the provider is then released; later Starts
+            // reuse the branding already read.
+            if (_brandInfoProvider != null)
+            {
+                _oemInfo = _brandInfoProvider.Fetch().ToList();
+                _brandInfoProvider = null;
+            }
 
             this.IsRunning = true;
             network.GoOnline();
