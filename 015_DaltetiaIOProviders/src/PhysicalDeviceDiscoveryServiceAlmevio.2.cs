@@ -63,9 +63,9 @@ namespace Daltetia.IO.Providers
     public void Start()
     {
       _logInfoEvent = _eventAggregator.GetEvent<InsertInfoEvent>();
-      _oemInfo = _brandInfoProvider.Fetch().ToList();
-      // Branding is read once per Start and the provider reference is dropped, so a second Start
-      // would dereference null here.
+      _oemInfo = _brandInfoProvider?.Fetch().ToList() ?? _oemInfo;
+      // Branding is read on the first Start and the provider reference is dropped; later Starts
+      // reuse the list already read.
       _brandInfoProvider = null;
 
       IsRunning = true;
@@ -223,6 +223,7 @@ namespace Daltetia.IO.Providers
     public void Stop()
     {
       _almeVio.Stop();
+      IsRunning = false;
       Stopped(this, EventArgs.Empty);
     }
 
@@ -297,7 +298,8 @@ namespace Daltetia.IO.Providers
       {
         // On failure the handler is detached and the connection disposed before rethrowing, so a
         // failed connection cannot later raise DeviceDisconnected.
-        _physicalConnections.TryRemove(deviceKey, out var _);
+        ((ICollection<KeyValuePair<uint, AlmevioConnection>>)_physicalConnections).Remove(
+          new KeyValuePair<uint, AlmevioConnection>(deviceKey, newConnection));
         newConnection.DeviceDisconnected -= NetNodeConnectedChanged;
         newConnection.Dispose();
 
@@ -307,7 +309,18 @@ namespace Daltetia.IO.Providers
       Console.WriteLine($"PhysicalDeviceDiscoveryServiceAlmevio.ConnectToDevice: {discoveredDeviceAlmevio.DeviceHandle:x}  {DateTime.UtcNow} connected");
 
       // Stored under the same uint handle that Close and NetNodeConnectedChanged use for removal.
-      _physicalConnections[deviceKey] = newConnection;
+      // A connection it replaces is released.
+      AlmevioConnection replacedConnection = null;
+      _physicalConnections.AddOrUpdate(deviceKey, newConnection, (_, existing) =>
+      {
+        replacedConnection = existing;
+        return newConnection;
+      });
+      if (replacedConnection != null && !ReferenceEquals(replacedConnection, newConnection))
+      {
+        replacedConnection.DeviceDisconnected -= NetNodeConnectedChanged;
+        replacedConnection.Dispose();
+      }
       DeviceConnected?.Invoke(this, new DeviceConnectedEventArgs(newConnection));
 
       Console.WriteLine($"PhysicalDeviceDiscoveryServiceAlmevio.ConnectToDevice: {discoveredDeviceAlmevio.DeviceHandle:x}  {DateTime.UtcNow} DeviceConnected invoked");
