@@ -117,9 +117,9 @@ namespace Daltetia.IO.Providers
             // Connections therefore need Start to have run first.
             this._logInfoEvent = _eventAggregator.GetEvent<InsertInfoEvent>();
 
-            this._oemInfo = _brandInfoProvider.Fetch().ToList();
-            // The catalogue is fetched once and the provider reference is cleared, so Start can
-            // run only once per instance.
+            this._oemInfo = _brandInfoProvider?.Fetch().ToList() ?? this._oemInfo;
+            // The catalogue is fetched on the first Start and the provider reference is cleared;
+            // later Starts reuse the catalogue already read.
             this._brandInfoProvider = null;
 
             this.IsRunning = true;
@@ -325,6 +325,7 @@ namespace Daltetia.IO.Providers
         public void Stop()
         {
             this._almeVio.Stop();
+            this.IsRunning = false;
             Stopped(this, EventArgs.Empty);
         }
 
@@ -421,7 +422,8 @@ namespace Daltetia.IO.Providers
             }
             catch
             {
-                _physicalConnections.TryRemove(deviceKey, out _);
+                ((ICollection<KeyValuePair<uint, AlmevioConnection>>)_physicalConnections).Remove(
+                    new KeyValuePair<uint, AlmevioConnection>(deviceKey, newConnection));
                 // The handler is detached before Dispose, so the failed connection cannot call
                 // back into NetNodeConnectedChanged.
                 newConnection.DeviceDisconnected -= NetNodeConnectedChanged;
@@ -432,7 +434,18 @@ namespace Daltetia.IO.Providers
             Console.WriteLine($"PhysicalDeviceDiscoveryServiceAlmevio.ConnectToDevice: {discoveredDeviceAlmevio.DeviceHandle:x}  {DateTime.UtcNow} connected");
             // The connection is registered only after Connect succeeds. A failed attempt is never
             // left in _physicalConnections.
-            _physicalConnections[deviceKey] = newConnection;
+            // A connection it replaces is released.
+            AlmevioConnection replacedConnection = null;
+            _physicalConnections.AddOrUpdate(deviceKey, newConnection, (_, existing) =>
+            {
+                replacedConnection = existing;
+                return newConnection;
+            });
+            if (replacedConnection is not null && !ReferenceEquals(replacedConnection, newConnection))
+            {
+                replacedConnection.DeviceDisconnected -= NetNodeConnectedChanged;
+                replacedConnection.Dispose();
+            }
             DeviceConnected(this, new DeviceConnectedEventArgs(newConnection));
             Console.WriteLine($"PhysicalDeviceDiscoveryServiceAlmevio.ConnectToDevice: {discoveredDeviceAlmevio.DeviceHandle:x}  {DateTime.UtcNow} DeviceConnected invoked");
         }
