@@ -425,18 +425,22 @@ namespace Daltetia.IO.Providers
                         
             IDeviceFactory factory = GetDeviceFactory();
 
-            ExportLifetimeContext<PhysicalGarsanixDevice> device = GetDeviceSafe(handle);
-            if (device == null)
+            ExportLifetimeContext<PhysicalGarsanixDevice> device;
+            lock (_padLock)
             {
-                device = factory.Create(e.Connection, requiredDeviceInfo.InterfaceNo);
-                lock (_padLock)
+                device = GetDeviceSafe(handle);
+                if (device == null)
                 {
-                    _devices[handle] = device;
+                    device = factory.Create(e.Connection, requiredDeviceInfo.InterfaceNo);
+                    lock (_padLock)
+                    {
+                        _devices[handle] = device;
+                    }
                 }
-            }
-            else
-            {
-                ReplaceConnection(e, factory, device);
+                else
+                {
+                    ReplaceConnection(e, factory, device);
+                }
             }
 
             if (device != null)
@@ -572,7 +576,8 @@ namespace Daltetia.IO.Providers
         /// </summary>
         public void Terminate(uint deviceHandle)
         {
-            if (_devices.TryGetValue(deviceHandle, out ExportLifetimeContext<PhysicalGarsanixDevice> device))
+            ExportLifetimeContext<PhysicalGarsanixDevice> device = GetDeviceSafe(deviceHandle);
+            if (device != null)
             {
                 Terminate(device);
             }
