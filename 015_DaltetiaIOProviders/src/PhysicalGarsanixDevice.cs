@@ -209,7 +209,7 @@ namespace Daltetia.IO.Providers
                 return;
 
             // While a sync runs, a reconnect must not start a second one. The subscription is
-            // restored on timeout or on completion.
+            // restored on timeout, on completion or on disconnect.
             _connection.DeviceConnected -= Connection_DeviceConnected;
 
             List<SyncTrackingItem> items = _syncItems.LayerMembers.Select(i =>
@@ -352,6 +352,8 @@ namespace Daltetia.IO.Providers
                 this.IsReady = false;
                 this.IsSynchronizing = false;
             }
+
+            AddConnectedSubscription();
 
             DeviceDisconnected?.Invoke(sender, e);
         }
@@ -516,7 +518,7 @@ namespace Daltetia.IO.Providers
 
             IGarsanixEndpoint endpoint = _connection as IGarsanixEndpoint;
             // Periodics are planted only after values are corrected and assigned.
-            _syncItems.Periodics.ToList().ForEach(endpoint.Plant);
+            _syncItems.Periodics?.ToList().ForEach(endpoint.Plant);
 
             AddConnectedSubscription();
 
