@@ -93,6 +93,7 @@ namespace Daltetia.IO.Providers
 
             // Get existing layout or create one
             Console.WriteLine($"PhysicalGarsanixDeviceFactory.SetDeviceComms {Thread.CurrentThread.ManagedThreadId} {connection.DeviceInfo.DeviceHandle:x} getting layout {DateTime.UtcNow}");
+            bool layoutReused = device.Layout != null;
             IDeviceModelLayout layout = CreateOrGetLayout(connection, interfaceNumber, device);
 
             Console.WriteLine($"PhysicalGarsanixDeviceFactory.SetDeviceComms {Thread.CurrentThread.ManagedThreadId} {connection.DeviceInfo.DeviceHandle:x} generating bindings {DateTime.UtcNow}");
@@ -143,7 +144,8 @@ namespace Daltetia.IO.Providers
                 //add property fire watchers
                 var alarmRow = device.Layout.AllEntities.OfType<WorstAlarm>().FirstOrDefault();
                 // A WorstAlarm entity is optional. Without one, no alarm forwarding is wired.
-                if (alarmRow != null)
+                // A reused layout already forwards its alarm to this same device.
+                if (alarmRow != null && !layoutReused)
                     alarmRow.PropertyChanged += (sender, args) => device.WorstAlarmFired(sender);
 
                 device.SetDeviceFields(connection, garsanixEndpoint, journal, specialEntitiesPass1, mediator, layersMediator, info, cmd);
