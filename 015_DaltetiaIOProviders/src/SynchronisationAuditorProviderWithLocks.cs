@@ -277,9 +277,9 @@ namespace Daltetia.IO.Providers
             var keyFormatter = new SyncTrackingItemKeyFormatter();
             _endPoint.BlobMessageReceived += EndPoint_BlobMessageReceived;
             _endPoint.ScalarMessageReceived += EndPoint_ScalarMessageReceived;
-            // The dictionary is built inside the task, so duplicate object and method pairs in
-            // items make ToDictionary throw there rather than in Start, and Consumer never runs.
-            _consumerTask = Task.Run(() => Consumer(items.ToDictionary(i => keyFormatter.Parse(i))));
+            // The dictionary is built inside the task. Items sharing an object and method pair
+            // are tracked once, under their shared key.
+            _consumerTask = Task.Run(() => Consumer(items.GroupBy(i => keyFormatter.Parse(i)).ToDictionary(g => g.Key, g => g.First())));
         }
 
         /// <summary>
