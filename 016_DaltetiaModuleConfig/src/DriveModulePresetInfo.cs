@@ -76,8 +76,8 @@ namespace Daltetia.ModuleConfig {
 				if ( this._name != value ) {
 					this._name = value;
 					this.OnPropertyChanged(nameof(Name));
-					// Root must be non-null here; a change calls Root.OnChanged directly.
-					this.Root.OnChanged();
+					// A change calls Root.OnChanged when Root is set.
+					this.Root?.OnChanged();
 				}
 			}
 		}
@@ -93,7 +93,7 @@ namespace Daltetia.ModuleConfig {
 				if ( _slotNumber != value ) {
 					_slotNumber = value;
 					OnPropertyChanged(nameof(SlotNumber));
-					Root.OnChanged();
+					Root?.OnChanged();
 				}
 			}
 		}
