@@ -10,12 +10,12 @@ namespace Daltetia.ModuleConfig
     {
         public Type EntityType { get; }
         /// <summary>
-        /// Same rule as the input attribute: it throws unless EntityBase can be assigned to
-        /// entityType.
+        /// Same rule as the input attribute: it throws unless entityType can be assigned to
+        /// EntityBase.
         /// </summary>
         public OutputChannelAffiliationAttribute(Type entityType)
         {
-            if (!entityType.IsAssignableFrom(typeof(EntityBase)))
+            if (!typeof(EntityBase).IsAssignableFrom(entityType))
                 throw new InvalidOperationException();
 
             EntityType = entityType;
