@@ -38,6 +38,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
         /// and each group is identified by the hash of that sequence.
         /// </summary>
         private ConcurrentDictionary<string, List<DevicesComponentNames>> _componentNames = new ConcurrentDictionary<string, List<DevicesComponentNames>>();
+        private readonly HashSet<IDevice> _subscribedDevices = new HashSet<IDevice>();
 
         internal ComponentNameManager(
             AttachedDeviceSupervisors deviceSupervisors,
@@ -110,6 +111,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             device.Terminated += Device_Terminated;
             device.Unavailable += Device_Unavailable;
             device.DeviceDisconnected += Device_Disconnected;
+            _subscribedDevices.Add(device);
         }
 
         /// <summary>
@@ -125,6 +127,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             device.Terminated -= Device_Terminated;
             device.Unavailable -= Device_Unavailable;
             device.DeviceDisconnected -= Device_Disconnected;
+            _subscribedDevices.Remove(device);
         }
 
         private void Device_Ready(object sender, EventArgs e) {
@@ -169,6 +172,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             // Set before anything else so the next mismatch check recomputes, even for the same
             // OEM id.
             _devicesChanged = true;
+            if (device.DeviceInfo.OemBrandId == null) { return; }
             var cnList = _componentNameResolverProvider.DeviceComponentNames(device);
             // Names are normalized before hashing, so grouping and comparison use the normalized
             // form, not the raw values.
@@ -256,7 +260,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             _currentOemId = oemId;
             _devicesChanged = false;
 
-            if (!_componentNames.ContainsKey(oemId)) {
+            if (oemId == null || !_componentNames.ContainsKey(oemId)) {
                 _selectedOemComponentNameMismatchCallback?.Invoke(false);
                 return;
             }
@@ -284,13 +288,13 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             var oemInfoList = _brandingProvider.Fetch();
             var brandInfo = oemInfoList.FirstOrDefault(i => string.Equals(i.Id, oemId, StringComparison.OrdinalIgnoreCase));
             var componentList = _componentNameProvider.Fetch();
-            var focusedComponentName = componentList.FirstOrDefault(cn => string.Equals(cn.OemName, brandInfo.OemName, StringComparison.OrdinalIgnoreCase));
+            var focusedComponentName = componentList.FirstOrDefault(cn => brandInfo != null && string.Equals(cn.OemName, brandInfo.OemName, StringComparison.OrdinalIgnoreCase));
 
             if (focusedComponentName == null) {
                 var defaultBrandInfo = oemInfoList.FirstOrDefault(i => i.OemType == OemType.Default);
-                focusedComponentName = componentList.FirstOrDefault(cn => cn.OemName == defaultBrandInfo.OemName);
+                focusedComponentName = componentList.FirstOrDefault(cn => defaultBrandInfo != null && cn.OemName == defaultBrandInfo.OemName);
             }
-            return focusedComponentName.ComponentNames.Select(cn => cn.Name).ToList() ?? new List<string>();
+            return focusedComponentName?.ComponentNames?.Select(cn => cn.Name).ToList() ?? new List<string>();
         }
 
         /// <summary>
@@ -363,6 +367,9 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                         foreach (var device in devices) {
                             RemoveDevice(device);
                         }
+                    }
+                    foreach (var device in _subscribedDevices.ToList()) {
+                        RemoveDevice(device);
                     }
 
                     _eva.GetEvent<OemComponentNamesUpdated>().Unsubscribe(OnComponentNameValueChanged);
