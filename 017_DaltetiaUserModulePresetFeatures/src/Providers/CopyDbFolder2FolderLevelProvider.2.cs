@@ -50,6 +50,8 @@ internal sealed class CopyDbFolder2FolderLevelProvider
 
         Task.Run(() =>
         {
+            try
+            {
             RootFolder? srcFolder = null;
             // Only user and master libraries expose a folder tree; any other provider type leaves
             // srcFolder null and copies nothing.
@@ -87,7 +89,11 @@ internal sealed class CopyDbFolder2FolderLevelProvider
                     }
                 }
             }
-            Complete?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                Complete?.Invoke(this, EventArgs.Empty);
+            }
         });
     }
 
