@@ -210,9 +210,8 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
         {
             try
             {
-                // Names are checked for uniqueness only against sibling folders, not sibling
-                // presets.
-                var existingNames = destination.SubItems.OfType<Folder>().Select(i => i.Name);
+                // Names are checked for uniqueness against sibling presets; folder names are ignored.
+                var existingNames = destination.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
                 var nextName = namingProvider.NextName(existingNames, name);
 
                 var destinationPersistence = (IDriveModulePresetLibraryAmendable)destination.Root.Provider;
