@@ -128,7 +128,23 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
             /// </summary>
             public void Start(CancellationToken token)
             {
-                Task.Run(() => ProcessQueue(token), token);
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        ProcessQueue(token);
+                    }
+                    catch (Exception ex)
+                    {
+                        eventAggregator.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo()
+                        {
+                            Exception = ex,
+                            Details = "Processing the installation queue",
+                            Title = "User Preset Installation task",
+                        });
+                        Cancelled();
+                    }
+                });
             }
 
             internal void ProcessQueue(CancellationToken token)
