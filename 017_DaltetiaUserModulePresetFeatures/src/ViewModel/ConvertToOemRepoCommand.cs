@@ -154,7 +154,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         public void Start(CancellationToken token)
         {
-            Task.Run(() => Convert(token), token);
+            Task.Run(() => Convert(token));
         }
 
         internal void Convert(CancellationToken token)
@@ -213,7 +213,17 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     }
                 }
             }
-            Task.Run(task);
+            Task.Run(() =>
+            {
+                try
+                {
+                    task();
+                }
+                catch (Exception)
+                {
+                    Cancelled();
+                }
+            });
         }
     }
 }
