@@ -96,6 +96,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             lock (_itemsLock)
             {
                 // Taken under the same lock registered for collection synchronisation.
+                _items.Clear();
                 _items.AddRange(moduleLtcs.Select(i=>i.Value));
             }
 
