@@ -285,13 +285,17 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
     private void SetIndeterminateIsSelectedProperty()
     {
-      // When leaving Checked, all presets are cleared first. The loop below then re-checks only
-      // those still in the selection.
-      if (this._checkboxState == CheckboxState.Checked)
-        this.SetIsSelectedProperty(false);
+      // In Checked, all presets are cleared first and the selection is then restored. The loop
+      // below then re-checks only those in the selection.
       HashSet<DevicePresetName> devicePresetNameSet;
       lock (this._selectedDeviceLock)
         devicePresetNameSet = new HashSet<DevicePresetName>((IEnumerable<DevicePresetName>) this.SelectedDevicePresetNames);
+      if (this._checkboxState == CheckboxState.Checked)
+      {
+        this.SetIsSelectedProperty(false);
+        lock (this._selectedDeviceLock)
+          this.SelectedDevicePresetNames.AddRange((IEnumerable<DevicePresetName>) devicePresetNameSet);
+      }
       foreach (DevicePresetName presetName in this.PresetNamesCopy())
       {
         // Detached while IsChecked is set, so Item_PropertyChanged does not run again and change
