@@ -187,8 +187,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             {
                 if (disposing)
                 {
-                    Subject.RouteAdded -= Subject_RouteAdded;
-                    Subject.RouteRemoved -= Subject_RouteRemoved;
+                    if (Subject != null)
+                    {
+                        Subject.RouteAdded -= Subject_RouteAdded;
+                        Subject.RouteRemoved -= Subject_RouteRemoved;
+                    }
 
                     // Outputs is null when Init never ran.
                     if (Outputs != null)
