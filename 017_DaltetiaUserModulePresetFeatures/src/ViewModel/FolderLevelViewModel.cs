@@ -429,11 +429,13 @@ internal sealed class FolderLevelViewModel : LevelItemViewModelBase, IDisposable
         }
         finally
         {
-            // The state is cleared whether the timer fired or was cancelled. A continued hover
-            // over the same folder then starts a fresh 1000 ms timer on the next DragOver.
+            // The state is cleared whether the timer fired or was cancelled, as long as it still
+            // belongs to this timer. A continued hover over the same folder then starts a fresh
+            // 1000 ms timer on the next DragOver.
             lock (this)
             {
-                CurrentDragOverState = null;
+                if (CurrentDragOverState?.CancellationTokenSource?.Token == cancellationToken)
+                    CurrentDragOverState = null;
             }
 
         }
