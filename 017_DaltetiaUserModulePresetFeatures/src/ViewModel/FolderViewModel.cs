@@ -109,7 +109,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 			subject.PropertyChanged += Subject_PropertyChanged;
 			// Set through the field so construction raises no notification and writes nothing
 			// back.
-			_name = subject._name;
+			_name = subject.Name;
 
 			_presetProvider = _presetLibProvider;
 			_deviceModuleSelectionState = deviceModuleSelectionState;
