@@ -138,7 +138,19 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
                 // we wrap the process work in a task, so that we don't queue the 
                 // cancel/complete tasks to the thread that is used during working, 
                 // thus forcing its durateion                
-                Task.Run(() => ProcessQueue(token), token); ;
+                Task.Run(() => {
+                    try {
+                        ProcessQueue(token);
+                    } catch (Exception ex) {
+                        var info = new LogExceptionInfo {
+                            Exception = ex,
+                            Details = "Processing the import queue",
+                            Title = "User Preset Installation task"
+                        };
+                        eventAggregator.GetEvent<InsertExceptionEvent>().Publish(info);
+                        Cancelled();
+                    }
+                });
             }
 
 
@@ -184,6 +196,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
 
                         // Step 2: Install                           
                         Install(workingFile, item, notify);
+
+                        // An item put back on the queue by Install has no outcome yet; it is
+                        // reported below as interrupted.
+                        if (notify.CompletedOn == default(DateTime)) {
+                            break;
+                        }
 
                         // Step 3: Notify UI of outcome                                                
                         eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(notify);
