@@ -124,9 +124,25 @@ sealed internal class ImportExternalFileIntoUserLibraryTaskFactory
 
         public void Start(CancellationToken token)
         {
-            // Returns at once; if the token is already cancelled, ProcessQueue never runs and
-            // neither Completed nor Cancelled is called.
-            Task.Run(() => ProcessQueue(token), token);
+            // Returns at once; an already cancelled token is handled by ProcessQueue, and a throw
+            // during processing is logged and ends the task as cancelled, as it has no result view.
+            Task.Run(() =>
+            {
+                try
+                {
+                    ProcessQueue(token);
+                }
+                catch (Exception ex)
+                {
+                    eventAggregator.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo
+                    {
+                        Exception = ex,
+                        Details = "Processing the import queue",
+                        Title = "User Preset Installation task"
+                    });
+                    Cancelled();
+                }
+            });
         }
 
         internal void ProcessQueue(CancellationToken token)
@@ -177,6 +193,12 @@ sealed internal class ImportExternalFileIntoUserLibraryTaskFactory
                     }
 
                     Install(workingFile, source, installOutcome);
+                    // No outcome was set, so Install put the file back on cancellation; it is reported below.
+                    if (installOutcome.CompletedOn == default)
+                    {
+                        break;
+                    }
+
                     eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(installOutcome);
                 }
             }
@@ -246,7 +268,7 @@ sealed internal class ImportExternalFileIntoUserLibraryTaskFactory
         /// </summary>
         private void ReportProgresss()
         {
-            ProgressChanged((int)((100 * _progressUnitsConsumed) / _totalProgressUnits));
+            ProgressChanged(_totalProgressUnits == 0 ? 100 : (int)((100 * _progressUnitsConsumed) / _totalProgressUnits));
         }
 
         /// <summary>
