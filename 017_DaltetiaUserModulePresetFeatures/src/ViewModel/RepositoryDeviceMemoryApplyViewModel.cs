@@ -277,11 +277,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                                     IDevice device = null;
                                     lock (_devicesToCopy)
                                     {
-                                        // The device leaves the queue before Apply is called. This
-                                        // way the completion handler only sees an empty queue once
-                                        // the last device has been handed to the provider.
+                                        // The device leaves the queue once it is registered below,
+                                        // before Apply is called. This way the completion handler
+                                        // only sees an empty queue once the last device has been
+                                        // handed to the provider.
                                         device = _devicesToCopy.First();
-                                        _devicesToCopy.Remove(device);
                                     }
 
                                     // Cancellation is checked between devices. Once Apply has
@@ -326,6 +326,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                                     lock (_copiesInProgress)
                                     {
                                         _copiesInProgress[device] = destination;
+                                        lock (_devicesToCopy)
+                                        {
+                                            _devicesToCopy.Remove(device);
+                                        }
                                     }
 
                                     _copyDeviceProvider.Value.Apply(presets, device, destination, _cancellationTokenSource.Token);
@@ -348,6 +352,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 {
                     Warnings.Add("Copy canceled before completion.");
                 }
+                List<Folder> unfinishedReused;
+                lock (_copiesInProgress)
+                {
+                    unfinishedReused = _copiesInProgress.Values.Where(_reusedFolders.Contains).ToList();
+                }
+                unfinishedReused.ForEach(RestoreReusedFolder);
                 // Even after a cancel, CopyComplete resets the loading state. The warning keeps
                 // the dialog open.
                 CopyComplete();
@@ -358,6 +368,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 {
                     Errors.Add(ex.Message);
                 }
+                List<Folder> unfinishedReused;
+                lock (_copiesInProgress)
+                {
+                    unfinishedReused = _copiesInProgress.Values.Where(_reusedFolders.Contains).ToList();
+                }
+                unfinishedReused.ForEach(RestoreReusedFolder);
                 CopyComplete();
             }
 
@@ -379,7 +395,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     return;
                 }
                 _copiesInProgress.Remove(device);
-                moreCopies = _copiesInProgress.Any();
+                lock (_devicesToCopy)
+                {
+                    moreCopies = _copiesInProgress.Any() || _devicesToCopy.Any();
+                }
             }
 
             var isReusedFolder = _reusedFolders.Contains(folder);
@@ -545,7 +564,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             }
 
             var presetsWithNullSlots = memoryPresetInfos.Where(i => i.SlotNumber == 0).ToList();
-            var unoccupiedSlots = rest.Where(i => i.IsEmpty).ToList();
+            var unoccupiedSlots = rest.Where(i => i.IsEmpty && !presetsWithNonNullSlots.Any(p => p.SlotNumber == i.SlotNumber)).ToList();
             // Each slotless preset needs one empty device slot. For example, 3 slotless presets
             // with 2 empty slots is an error.
             if (presetsWithNullSlots.Count() > unoccupiedSlots.Count())
@@ -649,12 +668,15 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                     presetsWithNullSlots.ForEach(unassignedSlot =>
                         {
                             // Slotless presets fill the empty slots in device order. The check
-                            // above guarantees there are enough slots, and these slots get a name
-                            // with empty preset data.
+                            // above guarantees there are enough slots, and these slots get the
+                            // preset's name and data.
                             var presetName = unoccupiedSlots.First();
                             unoccupiedSlots.Remove(presetName);
-                            presetName.SetPresetData(Array.Empty<byte>());
+                            var unassignedPreset = primaryRepository.FetchById(unassignedSlot.Id);
+                            presetName.SetPresetData(presetBuilder.Value.Build(device.DeviceInfo, () => unassignedPreset, true));
+                            presetName.SetComponentNameIndexes(unassignedPreset.OutputChannels.Select(i => i.ComponentNameIndex));
                             presetName.PresetName = unassignedSlot.Name;
+                            presetName.SetModuleType(unassignedSlot.OutputCount);
                         }    
                     );
                 }
