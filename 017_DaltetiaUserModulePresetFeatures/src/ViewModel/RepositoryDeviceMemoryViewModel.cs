@@ -146,8 +146,13 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                         // on 4.
                         if (movedPreset != null)
                         {
+                            int hoppedFromSlot = movedPreset.SlotNumber;
                             movedPreset.SlotNumber += slotChange;
-                            actualNewPresetSlot = movedPreset.SlotNumber;
+                            if (newPresetCommitActions.TryGetValue(hoppedFromSlot - 1, out Action<DriveModulePresetInfo> hoppedAction))
+                            {
+                                newPresetCommitActions.Remove(hoppedFromSlot - 1);
+                                newPresetCommitActions[movedPreset.SlotNumber - 1] = hoppedAction;
+                            }
                         }
                     }
                     else 
@@ -159,9 +164,9 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 }
                 // SlotNumber is one-based while the commit-action keys are zero-based, hence the
                 // minus one on both sides.
-                if (actualNewPresetSlot >= 0 && _presetCommitActions.TryGetValue(currentSlotNumber - 1, out Action<DriveModulePresetInfo> presetCommitAction)) 
+                if (_presetCommitActions.TryGetValue(currentSlotNumber - 1, out Action<DriveModulePresetInfo> presetCommitAction)) 
                 {
-                    newPresetCommitActions[actualNewPresetSlot - 1] = presetCommitAction;
+                    newPresetCommitActions[(actualNewPresetSlot >= 0 ? actualNewPresetSlot : currentSlotNumber) - 1] = presetCommitAction;
                 }
             }
             _presetCommitActions = newPresetCommitActions;
@@ -235,6 +240,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 {
                     p.ClearUncommittedDrop();
                 }
+                _presetCommitActions.Clear();
                 // Unpinned first for the same reason as on save, so the republished selection
                 // rebuilds the list from the folder.
                 IsPinned = false;
