@@ -217,14 +217,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         }
 
         /// <summary>
-        /// Counts down rather than up. With _copyCount 4 the calls give 75, 50, 25, 0. Modules
-        /// rejected by CanApply never call this, so the value stops above 0 when any are skipped.
+        /// Counts up. With _copyCount 4 the calls give 25, 50, 75, 100. Modules rejected by
+        /// CanApply never call this, so the value stops below 100 when any are skipped.
         /// _copyCount is never 0 here, because Ok returns before starting work.
         /// </summary>
         private void Progress(object sender, int e)
         {
             _copyProgress++;
-            ProgressValue = (int)(100.0 * ((double)(_copyCount - _copyProgress) / _copyCount));
+            ProgressValue = (int)(100.0 * ((double)_copyProgress / _copyCount));
         }
 
         private void CancelInProgress()
@@ -267,10 +267,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             }
 
             _cancellationTokenSource?.DisposeOf();
-            // Times out after 200 ms per module, e.g. 5 modules gives 1 s. After that, both loops
+            // Cancelled only through CancelInProgressCommand. After that, both loops
             // stop before the next module. Because the same token goes to StartNew, a token that
             // is already cancelled when the task is scheduled keeps the body from running at all.
-            _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromMilliseconds(_copyCount * 200));
+            _cancellationTokenSource = new CancellationTokenSource();
 
             _copyProgress = 0;
             Task.Factory.StartNew(() =>
@@ -319,7 +319,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                             Progress(this, 0);
                         }
 
-                        // Published even after a cancel or timeout, with only the modules done up
+                        // Published even after a cancel, with only the modules done up
                         // to that point. It is published from the background thread.
                         _eventAggregator.GetEvent<DriveModulesPresetLoaded>().Publish(succeededModules);
                     }
