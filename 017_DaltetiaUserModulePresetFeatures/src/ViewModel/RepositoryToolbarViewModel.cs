@@ -110,6 +110,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         /// </summary>
         private async Task ConvertSelectedFolder()
         {
+            if (_selectedFolder is null)
+            {
+                return;
+            }
+
             if (_selectedFolder.IsDeviceFolder)
             {
                 using (var toNormalRuleContainer = _toNormalFolderPolicy.CreateExport())
