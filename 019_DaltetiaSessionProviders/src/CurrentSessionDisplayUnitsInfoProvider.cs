@@ -42,7 +42,8 @@ namespace Daltetia.Session.Providers
                         // etc.
                         // But to avoid holding up the user and timing out the requestor we add our own lock that can
                         // timeout. Like USB or net streams etc.
-                        return _connection.Db.GetCollection<CurrentSessionDisplayUnitsInfoLiteDb>().FindAll().FirstOrDefault();
+                        return _connection.Db.GetCollection<CurrentSessionDisplayUnitsInfoLiteDb>().FindAll().FirstOrDefault()
+                            ?? new CurrentSessionDisplayUnitsInfoLiteDb();
                     }
                     finally
                     {
@@ -84,7 +85,7 @@ namespace Daltetia.Session.Providers
                     }
                     try
                     {
-                        _connection.Db.GetCollection<CurrentSessionDisplayUnitsInfoLiteDb>().Update(document);
+                        _connection.Db.GetCollection<CurrentSessionDisplayUnitsInfoLiteDb>().Upsert(document);
                     }
                     finally
                     {
