@@ -30,6 +30,8 @@ namespace Daltetia.Session.Providers
 
 		private readonly Lazy<IDeviceConnectionSessionInfo> _connectionLazy;
 
+		private readonly object _applyChangeLock = new object();
+
 		public EventHandler<IDeviceConnectionSessionInfo> SessionChanged { get; set; }
 
 		/// <summary>
@@ -163,14 +165,17 @@ namespace Daltetia.Session.Providers
 
 		private void ApplyChange(DeviceConnectionSessionInfo obj)
 		{
-			var snapshot = obj.GetSnapshot();
-			_backgroundSaver.Add(new ChangeItem
+			lock (_applyChangeLock)
 			{
-				DeviceGreenList = snapshot.GreenList,
-				DeviceAmberList = snapshot.AmberList,
-				DeviceRedList = snapshot.RedList,
-				ConnectionMode = snapshot.ConnectionMode,
-			});
+				var snapshot = obj.GetSnapshot();
+				_backgroundSaver.Add(new ChangeItem
+				{
+					DeviceGreenList = snapshot.GreenList,
+					DeviceAmberList = snapshot.AmberList,
+					DeviceRedList = snapshot.RedList,
+					ConnectionMode = snapshot.ConnectionMode,
+				});
+			}
 		}
 
 		#region IDisposable Support
