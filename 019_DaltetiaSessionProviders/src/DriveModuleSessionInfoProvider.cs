@@ -129,19 +129,19 @@ namespace Daltetia.Session.Providers
                     }
                 }
                 tempSessionInfos = _sessionItems;
+                var sessionItem = tempSessionInfos.Items.FirstOrDefault(i => i.Key == key);
+                if (sessionItem is null)
+                {
+                    info = null;
+                    return false;
+                }
+                // The access time changes only in the cached item; no change is queued, so it is not
+                // sent to the background saver.
+                sessionItem.LastAccessedOn = DateTime.Now;
+                
+                info = new DriveModuleSessionInfo(sessionItem, ApplyChange);
+                return true;
             }
-            var sessionItem = tempSessionInfos.Items.FirstOrDefault(i => i.Key == key);
-            if (sessionItem is null)
-            {
-                info = null;
-                return false;
-            }
-            // The access time changes only in the cached item; no change is queued, so it is not
-            // sent to the background saver.
-            sessionItem.LastAccessedOn = DateTime.Now;
-            
-            info = new DriveModuleSessionInfo(sessionItem, ApplyChange);
-            return true;
         }
 
         public bool TryFetch(out IEnumerable<IDriveModuleSessionInfo> infos)
@@ -163,10 +163,9 @@ namespace Daltetia.Session.Providers
                     }
                 }
                 tempSessionInfos = _sessionItems;
+                // The wrappers are built once, under _sessionItemsLock, into a snapshot list.
+                infos = tempSessionInfos.Items.Select(sessionItem => new DriveModuleSessionInfo(sessionItem, ApplyChange)).ToList();
             }
-            // The Select is lazy: new wrappers are built on each enumeration, outside
-            // _sessionItemsLock, over the live list.
-            infos = tempSessionInfos.Items.Select(sessionItem => new DriveModuleSessionInfo(sessionItem, ApplyChange));
             return true;
         }
 
@@ -239,6 +238,8 @@ namespace Daltetia.Session.Providers
 
         public void RemoveByKeyPrefix(string keyPrefix)
         {
+            // Queued changes are committed first, so a later batch cannot write removed keys back.
+            _backgroundSaverLtc.Value.Commit();
             lock (_sessionItemsLock)
             {
                 if (_sessionItems is null)
@@ -449,6 +450,8 @@ namespace Daltetia.Session.Providers
 
         public void ClearAll()
         {
+            // Queued changes are committed first, so a later batch cannot write cleared keys back.
+            _backgroundSaverLtc.Value.Commit();
             lock (_sessionItemsLock)
             {
                 if (_sessionItems is null)
