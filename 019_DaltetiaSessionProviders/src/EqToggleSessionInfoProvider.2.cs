@@ -76,7 +76,20 @@ namespace Daltetia.Session.Providers
             FlushPendingChanges();
             if (_sessionItems == null)
             {
-                // No document is loaded yet, so an empty one is created and stored at once; later
+                _connection.Lock.EnterReadLock();
+                try
+                {
+                    _sessionItems = _connection.Db.GetCollection<AllEqToggleSessionInfoLiteDb>().FindAll().FirstOrDefault();
+                }
+                finally
+                {
+                    _connection.Lock.ExitReadLock();
+                }
+            }
+
+            if (_sessionItems == null)
+            {
+                // No document is stored yet, so an empty one is created and stored at once; later
                 // batch updates call Update and need it to exist.
                 _sessionItems = new AllEqToggleSessionInfoLiteDb
                 {
