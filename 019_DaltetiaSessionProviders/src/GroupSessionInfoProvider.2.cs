@@ -384,12 +384,9 @@ namespace Daltetia.Session.Providers
                             }
                         }
 
-                        if (toAdd.Any())
-                        {
-                            var newList = _sessionItems.ToList();
-                            newList.AddRange(toAdd);
-                            _sessionItems = newList.AsReadOnly();
-                        }
+                        var newList = _sessionItems.Where(s => newItems.Any(p => p.Number == s.Number)).ToList();
+                        newList.AddRange(toAdd);
+                        _sessionItems = newList.AsReadOnly();
                     }
                     else
                     {
