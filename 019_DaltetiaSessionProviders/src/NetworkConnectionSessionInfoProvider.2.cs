@@ -79,6 +79,7 @@ namespace Daltetia.Session.Providers
         {
             // Unlike the device provider, every Fetch builds a new info object, so two callers
             // never share edits.
+            _backgroundSaver.Commit();
             var connection = GetSessionInfoFromDb();
 
             return new NetworkConnectionSessionInfo(connection, ApplyChange);
