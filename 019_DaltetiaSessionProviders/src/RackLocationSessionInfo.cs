@@ -32,7 +32,7 @@ namespace Daltetia.Session.Providers
                 {
                     if (existing != kvp.Value)
                     {
-                        _rackLocationNameMap[key] = NameSanitizer(kvp.Value.Trim());
+                        _rackLocationNameMap[key] = NameSanitizer(kvp.Value);
                         changed = true;
                     }
                 }
