@@ -59,7 +59,7 @@ namespace Daltetia.Math
 
         internal double Hamming(int n, double N)
         {
-            return α - β * System.Math.Cos(2 * System.Math.PI * n / (N - 1));
+            return α - β * System.Math.Cos(n == 0 ? 0 : 2 * System.Math.PI * n / (N - 1));
         }
     }
 }
