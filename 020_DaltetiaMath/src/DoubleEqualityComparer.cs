@@ -14,7 +14,7 @@ namespace Daltetia.Math
 
         public int GetHashCode(double obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
 
         /// <summary>
