@@ -65,8 +65,8 @@ namespace Daltetia.Math
                 throw new ArgumentOutOfRangeException("count", ">=10 expected");
             if (count > 22)
                 throw new ArgumentOutOfRangeException("count", "<=22 expected");
-            Func<UInt64, UInt64> factorial = null;
-            // Recursive factorial in UInt64, evaluated in the default unchecked context.
+            Func<UInt64, double> factorial = null;
+            // Recursive factorial computed in double so that 21! and 22! keep their magnitude.
             factorial = x => x == 0
                 ? 1
                 : x * factorial(x - 1);
