@@ -187,9 +187,9 @@ namespace Daltetia.StackLib
                 var res = (FtpWebResponse)req.GetResponse();
                 var ftpBuffer = new byte[FTPBUF_SIZE];
 
-                // OpenWrite does not truncate; a shorter download over an existing longer file
-                // leaves old trailing bytes.
-                using ( var M_source = System.IO.File.OpenWrite( _destFileLoc ) )
+                // Create truncates an existing file, so a shorter download over an existing longer
+                // file leaves no old trailing bytes.
+                using ( var M_source = System.IO.File.Create( _destFileLoc ) )
                 using ( var stream = res.GetResponseStream() )
                 {
                     while ( true )
@@ -214,6 +214,11 @@ namespace Daltetia.StackLib
             catch ( WebException ex )
             {
                 LoggingProvider.Log( ex );
+                PostStatus( _ipAddressString, nSoFar, FTPstate.Failed );
+            }
+            catch ( Exception ex )
+            {
+                LoggingProvider.Log( ex.ToString() );
                 PostStatus( _ipAddressString, nSoFar, FTPstate.Failed );
             }
         }               
