@@ -141,6 +141,7 @@ namespace Daltetia.StackLib
                     }
 
                     errorMessage.AppendFormat("\n  Error code is '{0}'.", ex.SocketErrorCode);
+                    LoggingProvider.Log(errorMessage.ToString());
                     _socketExceptionDisplayed = true;
                 }
 
@@ -208,6 +209,18 @@ namespace Daltetia.StackLib
             catch (NullReferenceException nrex)
             {
                 LoggingProvider.Log(nrex);
+            }
+            catch (Exception ex)
+            {
+                LoggingProvider.Log(ex);
+                try
+                {
+                    client.BeginReceive(new AsyncCallback(ReceiveAsync), client);
+                }
+                catch (Exception rex)
+                {
+                    LoggingProvider.Log(rex);
+                }
             }
         }
 
