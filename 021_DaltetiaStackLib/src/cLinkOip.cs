@@ -232,11 +232,14 @@ namespace Daltetia.StackLib
                 if (_qReceive.Count > 0)
                 {
                     var RxMsg = _qReceive.Dequeue();
-                    // A failed send surfaces as a disconnect error for that device, and the out
-                    // parameters keep their defaults.
+                    // A failed send surfaces as a disconnect error for that device, and
+                    // uDevLinkAddress names the device that failed.
                     if (RxMsg.bDevFailed)
                     {
                         nGetMessageResult = (int)LinkCommunicationStates.STATE_DEVERROR_DISCONNECT_LINKID;
+                        uDevLinkAddress =
+                            (uint)BitConverter.ToInt32(RxMsg.DeviceIpAddress.GetAddressBytes(), 0);
+                        uDevLinkAddress = (uint)IPAddress.NetworkToHostOrder((int)uDevLinkAddress);
                     }
                     else 
                     {
@@ -326,6 +329,7 @@ namespace Daltetia.StackLib
             }
 
             KillTransmitThread();
+            killThreads = false;
 
             tmrProgress.Interval = PROGRESS_PERIOD;
             // Each GoOnline adds another handler, and GoOffline never removes it, so repeated
