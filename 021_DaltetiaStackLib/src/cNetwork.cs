@@ -357,19 +357,18 @@ namespace Daltetia.StackLib
                 }
 
                 uint deviceHandle = handleProvider.GetDeviceHandle(msg.Destination);
-                // Broadcasting requires Link to be non-null when this point is reached.
+                // A broadcast is dropped while no link exists.
                 if (deviceHandle == 0x7FFF0000u
                     && handleProvider.GetDeviceHandle(msg.Source) != deviceHandle)
                 {
                     msg.DeliveryService = DeliveryServices.DSVC_QUICK;         // force to QUICK for legacy devices
-                    SendToLink(msg, Link.LinkBroadcastAddress);
+                    var link = Link;
+                    if (link != null)
+                        SendToLink(msg, link.LinkBroadcastAddress);
                 }
-                else if (Nodes.ContainsKey(deviceHandle))
+                else if (Nodes.TryGetValue(deviceHandle, out var node))
                 {
-                    // The factory throws, so a node removed between ContainsKey and this call
-                    // raises InvalidOperationException instead of adding a new entry. That
-                    // exception is not caught here and ends the consumer loop.
-                    var node = Nodes.GetOrAdd(deviceHandle, k => { throw new InvalidOperationException(); } );
+                    // A node removed before this lookup is simply skipped.
                     SendToLink(msg, node.LinkAddress);
                 }
             }
@@ -670,8 +669,8 @@ namespace Daltetia.StackLib
             handle_msg.Data = buff.BlobFromInt32(newHandle);
 
 
-            // A temporary node is registered under oldHandle, so the queued handle message has a
-            // node to route to. It is then removed again below.
+            // A temporary node is registered under oldHandle while the handle message is sent to
+            // its link address. It is then removed again below.
             cNetNode newNode = new cNetNode(oldHandle, linkAddress);
             SendMsgEventAttach(newNode);
 
@@ -682,9 +681,8 @@ namespace Daltetia.StackLib
 
             Nodes.TryAdd(oldHandle, newNode);
             OnNetNodeAddEvent(newNode);
-            // The message is only queued here. Whether the consumer still finds the node under
-            // oldHandle depends on when it runs relative to the removal below.
-            ConsumeMessage(handle_msg);
+            // The message is sent here directly, before the removal below.
+            SendToLink(handle_msg, newNode.LinkAddress);
 
             if (Nodes.ContainsKey(oldHandle))
             {
@@ -719,7 +717,8 @@ namespace Daltetia.StackLib
                         // debugger and is not treated as an echo.
                         if (msg.Parameter >= 4 && msg.Data[0] == '$' && msg.Data[1] == 'O' && msg.Data[2] == 'I' && msg.Data[3] == 'P')
                         {
-                            Debugger.Break(); // may be an "OIP" string from the base unit servicing network discovery
+                            if (Debugger.IsAttached)
+                                Debugger.Break(); // may be an "OIP" string from the base unit servicing network discovery
                             break;
                         }
 
