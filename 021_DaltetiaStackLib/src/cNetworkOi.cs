@@ -263,7 +263,7 @@ namespace Daltetia.StackLib
                     // without it.
                     myNode.HostName = localHostName;
                 }
-                else if ((myNode.MACAddress != null) && (!myNode.MACAddress.ToString().EndsWith(localHostName)))
+                else if ((myNode.MACAddress != null) && (myNode.HostName != localHostName))
                 {
                     LoggingProvider.Log("EthernetDevDiscovery_NodeFoundEvent: node.HostName=" + myNode.HostName + ", LocalHostName=" + localHostName + " - ChangeHandle");
                     ChangeHandle(nodeHandle, Nodes[nodeHandle].LinkAddress);
