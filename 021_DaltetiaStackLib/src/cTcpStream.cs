@@ -83,12 +83,12 @@ namespace Daltetia.StackLib
 			try
 			{
 				var socket = (Socket)asyncresult.AsyncState;
-				// If the socket is not connected, the method returns without raising any event, so
-				// the caller gets no failure notice.
+				// If the socket is not connected, a disconnected event is raised so the caller
+				// learns of the failure.
+				socket?.EndConnect(asyncresult);
 				if (socket != null && socket.Connected)
 				{
 					_tcpSocket = socket;
-					socket.EndConnect(asyncresult);
 					ConnectionState = ConnectionStates.Connected;
 					_localIpAdd = ((IPEndPoint)socket.LocalEndPoint).Address;
 					// The buffer is sized from the socket's receive buffer, so one read cannot
@@ -99,6 +99,8 @@ namespace Daltetia.StackLib
 					StreamConnectedEvent?.Invoke(true, _remoteIpadd);
 					return;
 				}
+				ConnectionState = ConnectionStates.NotConnected;
+				StreamConnectedEvent?.Invoke(false, _remoteIpadd);
 			}
 			catch (SocketException ex)
 			{
