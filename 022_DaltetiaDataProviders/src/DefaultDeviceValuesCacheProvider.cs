@@ -86,7 +86,8 @@ namespace Daltetia.Data.Providers
             if (!_cache.Any())
                 return;
             var lastExpiration = _cache.Max(i => i.Value.ExpirationTime);
-            _landlord.Change(lastExpiration.Subtract(DateTime.Now), _config.ScanPeriodSecond);
+            var due = lastExpiration.Subtract(DateTime.Now);
+            _landlord.Change(due < TimeSpan.Zero ? TimeSpan.Zero : due, _config.ScanPeriodSecond);
         }
 
         private void PatrolOff()
