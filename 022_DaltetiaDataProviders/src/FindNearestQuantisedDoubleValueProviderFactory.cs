@@ -85,9 +85,9 @@ namespace Daltetia.Data.Providers
         }
 
         /// <summary>
-        /// Takes the step before the first step that is greater than or equal to the value. With
-        /// steps 0, 0.5 and 1.0, the value 0.3 gives 0, and 0.5 also gives 0 because an exact match
-        /// yields the step before it.
+        /// Takes the step before the first step that is greater than the value. With
+        /// steps 0, 0.5 and 1.0, the value 0.3 gives 0, and 0.5 gives 0.5 because an exact match
+        /// yields that step.
         /// </summary>
         internal sealed class NearestBelowProvider : IFindNearestQuantisedDoubleValueProvider
         {
@@ -102,16 +102,16 @@ namespace Daltetia.Data.Providers
                     return _minValue;
                 }
 
-                if (value > _maxValue.Value)
+                if (value >= _maxValue.Value)
                 {
                     return _maxValue;
                 }
 
-                var next = _quantisedSequence.First(i => i.Value >= value);
+                var next = _quantisedSequence.First(i => i.Value > value);
                 // IndexOf compares with Equals, so when items are equal the first index is used.
                 var prevIndex = _quantisedSequence.IndexOf(next) - 1;
 
-                // Only reached when the value equals the minimum, which has no step before it.
+                // Not reached for a sorted sequence, since the minimum always precedes the next step.
                 if (prevIndex < 0)
                 {
                     return _minValue;
