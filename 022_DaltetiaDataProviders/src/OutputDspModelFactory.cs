@@ -124,7 +124,7 @@ namespace Daltetia.Data.Providers
                     if (chan.BridgeConfig.IsBridgeable)
                         postBuildHookupList.Add(() =>
                             bridgeCfg.PartnerChannel = result.Find(
-                                    z => z.ChannelNo == chan.ChannelNumber + 1));
+                                    z => z.ChannelNo == chan.BridgeConfig.PartnerChannelNumber + 1));
                 }
 
                 // Union drops entities that are equal under default equality, so LimiterValues can
