@@ -29,9 +29,9 @@ namespace Daltetia.Data.Providers
                 throw new InvalidOperationException("Invalid Garsanix range. GarsanixMin is not less than GarsanixMax");
 
             if (value > _max)
-                return _max;
+                return _max / 200d;
             if (value < _min)
-                return _min;
+                return _min / 200d;
             return value / 200d;
         }
     }
