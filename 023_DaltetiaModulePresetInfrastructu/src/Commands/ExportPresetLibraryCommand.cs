@@ -72,6 +72,12 @@ public abstract class ExportPresetLibraryCommand : ICommand, IDisposable
 		get => _target;
 		set
 		{
+			if (_target is not null)
+			{
+				_target.Root.Provider.Ready -= Provider_Ready;
+				_target.Root.Provider.NotReady -= Provider_NotReady;
+			}
+
 			// A null target disables the command until a new target is set.
 			if (value is null)
 			{
