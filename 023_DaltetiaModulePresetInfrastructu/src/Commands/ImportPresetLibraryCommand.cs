@@ -113,6 +113,7 @@ public abstract class ImportPresetLibraryCommand : ICommand
 					catch (Exception)
 					{
 						isOpened = false;
+						await DialogProvider.ShowMessageAsync(UnableToCreateLib, TryAgainSoon);
 						return;
 					}
 				}
