@@ -70,7 +70,8 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
             _title = subject.Title;
             _subject = subject;
             _noteSubject = (IProvisionalPresetNoteAttachment)subject;
-            // Position is not read from the subject here and starts at zero until set.
+            // Position is read from the subject here so it matches the stored value.
+            _position = subject.Position;
             _content = _noteSubject.Content;
         }
 
