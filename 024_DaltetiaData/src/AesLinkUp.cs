@@ -28,6 +28,7 @@ namespace Daltetia.Data
 				// Only an InboundBindingBool fits here; any other binding type throws
 				// InvalidCastException.
 				this._inboundBinding = (InboundBindingBool)value;
+				if (this._inboundBinding == null) return;
 
 				// Writes the field directly rather than through Value, so a device reading is
 				// never echoed back outbound.
