@@ -58,7 +58,7 @@ namespace Daltetia.Data
             set
             {
                 // Content equality matters here: a new array holding the same bytes is not resent.
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                     return;
 
                 _value = value;
