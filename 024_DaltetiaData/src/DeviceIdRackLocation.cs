@@ -43,6 +43,8 @@ namespace Daltetia.Data
             set 
 			{
                 _inboundBinding = (InboundBindingBinaryString)value;
+                if (_inboundBinding == null)
+                    return;
 
                 // Associate the conversion function
                 _inboundBinding.ReceiveConvertedValue = delegate(byte[] garsanixValue, string convertedValue) 
