@@ -580,7 +580,7 @@ namespace Daltetia.Data
             {
                 // The setter uses the same reference-then-content check as the inbound path, so
                 // passing an equal copy is a no-op.
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                 {
                     return;
                 }
@@ -658,7 +658,7 @@ namespace Daltetia.Data
             }
             internal set
             {
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                 {
                     return;
                 }
