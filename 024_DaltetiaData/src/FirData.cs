@@ -60,7 +60,7 @@ namespace Daltetia.Data
             {
                 // Equal contents from a caller are ignored, so the device is not rewritten with
                 // the same coefficients.
-                if (_value == value || (_value != null && _value.SequenceEqual(value))) return;
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value))) return;
                 // The caller's array is kept as is, so modifying it afterwards changes Value with
                 // no notification.
                 _value = value;
