@@ -62,9 +62,9 @@ namespace Daltetia.Data
         [DataMember]
         public byte[] Value { get { return _value; } set { 
             
-            // Assigning null over a non-null array makes SequenceEqual throw. When the contents
+            // A null array and a non-null array count as different. When the contents
             // are equal, nothing is sent to the device.
-            if (_value == value || _value != null && _value.SequenceEqual(value)) return;
+            if (_value == value || _value != null && value != null && _value.SequenceEqual(value)) return;
             _value = value;
             // The listener is notified before Parse runs. GarsanixBinaryValue is updated only when
             // the binding invokes the callback.
