@@ -81,8 +81,12 @@ namespace Daltetia.Data
       ModelNumber = layer.ModelNumber;
     }
 
-    private LayerException(SerializationInfo serializationInfo, StreamingContext streamingContext)
+    private LayerException(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext)
     {
+      LayerNumber = serializationInfo.GetInt32("LayerNo");
+      ModelNumber = serializationInfo.GetInt32(nameof(ModelNumber));
+      InterfaceNumber = serializationInfo.GetInt32(nameof(InterfaceNumber));
+      ChannelNumber = serializationInfo.GetInt32(nameof(ChannelNumber));
     }
 
     /// <summary>
