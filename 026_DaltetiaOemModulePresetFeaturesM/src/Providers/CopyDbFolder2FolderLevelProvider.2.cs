@@ -61,6 +61,8 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
             // raised from a worker thread.
             System.Threading.Tasks.Task.Run(() =>
             {
+              try
+              {
                 RootFolder rootFolder = null;
                 if (srcDb is IUserDriveModulePresetLibraryProvider userDb1)
                     rootFolder = userDb1.FetchFolderTree();
@@ -96,7 +98,11 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
                 }
 
 
+              }
+              finally
+              {
                 Complete?.Invoke(this, EventArgs.Empty);
+              }
             });
         }
 
