@@ -136,6 +136,13 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
                         }
 
                         this.Complete?.Invoke(this, EventArgs.Empty);
+                    }).ContinueWith(
+                t =>
+                    {
+                        if (t.Exception != null)
+                        {
+                            this.Complete?.Invoke(this, EventArgs.Empty);
+                        }
                     });
         }
 
