@@ -40,7 +40,7 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
             var folder = (FolderViewModel) dropInfo.Data;
             var target = (FolderViewModel)targetItem;
             var sourceProvider=(IMasterDriveModulePresetLibraryProvider)folder.Subject.Root.Provider;
-            var targetProvider=(IMasterDriveModulePresetLibraryProvider)folder.Subject.Root.Provider;
+            var targetProvider=(IMasterDriveModulePresetLibraryProvider)target.Subject.Root.Provider;
 
             // The move happens only when both folders belong to the same library provider; any
             // other pairing throws.
