@@ -40,7 +40,7 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers
 			var data = (Host.Infrastructure.PresetDragDropDataObject)dropInfo.Data;
 			var sourceItem = (PresetInfoViewModel)data.SourceItem;
 			var viewModel = (FolderViewModel)targetItem;
-			var targetProvider = (IMasterDriveModulePresetLibraryProvider)sourceItem.Subject.Root.Provider;
+			var targetProvider = (IMasterDriveModulePresetLibraryProvider)viewModel.Subject.Root.Provider;
 			var sourceProvider = (IMasterDriveModulePresetLibraryProvider)sourceItem.Subject.Root.Provider;
 			if( targetProvider == sourceProvider )
 			{
