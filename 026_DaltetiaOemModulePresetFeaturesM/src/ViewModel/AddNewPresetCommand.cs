@@ -98,7 +98,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 return;
             }
 
-            AddPresetPoliciesResult result = _policy.Parse(TargetFolder);
+            var targetFolder = TargetFolder;
+            AddPresetPoliciesResult result = _policy.Parse(targetFolder);
             if (result.IsNoViolations)
             {
                 // The parameter must be an AddModuleConfigItem. Another type throws here, and null
@@ -106,7 +107,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 var presetConfig = (AddModuleConfigItem)parameter;
                 // Only preset names are excluded, so a new preset may share a subfolder's name.
                 // The query runs lazily when NextName enumerates it.
-                var prohibitedNames = TargetFolder.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
+                var prohibitedNames = targetFolder.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
 
                 using (var nf = _nameFactory.CreateExport())
                 {
@@ -120,15 +121,15 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     });
 
                     // The root provider must implement both interfaces, or these casts throw.
-                    IDriveModulePresetLibraryAmendable updateProvider = (IDriveModulePresetLibraryAmendable)TargetFolder.Root.Provider;
-                    IMasterDriveModulePresetLibraryProvider oemLib = (IMasterDriveModulePresetLibraryProvider)TargetFolder.Root.Provider;
+                    IDriveModulePresetLibraryAmendable updateProvider = (IDriveModulePresetLibraryAmendable)targetFolder.Root.Provider;
+                    IMasterDriveModulePresetLibraryProvider oemLib = (IMasterDriveModulePresetLibraryProvider)targetFolder.Root.Provider;
 
                     // Name and account id are set before Insert, and the folder entry then uses
                     // the Id that Insert returns.
                     newPreset.Name = nextName;
                     newPreset.Authorisation.AccountId = oemLib.OemId;
                     var preset = updateProvider.Insert(newPreset);                    
-                    TargetFolder.AddPreset(newPreset.Name, presetConfig.ChannelCount, preset.Id, newPreset.SlotNumber);
+                    targetFolder.AddPreset(newPreset.Name, presetConfig.ChannelCount, preset.Id, newPreset.SlotNumber);
                 }
             }
             else
