@@ -51,11 +51,12 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 _targetFolder = value;
 
                 // Unhook the previous connection only when the new folder belongs to a different
-                // library. This keeps exactly one pair of handlers per connection.
-                if (_presetLibConnection != null && _presetLibConnection != _targetFolder.Root.Provider)
+                // library or no folder is set. This keeps exactly one pair of handlers per connection.
+                if (_presetLibConnection != null && _presetLibConnection != _targetFolder?.Root.Provider)
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 // Hook the new library's connection. The inequality check stops a second handler
