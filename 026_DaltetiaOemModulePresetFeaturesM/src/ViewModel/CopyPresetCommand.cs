@@ -33,12 +33,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             {
                 _target = value;
 
-                // Detach from the old connection only when the preset comes from a different
-                // library, so handlers are never attached twice to the same connection.
-                if (_presetLibConnection != null && _presetLibConnection != _target.Subject.Root.Provider)
+                // Detach from the old connection only when the target is cleared or the preset comes
+                // from a different library, so handlers are never attached twice to the same connection.
+                if (_presetLibConnection != null && (_target == null || _presetLibConnection != _target.Subject.Root.Provider))
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 if (_target != null && _presetLibConnection != _target.Subject.Root.Provider)
