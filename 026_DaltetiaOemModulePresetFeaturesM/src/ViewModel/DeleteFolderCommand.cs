@@ -49,10 +49,11 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
                 // Swap event handlers only when the target moves to a different library, so each
                 // connection is hooked once.
-                if (_presetLibConnection != null && _presetLibConnection != _target.Root.Provider)
+                if (_presetLibConnection != null && _presetLibConnection != _target?.Root.Provider)
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 if (_target != null && _presetLibConnection != _target.Root.Provider)
