@@ -50,10 +50,11 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
                 // Detach from the old connection only when the target library's connection
                 // differs, keeping one handler pair per connection.
-                if (_presetLibConnection != null && _presetLibConnection != _target.Subject.Root.Provider)
+                if (_presetLibConnection != null && (_target == null || _presetLibConnection != _target.Subject.Root.Provider))
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 if (_target != null && _presetLibConnection != _target.Subject.Root.Provider)
