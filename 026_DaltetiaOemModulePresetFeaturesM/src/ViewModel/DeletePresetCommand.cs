@@ -43,12 +43,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             {
                 _target = value;
 
-                // Unhook the previous connection only when the preset belongs to a different
-                // library. The check below then hooks the new one once.
-                if (_presetLibConnection != null && _presetLibConnection != _target.Subject.Root.Provider)
+                // Unhook the previous connection when the target is cleared or the preset belongs
+                // to a different library. The check below then hooks the new one once.
+                if (_presetLibConnection != null && (_target == null || _presetLibConnection != _target.Subject.Root.Provider))
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 if (_target != null && _presetLibConnection != _target.Subject.Root.Provider)
@@ -74,9 +75,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 Resources.CannotBeUndoneDialogMsg,
                 MessageDialogStyle.AffirmativeAndNegative);
 
-            // Only an explicit Negative result stops here. Every other dialog result continues to
-            // the deletion.
-            if (res == MessageDialogResult.Negative)
+            // Only an explicit Affirmative result continues to the deletion. Every other dialog
+            // result stops here.
+            if (res != MessageDialogResult.Affirmative)
                 return;
 
             // The preset is removed from its parent before DisposeOf, so the parent never holds a
