@@ -21,13 +21,14 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 return null;
             }
 
-            DependencyObject parent = VisualTreeHelper.GetParent(element);
+            DependencyObject parent = (element is Visual || element is System.Windows.Media.Media3D.Visual3D)
+                ? VisualTreeHelper.GetParent(element)
+                : null;
 
-            // This cast throws for a parentless element that is not a FrameworkElement, such as a
-            // content element.
-            if (parent == null && ((FrameworkElement)element).Parent != null)
+            // Content elements have no visual parent, so the logical parent is used for them too.
+            if (parent == null)
             {
-                parent = ((FrameworkElement)element).Parent;
+                parent = LogicalTreeHelper.GetParent(element);
             }
 
             if (parent == null)
