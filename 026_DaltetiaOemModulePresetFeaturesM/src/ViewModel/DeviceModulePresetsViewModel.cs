@@ -128,8 +128,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             // views can read it from other threads.
             lock (_itemsLock)
             {
-                // Items are appended and never cleared here, so a second Init keeps the earlier
-                // module view models in the list.
+                // The earlier module view models are removed, so a second Init shows only the new
+                // ones.
+                _items.Clear();
                 _items.AddRange(modulesLtcs.Select(i => i.Value));
             }
 
