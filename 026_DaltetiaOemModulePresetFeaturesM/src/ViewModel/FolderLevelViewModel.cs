@@ -573,11 +573,12 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             }
             finally
             {
-                // The state is cleared whether the folder opened or the wait was cancelled, so a
-                // later hover starts a new timer.
+                // This timer's state is cleared whether the folder opened or the wait was
+                // cancelled, so a later hover starts a new timer. A newer hover's state is kept.
                 lock (this)
                 {
-                    CurrentDragOverState = null;
+                    if (CurrentDragOverState?.CancellationTokenSource?.Token == cancellationToken)
+                        CurrentDragOverState = null;
                 }
             }
         }
