@@ -121,7 +121,25 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
             public void Start(CancellationToken token)
             {
-                Task.Run(() => ProcessQueue(token), token);
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        ProcessQueue(token);
+                    }
+                    catch (Exception e)
+                    {
+                        eventAggregator.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo()
+                        {
+                            Exception = e,
+                            Details = "Processing the library install queue",
+                            Title = "OEM Preset Installation task"
+                        });
+                        // The task queue's Failed needs a result view model, which this task has
+                        // none of, so a failure ends the task as cancelled.
+                        Cancelled();
+                    }
+                });
             }
 
             internal void ProcessQueue(CancellationToken token)
@@ -169,6 +187,11 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                         }
 
                         Install(workingFile, source, notificationInfo);
+                        // No outcome means the file went back on the queue and is reported as cancelled below.
+                        if (notificationInfo.CompletedOn == default(DateTime))
+                        {
+                            break;
+                        }
                         eventAggregator.GetEvent<PresetLibraryInstallationOutcomeEvent>().Publish(notificationInfo);
                     }
                 }
