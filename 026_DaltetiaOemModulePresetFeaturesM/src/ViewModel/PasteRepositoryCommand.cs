@@ -82,8 +82,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         /// </summary>
         public bool CanExecute(object parameter)
         {
-            // All four must hold. _canExecute is what disables the command when Target is null,
-            // because the previous connection is still referenced then.
+            // All four must hold. _canExecute is what disables the command when Target is null
+            // or a device folder.
             return _canExecute && !_isBusy && _presetLibConnection != null && 
                 _presetLibConnection.IsReady;
         }
@@ -103,6 +103,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 {
                     _presetLibConnection.Ready -= LibraryReadyChanged;
                     _presetLibConnection.NotReady -= LibraryReadyChanged;
+                    _presetLibConnection = null;
                 }
 
                 // Subscribe only when the provider actually changes, so repeated targets in the
