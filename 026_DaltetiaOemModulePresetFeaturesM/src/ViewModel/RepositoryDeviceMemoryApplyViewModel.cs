@@ -334,7 +334,6 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 lock (_devicesToCopy)
                                 {
                                     device = _devicesToCopy.First();
-                                    _devicesToCopy.Remove(device);
                                 }
                                 _cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
@@ -358,6 +357,10 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                     // CompleteDevice handler ignores devices it does not find, so
                                     // a completion raised during Apply would otherwise be lost.
                                     _copiesInProgress[device] = sourceFolder;
+                                    lock (_devicesToCopy)
+                                    {
+                                        _devicesToCopy.Remove(device);
+                                    }
                                 }
                                 _copyDeviceProvider.Value.Apply(presets, device, sourceFolder, _cancellationTokenSource.Token);
                             }
@@ -407,7 +410,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     return;
                 }
                 _copiesInProgress.Remove(device);
-                copyInProgress = _copiesInProgress.Any();
+                copyInProgress = _copiesInProgress.Any() || _devicesToCopy.Any();
             }
             if (e.Exceptions.Any())
             {
@@ -499,7 +502,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             }
 
             var unassignedSlots = presets.Where(i => i.SlotNumber == 0).ToList();
-            var unoccupiedSlots = sortedDeviceSlotPresets.Where(i => i.IsEmpty).ToList();
+            var unoccupiedSlots = sortedDeviceSlotPresets.Where(i => i.IsEmpty && nonEmptySlots.All(p => p.SlotNumber != i.SlotNumber)).ToList();
             // Each preset without a slot needs its own empty device slot. For example, 3 such
             // presets with 2 empty slots is an error.
             if (unassignedSlots.Count > unoccupiedSlots.Count)
@@ -585,7 +588,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     // from being reused.
                     var freeSlot = unoccupiedSlots.First();
                     unoccupiedSlots.Remove(freeSlot);
-                    freeSlot.SetPresetData(new byte[0]);
+                    var unassignedPreset = providerFactory.FetchById(unassignedSlot.Id);
+                    freeSlot.SetPresetData(add.Value.Build(device.DeviceInfo, () => unassignedPreset, true));
+                    freeSlot.SetComponentNameIndexes(unassignedPreset.OutputChannels.Select(i => i.ComponentNameIndex));
                     freeSlot.PresetName = unassignedSlot.Name;
                     freeSlot.LockedFlag = unassignedSlot.IsLocked;
                 });
