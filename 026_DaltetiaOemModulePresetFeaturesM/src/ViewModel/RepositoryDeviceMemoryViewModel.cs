@@ -140,6 +140,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     presetName.ClearUncommittedDrop();
                 }
 
+                _presetCommitActions.Clear();
+
                 IsPinned = false;
                 deviceMemPinned.Publish(null);
                 _eva.GetEvent<FolderSelectedEvent>().Publish(_folder);
@@ -224,7 +226,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             foreach (var item in PresetNamesCopy().OrderBy(d => d.SlotNumber * slotChange))
             {
                 var currentSlot = item.SlotNumber;
-                var newSlot = -1;
+                var newSlot = currentSlot;
 
                 if (currentSlot == sourceSlot)
                 {
@@ -240,8 +242,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     {
                         if (pushedThrough is not null)
                         {
+                            var pushedFrom = pushedThrough.SlotNumber - 1;
                             pushedThrough.SlotNumber += slotChange;
-                            newSlot = pushedThrough.SlotNumber;
+                            if (updatedCommitActions.TryGetValue(pushedFrom, out var pushedAction))
+                            {
+                                updatedCommitActions.Remove(pushedFrom);
+                                updatedCommitActions[pushedThrough.SlotNumber - 1] = pushedAction;
+                            }
                         }
                     }
                     else
@@ -252,8 +259,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     }
                 }
 
-                // newSlot stays -1 for a locked source or a locked item with nothing pushed yet,
-                // and no action is carried for it
+                // newSlot stays currentSlot for a locked item or a slot outside the moved range,
+                // and its action is carried under that same slot
                 if (newSlot >= 0 && _presetCommitActions.TryGetValue(currentSlot - 1, out var commitAction))
                 {
                     updatedCommitActions[newSlot - 1] = commitAction;
