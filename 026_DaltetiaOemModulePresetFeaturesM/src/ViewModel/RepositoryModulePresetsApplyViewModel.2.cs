@@ -259,7 +259,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         private void Progress(object sender, int e)
         {
             this._copyProgress++;
-            this.ProgressValue = (int)(100 * ((_copyCount - (double)_copyProgress) / _copyCount));
+            this.ProgressValue = (int)(100 * ((double)_copyProgress / _copyCount));
         }
 
         private void CancelInProgress()
@@ -289,10 +289,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             }
             else
             {
-                // The timeout is 200 ms per module, so 5 selected modules get 1 second in total.
-                // After that, the loops below stop taking new modules, just as they do after
-                // CancelInProgress.
-                _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromMilliseconds(_copyCount * 200));
+                // The loops below stop taking new modules after CancelInProgress.
+                _cancellationTokenSource = new CancellationTokenSource();
                 _copyProgress = 0;
                 Task.Factory.StartNew(() =>
                 {
@@ -337,6 +335,10 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             // Published even after cancellation, and then holds only the modules
                             // handled before the loop stopped.
                             this._eventAggregator.GetEvent<DriveModulesPresetLoaded>().Publish(provisionedPresets);
+                        }
+                        catch (Exception e)
+                        {
+                            lock (_errorsLock) { Errors.Add(e.Message); }
                         }
                         finally
                         {
