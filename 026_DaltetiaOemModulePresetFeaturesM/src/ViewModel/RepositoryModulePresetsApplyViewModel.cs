@@ -229,7 +229,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         private void Progress(object sender, int e)
         {
             _copyProgress++;
-            ProgressValue = (int)((100.0) * ((_copyCount - _copyProgress) / (double)_copyCount));
+            ProgressValue = (int)((100.0) * (_copyProgress / (double)_copyCount));
         }
 
         private void CancelInProgress()
@@ -270,10 +270,9 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             }
             else
             {
-                // The token cancels itself after 200 ms per module, e.g. 5 modules give 1 second,
-                // besides an explicit CancelInProgress. It is also passed to StartNew, so a token
-                // already cancelled keeps the task from starting.
-                _cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromMilliseconds(_copyCount * 200));
+                // The token is cancelled only by CancelInProgress. It is also passed to StartNew,
+                // so a token already cancelled keeps the task from starting.
+                _cancellationTokenSource = new CancellationTokenSource();
                 _copyProgress = 0;
 
                 Task.Factory.StartNew(() =>
@@ -300,7 +299,10 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                                 // does not count toward progress.
                                 if (!selectedModule.CanApply(preset, out var driveModulePresetApplicationReason))
                                 {
-                                    Errors.Add(driveModulePresetApplicationReason.ToString());
+                                    lock (_errorsLock)
+                                    {
+                                        Errors.Add(driveModulePresetApplicationReason.ToString());
+                                    }
                                 }
                                 else
                                 {
@@ -326,6 +328,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             // Only modules that were applied are published. Under force that is
                             // every module that passed CanApply.
                             _eventAggregator.GetEvent<DriveModulesPresetLoaded>().Publish(driveModules);
+                        }
+                        catch (Exception ex)
+                        {
+                            lock (_errorsLock)
+                            {
+                                Errors.Add(ex.Message);
+                            }
                         }
                         finally
                         {
