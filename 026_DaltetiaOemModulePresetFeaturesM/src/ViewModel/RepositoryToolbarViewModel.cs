@@ -258,7 +258,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         /// Otherwise the selected library's connection must be ready and nothing may be publishing.
         /// The connection is only read in that second case.
         /// </summary>
-        public bool IsEnabled => _pinnedDeviceMemoryState.Model == null || !_isPublishing && _presetLibConnection.IsReady;
+        public bool IsEnabled => _pinnedDeviceMemoryState.Model == null || !_isPublishing && _presetLibConnection?.IsReady == true;
 
         public System.Collections.ObjectModel.ObservableCollection<AddModuleConfigItem> AddModuleItems { get; }
 
@@ -331,6 +331,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             Unsubscribe();
 
             _selectedLibrary = obj;
+            _selectedPreset = null;
             // Choosing a library makes its root the current folder, so ConvertFolder and
             // IsDeviceFolder act on the root.
             _selectedFolder = obj.Subject.Root;
@@ -402,8 +403,14 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         private void Selected(Folder obj)
         {
             Unsubscribe();
+            if (_presetLibConnection != null)
+            {
+                _presetLibConnection.Ready += LibraryReady;
+                _presetLibConnection.NotReady += LibraryNotReady;
+            }
 
             _selectedFolder = obj;
+            _selectedPreset = null;
             _selectedFolder.PropertyChanged += SelectedFolder_PropertyChanged;
             PathText = PathTextForFolder(obj);
             IsDeviceFolder = _selectedFolder.IsDeviceFolder;
