@@ -127,6 +127,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             {
                 Console.WriteLine(Name + " -> Unsubscribing meter changes (Unloaded event)");
                 SmoothedMeterLevel.Changed -= MeterChanged;
+                _isObserving = false;
             }
         }
 
@@ -422,7 +423,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             if (drawBackground)
             {
                 _backgroundVisual = new DrawingVisual();
-                _visualChildren.Add(_backgroundVisual);
+                _visualChildren.Insert(0, _backgroundVisual);
                 _drawBackgound = true;
             }
             else
@@ -443,9 +444,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             if (!_drawBackgound || _isRectangleEmpty)
                 return;
 
+            var backgroundVisual = _backgroundVisual;
+
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                using (var dc = _backgroundVisual.RenderOpen())
+                using (var dc = backgroundVisual.RenderOpen())
                 {
                     dc.DrawRectangle(
                         BackgroundBrush,
