@@ -329,7 +329,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             if (mustUpdateVisual == true)
             {
                 _backgroundVisual = new DrawingVisual();
-                _visualChildren.Add(_backgroundVisual);
+                _visualChildren.Insert(0, _backgroundVisual);
                 _drawBackgound = true;
             }
             else
@@ -351,7 +351,10 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             //NOTE: This helps with initial rendering before mouse interactions occur.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                using (var dc = _backgroundVisual.RenderOpen())
+                var visual = _backgroundVisual;
+                if (visual == null)
+                    return;
+                using (var dc = visual.RenderOpen())
                     dc.DrawRectangle(BackgroundBrush, null, _rectangle);
             }), System.Windows.Threading.DispatcherPriority.Render);
         }
