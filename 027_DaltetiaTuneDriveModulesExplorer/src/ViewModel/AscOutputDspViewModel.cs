@@ -102,8 +102,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // The gain dial reads the live value and writes through ApplyGain, so dial moves
             // follow the multi-select and relative rules too.
             GainDialCursor = new DoubleDialCursorProvider(_gainSubject.QuantisedValues, () => _gainSubject.Value, ApplyGain);
-            // The dial is positioned once at construction. GainSubject_PropertyChanged only raises
-            // Gain and does not move it.
+            // The dial is positioned at construction. GainSubject_PropertyChanged moves it again
+            // on each change and raises Gain.
             GainDialCursor.Situate();
 
             // The export is released straight after the filter is built. Only the created policy
@@ -497,6 +497,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
         private void GainSubject_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            GainDialCursor.Situate();
             RaisePropertyChanged(nameof(Gain));
         }
 
