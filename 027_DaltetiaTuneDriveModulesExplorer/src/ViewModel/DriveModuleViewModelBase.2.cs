@@ -186,6 +186,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 			firstChannel.IsLast															= false;
 			firstChannel.IsFirst														= true;
 			var	lastChannel																		= Channels.Last();
+			lastChannel.IsFirst														= lastChannel == firstChannel;
 			lastChannel.IsLast															= true;
 			Channels.Except(new[] { firstChannel,lastChannel }).ToList()
 							.ForEach(i =>	{
