@@ -162,6 +162,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
       first.IsFirst = true;
 
       var last = Channels.Last();
+      last.IsFirst = ReferenceEquals(last, first);
       last.IsLast = true;
 
       Channels.Except(new[] { first, last }).ToList().ForEach(i => { i.IsFirst = false; i.IsLast = false; });
