@@ -174,14 +174,14 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             set
             {
                 // The typed text is read in the current display units and changed to milliseconds.
-                // The model gets ms, while the text shown back is built from the filtered value,
-                // so the two can differ.
+                // The model gets the filtered value, and the text shown back is built from it,
+                // so the two agree.
                 double temp = CurrentSessionConfiguration.AmbientTemperature;
 
                 double ms = _displayDelayTimeConverter.ConvertToMilliseconds(value, CurrentSessionConfiguration.DelayDisplayUnits.ToString(), temp);
 
                 double newValue = _delayFilter.Parse(ms);
-                Subject.DelayTime = ms;
+                Subject.DelayTime = newValue;
                 SetProperty(ref _displayDelayTime, _displayDelayTimeConverter.ConvertToUserSpecifiedUnits(newValue, CurrentSessionConfiguration.DelayDisplayUnits.ToString(), temp));
             }
         }
@@ -214,6 +214,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             SafeGuiInvoker.TryInvoke(() =>
             {
                 DelayTimeCursor.Situate();
+                RefreshDisplayDelayTime();
             }, true);
         }
 
