@@ -237,7 +237,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     CurrentSessionConfiguration.DelayDisplayUnits.ToString(),
                     CurrentSessionConfiguration.AmbientTemperature);
                 var filteredValue = _delayFilter.Parse(delayInMs);
-                if (!_syncingFromModel) Subject.DelayTime = delayInMs;
+                if (!_syncingFromModel) Subject.DelayTime = filteredValue;
                 // The shown text is rebuilt from the filtered value in session units.
                 SetProperty(ref _displayDelayTime, _displayDelayTimeConverter.ConvertToUserSpecifiedUnits(filteredValue,
                     CurrentSessionConfiguration.DelayDisplayUnits.ToString(),
