@@ -127,9 +127,13 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // Both group commands are disabled while an add or remove is pending. The flags are
             // cleared when the group reports this channel added or removed, or when the group
             // context changes.
-            AddToGroupCommand = new DelegateCommand(AddToGroup, () => !IsRemovingFromGroup && !IsAddingToGroup);
+            AddToGroupCommand = new DelegateCommand(AddToGroup, () => !IsRemovingFromGroup && !IsAddingToGroup)
+                .ObservesProperty(() => IsRemovingFromGroup)
+                .ObservesProperty(() => IsAddingToGroup);
 
-            RemoveFromGroupCommand = new DelegateCommand(RemoveFromGroup, () => !IsRemovingFromGroup && !IsAddingToGroup);
+            RemoveFromGroupCommand = new DelegateCommand(RemoveFromGroup, () => !IsRemovingFromGroup && !IsAddingToGroup)
+                .ObservesProperty(() => IsRemovingFromGroup)
+                .ObservesProperty(() => IsAddingToGroup);
 
             _displayDelayTimeConverter = new DelayTimeDisplayConverter();
 
@@ -454,7 +458,13 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                 // Selecting a group clears this channel's own selection (see IsGroupSelected).
                 IsGroupSelected = _groupContext != null;
 
-                if (value == null) return;
+                if (value == null)
+                {
+                    IsGroupMember = false;
+                    RaisePropertyChanged(nameof(MuteState));
+                    RaisePropertyChanged(nameof(GroupContext));
+                    return;
+                }
 
                 _groupContext.Subject.ChannelAdded   += GroupContext_ChannelAdded;
                 _groupContext.Subject.ChannelRemoved += GroupContext_ChannelRemoved;
@@ -649,7 +659,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     IsRemovingFromGroup = false;
                 }
 
-                IsGroupMember = Module.GroupMembership.IsMember(GroupContext.GroupNumber);
+                IsGroupMember = GroupContext != null && Module.GroupMembership.IsMember(GroupContext.GroupNumber);
             }, true);
         }
 
@@ -730,7 +740,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(IsDelayHidden)), true);
 
         private void GainSubject_PropertyChanged(object sender, PropertyChangedEventArgs e) =>
-            SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(Gain)), true);
+            SafeGuiInvoker.TryInvoke(() =>
+            {
+                GainDialCursor.Situate();
+                RaisePropertyChanged(nameof(Gain));
+            }, true);
 
         /// <summary>
         /// The dial position and the displayed text are both refreshed from the device value, so
