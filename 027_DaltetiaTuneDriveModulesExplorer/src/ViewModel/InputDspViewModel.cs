@@ -410,6 +410,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     RaisePropertyChanged(nameof(MuteState));
                     RaisePropertyChanged(nameof(GroupContext));
                 }
+                else
+                {
+                    IsGroupMember = false;
+                    RaisePropertyChanged(nameof(GroupContext));
+                }
             }
         }
 
@@ -435,7 +440,17 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         public bool IsAddingToGroup
         {
             get => _isAddingToGroup;
-            private set => SetProperty(ref _isAddingToGroup, value);
+            private set
+            {
+                if (SetProperty(ref _isAddingToGroup, value))
+                    RaiseGroupCommandsCanExecuteChanged();
+            }
+        }
+
+        private void RaiseGroupCommandsCanExecuteChanged()
+        {
+            (AddToGroupCommand as DelegateCommand)?.RaiseCanExecuteChanged();
+            (RemoveFromGroupCommand as DelegateCommand)?.RaiseCanExecuteChanged();
         }
 
         public bool IsAnyGroupMuted
@@ -480,7 +495,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         public bool IsRemovingFromGroup
         {
             get => _isRemovingFromGroup;
-            private set => SetProperty(ref _isRemovingFromGroup, value);
+            private set
+            {
+                if (SetProperty(ref _isRemovingFromGroup, value))
+                    RaiseGroupCommandsCanExecuteChanged();
+            }
         }
 
         public bool IsSelectable
@@ -583,7 +602,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     IsAddingToGroup = false;
                     IsRemovingFromGroup = false;
                 }
-                IsGroupMember = Module.GroupMembership.IsMember(GroupContext.GroupNumber);
+                IsGroupMember = GroupContext != null && Module.GroupMembership.IsMember(GroupContext.GroupNumber);
             }, true);
         }
 
@@ -693,7 +712,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
         private void GainSubject_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(Gain)), true);
+            SafeGuiInvoker.TryInvoke(() =>
+            {
+                GainDialCursor.Situate();
+                RaisePropertyChanged(nameof(Gain));
+            }, true);
         }
 
         private void DelayTimeSubject_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
