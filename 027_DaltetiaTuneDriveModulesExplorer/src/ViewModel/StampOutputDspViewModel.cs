@@ -488,7 +488,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 		private void HideGain_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(IsGainHidden)));
 		private void HidePolarity_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(IsPolarityHidden)));
 		private void PolaritySubject_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(Polarity)));
-		private void GainSubject_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(Gain)));
+		private void GainSubject_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
+		{
+			GainDialCursor.Situate();
+			RaisePropertyChanged(nameof(Gain));
+		});
 
 		private void DelayTimeSubject_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
 		{
