@@ -43,9 +43,11 @@ namespace Daltetia.Tune.Charting.Converters
             var freqs = _frequencies.Where(i => i.Value >= freq)
                                     .Take(2)
                                     .ToList();
+            if (freqs.Count < 2)
+                freqs = _frequencies.Skip(_frequencies.Count - 2).ToList();
 
-            // At or above the second-to-last grid point fewer than two entries remain, and
-            // indexing throws.
+            // At or above the second-to-last grid point fewer than two entries remain, so the
+            // last two grid points are used.
             var start  = freqs[0];
             var end    = freqs[1];
             // Example: for about 1000 Hz the gap is near 21 Hz, because each step adds about 2.1
