@@ -279,8 +279,8 @@ namespace Daltetia.Tune.Charting.Curves
                     {
                         throw new InvalidOperationException("All Pass filter and Flatten are mutually exclusive operations");
                     }
-                    // Flatten only snaps the stored gain to the 0 dB step and updates the cursor.
-                    // It does not call ComputeResponse, fire EqPointAltered or raise Gain changed.
+                    // Flatten snaps the stored gain to the 0 dB step and updates the cursor; when
+                    // the step changes, the curve is recomputed and the gain change is announced.
                     if (value)  //DON't disable allpass gain; must remain at '0db' position, otherwise application experiences a loop.
                     {
                         // The pre-flatten gain is saved so that clearing IsFlat can restore it.
@@ -292,6 +292,7 @@ namespace Daltetia.Tune.Charting.Curves
                         {
                             GainCursor.Index = gain.Index;  //Value is always set first.
                             _gain = gain;
+                            OnFlatGainChanged();
                         }
                     }
                     else
@@ -303,6 +304,7 @@ namespace Daltetia.Tune.Charting.Curves
                         {
                             GainCursor.Index = gain.Index;  //Value is always set first.
                             _gain = gain;
+                            OnFlatGainChanged();
                         }
                     }
                     // The flag is stored last, so the gain snap happens while _isFlat still holds
@@ -531,6 +533,19 @@ namespace Daltetia.Tune.Charting.Curves
                 return;
             }
             Application.Current.Dispatcher.Invoke(() => FrequencyResponse.Flatten() );
+        }
+        private void OnFlatGainChanged()
+        {
+            ComputeResponse();
+            EqPointAltered?.Invoke(this, new BellCurveEqPointAlteredEventArgs
+            {
+                IsAllPassFilterMode = _isAllPassFilterMode,
+                IsGainAltered = true,
+                Gain = _gain.Value,
+                Frequency = _frequency.Value,
+                Width = _width.Value
+            });
+            RaisePropertyChanged(nameof(Gain));
         }
         private void CurveLabel_MouseEnter(object sender, MouseEventArgs e) => ShowGrabHandle?.Invoke(this, e);
         /// <summary>
