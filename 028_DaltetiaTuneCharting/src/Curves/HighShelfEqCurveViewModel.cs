@@ -162,11 +162,16 @@ namespace Daltetia.Tune.Charting.Curves
                         var resetGain = GainFilter.Parse(0);
                         if (_gain.Index != resetGain.Index)
                         {
-                            // Only the quantised gain and the cursor change here. No response is
-                            // recomputed and no EqPointAltered or Gain change notification is
+                            // The quantised gain and the cursor change here, the response is
+                            // recomputed, and EqPointAltered and a Gain change notification are
                             // raised.
                             GainCursor.Index = resetGain.Index;
                             _gain = resetGain;
+                            ComputeResponse();
+                            EqPointAltered?.Invoke(
+                                this,
+                                new ShelfCurveEqPointAlteredEventArgs { IsGainAltered = true, Gain = _gain.Value, Frequency = _frequency.Value });
+                            base.RaisePropertyChanged(nameof(Gain));
                         }
                     }
                     else
@@ -178,6 +183,11 @@ namespace Daltetia.Tune.Charting.Curves
                         {
                             GainCursor.Index = gain.Index;
                             _gain = gain;
+                            ComputeResponse();
+                            EqPointAltered?.Invoke(
+                                this,
+                                new ShelfCurveEqPointAlteredEventArgs { IsGainAltered = true, Gain = _gain.Value, Frequency = _frequency.Value });
+                            base.RaisePropertyChanged(nameof(Gain));
                         }
                     }
 
