@@ -555,10 +555,10 @@ namespace Daltetia.Tune.Charting
                 eqGraphChart.MouseMove += eqGraphChart.AssociatedObject_MouseMove;
             }
 
-            if (e.NewValue == null && eqGraphChart.Curves != null)
+            if (e.NewValue == null && e.OldValue != null)
             {
                 // unregister
-                eqGraphChart.Curves.CollectionChanged -= eqGraphChart.Graphs_CollectionChanged;
+                ((ObservableCollection<ResponseCurveBase>)e.OldValue).CollectionChanged -= eqGraphChart.Graphs_CollectionChanged;
                 eqGraphChart.SizeChanged -= eqGraphChart.AssociatedObject_SizeChanged;
                 eqGraphChart.MouseMove -= eqGraphChart.AssociatedObject_MouseMove;
                 lock (eqGraphChart._chartCanvas.Children.SyncRoot)
@@ -1111,7 +1111,12 @@ namespace Daltetia.Tune.Charting
             // mix of old and new limits.
             self.SizeChanged -= self.AssociatedObject_SizeChanged;
             self.MouseMove -= self.AssociatedObject_MouseMove;
-            var fieldChanged = false;
+            var fieldChanged = e.OldValue == null && self.Curves != null && self._style != null;
+            if (fieldChanged)
+            {
+                self.UnregisterCurveShapes();
+                self.RegisterCurveShapes();
+            }
             // Each axis limit is compared with the stored value, so C1, C2 and C3 are recomputed
             // and the chart redrawn only when something really changed. The spans must be compared
             // after both of their limits have been updated.
