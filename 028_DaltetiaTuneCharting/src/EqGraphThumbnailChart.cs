@@ -123,9 +123,9 @@ namespace Daltetia.Tune.Charting
                 graph.SizeChanged += graph.AssociatedObject_SizeChanged;
             }
 
-            if (e.NewValue == null && graph.Curves != null)
+            if (e.NewValue == null && e.OldValue != null)
             {
-                graph.Curves.CollectionChanged -= graph.Graphs_CollectionChanged;
+                ((ObservableCollection<ThumbnailResponseCurveBase>)e.OldValue).CollectionChanged -= graph.Graphs_CollectionChanged;
                 graph.SizeChanged -= graph.AssociatedObject_SizeChanged;
                 graph.ClearChildren();
                 graph.UnregisterCurveShapes();
