@@ -36,20 +36,18 @@ namespace Daltetia.Tune.Charting
         {
             rhSlider.ValueChanged += RhSlider_ValueChanged;
 
-            // Runs once, after layout, because ActualWidth and ActualHeight are zero before then.
+            // Runs on each load, after layout, because ActualWidth and ActualHeight are zero before then.
             // The X value is half the right column plus half the centre column, so columns of 40
             // and 12 give 20 + 6 = 26. The Y value is built the same way from the top and middle
             // rows.
             EmptyRegionCenterPointDistances = new Point(ColumnRight.ActualWidth / 2 + ColumnCenter.ActualWidth / 2, RowTop.ActualHeight / 2 + RowMiddle.ActualHeight / 2);
-            Loaded -= DragHandle_Loaded;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
         }
 
         private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
-
-            Loaded -= DragHandle_Loaded;
-            Unloaded -= DragHandle_Unloaded;
 
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
         }
