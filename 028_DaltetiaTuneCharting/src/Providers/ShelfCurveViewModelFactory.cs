@@ -424,6 +424,7 @@ namespace Daltetia.Tune.Charting.Providers
                         // With no curves left, the existing points are zeroed in place and the
                         // return skips the rebuild of _baseCollection below.
                         _anchoredSummedResponse!.ForEach(i => i.ResponseSum = 0);
+                        lock (_lockObject) { _baseCollection.ForEach(i => i.ResponseSum = 0); }
                         OnRaiseAltered();
                         return;
                     }
