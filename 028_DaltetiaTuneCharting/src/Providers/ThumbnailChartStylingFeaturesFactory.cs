@@ -14,8 +14,8 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 FrequencyAxis = new ThumbnailFrequencyAxis
                 {
-                    LogMax = Math.Log10(minFrequency),
-                    LogMin = Math.Log10(maxFrequency),
+                    LogMax = Math.Log10(maxFrequency),
+                    LogMin = Math.Log10(minFrequency),
                     Min = minFrequency,
                     Max = maxFrequency
                 },
