@@ -39,11 +39,15 @@ namespace Daltetia.Tune.Charting
 
         /// <summary>
         /// Waits for Loaded because ActualWidth and ActualHeight are zero before layout. It fires
-        /// once and then unhooks itself.
+        /// once and then unhooks itself; Unloaded hooks it again for the next load.
         /// </summary>
         private void DragHandle_Loaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged += RhSlider_ValueChanged;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
+            Unloaded -= DragHandle_Unloaded;
+            Unloaded += DragHandle_Unloaded;
             // For example, a 40-high top row and a 16-high middle row give Y = 40/2 + 16/2 = 28.
             this.EmptyRegionCenterPointDistances = new Point((this.ColumnRight.ActualWidth / 2 + this.ColumnCenter.ActualWidth/2), (this.RowTop.ActualHeight / 2 + this.RowMiddle.ActualHeight/2));
                       
@@ -97,6 +101,7 @@ namespace Daltetia.Tune.Charting
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
             Loaded -= DragHandle_Loaded;
+            Loaded += DragHandle_Loaded;
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
             Unloaded -= DragHandle_Unloaded;
         }
