@@ -54,9 +54,9 @@ namespace Daltetia.ModuleConfig.Providers
             var channelNo = 0;
             var input = driveModule.Outputs.Select(c =>
             {
-                // A bridged output whose bridge value is set advances the counter by two and takes
-                // the advanced value; every other output takes the current value and then advances
-                // by one. Example: outputs unbridged, bridged, unbridged get channel numbers 0, 3,
+                // A bridged output whose bridge value is set takes the current value and advances
+                // the counter by two; every other output takes the current value and then advances
+                // by one. Example: outputs unbridged, bridged, unbridged get channel numbers 0, 1,
                 // 3.
                 if (c.BridgeConfiguration.IsEnabled)
                 {
@@ -67,7 +67,7 @@ namespace Daltetia.ModuleConfig.Providers
                     // numbering.
                     if (contextKeys.TryFetchOne(out valueBridge) && valueBridge.Value)
                     {
-                        return new { OutputChannel = c, ChannelNo = channelNo += 2 };
+                        return new { OutputChannel = c, ChannelNo = (channelNo += 2) - 2 };
                     }
                 }
 
