@@ -54,7 +54,7 @@ namespace Daltetia.ModuleConfig
         var unrocessedItems = query.ToList();
         foreach (var item in unrocessedItems)
       {
-        var slot = yetToAssignedSlots.First();
+        var slot = yetToAssignedSlots.FirstOrDefault();
         resultCollection.Add(new Tuple<int, DriveModulePresetInfo>(slot, item));
         yetToAssignedSlots.Remove(slot);
       }
