@@ -71,7 +71,14 @@ namespace Daltetia.ModuleConfig.Providers {
 			  _guardEx = UniversalGuardFactory.CreateExport();
 		  }
 		  // The check runs before the draft is written; if it throws, nothing is saved.
-		  _guardEx.Value.Assert(Preset, "Preset");
+		  try
+		  {
+			  _guardEx.Value.Assert(Preset, "Preset");
+		  }
+		  catch (Exception)
+		  {
+			  return;
+		  }
 
 		  //Update Nacent copy
 		  var up = new UpdateProvisionalPresetProvider();
