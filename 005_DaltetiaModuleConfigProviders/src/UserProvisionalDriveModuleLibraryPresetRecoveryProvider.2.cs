@@ -59,7 +59,11 @@ namespace Daltetia.ModuleConfig.Providers {
                 if (_guardEx == null) {
                     _guardEx = UniversalGuardFactory.CreateExport();
                 }
-                _guardEx.Value.Assert(Preset, "Preset");
+                try {
+                    _guardEx.Value.Assert(Preset, "Preset");
+                } catch (Exception) {
+                    return;
+                }
                 UpdateProvisionalPresetProvider cmd = new UpdateProvisionalPresetProvider();
                 cmd.Update(_connection, (DriveModuleLibraryPreset)Preset);
             }
