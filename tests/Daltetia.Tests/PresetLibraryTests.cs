@@ -306,6 +306,23 @@ namespace Daltetia.Tests
             }
         }
 
+        [Fact]
+        public void User_library_whose_copy_fails_stays_ready_and_readable()
+        {
+            using (var container = Libraries())
+            {
+                var library = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("My library");
+                var stored = ((IDriveModulePresetLibraryAmendable)library).Insert(Preset("Sub 18"));
+                var connection = (IDriveModulePresetLibraryConnection)library;
+
+                Assert.ThrowsAny<IOException>(() => connection.CopyTo(Path.Combine(_dir, "no such folder", "copy.lpr")));
+
+                Assert.True(connection.IsReady);
+                Assert.Equal(stored.Id, library.FetchById(stored.Id).Id);
+                library.DisposeOf();
+            }
+        }
+
         /// <summary>
         /// One start of the program: the Host's catalogs and session bootstrap, with the library and session folders in the
         /// test's folder. Parts whose imports need WPF are not rejected silently, so that those which Mono can run still compose.
