@@ -323,6 +323,23 @@ namespace Daltetia.Tests
             }
         }
 
+        [Fact]
+        public void Timed_save_of_a_draft_the_guard_refuses_does_not_throw_on_the_timer_thread()
+        {
+            using (var container = Libraries())
+            {
+                var library = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>().Create("My library");
+                // No account id, as a new preset after the first of its output count gets.
+                var stored = ((IDriveModulePresetLibraryAmendable)library).Insert(Preset("Sub 18"));
+                var draft = ((IProvisionalPresetRepositoryProvider)library).FetchProviders(stored.Id).Item1;
+
+                // What the autosave timer runs a second after Store.
+                Assert.Null(Record.Exception(() => ((UserProvisionalDriveModuleLibraryPresetRecoveryProvider)draft).ProvisionalSave(null)));
+                draft.DisposeOf();
+                library.DisposeOf();
+            }
+        }
+
         /// <summary>
         /// One start of the program: the Host's catalogs and session bootstrap, with the library and session folders in the
         /// test's folder. Parts whose imports need WPF are not rejected silently, so that those which Mono can run still compose.
