@@ -80,7 +80,7 @@ internal class DeviceComparer : IComparer
     }
 
     private int CompareIpAddressesNumerically(int[] a, int[] b) =>
-        a.Zip(b, (aa, bb) => bb - aa)
+        a.Zip(b, (aa, bb) => aa - bb)
          .FirstOrDefault(c => c != 0);
 
     /// <summary>
