@@ -76,7 +76,7 @@ namespace Daltetia.Devices.Explorer.Module.Providers
 		{			
 			// Zip stops at the shorter array; if every paired octet matches, FirstOrDefault yields
 			// 0.
-			return a.Zip(b, (aa, bb) => bb - aa).FirstOrDefault(c => c != 0);
+			return a.Zip(b, (aa, bb) => aa - bb).FirstOrDefault(c => c != 0);
 		}
 
 		private int CompareIpAddress(DeviceViewModelBase x, DeviceViewModelBase y)
