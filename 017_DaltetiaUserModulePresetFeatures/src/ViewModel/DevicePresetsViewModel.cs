@@ -57,10 +57,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         lock (this._selectedDeviceLock)
         {
           // With nothing selected, or everything selected, there is no partial selection to show,
-          // so the state falls back to Normal and the items are left untouched.
+          // so the cycle moves on to Checked.
           if (this.SelectedDevicePresetNames.Count == 0 || this.SelectedDevicePresetNames.Count == this.PresetNames.Count)
           {
-            this.CheckboxState = CheckboxState.Normal;
+            this.SetIsSelectedProperty(true);
+            this.CheckboxState = CheckboxState.Checked;
             return;
           }
         }
