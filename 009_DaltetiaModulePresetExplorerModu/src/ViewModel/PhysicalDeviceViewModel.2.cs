@@ -188,14 +188,16 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         }
 
         /// <summary>
-        /// Completion only pins progress at 100; IsSynchronizing stays true until a Timeout or
-        /// Terminated event clears it.
+        /// Completion pins progress at 100 and clears IsSynchronizing.
         /// </summary>
         private void _syncInterface_Completed(object sender, EventArgs e)
         {
             // application shutting down?
             System.Windows.Application.Current?.Dispatcher?.Invoke(
-                () => this.SyncProgress = 100);
+                () => {
+                    this.SyncProgress = 100;
+                    this.IsSynchronizing = false;
+                });
         }
 
         /// <summary>
