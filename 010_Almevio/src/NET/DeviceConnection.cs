@@ -16,8 +16,7 @@ namespace Almevio.NET
         }
 
         /// <summary>
-        /// This finalizer does not suppress itself, so Dispose may reach Disconnect twice.
-        /// Disconnect does nothing once the listener is cleared.
+        /// Dispose suppresses this finalizer, so a disposed wrapper never disconnects again.
         /// </summary>
         ~DeviceConnection()
         {
@@ -83,6 +82,7 @@ namespace Almevio.NET
             {
                 _connDetails.Disconnect();
             }
+            GC.SuppressFinalize(this);
         }
     }
 }
