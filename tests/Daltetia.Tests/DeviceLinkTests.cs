@@ -200,4 +200,53 @@ namespace Daltetia.Tests
                 Assert.Throws<ExternalException>(() => Supervisor(second).Start());
         }
     }
+
+    /// <summary>
+    /// 010's connection wrapper (LincoModel.cs) over details that outlive it: once disposed, its collection must not
+    /// disconnect the details again, which would end the connection they were given since.
+    /// </summary>
+    public sealed class DeviceConnectionWrapperTests
+    {
+        sealed class Details : Almevio.NET.IDeviceConnectionDetails
+        {
+            public int Connects, Disconnects;
+            public byte[] DestinationDeviceIpAddressBytes { get; set; }
+            public byte[] DeviceIpAddressBytes { get; set; }
+            public int PortNumber { get; set; }
+            public int GarsanixHandle { get; set; }
+            public byte DdpVersion { get; set; }
+            public int ModelNumber { get; set; }
+            public int FirmwareVersion { get; set; }
+            public int GarsanixProtocolType { get; set; }
+            public int InterfaceVersion { get; set; }
+            public int LindexType { get; set; }
+            public string HostName { get; set; }
+            public string NetBiosName { get; set; }
+            public string DeviceName { get; set; }
+            public string ModelName { get; set; }
+            public void Connect(Almevio.NET.IParameterCallback p, Almevio.NET.IDisconnectCallback d, Almevio.NET.IHeartbeatCallback h = null, int retryCount = 3) => Connects++;
+            public void Connect(Almevio.NET.IParameterCallback p, Almevio.NET.IDisconnectCallback d, Almevio.NET.ICompletionCallback c, Almevio.NET.IHeartbeatCallback h = null) => Connects++;
+            public void Disconnect() => Interlocked.Increment(ref Disconnects);
+            public bool Equals(Almevio.NET.IDeviceConnectionDetails other) => ReferenceEquals(this, other);
+        }
+
+        [Fact]
+        public void A_disposed_connection_collected_later_leaves_the_details_next_connection_alone()
+        {
+            var details = new Details();
+            // Made and disposed on a thread of its own, so nothing on this stack keeps the wrapper alive.
+            var first = new Thread(() => new Almevio.NET.DeviceConnection(details).Dispose());
+            first.Start();
+            first.Join();
+            details.Connect(null, null, (Almevio.NET.ICompletionCallback)null);
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.Equal(1, details.Connects);
+            Assert.Equal(1, details.Disconnects);
+        }
+    }
 }
