@@ -98,6 +98,7 @@ namespace Daltetia.IO.Providers
                 DateTime.UtcNow));
             // The layout has to exist before parsing, because both parsers read
             // layout.AllEntities.
+            bool layoutReused = device.Layout != null;
             IDeviceModelLayout layout = CreateOrGetLayout(connection, interfaceNumber, device);
 
             Console.WriteLine(string.Format("PhysicalGarsanixDeviceFactory.SetDeviceComms {0} {1:x} generating bindings {2}",
@@ -137,8 +138,9 @@ namespace Daltetia.IO.Providers
 
                     // Only the first WorstAlarm entity gets the handler. The lambda captures
                     // device, so the device is kept reachable for as long as the entity lives.
+                    // A reused layout already forwards its alarm to this same device.
                     var entry = device.Layout.AllEntities.OfType<WorstAlarm>().FirstOrDefault();
-                    if (entry != null)
+                    if (entry != null && !layoutReused)
                     {
                         entry.PropertyChanged += (sender, args) =>
                         {
