@@ -192,6 +192,34 @@ namespace Daltetia.Tests
             }
         }
 
+        /// <summary>The refresh's auditor, given the same entity twice (one object and method pair), still hears the answer.</summary>
+        [Fact]
+        public void The_refresh_auditor_completes_when_an_item_is_tracked_twice()
+        {
+            Assert.True(_link.Synced, "the device never came up");
+            var endpoint = _link.Device.Connection;
+            var io = endpoint.GetType().Assembly;
+            var auditorType = io.GetType("Daltetia.IO.Providers.SynchronisationAuditorProviderWithLocks", true);
+            var itemType = io.GetType("Daltetia.IO.Providers.SyncTrackingItem", true);
+            var wink = _link.Device.Layout.AllEntities.OfType<Wink>().First();
+            var fetch = endpoint.GetType().GetMethod("FetchState");
+            Action request = () => fetch.Invoke(endpoint, new object[] { wink.ObjectNumber, wink.MethodNumber, wink.MethodDataType, (ushort)0 });
+
+            var auditor = (IDisposable)Activator.CreateInstance(auditorType, new object[] { null });
+            var outcome = new TaskCompletionSource<bool>();
+            auditorType.GetEvent("Synchronized").AddEventHandler(auditor, new EventHandler<SynchronizedEventArgs>((s, e) => outcome.TrySetResult(true)));
+            auditorType.GetEvent("TimedOut").AddEventHandler(auditor, new EventHandler<TimeOutEventArgs>((s, e) => outcome.TrySetResult(false)));
+            var items = Array.CreateInstance(itemType, 2);
+            for (var i = 0; i < 2; i++)
+                items.SetValue(Activator.CreateInstance(itemType, wink.ObjectNumber, wink.MethodNumber), i);
+
+            auditorType.GetMethod("Start").Invoke(auditor, new object[] { endpoint, items, TimeSpan.FromSeconds(2), request });
+
+            Assert.True(outcome.Task.Wait(10000), "neither synchronised nor timed out");
+            Assert.True(outcome.Task.Result, "timed out");
+            auditor.Dispose();
+        }
+
         [Fact]
         public void A_second_discovery_start_in_the_process_is_refused()
         {
