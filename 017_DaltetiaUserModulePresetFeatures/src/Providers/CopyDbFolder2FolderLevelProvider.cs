@@ -48,6 +48,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
 
             // Do the work on a background thread to avoid UI blocking
             Task.Run(() => {
+                try {
                 RootFolder srcRoot = null;
                 // User libraries are checked before master libraries. Any other provider type
                 // leaves srcRoot null, and nothing is copied.
@@ -80,8 +81,10 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                         }
                     }
                 }
-
-                Complete?.Invoke(this, EventArgs.Empty);
+                }
+                finally {
+                    Complete?.Invoke(this, EventArgs.Empty);
+                }
             });
         }
 
