@@ -197,6 +197,43 @@ namespace Daltetia.Tests
             Assert.Equal(new[] { "first installed", "cancelled" }, calls);
         }
 
+        /// <summary>
+        /// Starts the task as the background tasks queue does and waits up to 10 s for the call that ends it; null when none
+        /// comes. A task with no result view to show ends as cancelled, as the queue's Failed needs one.
+        /// </summary>
+        string StartAndWait(CancellationToken token, params FileInfo[] files)
+        {
+            var factory = new ImportFactory(null, new ExportFactory<IInstallUserDriveModulePresetLibraryProvider>(() => Tuple.Create<IInstallUserDriveModulePresetLibraryProvider, Action>(new Installer(), () => { })),
+                null, null, null, null, new TempFiles(_dir), null, null, new EventAggregator());
+            var task = factory.Create(files);
+            string end = null;
+            var ended = new ManualResetEventSlim();
+            task.ProgressChanged = p => { };
+            task.ProgressMessageChanged = m => { };
+            task.Completed = () => { end = "completed"; ended.Set(); };
+            task.Cancelled = () => { end = "cancelled"; ended.Set(); };
+            task.Failed = () => { end = "failed"; ended.Set(); };
+            task.Start(token);
+            ended.Wait(TimeSpan.FromSeconds(10));
+            return end;
+        }
+
+        [Fact]
+        public void Import_cancelled_before_its_task_runs_still_ends_as_cancelled()
+        {
+            var cancel = new CancellationTokenSource();
+            cancel.Cancel();
+            Assert.Equal("cancelled", StartAndWait(cancel.Token, Source("ok1")));
+        }
+
+        [Fact]
+        public void Import_of_a_file_removed_after_it_was_queued_ends_instead_of_leaving_the_queue_waiting()
+        {
+            var removed = Source("ok1");
+            File.Delete(removed.FullName);
+            Assert.Equal("cancelled", StartAndWait(CancellationToken.None, removed));
+        }
+
         // ---- J21/J22 user library files ------------------------------------------------------
 
         [Export(typeof(IDriveModuleLibraryFoldersProvider))]
