@@ -34,6 +34,7 @@ namespace Daltetia.Session.Providers
         private readonly BackgroundDocumentUpdateProvider<ChangeItem, DeviceConnectionSessionInfoLiteDb> _backgroundSaver;
         private readonly UserCentricConn _connection;
         private readonly Lazy<IDeviceConnectionSessionInfo> _connectionLazy;
+        private readonly object _applyChangeLock = new object();
 
         public EventHandler<IDeviceConnectionSessionInfo> SessionChanged { get; set; }
 
@@ -135,15 +136,18 @@ namespace Daltetia.Session.Providers
         {
             // One snapshot captures all three lists and the mode together, so the saved document
             // stays consistent.
-            var snapshot = obj.GetSnapshot();
-
-            _backgroundSaver.Add(new ChangeItem()
+            lock (_applyChangeLock)
             {
-                DeviceGreenList = snapshot.GreenList,
-                DeviceAmberList = snapshot.AmberList,
-                DeviceRedList = snapshot.RedList,
-                ConnectionMode = snapshot.ConnectionMode
-            });
+                var snapshot = obj.GetSnapshot();
+
+                _backgroundSaver.Add(new ChangeItem()
+                {
+                    DeviceGreenList = snapshot.GreenList,
+                    DeviceAmberList = snapshot.AmberList,
+                    DeviceRedList = snapshot.RedList,
+                    ConnectionMode = snapshot.ConnectionMode
+                });
+            }
         }
 
         private void Dispose(bool disposing)
