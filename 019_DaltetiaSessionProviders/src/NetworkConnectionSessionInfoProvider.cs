@@ -109,6 +109,7 @@ namespace Daltetia.Session.Providers
         /// </summary>
         public INetworkConnectionSessionInfo Fetch()
         {
+            _backgroundSaver.Commit();
             var rl = GetSessionInfoFromDb();
             return new NetworkConnectionSessionInfo(rl, ApplyChange);
         }
