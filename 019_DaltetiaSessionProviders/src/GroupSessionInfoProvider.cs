@@ -462,8 +462,6 @@ namespace Daltetia.Session.Providers
                     // never manufactures, replaces, or removes group identity.
                     if (_sessionItems != null)
                     {
-                        // Live items whose number is absent from the incoming set stay in memory,
-                        // even though the database no longer holds them.
                         var byNumber = _sessionItems.ToLookup(s => s.Number);
                         if (byNumber.Any(g => g.Count() > 1))
                         {
@@ -503,14 +501,12 @@ namespace Daltetia.Session.Providers
                             }
                         }
 
-                        if (adopted.Any())
-                        {
-                            // A new list is built so any caller still holding the old collection
-                            // is not changed under it.
-                            var replacement = _sessionItems.ToList();
-                            replacement.AddRange(adopted);
-                            _sessionItems = replacement.AsReadOnly();
-                        }
+                        // A new list is built so any caller still holding the old collection
+                        // is not changed under it. Live items whose number is absent from the
+                        // incoming set are dropped, as the database no longer holds them.
+                        var replacement = _sessionItems.Where(s => incoming.Any(i => i.Number == s.Number)).ToList();
+                        replacement.AddRange(adopted);
+                        _sessionItems = replacement.AsReadOnly();
                     }
                     else
                     {
