@@ -180,5 +180,59 @@ namespace Daltetia.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void Link_sends_again_after_going_offline_and_back_online()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var link = new cLinkOip();
+            TcpClient device = null;
+            try
+            {
+                Assert.True(link.GoOnline());
+                link.GoOffline();
+                Assert.True(link.GoOnline());
+                var accept = listener.AcceptTcpClientAsync();
+                link.ConnectToDevice(IPAddress.Loopback, IPAddress.Loopback, port);
+                Assert.True(accept.Wait(5000));
+                device = accept.Result;
+                var wire = device.GetStream();
+                wire.ReadTimeout = 5000;
+                Assert.Equal((int)LinkCommunicationStates.STATE_ETHERNET_NET_COMMAND, Poll(link, 3, out _, out _));
+
+                link.SendLL(new byte[] { 0xA1 }, 0x7F000001, 0, DeliveryServices.DSVC_QUICK, 0, null);
+                var sent = ReadExactly(wire, 18);
+                Assert.Equal("$OIPD", Encoding.ASCII.GetString(sent, 0, 5));
+                Assert.Equal(0xA1, sent[17]);
+            }
+            finally
+            {
+                link.GoOffline();
+                device?.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Link_reports_a_failed_send_with_the_address_of_the_device()
+        {
+            var link = new cLinkOip();
+            try
+            {
+                Assert.True(link.GoOnline());
+                const uint absent = 0x0A000063;     // 10.0.0.99: no connection to it
+
+                link.SendLL(new byte[] { 0xA1 }, absent, 0, DeliveryServices.DSVC_QUICK, 0, null);
+
+                Assert.Equal((int)LinkCommunicationStates.STATE_DEVERROR_DISCONNECT_LINKID, Poll(link, 2, out _, out var from));
+                Assert.Equal(absent, from);
+            }
+            finally
+            {
+                link.GoOffline();
+            }
+        }
     }
 }
