@@ -206,6 +206,20 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void Networks_ignored_one_after_the_other_all_stay_ignored_after_a_restart()
+        {
+            var first = Start();
+            var provider = Get<INetworkConnectionSessionInfoProvider>(first);
+            // Each ignore fetches the list anew (as the network explorer does), well within the save delay.
+            provider.Fetch().AddNetworksToRedList(new uint[] { 1 });
+            provider.Fetch().AddNetworksToRedList(new uint[] { 2 });
+            Exit(first);
+
+            var second = Start();
+            Assert.Equal(new uint[] { 1, 2 }, Get<INetworkConnectionSessionInfoProvider>(second).Fetch().GetNetworkRedList());
+        }
+
+        [Fact]
         public void Group_info_applied_from_a_loaded_session_replaces_the_live_groups_and_is_kept()
         {
             var first = Start();
@@ -235,6 +249,23 @@ namespace Daltetia.Tests
             var restored = Get<IGroupSessionInfoProvider>(second).Fetch().Single(g => g.Number == 1);
             Assert.Equal("Front fill", restored.Name);
             Assert.Equal(-3.0, restored.MasterGain);
+        }
+
+        [Fact]
+        public void Groups_left_out_of_an_applied_session_are_no_longer_returned()
+        {
+            var container = Start();
+            var provider = Get<IGroupSessionInfoProvider>(container);
+            Assert.Equal(12, provider.Fetch().Count());
+            var database = (ISessionFileDatabase)provider;
+            var documents = ((IEnumerable<IGroupSessionInfo>)database.GetDatabase().Data)
+                .Where(g => g.Number <= 3)
+                .Select(g => BsonMapper.Global.ToDocument(g.GetType(), g))
+                .ToList();
+
+            database.ApplyDatabase(documents);
+
+            Assert.Equal(new[] { 1, 2, 3 }, provider.Fetch().Select(g => g.Number).OrderBy(n => n));
         }
     }
 }
