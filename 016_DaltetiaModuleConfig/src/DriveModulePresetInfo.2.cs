@@ -91,7 +91,7 @@ namespace Daltetia.ModuleConfig
                 {
                     _name = value;
                     OnPropertyChanged(nameof(Name));
-                    Root.OnChanged();
+                    Root?.OnChanged();
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Daltetia.ModuleConfig
                 {
                     _slotNumber = value;
                     OnPropertyChanged(nameof(SlotNumber));
-                    Root.OnChanged();
+                    Root?.OnChanged();
                 }
             }
         }
