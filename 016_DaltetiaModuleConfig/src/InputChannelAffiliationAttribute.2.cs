@@ -12,12 +12,12 @@ namespace Daltetia.ModuleConfig
         public Type EntityType { get; }
 
         /// <summary>
-        /// Throws unless an EntityBase can be assigned to entityType. This means the given type
-        /// must be EntityBase or one of its base types.
+        /// Throws unless entityType can be assigned to EntityBase. This means the given type
+        /// must be EntityBase or one of its subclasses.
         /// </summary>
         public InputChannelAffiliationAttribute(Type entityType)
         {
-            if (!entityType.IsAssignableFrom(typeof(EntityBase)))
+            if (!typeof(EntityBase).IsAssignableFrom(entityType))
                 throw new InvalidOperationException();
 
             EntityType = entityType;
