@@ -45,7 +45,7 @@ namespace Daltetia.Math
 		internal double Hamming(int n, double N)
 		{
 			// Hamming term 0.54 - 0.46*cos(2πn/(N-1)); with n = 0 it gives 0.08.
-			var value = α - β*System.Math.Cos(Constants.twoπ*n/(N-1));
+			var value = α - β*System.Math.Cos(n == 0 ? 0 : Constants.twoπ*n/(N-1));
 			return value;
 		}
 	}
