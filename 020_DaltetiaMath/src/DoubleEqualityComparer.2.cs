@@ -3,14 +3,14 @@ using System.Collections.Generic;
 namespace Daltetia.Math
 {
     /// <summary>
-    /// Uses the same equality rules as DoubleEpsilonService. Values that count as equal can still
-    /// hash differently, so hashed collections will not group them.
+    /// Uses the same equality rules as DoubleEpsilonService. Every value hashes alike, so hashed
+    /// collections group values that count as equal.
     /// </summary>
     public sealed class DoubleEqualityComparer : IEqualityComparer<double>
     {
         private readonly Func<double, double, bool> _equals;
         public bool Equals(double x, double y) => _equals.Invoke(x, y);
-        public int GetHashCode(double obj) => obj.GetHashCode();
+        public int GetHashCode(double obj) => 0;
         public DoubleEqualityComparer(double epsilon)
         {
             _equals = (a, b) =>
