@@ -43,7 +43,7 @@ namespace Daltetia.Graphing.Services {
       return a0IsEqual && a1IsEqual && a2IsEqual && b1IsEqual && b2IsEqual;
     }
     public int GetHashCode(Biquad obj) {
-      return obj.GetHashCode();
+      return 0;
     }
     public BiquadComparer( DoubleEqualityComparer numberComparer ) {
       _numberComparer = numberComparer;
