@@ -39,11 +39,11 @@ namespace Daltetia.Graphing.Services
         }
 
         /// <summary>
-        /// Uses the exact-value hash, so values the tolerance treats as equal can hash differently.
+        /// Every biquad hashes alike, so biquads the tolerance treats as equal share a hash.
         /// </summary>
         public int GetHashCode(Biquad obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
     }
 }
