@@ -22,10 +22,10 @@ namespace Daltetia.Math
 		{
 			if (count < 10)
 				throw new ArgumentOutOfRangeException("count", ">=10 expected");
-			// 22 terms are allowed; 22! is the largest factorial that still fits in a ulong.
+			// 22 terms are allowed; factorials are computed in double so 21! and 22! keep their magnitude.
 			if (count > 22)
 				throw new ArgumentOutOfRangeException("count", "<=22 expected");
-			Func<ulong, ulong> factorial = null;
+			Func<ulong, double> factorial = null;
 			factorial = x => x == 0 ? 1 : x * factorial(x - 1);
 			// There are count+1 terms, q from 0 to count.
 			uint p = count + 1;
