@@ -150,7 +150,7 @@ public sealed class ProtectionMeterElement : FrameworkElement
         {
             _backgroundVisual = new();
 
-            _ = _visualChildren.Add(_backgroundVisual);
+            _visualChildren.Insert(0, _backgroundVisual);
 
             _drawBackgound = true;
         }
@@ -254,9 +254,11 @@ public sealed class ProtectionMeterElement : FrameworkElement
             return;
         }
 
+        var backgroundVisual = _backgroundVisual;
+
         _ = Dispatcher.BeginInvoke(new Action(() =>
         {
-            using DrawingContext ctx = _backgroundVisual.RenderOpen();
+            using DrawingContext ctx = backgroundVisual.RenderOpen();
 
             ctx.DrawRectangle(BackgroundBrush, null, _rectangle);
         }), DispatcherPriority.Render);
