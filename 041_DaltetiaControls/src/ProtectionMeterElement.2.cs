@@ -41,8 +41,8 @@ namespace Daltetia.Controls
 
             _meterBrush = DefaultBrushes.ProtectionMeterBrush;
             _meterLevelVisual = new DrawingVisual();
-            // The meter visual is added first and the background after it, so the background is
-            // drawn above the meter level.
+            // The background visual is inserted before the meter visual, so it is drawn first,
+            // underneath the meter level.
             _visualChildren = new VisualCollection(this) { _meterLevelVisual };
 
             this.ConfigureBackgroundVisual(DefaultBrushes.BackgroundBrush);
@@ -136,7 +136,7 @@ namespace Daltetia.Controls
             if (drawBackground)
             {
                 _backgroundVisual = new DrawingVisual();
-                _visualChildren.Add(_backgroundVisual);
+                _visualChildren.Insert(0, _backgroundVisual);
                 _drawBackgound = true;
             }
             else
@@ -231,10 +231,11 @@ namespace Daltetia.Controls
 
             // The background is drawn later at Render priority and always uses the current
             // BackgroundBrush and _rectangle.
+            var backgroundVisual = _backgroundVisual;
             this.Dispatcher.BeginInvoke(
                 new Action(() =>
                 {
-                    using (DrawingContext dc = _backgroundVisual.RenderOpen())
+                    using (DrawingContext dc = backgroundVisual.RenderOpen())
                     {
                         dc.DrawRectangle(this.BackgroundBrush, null, _rectangle);
                     }
