@@ -159,7 +159,7 @@ namespace Daltetia.Controls
             if (hasColor)
             {
                 this._backgroundVisual = new DrawingVisual();
-                this._visualChildren.Add(this._backgroundVisual);
+                this._visualChildren.Insert(0, this._backgroundVisual);
                 this._drawBackgound = true;
             }
             else
@@ -264,9 +264,10 @@ namespace Daltetia.Controls
             if (!_drawBackgound || _isRectangleEmpty)
                 return;
 
+            var backgroundVisual = _backgroundVisual;
             this.Dispatcher.BeginInvoke(() =>
             {
-                using (var dc = _backgroundVisual.RenderOpen())
+                using (var dc = backgroundVisual.RenderOpen())
                 {
                     dc.DrawRectangle(this.BackgroundBrush, null, _rectangle);
                 }
