@@ -251,6 +251,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         private async Task LoadEq(IEnumerable<Tuple<DriveModule, IOutputDspModel>> selection)
         {
             _busyIndicator.ViewBusy(this);
+            try
+            {
 
             if (_eqArtefacts is null)
             {
@@ -313,7 +315,11 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             Points.AddRange(_eqArtefacts.Points);
             Curves = new ObservableCollection<ResponseCurveBase>(_eqArtefacts.Curves);
             RaisePropertyChanged( "Curves" );
-            _busyIndicator.ViewReady(this);
+            }
+            finally
+            {
+                _busyIndicator.ViewReady(this);
+            }
         }
 
         private readonly CrossViewModelReadyBusyObserver _busyIndicator;
