@@ -45,6 +45,19 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void Fir_upsampling_crop_whose_left_taper_is_one_sample_long_gives_no_nan()
+        {
+            // 80 taps peaking at 46: after the 12-point window the peak sits at 51, so the cropped
+            // response's left taper is 50 x 0.02 = 1 sample long.
+            var taps = Enumerable.Range(0, 80).Select(i => i == 46 ? 1.0 : 0.01).ToArray();
+
+            var upSampled = new FirUpSamplingUsingFreqDomainZeroStuffing().Parse(taps, 2, 128);
+
+            Assert.Equal(128, upSampled.Length);
+            Assert.DoesNotContain(upSampled, double.IsNaN);
+        }
+
+        [Fact]
         public void Kaiser_bessel_window_is_one_in_the_middle_and_one_over_I0_beta_at_the_ends_and_needs_two_points()
         {
             const double i0OfTwo = 2.2795853023360673;
