@@ -159,6 +159,18 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void Upgrade_of_a_plain_database_leaves_the_source_free_whether_it_succeeds_or_throws()
+        {
+            var plain = PlainDatabase("old.lpr");
+
+            try { Get<IUpgradeDatabaseFormatProvider>().Upgrade(plain, null); }
+            catch (Exception) { } // under Mono the rebuild fails (see README)
+
+            using (File.Open(plain, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+
+        [Fact]
         public void Applied_update_step_is_logged_once_and_logging_it_again_is_refused()
         {
             var record = Get<IInsertStepAppliedRecordProvider>();
