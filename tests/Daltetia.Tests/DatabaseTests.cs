@@ -169,6 +169,18 @@ namespace Daltetia.Tests
             using (File.Open(plain, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
+        [Fact]
+        public void Lock_cleanup_keeps_an_old_rollback_journal_beside_the_database()
+        {
+            var db = EncryptedDatabase("session.db");
+            var journal = db + "-journal";
+            File.WriteAllBytes(journal, new byte[] { 1, 2, 3 });
+            File.SetLastWriteTime(journal, DateTime.Now.AddMinutes(-5));
+
+            Assert.True(Get<IDatabaseLockRecoveryService>().CleanupLocksForDatabase(db));
+
+            Assert.True(File.Exists(journal));
+        }
 
         [Fact]
         public void Applied_update_step_is_logged_once_and_logging_it_again_is_refused()
