@@ -152,8 +152,8 @@ namespace Daltetia.Tune.Charting.Curves
 
 		/// <summary>
 		/// Turning flat on stores the current gain and snaps the gain to the step nearest 0 dB.
-		/// Turning it off restores the stored gain. This path neither recomputes the response nor
-		/// raises EqPointAltered or Gain.
+		/// Turning it off restores the stored gain. When the gain step changes, the response is
+		/// recomputed and EqPointAltered and Gain are raised.
 		/// </summary>
 		public bool IsFlat
 		{
@@ -170,6 +170,7 @@ namespace Daltetia.Tune.Charting.Curves
 					{
 						GainCursor.Index = gain.Index;
 						_gain = gain;
+						OnFlatGainChanged();
 					}
 				}
 				else
@@ -179,6 +180,7 @@ namespace Daltetia.Tune.Charting.Curves
 					{
 						GainCursor.Index = gain.Index;
 						_gain = gain;
+						OnFlatGainChanged();
 					}
 				}
 				SetProperty(ref _isFlat, value);
@@ -337,6 +339,21 @@ namespace Daltetia.Tune.Charting.Curves
 			}
 			else
 				Application.Current.Dispatcher.Invoke(() => FrequencyResponse.Flatten());
+		}
+
+		private void OnFlatGainChanged()
+		{
+			ComputeResponse();
+			EqPointAltered?.Invoke(
+				this,
+				new ShelfCurveEqPointAlteredEventArgs
+				{
+					IsGainAltered = true,
+					Gain = _gain.Value,
+					Frequency = _frequency.Value,
+					Slope = _slope.Value
+				});
+			RaisePropertyChanged(nameof(Gain));
 		}
 
 		private void CurveLabel_MouseEnter(object sender, MouseEventArgs e)
