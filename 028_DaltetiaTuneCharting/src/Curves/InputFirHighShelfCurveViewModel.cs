@@ -230,11 +230,9 @@ namespace Daltetia.Tune.Charting.Curves
                         var resetGain = GainFilter.Parse(0);
                         if (_gain.Index != resetGain.Index)
                         {
-                            // Only the quantised gain and cursor change. There is no recompute and
-                            // no EqPointAltered, so the drawn curve keeps its old response until
-                            // something else triggers a recompute.
                             GainCursor.Index = resetGain.Index;
                             _gain = resetGain;
+                            OnFlatGainChanged();
                         }
                     }
                     else
@@ -244,6 +242,7 @@ namespace Daltetia.Tune.Charting.Curves
                         {
                             GainCursor.Index = gain.Index;
                             _gain = gain;
+                            OnFlatGainChanged();
                         }
                     }
 
@@ -382,6 +381,15 @@ namespace Daltetia.Tune.Charting.Curves
                     .Current.Dispatcher
                     .Invoke(FrequencyResponse.Flatten);
             }
+        }
+
+        private void OnFlatGainChanged()
+        {
+            ComputeResponse();
+            EqPointAltered?.Invoke(
+                this,
+                new InputFirHighShelfCurveEqPointAlteredEventArgs { IsEnabled = _isEnabled, IsGainAltered = true, Gain = _gain.Value, Frequency = _frequency.Value });
+            base.RaisePropertyChanged(nameof(Gain));
         }
 
         private void CurveLabel_MouseEnter(object sender, MouseEventArgs e)
