@@ -33,19 +33,16 @@ namespace Daltetia.Tune.Charting
             rhSlider.ValueChanged += RhSlider_ValueChanged;
             // Horizontal distance from the middle of ColumnCenter to the middle of ColumnRight,
             // vertical from the middle of RowTop to the middle of RowMiddle. For example, columns
-            // 40 and 20 wide give 20 + 10 = 30. It is taken once and not updated on resize.
+            // 40 and 20 wide give 20 + 10 = 30. It is taken on each load and not updated on resize.
             EmptyRegionCenterPointDistances = new Point(ColumnRight.ActualWidth / 2 + 
                 ColumnCenter.ActualWidth / 2, RowTop.ActualHeight / 2 + RowMiddle.ActualHeight / 2);
-            // Runs once. After Unloaded removes the handlers, loading the control again attaches
-            // none of them.
-            Loaded -= DragHandle_Loaded;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
         }
 
         private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
-            Loaded -= DragHandle_Loaded;
-            Unloaded -= DragHandle_Unloaded;
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
         }
 
