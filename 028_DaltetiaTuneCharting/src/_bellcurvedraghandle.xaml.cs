@@ -36,19 +36,16 @@ namespace Daltetia.Tune.Charting
             rhSlider.ValueChanged += RhSlider_ValueChanged;
             // Distance from the middle of ColumnCenter to the middle of ColumnRight, and from the
             // middle of RowTop to the middle of RowMiddle. For example, rows 30 and 50 high give
-            // 15 + 25 = 40. It is read once from the first layout.
+            // 15 + 25 = 40. It is read on each load, after layout.
             EmptyRegionCenterPointDistances = new Point(ColumnRight.ActualWidth / 2 +
                 ColumnCenter.ActualWidth / 2, RowTop.ActualHeight / 2 + RowMiddle.ActualHeight / 2);
-            // Runs once. After Unloaded removes the handlers, a later reload attaches none of them
-            // again.
-            Loaded -= DragHandle_Loaded;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
         }
 
         private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
-            Loaded -= DragHandle_Loaded;
-            Unloaded -= DragHandle_Unloaded;
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
         }
 
