@@ -42,21 +42,20 @@ namespace Daltetia.Tune.Charting
 
 		private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
 		{
-			// Nothing reattaches these, so a handle loaded again no longer highlights on capture.
-			Loaded -= DragHandle_Loaded;
+			// Loaded attaches it again.
 			IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
-			Unloaded -= DragHandle_Unloaded;
 		}
 
 		private void DragHandle_Loaded(object sender, RoutedEventArgs e)
 		{
-			// Actual sizes are zero before layout, so this is computed once on Loaded and not
+			// Actual sizes are zero before layout, so this is computed on each Loaded and not
 			// after resizes. A 20-wide center column and 20-high rows give (10, 20).
 			EmptyRegionCenterPointDistances = new Point(
 				ColumnCenter.ActualWidth / 2, 
 				RowTop.ActualHeight / 2 + RowMiddle.ActualHeight / 2);
 
-			Loaded -= DragHandle_Loaded;
+			IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+			IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
 		}
 
 		#endregion ctor
