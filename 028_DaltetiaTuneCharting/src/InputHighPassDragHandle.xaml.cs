@@ -42,13 +42,14 @@ namespace Daltetia.Tune.Charting
 			// value first changes.
 			rhSlider.ValueChanged += RhSlider_ValueChanged;
 
-			// Computed once, after layout gives real sizes. Right and center columns 20 wide with
+			// Computed on each load, after layout gives real sizes. Right and center columns 20 wide with
 			// 20-high rows give (20, 20).
 			EmptyRegionCenterPointDistances = new Point(
 				ColumnRight.ActualWidth / 2 + ColumnCenter.ActualWidth / 2,
 				RowTop.ActualHeight / 2 + RowMiddle.ActualHeight / 2);
 
-			Loaded -= DragHandle_Loaded;
+			IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+			IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
 		}
 
 		public Point EmptyRegionCenterPointDistances { get; private set; }
@@ -89,11 +90,8 @@ namespace Daltetia.Tune.Charting
 
 		private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
 		{
-			// Nothing reattaches these, so on a handle loaded again slider drags no longer reach
-			// the cursor.
+			// Loaded attaches these again.
 			rhSlider.ValueChanged -= RhSlider_ValueChanged;
-			Loaded -= DragHandle_Loaded;
-			Unloaded -= DragHandle_Unloaded;
 			IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
 		}
 
