@@ -39,8 +39,7 @@ namespace Daltetia.Tune.Charting
         }
 
         /// <summary>
-        /// Runs once, after layout has given the rows and columns their actual sizes, and then
-        /// detaches itself.
+        /// Runs on each load, after layout has given the rows and columns their actual sizes.
         /// </summary>
         private void DragHandle_Loaded(object sender, RoutedEventArgs e)
         {
@@ -50,14 +49,13 @@ namespace Daltetia.Tune.Charting
             // 32.
             this.EmptyRegionCenterPointDistances = new Point((this.ColumnRight.ActualWidth / 2 + this.ColumnCenter.ActualWidth/2), (this.RowTop.ActualHeight / 2 + this.RowMiddle.ActualHeight/2));
                       
-            this.Loaded -= DragHandle_Loaded;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
         }
 
         private void DragHandle_Unloaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
-            Loaded -= DragHandle_Loaded;
-            Unloaded -= DragHandle_Unloaded;
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
         }
        
