@@ -38,8 +38,8 @@ namespace Daltetia.Tune.Charting
         }
 
         /// <summary>
-        /// Runs once, after layout has sized the grid, and then removes itself. The slider handler
-        /// attached here is removed again on Unloaded.
+        /// Runs on each load, after layout has sized the grid. The slider handler attached here is
+        /// removed again on Unloaded.
         /// </summary>
         private void DragHandle_Loaded(object sender, RoutedEventArgs e)
         {
@@ -47,7 +47,8 @@ namespace Daltetia.Tune.Charting
             // With a 40-wide right column and a 16-wide centre column, X = 40/2 + 16/2 = 28.
             this.EmptyRegionCenterPointDistances = new Point((this.ColumnRight.ActualWidth / 2 + this.ColumnCenter.ActualWidth/2), (this.RowTop.ActualHeight / 2 + this.RowMiddle.ActualHeight/2));
                       
-            this.Loaded -= DragHandle_Loaded;
+            IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
+            IsMouseCapturedChanged += DragHandle_IsMouseCapturedChanged;
         }
 
         public Point EmptyRegionCenterPointDistances
@@ -96,8 +97,6 @@ namespace Daltetia.Tune.Charting
         void DragHandle_Unloaded(object sender, RoutedEventArgs e)
         {
             rhSlider.ValueChanged -= RhSlider_ValueChanged;
-            Loaded -= DragHandle_Loaded;
-            Unloaded -= DragHandle_Unloaded;
             IsMouseCapturedChanged -= DragHandle_IsMouseCapturedChanged;
         }
         
