@@ -15,6 +15,7 @@ namespace Daltetia.ModulePreset.Infrastructure.ViewModel
         internal SharedPresetNoteAttachmentViewModel(IProvisionalPresetAttachmentInfo subject)
         {
             _subject = subject;
+            _position = subject.Position;
         }
 
         #endregion Initialization
