@@ -161,7 +161,7 @@ namespace Daltetia.Data
             {
                 // Same equality rule as incoming readings: same instance or same byte sequence
                 // means no change, no notice and nothing sent.
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                     return;
                 // The caller's array is kept by reference, so changing it afterwards changes Value
                 // without any notice or send.
@@ -626,7 +626,7 @@ namespace Daltetia.Data
             {
                 // Content comparison avoids resending identical data when a fresh array holds the
                 // same bytes.
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                     return;
                 _value = value;
                 NotifyPropertyChanged(nameof(Value));
