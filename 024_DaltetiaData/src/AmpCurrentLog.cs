@@ -63,7 +63,7 @@ namespace Daltetia.Data
 			{
 				// Uses the same equality rule as inbound: the same reference or identical byte
 				// sequences skip the event and the send.
-				if (this._value == value || (this._value != null && this._value.SequenceEqual(value))) return;
+				if (this._value == value || (this._value != null && value != null && this._value.SequenceEqual(value))) return;
 				this._value = value;
 				this.NotifyPropertyChanged("Value");
 
