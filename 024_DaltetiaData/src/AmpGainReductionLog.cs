@@ -64,7 +64,7 @@ namespace Daltetia.Data
 			{
 				// Content comparison means a new array holding the same bytes triggers neither an
 				// event nor an outbound send.
-				if (this._value == value || (this._value != null && this._value.SequenceEqual(value))) return;
+				if (this._value == value || (this._value != null && value != null && this._value.SequenceEqual(value))) return;
 				this._value = value;
 				this.NotifyPropertyChanged("Value");
 
