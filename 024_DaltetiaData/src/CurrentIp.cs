@@ -57,7 +57,7 @@ namespace Daltetia.Data
             internal set
             {
                 // Content equality matters here: a new array holding the same bytes is not resent.
-                if (_value == value || (_value != null && _value.SequenceEqual(value)))
+                if (_value == value || (_value != null && value != null && _value.SequenceEqual(value)))
                     return;
 
                 _value = value;
