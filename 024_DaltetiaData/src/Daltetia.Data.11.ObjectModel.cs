@@ -72,9 +72,8 @@ namespace Daltetia.Data
 			get { return _value; }
 			internal set
 			{
-				// A null arriving after a non-null value reaches SequenceEqual, which throws
-				// ArgumentNullException.
-				if (Value == value || Value != null && Value.SequenceEqual(value)) return;
+				// A null and a non-null array count as different.
+				if (Value == value || Value != null && value != null && Value.SequenceEqual(value)) return;
 
 				_value = value;
 				NotifyPropertyChanged("Value");
