@@ -74,9 +74,9 @@ namespace Daltetia.Data
         {
             get { return _value; }
             internal set {
-                // Same test as for incoming data: equal content is ignored, and null cannot
-                // replace an array that is already held.
-                if (_value != value && (_value == null || !_value.SequenceEqual(value))) 
+                // Same test as for incoming data: equal content is ignored; null and an array
+                // count as different.
+                if (_value != value && (_value == null || value == null || !_value.SequenceEqual(value))) 
 				{
                     _value = value;
                     NotifyPropertyChanged(nameof(Value));
