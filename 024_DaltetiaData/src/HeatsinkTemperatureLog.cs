@@ -54,9 +54,9 @@ namespace Daltetia.Data
         [DataMember]
         public byte[] Value { get { return _value; } internal set { 
             
-            // The same content comparison applies to writes. Assigning null over existing data
-            // throws.
-            if (_value == value || _value != null && _value.SequenceEqual(value)) return;
+            // The same content comparison applies to writes. A null and a non-null array count
+            // as different.
+            if (_value == value || _value != null && value != null && _value.SequenceEqual(value)) return;
             _value = value;
             NotifyPropertyChanged("Value"); _outboundBinding?.Parse(value, ObjectNumber, MethodNumber, MethodDataType, LayerNumber, (garsanixValue) => GarsanixBinaryValue = garsanixValue);} }
     }
