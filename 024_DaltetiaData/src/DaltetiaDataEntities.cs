@@ -360,12 +360,12 @@ namespace Daltetia.Data
                 // without any notification.
                 get { return this._value; }
                 // Stores the caller's array without copying it. Setting the same array again after
-                // changing its contents counts as equal and is ignored. Once a value is held, null
-                // cannot be set, because SequenceEqual throws on a null second sequence.
+                // changing its contents counts as equal and is ignored. A null and a held array
+                // count as different.
                 internal set
                 {
                     // are they equal? then don't change anything
-                    if (this._value == value || (this._value != null && this._value.SequenceEqual( value)))
+                    if (this._value == value || (this._value != null && value != null && this._value.SequenceEqual( value)))
                         return;
 
                     // set the private field
@@ -451,7 +451,7 @@ namespace Daltetia.Data
                 internal set
                 {
                     // are they equal? then don't change anything
-                    if (this._value == value || (this._value != null && this._value.SequenceEqual( value)))
+                    if (this._value == value || (this._value != null && value != null && this._value.SequenceEqual( value)))
                         return;
 
                     // set the private field
@@ -785,7 +785,7 @@ namespace Daltetia.Data
                 internal set
                 {
                     // are they equal? then don't change anything
-                    if (this._value == value || (this._value != null && this._value.SequenceEqual( value)))
+                    if (this._value == value || (this._value != null && value != null && this._value.SequenceEqual( value)))
                         return;
 
                     // set the private field
