@@ -76,6 +76,20 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void Summed_curve_is_flat_once_every_curve_is_unsubscribed_after_one_of_them_changed()
+        {
+            var a = Curve(1, 2, 3, 4);
+            var b = Curve(0.5, -1, 0, 10);
+            using var sum = new SummedFrequencyResponseCollection("sum", new EventAggregator());
+
+            sum.Subscribe(new[] { a, b });
+            a.Initialize(new double[] { 2, 2, 2, 2 });
+            sum.Unsubscribe(new[] { a, b });
+
+            Assert.Equal(new double[] { 0, 0, 0, 0 }, sum.GetList().Select(i => i.ResponseSum));
+        }
+
+        [Fact]
         public void Thumbnail_frequency_axis_takes_log_min_from_the_lowest_and_log_max_from_the_highest_frequency()
         {
             var style = new ThumbnailChartStylingFeaturesFactory().Create("thumb", 20, 20000, -40, 15);
