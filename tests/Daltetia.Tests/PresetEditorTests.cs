@@ -176,5 +176,20 @@ namespace Daltetia.Tests
             command.Dispose();
             Assert.Equal(0, library.Hooks);
         }
+
+        [Fact]
+        public void Export_listens_only_to_the_library_of_its_current_target()
+        {
+            var first = new Library { IsReady = true };
+            var second = new Library { IsReady = true };
+            var command = new ExportCommand();
+
+            command.Target = new RootFolder { Name = "A", Provider = first };
+            command.Target = new RootFolder { Name = "B", Provider = second };
+            Assert.Equal((0, 2), (first.Hooks, second.Hooks));
+
+            command.Target = null;
+            Assert.Equal((0, 0), (first.Hooks, second.Hooks));
+        }
     }
 }
