@@ -53,7 +53,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             if (null == this.TargetFolder)
                 return;
 
-            AddPresetPoliciesResult result = this._policy.Parse(this.TargetFolder);
+            var targetFolder = this.TargetFolder;
+            AddPresetPoliciesResult result = this._policy.Parse(targetFolder);
             // Violations are joined one per line into the message body.
             if (!result.IsNoViolations)
             {
@@ -67,7 +68,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             // Only preset names are reserved, so a new preset may share a subfolder's name. The
             // query is evaluated inside NextName.
-            var prohibitedNames = this.TargetFolder.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
+            var prohibitedNames = targetFolder.SubItems.OfType<DriveModulePresetInfo>().Select(i => i.Name);
             using (ExportLifetimeContext<ObjectNamingStrategyProvider> namingProvider = this._nameFactory.CreateExport())
             {
                 string nextName = namingProvider.Value.NextName(prohibitedNames, Properties.Resources.PresetDefaultName);
@@ -89,8 +90,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 // The preset is inserted into the root provider first to obtain its Id, which the
                 // folder entry then references. The root provider must be amendable or the cast
                 // throws.
-                IDriveModuleLibraryPreset preset = ((IDriveModulePresetLibraryAmendable)this.TargetFolder.Root.Provider).Insert(newPreset);
-                this.TargetFolder.AddPreset(newPreset.Name, presetConfig.ChannelCount,  preset.Id, newPreset.SlotNumber);
+                IDriveModuleLibraryPreset preset = ((IDriveModulePresetLibraryAmendable)targetFolder.Root.Provider).Insert(newPreset);
+                targetFolder.AddPreset(newPreset.Name, presetConfig.ChannelCount,  preset.Id, newPreset.SlotNumber);
             }
         }
     }
