@@ -71,8 +71,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                                      "This action cannot be undone.  Are sure you want to continue?",
                                     MessageDialogStyle.AffirmativeAndNegative);
 
-            // Only an explicit Negative cancels; any other result goes on to delete.
-            if (MessageDialogResult.Negative == res)
+            // Only an explicit Affirmative goes on to delete; any other result cancels.
+            if (MessageDialogResult.Affirmative != res)
                 return;
             
             // Removal is done through the parent folder.
