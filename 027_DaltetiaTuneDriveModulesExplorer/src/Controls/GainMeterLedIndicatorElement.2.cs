@@ -117,6 +117,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Controls
             if (SmoothedMeterLevel != null)
             {
                 SmoothedMeterLevel.Changed -= MeterChanged;
+                _isObserving = false;
             }
         }
 
