@@ -101,6 +101,32 @@ namespace Daltetia.Tests
             }
         }
 
+        [Fact]
+        public void A_new_preset_goes_into_the_folder_it_was_added_to_when_another_library_is_selected_meanwhile()
+        {
+            using (var container = Host())
+            {
+                var create = container.GetExportedValue<ICreateUserDriveModulePresetLibraryProvider>();
+                var first = create.Create("First");
+                var second = create.Create("Second");
+                var firstRoot = first.FetchFolderTree();
+                var secondRoot = second.FetchFolderTree();
+                var add = container.GetExportedValue<AddNewPresetCommand>();
+
+                // The user adds a preset to the first library, then selects the second while the preset is being built.
+                add.TargetFolder = firstRoot;
+                add.Execute(new AddModuleConfigItem(8));
+                add.TargetFolder = secondRoot;
+
+                Assert.True(SpinWait.SpinUntil(() => firstRoot.SubItems.Concat(secondRoot.SubItems).OfType<DriveModulePresetInfo>().Any(), 10000), "no preset added");
+                var info = Assert.Single(firstRoot.SubItems.OfType<DriveModulePresetInfo>());
+                Assert.Empty(secondRoot.SubItems.OfType<DriveModulePresetInfo>());
+                Assert.Equal(8, first.FetchById(info.Id).OutputChannels.Count);
+                first.DisposeOf();
+                second.DisposeOf();
+            }
+        }
+
         /// <summary>
         /// Runs <paramref name="job"/> on a virtual 3548/2 inserted by 029's command, after
         /// start-up has started the discovery services and the drive modules observer.
