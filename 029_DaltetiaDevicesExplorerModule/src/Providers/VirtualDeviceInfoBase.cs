@@ -32,7 +32,7 @@ namespace Daltetia.Devices.Explorer.Module.Providers
                 // saves nothing.
                 if (SetProperty(ref _isDanteInstalled, value))
                 {                    
-                    _sessionProvider.Update(ModelNumber, InterfaceNo, _isDanteInstalled, _addOnDbugStartup, _brandId);
+                    _sessionProvider.Update(ModelNumber, InterfaceNo, _isDanteInstalled, _addOnDbugStartup, _brandId ?? BrandId);
                 }
             }
         }
@@ -44,7 +44,7 @@ namespace Daltetia.Devices.Explorer.Module.Providers
             {
                 if (SetProperty(ref _addOnDbugStartup, value))
                 {
-                    _sessionProvider.Update(ModelNumber, InterfaceNo, _isDanteInstalled, _addOnDbugStartup, _brandId);
+                    _sessionProvider.Update(ModelNumber, InterfaceNo, _isDanteInstalled, _addOnDbugStartup, _brandId ?? BrandId);
                 }
             }
         }
