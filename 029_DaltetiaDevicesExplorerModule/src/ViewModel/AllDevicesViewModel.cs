@@ -176,11 +176,11 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                 _attachedDevicesSupervisors.AvailabilityChanged -= Supervisors_AvailabilityChanged;
                 this.AttachToSupervisor();
             }
-            // UnlocatedDevices is paired with LocatedSelectedDeviceChanged and LocatedDevices with
-            // UnlocatedSelectedDeviceChanged. Dispose detaches these same pairs, so change both
+            // UnlocatedDevices is paired with UnlocatedSelectedDeviceChanged and LocatedDevices with
+            // LocatedSelectedDeviceChanged. Dispose detaches these same pairs, so change both
             // places together.
-            UnlocatedDevices.CurrentChanged += LocatedSelectedDeviceChanged;
-            LocatedDevices.CurrentChanged += UnlocatedSelectedDeviceChanged;
+            UnlocatedDevices.CurrentChanged += UnlocatedSelectedDeviceChanged;
+            LocatedDevices.CurrentChanged += LocatedSelectedDeviceChanged;
             _startCommand = new DelegateCommand(this.StartUp, () => !_started);
             _sortCommand = new DelegateCommand(() =>
             {
@@ -1078,8 +1078,8 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     _virtualDeviceBindingConfiguration.Dispose();
                     _groupies.Dispose();
                     _contribution.Dispose();
-                    UnlocatedDevices.CurrentChanged -= this.LocatedSelectedDeviceChanged;
-                    LocatedDevices.CurrentChanged -= this.UnlocatedSelectedDeviceChanged;
+                    UnlocatedDevices.CurrentChanged -= this.UnlocatedSelectedDeviceChanged;
+                    LocatedDevices.CurrentChanged -= this.LocatedSelectedDeviceChanged;
                     var virtualSupervisor = _attachedDevicesSupervisors.Virtual;
                     virtualSupervisor.NewDeviceFound -= this.VirtualSupervisor_NewDeviceFound;
                     virtualSupervisor.NewFallbackDeviceFound -= this.VirtualSupervisor_NewFallbackDeviceFound;
@@ -1236,7 +1236,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                 // Drop below → insert after target
                 int insertIndex = IsDropInLowerHalf(dropInfo)
                     ? Math.Min(99, targetIndex + 1)
-                    : Math.Max(1, targetIndex - 1);
+                    : Math.Max(1, targetIndex);
 
                 DropAtPosition(deviceVm, targetDevice.RackLocation, insertIndex);
             }
