@@ -169,7 +169,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             {
                 // The entity write comes back through DeviceNameChanged, which drops it because
                 // _deviceName already matches.
-                if (SetProperty(ref _deviceName, value)) _deviceNameEntity.Value = value;
+                if (SetProperty(ref _deviceName, value) && _deviceNameEntity != null) _deviceNameEntity.Value = value;
             }
         }
 
@@ -589,7 +589,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             {
                 if (disposing)
                 {
-                    // Detaches the device, sync, name and mute handlers that the Device setter
+                    // Detaches the device, sync, name, rack and mute handlers that the Device setter
                     // attached.
                     if (_device != null)
                     {
@@ -611,6 +611,12 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     {
                         _deviceNameEntity.PropertyChanged -= DeviceNameChanged;
                     }
+
+                    if (_deviceIdRackPositionEntity != null)
+                        _deviceIdRackPositionEntity.PropertyChanged -= DeviceRackPositionChanged;
+
+                    if (_deviceIdRackLocationEntity != null)
+                        _deviceIdRackLocationEntity.PropertyChanged -= DeviceRackLocationChanged;
 
                     if (_mutleyAll != null && _mutleyAllPropertyChangedHandler != null)
                     {
