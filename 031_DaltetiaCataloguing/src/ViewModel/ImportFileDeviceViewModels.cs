@@ -85,10 +85,10 @@ namespace Daltetia.Cataloguing.ViewModel
             var subnetCidrEntity = Device.Layout.UncategorizedEntities.OfType<SubnetCidr>().FirstOrDefault();
             byte[] currentIpBytes = currentIpEntity?.Value;
             int? cidr = subnetCidrEntity?.Value;
-            // With no CurrentIp entity the address falls back to the TCP/IP connection, and a cast
-            // exception occurs if the connection is another type.
+            // With no CurrentIp entity the address falls back to the TCP/IP connection, and is
+            // empty if the connection is another type.
             string currentIp = currentIpBytes == null
-                ? ((ITcpipConnection)Device.Connection).Address.ToString()
+                ? (Device.Connection as ITcpipConnection)?.Address.ToString()
                 : new System.Net.IPAddress(currentIpBytes).ToString();
 
             SafeGuiInvoker.TryInvoke(() =>
