@@ -290,6 +290,7 @@ public sealed class MatchedDeviceLocationRow : BindableBase, IDropTarget, IDispo
 
     internal void Remove(SessionFileFileViewModelBase item)
     {
+        lock (_liveDevices)
         lock (_sessionFileDevices)
         {
             _sessionFileDevices.Remove(item);
@@ -298,6 +299,7 @@ public sealed class MatchedDeviceLocationRow : BindableBase, IDropTarget, IDispo
 
     internal void Add(List<SessionFileFileViewModelBase> value)
     {
+        lock (_liveDevices)
         lock (_sessionFileDevices)
         {
             _sessionFileDevices.AddRange(value);
@@ -338,6 +340,7 @@ public sealed class MatchedDeviceLocationRow : BindableBase, IDropTarget, IDispo
 
     internal void ClearSessionFileDevices()
     {
+        lock (_liveDevices)
         lock (_sessionFileDevices)
         {
             _sessionFileDevices.Clear();
