@@ -266,10 +266,13 @@ namespace Daltetia.Cataloguing.ViewModel
                     }
                 }
             }
-            foreach (var row in rowsToRemove)
+            lock (_matchedLocationRows)
             {
-                _matchedLocationRows.Remove(row);
-                row.Dispose();
+                foreach (var row in rowsToRemove)
+                {
+                    _matchedLocationRows.Remove(row);
+                    row.Dispose();
+                }
             }
         }
 
