@@ -439,7 +439,7 @@ namespace Daltetia.Cataloguing.ViewModel
 
         private void RefreshVirtualDeviceVisibility()
         {
-            lock (_matchedLocationRows)
+            lock (_matchedLocationRowsLock)
             {
                 foreach (var row in _matchedLocationRows)
                 {
@@ -1364,6 +1364,15 @@ namespace Daltetia.Cataloguing.ViewModel
                         });
                     });
                     HideMatchStatus(matchStatus);
+                }
+                catch (Exception ex)
+                {
+                    _eventAggregator.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo
+                    {
+                        Title = "Session Apply Exception",
+                        Details = "Failed to apply session data to a new virtual device",
+                        Exception = ex
+                    });
                 }
                 finally
                 {
