@@ -22,7 +22,7 @@ namespace Daltetia.GarsanixLib
 
         public string BlobToString(byte[] aby)
         {
-            Encoding utf8 = Encoding.ASCII;
+            Encoding utf8 = Encoding.UTF8;
             // A leading NUL is taken as an empty string.
             if (aby.Length == 0 ||
                 aby[0] == 0)
