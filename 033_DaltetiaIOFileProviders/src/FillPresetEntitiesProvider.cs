@@ -62,12 +62,13 @@ namespace Daltetia.IO.File.Providers
             _export = _refreshProviderFactory.CreateExport();
 
             _mru = new ManualResetEvent(false);
+            var mru = _mru;
 
             // Handlers are attached before Fill, so a completion raised during Fill still releases
             // the wait. Completion and timeout are handled alike.
-            _export.Value.Completed += (s, e) => { _mru.Set(); };
+            _export.Value.Completed += (s, e) => { try { mru.Set(); } catch (ObjectDisposedException) { } };
 
-            _export.Value.TimedOut += (s, e) => { _mru.Set(); };
+            _export.Value.TimedOut += (s, e) => { try { mru.Set(); } catch (ObjectDisposedException) { } };
 
             _export.Value.Fill(entities);
 
