@@ -76,6 +76,9 @@ namespace Daltetia.Cataloguing.Providers {
                                           ILiteCollection<DeviceInfoState> sourceDeviceCollection,
                                           ILiteCollection<DeviceInfoState> destDeviceCollection) {
             if (item is SessionModel session) {
+                if (destDeviceCollection.Exists(d => d.SessionId == session.Id))
+                    return;
+
                 var devices = sourceDeviceCollection
                     .Find(d => d.SessionId == session.Id && d.SchemaVersion == 1)
                     .ToList();
