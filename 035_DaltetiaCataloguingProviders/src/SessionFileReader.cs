@@ -142,7 +142,7 @@
                               {
                                   // Read state from FileStorage
   
-                                  using (var fileStream = db.FileStorage.OpenRead(deviceInfo.DeviceStateFileId))
+                                  using (var fileStream = db.FileStorage.Exists(deviceInfo.DeviceStateFileId) ? db.FileStorage.OpenRead(deviceInfo.DeviceStateFileId) : null)
                                   {
                                       if (fileStream == null)
                                       {
@@ -447,6 +447,7 @@
               {
                   try
                   {
+                      result.Clear();
                       // This raw-document retry mirrors the one in SafeGetDevices, but over every
                       // session.
                       var docs = deviceCollection.Query()
