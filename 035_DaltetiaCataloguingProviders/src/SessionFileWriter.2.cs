@@ -343,7 +343,9 @@ namespace Daltetia.Cataloguing.Providers
 					}
 					catch
 					{
-						// Compensate any partially-written device rows
+						// Undo the failed transaction, including the old device deletion, then
+						// compensate any partially-written device rows
+						db.Rollback();
 						RollbackPartialInsert(db, deviceCollection, insertedDeviceIds, uploadedFileIds);
 						throw;
 					}
