@@ -636,8 +636,9 @@ namespace Daltetia.Cataloguing.Providers
         {
             try
             {
-                // The cleanup runs in its own transaction. Ids that were never written make Delete
-                // a no-op rather than an error.
+                // The failed transaction is rolled back first, then the cleanup runs in its own
+                // transaction. Ids that were never written make Delete a no-op rather than an error.
+                db.Rollback();
                 db.BeginTrans();
                 foreach (var deviceId in insertedDeviceIds)
                     deviceCollection.Delete(deviceId);
