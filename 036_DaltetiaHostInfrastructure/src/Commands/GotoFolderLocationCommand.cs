@@ -33,10 +33,11 @@ namespace Daltetia.Host.Infrastructure.Commands
         private async Task Goto(DirectoryInfo directory)
         {
             await Task.Factory.StartNew(() => {
-                // The folder is passed only as the working directory, and no arguments are given.
+                // The folder is passed as the argument and as the working directory.
                 ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     FileName = "explorer",
+                    Arguments = "\"" + directory.FullName + "\"",
                     WorkingDirectory = directory.FullName
                 };
 
