@@ -44,6 +44,7 @@ namespace Daltetia.Host.Infrastructure.Commands
 
                     if (uriResult)
                     {
+                        navigateUri = parsedUri.ToString();
                         Process.Start(parsedUri.ToString());
                     }
                 }
@@ -53,9 +54,11 @@ namespace Daltetia.Host.Infrastructure.Commands
                 // Any exception above ends up here. Exceptions thrown inside this block propagate
                 // out of Execute.
                 if (String.IsNullOrWhiteSpace(navigateUri)) return;
+                if (!Uri.TryCreate(navigateUri, UriKind.Absolute, out Uri fallbackUri)
+                    || (fallbackUri.Scheme != Uri.UriSchemeHttp && fallbackUri.Scheme != Uri.UriSchemeHttps)) return;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
-                    navigateUri = navigateUri.Replace("&", "^&");
+                    navigateUri = fallbackUri.AbsoluteUri;
                     Process.Start(new ProcessStartInfo(navigateUri)
                     {
                         UseShellExecute = true
