@@ -22,37 +22,37 @@ namespace Daltetia.Host.Infrastructure.Commands
 
         public void OpenUrl(object parameter)
         {
-            // Declared outside the try so the catch can fall back to the raw string.
+            // Declared outside the try so the catch can fall back to the validated URL.
             string url = string.Empty;
             try {
                 if (parameter is string) {
-                    url = (string)parameter;
+                    string raw = (string)parameter;
 
-                    if (string.IsNullOrWhiteSpace(url)) {
+                    if (string.IsNullOrWhiteSpace(raw)) {
                         return;
                     }
 
                     // We should allow for ommited schemes: e.g. www.example.com
-                    UriBuilder uriBuilder = new UriBuilder(url);
+                    UriBuilder uriBuilder = new UriBuilder(raw);
                     // Only http and https results are opened. Any other scheme is dropped without
                     // error.
                     bool validUri = Uri.TryCreate(uriBuilder.Uri.ToString(), UriKind.Absolute, out Uri uriResult)
                          && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
 
                     if (validUri) {
-                        Process.Start(uriResult.ToString());
+                        url = uriResult.ToString();
+                        Process.Start(url);
                     }
                 }
             } catch {
-                // A non-string or blank parameter leaves url empty and ends here.
+                // A non-string, blank or rejected parameter leaves url empty and ends here.
                 if (string.IsNullOrWhiteSpace(url)) {
                     return;
                 }
 
-                // Reached when parsing or launching throws. The raw string goes to the platform's
+                // Reached when launching throws. The validated URL goes to the platform's
                 // opener, and on any other platform nothing happens.
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                    url = url.Replace("&", "^&");
                     Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                 } else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux)) {
                     Process.Start("xdg-open", url);
