@@ -14,11 +14,11 @@ namespace Daltetia.Host.Infrastructure.FirCurves;
 internal sealed class StringToDoubleArrayProvider
 {
     /// <summary>
-    /// Optional sign, digits, an optional fraction after '.' or ',', and an optional exponent.
+    /// Optional sign, digits with an optional fraction after '.' or ',' (or a bare fraction such as ".5"), and an optional exponent.
     /// "1,5e-3" is one token, 0.0015, and "1,5" reads as 1.5, not as 1 and 5.
     /// </summary>
     private static readonly Regex NumberRegex =
-        new Regex(@"[+-]?\d+([.,]\d+)?([eE][+-]?\d+)?", RegexOptions.Compiled);
+        new Regex(@"[+-]?(\d+([.,]\d+)?|(?<!\d)[.,]\d+)([eE][+-]?\d+)?", RegexOptions.Compiled);
     /// <summary>
     /// Takes in a block of raw text, data, parses it into individual strings representing a number and converted them to double values.
     /// </summary>
