@@ -2,6 +2,7 @@ namespace Daltetia.Host.Infrastructure
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.ComponentModel.Composition;
     using System.Diagnostics.Contracts;
     using System.Linq;
@@ -17,7 +18,7 @@ namespace Daltetia.Host.Infrastructure
     /// </summary>
     [Export(typeof(InputChannelGroupMembership))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    public sealed class InputChannelGroupMembership
+    public sealed class InputChannelGroupMembership : IDisposable
     {
         /// <summary>
         ///     The number of bytes in a memory aggregate.
@@ -75,6 +76,11 @@ namespace Daltetia.Host.Infrastructure
         ///     The Mask Associated with the input channel
         /// </summary>
         private byte _mask;
+
+        /// <summary>
+        ///     The handler attached to <see cref="_groupMembershipEntity"/>.
+        /// </summary>
+        private PropertyChangedEventHandler _entityChangedHandler;
 
         /// <summary>
         ///     Initializes a new instance of the <see cref="InputChannelGroupMembership"/> class.
@@ -272,6 +278,11 @@ namespace Daltetia.Host.Infrastructure
             _channel = dsp;
             _device = (IDevice)channel.Device;
 
+            if (_groupMembershipEntity != null && _entityChangedHandler != null)
+            {
+                _groupMembershipEntity.PropertyChanged -= _entityChangedHandler;
+            }
+
             // Single() requires exactly one ControllerData among the device's uncategorized
             // entities and throws otherwise.
             _groupMembershipEntity = _device.Layout.UncategorizedEntities.OfType<ControllerData>().Single();
@@ -288,9 +299,9 @@ namespace Daltetia.Host.Infrastructure
                 }
             }
 
-            // Each Bind call adds another handler and none is removed, so binding the same
-            // instance twice raises every change event twice.
-            _groupMembershipEntity.PropertyChanged += (s, e) =>
+            // Each Bind call removes the previous handler before adding a new one, so binding the
+            // same instance twice still raises every change event once.
+            _entityChangedHandler = (s, e) =>
             {
                 if (e.PropertyName != @"Value")
                 {
@@ -326,6 +337,17 @@ namespace Daltetia.Host.Infrastructure
                     this.GroupMembershipChangedEvent?.Invoke(this, new GroupMembershipChangedEventArgs(groupNo, true));
                 }
             };
+            _groupMembershipEntity.PropertyChanged += _entityChangedHandler;
+        }
+
+        /// <summary>Detaches from the bound membership entity.</summary>
+        public void Dispose()
+        {
+            if (_groupMembershipEntity != null && _entityChangedHandler != null)
+            {
+                _groupMembershipEntity.PropertyChanged -= _entityChangedHandler;
+                _entityChangedHandler = null;
+            }
         }
     }
 }
