@@ -216,9 +216,16 @@ namespace Daltetia.Host.Infrastructure.Policies
                 var newValues = m.Source.XOver.AscAmpGain;
                 var values = m.Destination.Values;
 
-                // No fallback gain here, so every preset channel used with this model must provide
-                // AscAmpGain.
-                values.OfType<AmpGain>().Single().Value = newValues.AmpGain;
+                // Presets without a stored amplifier gain get the default of 32, as for the FIR
+                // model.
+                if (newValues != null)
+                {
+                    values.OfType<AmpGain>().Single().Value = newValues.AmpGain;
+                }
+                else
+                {
+                    values.OfType<AmpGain>().Single().Value = 32;
+                }
             });
         }
     }
