@@ -36,7 +36,7 @@ namespace Daltetia.Host.Infrastructure.Policies
             var outputPair = target.Outputs.Select(d => new PresetOutputModel
             {
                 Destination = d,
-                Source = preset.OutputChannels[index++]
+                Source = preset.OutputChannels.ElementAtOrDefault(index++)
             }).ToList();
 
             // Checks every preset channel, including ones beyond the device output count.
