@@ -42,6 +42,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 // subscription is made before the name is checked, so the caller is told of
                 // changes even when a fallback name is returned.
                 var infoBandName = outputDspModel.Values.OfType<InfoBandName>().Single();
+                infoBandName.PropertyChanged -= changeSubscriber;
                 infoBandName.PropertyChanged += changeSubscriber;
                 // Null characters count as blank here, so a band name of only "\0\0" falls through
                 // to the component names; a non-blank name is returned as stored, nulls included.
@@ -61,6 +62,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     {
                         // Only a non-blank layout name is watched; the internal fallback names are
                         // not observed.
+                        componentName.PropertyChanged -= changeSubscriber;
                         if (changeSubscriber != null) componentName.PropertyChanged += changeSubscriber;
                         return name;
                     }
@@ -95,6 +97,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     
                     if (!string.IsNullOrWhiteSpace(name))
                     {
+                        componentName.PropertyChanged -= changeSubscriber;
                         if (changeSubscriber != null) componentName.PropertyChanged += changeSubscriber;
                         return name;
                     }
@@ -159,6 +162,8 @@ namespace Daltetia.Host.Infrastructure.Providers
             var associatedDevice = outputDspModel.Device as IDevice;
             if (associatedDevice is IDevice device)
             {
+                foreach (var infoBandName in outputDspModel.Values.OfType<InfoBandName>())
+                    infoBandName.PropertyChanged -= changeSubscriber;
                 var componentNames = DeviceComponentNames(device);
                 var componentNameNumber = ResolveComponentNumber(outputDspModel).Value;
                 if (componentNameNumber < componentNames.Count)
