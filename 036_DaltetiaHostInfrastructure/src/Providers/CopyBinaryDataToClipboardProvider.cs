@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security;
 using System.Security.Permissions;
 using System.Windows;
+using Daltetia.Host.Infrastructure.Serializeable;
 
 namespace Daltetia.Host.Infrastructure.Providers
 {
@@ -60,12 +63,28 @@ namespace Daltetia.Host.Infrastructure.Providers
 
             using (var ms = new MemoryStream(data)) {
 
-                var formatter = new BinaryFormatter();
+                var formatter = new BinaryFormatter { Binder = new CopySourceBinder() };
 
                 @object = formatter.Deserialize(ms);
             }
 
             return @object != null;
+        }
+
+        /// <summary>
+        /// Binds only the copy sources that the copy commands put on the clipboard; any other type
+        /// makes Deserialize throw.
+        /// </summary>
+        private sealed class CopySourceBinder : SerializationBinder
+        {
+            private static readonly Type[] Allowed = {
+                typeof(LibraryCopySource), typeof(FolderCopySource), typeof(PresetCopySource), typeof(LibrarySource), typeof(Guid)
+            };
+
+            public override Type BindToType(String assemblyName, String typeName) {
+                return Allowed.FirstOrDefault(t => t.FullName == typeName)
+                    ?? throw new SerializationException("Unexpected type on the clipboard: " + typeName);
+            }
         }
 
     }
