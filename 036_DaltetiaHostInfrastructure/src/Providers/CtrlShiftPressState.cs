@@ -71,7 +71,8 @@ namespace Daltetia.Host.Infrastructure.Providers
                 }
 
                 // Raised on every modifier key event, even when the combined state did not change.
-                CtrlOrShiftPressedEvent?.Invoke(this, CtrlPressed || ShiftPressed);
+                CtrlOrShiftPressed = CtrlPressed || ShiftPressed;
+                CtrlOrShiftPressedEvent?.Invoke(this, CtrlOrShiftPressed);
             }
         }
 
