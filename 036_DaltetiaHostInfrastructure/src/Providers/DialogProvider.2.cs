@@ -99,9 +99,9 @@ namespace Daltetia.Host.Infrastructure.Providers
                 title,
                 message,
                 MessageDialogStyle.AffirmativeAndNegative);
-            // Anything other than Negative counts as confirmed; a missing main window yields
+            // Only Affirmative counts as confirmed; a missing main window yields
             // Negative, so it counts as declined.
-            return result != MessageDialogResult.Negative;
+            return result == MessageDialogResult.Affirmative;
         }
     }
 }
