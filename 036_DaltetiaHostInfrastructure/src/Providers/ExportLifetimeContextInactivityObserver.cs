@@ -48,7 +48,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         {
             lock (_padlock)
             {
-                _context.DisposeOf();
+                _context?.DisposeOf();
                 _context = null;
                 _timer?.Dispose();
                 _timer = null;
@@ -71,6 +71,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             if (_disposed)
                 return;
             if (disposing)
+            lock (_padlock)
             {
                 if (_context != null)
                 {
