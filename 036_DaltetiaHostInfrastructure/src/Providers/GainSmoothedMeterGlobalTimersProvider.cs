@@ -25,6 +25,8 @@ namespace Daltetia.Host.Infrastructure.Providers
         private double _peakRate;
         private double _maxLevel;
         private double _peakMaxLevel;
+        private double _minLevel;
+        private double _peakMinLevel;
         private TimeSpan _peakHoldDelay;
         private readonly Stopwatch _peakHold;
         private readonly object _syncObject;
@@ -45,6 +47,8 @@ namespace Daltetia.Host.Infrastructure.Providers
             this._peakMaxLevel = legalRange.RealUpper;
             this._meterValue = legalRange.RealLower;
             this._peakMeterValue = legalRange.RealLower;
+            this._minLevel = legalRange.RealLower;
+            this._peakMinLevel = legalRange.RealLower;
             // Peak hold time: one second.
             this._peakHoldDelay = new TimeSpan(0, 0, 0, 1);
             this._decayTimer = decayTimer;
@@ -206,8 +210,9 @@ namespace Daltetia.Host.Infrastructure.Providers
                     break;
                 case 1:
                     // Example: displayed -10, reading -30 gives a rate of 4 per tick. The step
-                    // stays fixed until the next reading, and there is no lower clamp.
+                    // stays fixed until the next reading, and the bar stops at the reading.
                     this._rate = delta * 0.2;
+                    this._minLevel = value;
                     break;
                 case 0:
                 default:
@@ -230,6 +235,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     if (this._peakHold.Elapsed >= this._peakHoldDelay)
                     {
                         this._peakRate = peakDelta * 0.05;
+                        this._peakMinLevel = value;
                         this._peakHold.Stop();
                     }
                     return;
@@ -241,14 +247,14 @@ namespace Daltetia.Host.Infrastructure.Providers
         private void DecayTimer_Tick(object sender, EventArgs e)
         {
             double tick = this._meterValue - this._rate;
-            // Clamped from above only: the bar never exceeds the last risen level.
-            this._meterValue = tick > this._maxLevel ? this._maxLevel : tick;
+            // The bar never exceeds the last risen level nor drops below the last falling reading.
+            this._meterValue = tick > this._maxLevel ? this._maxLevel : (tick < this._minLevel ? this._minLevel : tick);
             this._changed?.Invoke(this, new SmoothedValueChangedEventArgs() { Value = this._meterValue });
         }
         private void PeakHoldDecayTimer_Tick(object sender, EventArgs e)
         {
             double tick = this._peakMeterValue - this._peakRate;
-            this._peakMeterValue = tick > this._peakMaxLevel ? this._peakMaxLevel : tick;
+            this._peakMeterValue = tick > this._peakMaxLevel ? this._peakMaxLevel : (tick < this._peakMinLevel ? this._peakMinLevel : tick);
             this._changedPeak?.Invoke(this, new SmoothedValueChangedEventArgs() { Value = this._peakMeterValue });
         }
         /// <summary>
