@@ -31,6 +31,8 @@ namespace Daltetia.Host.Infrastructure.Providers
         double _peakRate;
         double _maxLevel;
         double _peakMaxLevel;
+        double _minLevel;
+        double _peakMinLevel;
         TimeSpan _delay;
         TimeSpan _peakHoldDelay;
         TimeSpan _decayPeriod;
@@ -113,6 +115,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             if (decayInterval == this._decayInterval) return;
 
             this._decayInterval = decayInterval;
+            this._decayPeriod = new TimeSpan(0, 0, 0, 0, this._decayInterval);
             //If this is not observing, return immediately (no recalculation of all over again)
             if (Interlocked.CompareExchange(ref this._observationState, CONFIGURING, OBSERVING) == OBSERVING)
             {
@@ -131,6 +134,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             if (decayInterval == this._peakHoldDecayInterval) return;
 
             this._peakHoldDecayInterval = decayInterval;
+            this._peakHoldDecayPeriod = new TimeSpan(0, 0, 0, 0, this._peakHoldDecayInterval);
             //If this is not observing, return immediately (no recalculation of all over again)
             if (Interlocked.CompareExchange(ref this._observationState, CONFIGURING, OBSERVING) == OBSERVING)
             {
@@ -166,6 +170,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             //If this is already observing, return immediately
             if (Interlocked.CompareExchange(ref this._observationState, OBSERVING, OBSERVING) == OBSERVING)
             {
+                if (!this._requestors.Contains(requestor)) this._requestors.Add(requestor);
                 return;
             }
 
@@ -197,8 +202,8 @@ namespace Daltetia.Host.Infrastructure.Providers
                 return;
             }
 
-            if (Interlocked.CompareExchange(ref this._observationState, IDLE, OBSERVING) == IDLE ||
-                Interlocked.CompareExchange(ref this._observationState,  IDLE, CONFIGURING) == IDLE)
+            if (Interlocked.CompareExchange(ref this._observationState, OBSERVING, OBSERVING) == OBSERVING ||
+                Interlocked.CompareExchange(ref this._observationState, CONFIGURING, CONFIGURING) == CONFIGURING)
             {
                 //Try to remove the requestor
                 //If the requestor is not yet added to the collection, to not attempt to remove it
@@ -245,7 +250,8 @@ namespace Daltetia.Host.Infrastructure.Providers
                 case 1:
                     // Falling reading: each tick lowers the display by a fixed fifth of the gap
                     // measured now, until the next reading recomputes it. From -10 down to -30 the
-                    // gap is 20, so the display drops 4 per tick.
+                    // gap is 20, so the display drops 4 per tick, never below the reading.
+                    this._minLevel = meterValue;
                     this._rate = diff * 0.2;
                     break;
             }
@@ -269,6 +275,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                         // Once the hold has run out, the peak falls by 5% of the gap per tick;
                         // from -6 down to -26 that is 1 per tick. Stopping the watch leaves
                         // Elapsed at or past the hold time, so later falls get a new rate at once.
+                        this._peakMinLevel = meterValue;
                         this._peakRate = diffPeak * 0.05;
                         this._peakHold.Stop();
                     }
@@ -279,6 +286,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         private void Smoother_tick(object state)
         {
             double meterValue = this._meterValue - this._rate;
+            if (meterValue < this._minLevel) meterValue = this._minLevel;
             this._meterValue = (meterValue > this._maxLevel) ? this._maxLevel : meterValue;
             // Timer callbacks run on thread-pool threads, so listeners receive values off the UI
             // thread.
@@ -289,6 +297,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         private void Peak_smoother_tick(object state)
         {
             double meterValue = this._peakMeterValue - this._peakRate;
+            if (meterValue < this._peakMinLevel) meterValue = this._peakMinLevel;
             this._peakMeterValue = (meterValue > this._peakMaxLevel) ? this._peakMaxLevel : meterValue;
             this._changedPeak?.Invoke(this, new SmoothedValueChangedEventArgs { Value = this._peakMeterValue });
         }
@@ -311,6 +320,8 @@ namespace Daltetia.Host.Infrastructure.Providers
             this._peakMaxLevel = constraints.RealUpper;
             this._meterValue = constraints.RealLower;
             this._peakMeterValue = constraints.RealLower;
+            this._minLevel = constraints.RealLower;
+            this._peakMinLevel = constraints.RealLower;
             this._decayInterval = decayInterval;
             this._peakHoldDecayInterval = peakHoldDecayInterval;
             this._delay = new TimeSpan(0, 0, 0, 1);
