@@ -845,7 +845,9 @@ namespace Daltetia.Host.Infrastructure.Providers
 						timedout: () => {
 							// On timeout the same channel is synchronised again. The state is
 							// still Synchronising, so the device read is retried, and this repeats
-							// until it succeeds.
+							// until it succeeds, the channel leaves the group or the group is disposed.
+							if (_cancelTokenSource.IsCancellationRequested || !_channelToLayerIndex.ContainsKey(channel))
+								return;
 							Task.Run (()=> Synchronise(channel));
 						}
 					).ConfigureAwait(false);
