@@ -23,9 +23,8 @@ internal static class GroupSessionDocumentMapper
     foreach (var info in session.Where(i => i.Number >= 1 && i.Number <= 12).OrderBy(i => i.Number)) {
       var number  = new GroupId(info.Number);
       var members = ImmutableHashSet.CreateBuilder<ChannelRef>();
-      // Provisional members are used only when Members is null; an empty, non-null Members list
-      // yields no members.
-      foreach (var m in info.Members ?? info.ProvisionalMembers ?? new List<GroupMemberSessionInfo>()) {
+      // Provisional members are used when Members is null or empty.
+      foreach (var m in (info.Members?.Count > 0 ? info.Members : info.ProvisionalMembers) ?? new List<GroupMemberSessionInfo>()) {
         // Skips null entries, blank device keys and channels outside 0..7.
         if(string.IsNullOrWhiteSpace(m?.DeviceKey) || m.Channel < 0 || m.Channel >= 8) continue;
         members.Add(new ChannelRef(m.DeviceKey, m.Channel));
