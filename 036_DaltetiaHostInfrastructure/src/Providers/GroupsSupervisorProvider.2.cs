@@ -242,7 +242,12 @@ namespace Daltetia.Host.Infrastructure.Providers
 
                 try
                 {
-                    await ApplyAmendment(e).ConfigureAwait(false);
+                    // An amendment is applied only while its lock is still the device's current one.
+                    SemaphoreSlim current;
+                    if (_deviceLocks.TryGetValue(e.Device, out current) && current == deviceLock)
+                    {
+                        await ApplyAmendment(e).ConfigureAwait(false);
+                    }
                 }
                 finally
                 {
@@ -274,14 +279,12 @@ namespace Daltetia.Host.Infrastructure.Providers
             }
             finally
             {
-                // The lock is released first, then removed and disposed. A device later added
-                // under the same key therefore gets a fresh semaphore from GetDeviceLock.
-                deviceLock.Release();
+                // The lock is removed while still held, then released. A waiter that acquires it
+                // afterwards finds it is no longer current and skips its amendment. A device later
+                // added under the same key therefore gets a fresh semaphore from GetDeviceLock.
                 SemaphoreSlim removed;
-                if (_deviceLocks.TryRemove(device, out removed))
-                {
-                    removed.Dispose();
-                }
+                _deviceLocks.TryRemove(device, out removed);
+                deviceLock.Release();
             }
         }
 
