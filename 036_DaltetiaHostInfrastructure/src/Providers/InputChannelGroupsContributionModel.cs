@@ -331,6 +331,8 @@ namespace Daltetia.Host.Infrastructure.Providers
                         item.GainChanged -= Group_GainChanged;
                         item.DelayChanged -= Group_DelayChanged;
                         item.MuteChanged -= Group_MuteChanged;
+                        SummedResponses.Unsubscribe(item.FrequencyResponses);
+                        AttachedResponses().ForEach((i) => Unsubscribe(i, item));
                     }
                     lock (_padLock)
                     {
