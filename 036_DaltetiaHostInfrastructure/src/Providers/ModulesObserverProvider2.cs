@@ -169,14 +169,20 @@ namespace Daltetia.Host.Infrastructure.Providers
                 var activeButInactiveDriveModules = activeChannelModules.Select(m => m.DriveModule).Distinct().ToList();
                 activeButInactiveDriveModules.ForEach(m =>
                 {
-                    _activeModules.Add(m);
+                    lock (_padlock)
+                    {
+                        _activeModules.Add(m);
+                    }
                     ModuleAdded(this, new DriveModuleAddedEventArgs { Module = m });
                 });
             }
 
             // Modules without a routed output go to the inactive list without an event.
             var inActiveChannelModules = discoveredDriveModules.Except(activeChannelModules.Select(i => i.DriveModule)).ToList();
-            inActiveChannelModules.ForEach(m => _inactiveModules.Add(m));
+            lock (_padlock)
+            {
+                inActiveChannelModules.ForEach(m => _inactiveModules.Add(m));
+            }
 
             // The observer gets every discovered module so it can move modules between the lists
             // as routes change.
@@ -193,6 +199,13 @@ namespace Daltetia.Host.Infrastructure.Providers
                     _activeModules.ToList().ForEach(m =>
                     {
                         if (_activeModules.Remove(m))
+                        {
+                            m.Dispose();
+                        }
+                    });
+                    _inactiveModules.ToList().ForEach(m =>
+                    {
+                        if (_inactiveModules.Remove(m))
                         {
                             m.Dispose();
                         }
