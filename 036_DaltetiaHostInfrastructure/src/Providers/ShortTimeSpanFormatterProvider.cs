@@ -13,7 +13,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         /// </summary>
         public String ToString(TimeSpan timespan)
         {
-            if (timespan.TotalMinutes < 59)
+            if (timespan.TotalMinutes < 60)
             {
                 switch (timespan.Minutes)
                 {
@@ -32,6 +32,10 @@ namespace Daltetia.Host.Infrastructure.Providers
             else if (timespan.Hours > 0)
             {
                 return $"{timespan.Hours} h";
+            }
+            else if (timespan.Days > 0)
+            {
+                return $"{timespan.Days} d";
             }
 
             return "error";
