@@ -55,6 +55,7 @@ namespace Daltetia.Host.Infrastructure.Providers
             modulesObserver.Physical.ActiveModules.ToList().ForEach(x =>
             {
                 x.RouteRemoved += RouteRemoved;
+                _inputDspIndex.TryAdd(x.Input, new List<ISmoothedMeterLevel>());
             });
         }
 
@@ -267,6 +268,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 {
                     (i as IDisposable)?.Dispose();
                 });
+                RemoveFromCache(meters);
                 meters.Clear();
                 _outputDspIndex.TryRemove(e.OutputDsp, out var _);
             }
@@ -282,6 +284,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 {
                     (i as IDisposable)?.Dispose();
                 });
+                RemoveFromCache(meters);
                 meters.Clear();
                 _inputDspIndex.TryRemove(e.Module.Input, out _);
 
@@ -293,6 +296,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                         {
                             (i as IDisposable)?.Dispose();
                         });
+                        RemoveFromCache(oMeters);
                         oMeters.Clear();
                         _outputDspIndex.TryRemove(o, out var _);
                     }
@@ -306,6 +310,16 @@ namespace Daltetia.Host.Infrastructure.Providers
             // on to clean up the module's outputs, even if no input meter was ever fetched. TryAdd
             // keeps any list already present.
             _inputDspIndex.TryAdd(e.Module.Input, new List<ISmoothedMeterLevel>());
+            e.Module.RouteRemoved -= RouteRemoved;
+            e.Module.RouteRemoved += RouteRemoved;
+        }
+
+        private void RemoveFromCache(List<ISmoothedMeterLevel> meters)
+        {
+            _smoothedMeters.Where(x => meters.Contains(x.Value)).ToList().ForEach(x =>
+            {
+                _smoothedMeters.TryRemove(x.Key, out _);
+            });
         }
 
         #endregion Methods
