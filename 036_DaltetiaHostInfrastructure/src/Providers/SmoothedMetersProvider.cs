@@ -93,35 +93,38 @@ namespace Daltetia.Host.Infrastructure.Providers {
                 // Only smoothers that implement IDisposable are disposed; others are just dropped
                 // from the index.
                 meters.ForEach(i => (i as IDisposable)?.Dispose());
+                _smoothedMeters.Where(x => meters.Contains(x.Value)).ToList().ForEach(x => _smoothedMeters.TryRemove(x.Key, out _));
                 meters.Clear();
                 _outputDspIndex.TryRemove(e.OutputDsp, out _);
             }
         }
 
         private void Physical_ModuleRemoved(object sender, DriveModuleRemovedEventArgs e) {
-            // Outputs are swept only inside this branch, so the module's input must have an index
-            // entry, which Physical_ModuleAdded seeds.
+            // Outputs are swept whether or not the module's input has an index entry.
             if(_inputDspIndex.TryGetValue(e.Module.Input, out List<ISmoothedMeterLevel> meters)) {
                 meters.ForEach(i => (i as IDisposable)?.Dispose());
+                _smoothedMeters.Where(x => meters.Contains(x.Value)).ToList().ForEach(x => _smoothedMeters.TryRemove(x.Key, out _));
                 meters.Clear();
                 _inputDspIndex.TryRemove(e.Module.Input, out _);
-
-                e.Module.Outputs.ToList().ForEach(o => {
-                    if(_outputDspIndex.TryGetValue(o, out List<ISmoothedMeterLevel> outputMeters)) {
-                        outputMeters.ForEach(i => (i as IDisposable)?.Dispose());
-                        outputMeters.Clear();
-                        _outputDspIndex.TryRemove(o, out _);
-                    }
-                });
             }
+
+            e.Module.Outputs.ToList().ForEach(o => {
+                if(_outputDspIndex.TryGetValue(o, out List<ISmoothedMeterLevel> outputMeters)) {
+                    outputMeters.ForEach(i => (i as IDisposable)?.Dispose());
+                    _smoothedMeters.Where(x => outputMeters.Contains(x.Value)).ToList().ForEach(x => _smoothedMeters.TryRemove(x.Key, out _));
+                    outputMeters.Clear();
+                    _outputDspIndex.TryRemove(o, out _);
+                }
+            });
         }
 
         /// <summary>
-        /// An empty list is enough: it lets a later removal find the input and also dispose the
-        /// module's output meters.
+        /// An empty list is enough: it lets a later removal find the input.
         /// </summary>
         private void Physical_ModuleAdded(object sender, DriveModuleAddedEventArgs e) {
             _inputDspIndex.TryAdd(e.Module.Input, new List<ISmoothedMeterLevel>());
+            e.Module.RouteRemoved -= RouteRemoved;
+            e.Module.RouteRemoved += RouteRemoved;
         }
 
         private void Dispose(bool disposing) {
