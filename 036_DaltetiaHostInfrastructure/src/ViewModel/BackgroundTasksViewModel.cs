@@ -62,6 +62,10 @@ namespace Daltetia.Host.Infrastructure.ViewModel
             {
                 // Under the lock so the running task cannot be swapped out between setting the
                 // flag and cancelling.
+                if (_executingSequentialTaskVm == null)
+                {
+                    return;
+                }
                 _executingSequentialTaskVm.IsCancelling = true;
                 _cancellationTokenSource.Cancel();
             }
@@ -173,51 +177,57 @@ namespace Daltetia.Host.Infrastructure.ViewModel
         /// </summary>
         private void Failed()
         {
-            var vm = _executingSequentialBackgroundTask.ResultViewModel;
-            if (vm == null)
+            lock(_taskExecPadlock)
             {
-                throw new InvalidOperationException("Expecting a view model describing the task failure");
+                var vm = _executingSequentialBackgroundTask.ResultViewModel;
+                if (vm == null)
+                {
+                    throw new InvalidOperationException("Expecting a view model describing the task failure");
+                }
+
+                // Callbacks are cleared before disposing so a late call cannot re-enter this handler.
+                _executingSequentialBackgroundTask.Cancelled = null;
+                _executingSequentialBackgroundTask.Completed = null;
+                _executingSequentialBackgroundTask.Failed = null;
+                _executingSequentialBackgroundTask.DisposeOf();
+                _executingSequentialBackgroundTask = null;
+
+                ExecutingSequentialTask.DisposeOf();
+                ExecutingSequentialTask = null;
+                SafeGuiInvoker.TryInvoke(() =>
+                {
+                    // Result inserted at the front, so the newest shows first, and the user is flagged
+                    // for attention.
+                    _taskResults.Insert(0, vm);
+                    IsAttentionRequired = true;
+                });
+
+                StartNext();
             }
-
-            // Callbacks are cleared before disposing so a late call cannot re-enter this handler.
-            _executingSequentialBackgroundTask.Cancelled = null;
-            _executingSequentialBackgroundTask.Completed = null;
-            _executingSequentialBackgroundTask.Failed = null;
-            _executingSequentialBackgroundTask.DisposeOf();
-            _executingSequentialBackgroundTask = null;
-
-            ExecutingSequentialTask.DisposeOf();
-            ExecutingSequentialTask = null;
-            SafeGuiInvoker.TryInvoke(() =>
-            {
-                // Result inserted at the front, so the newest shows first, and the user is flagged
-                // for attention.
-                _taskResults.Insert(0, vm);
-                IsAttentionRequired = true;
-            });
-
-            StartNext();
         }
 
         private void Completed()
         {
-            var vm = _executingSequentialBackgroundTask.ResultViewModel;
-
-            _executingSequentialBackgroundTask.Cancelled = null;
-            _executingSequentialBackgroundTask.Completed = null;
-            _executingSequentialBackgroundTask.Failed = null;
-            _executingSequentialBackgroundTask.DisposeOf();
-            _executingSequentialBackgroundTask = null;
-
-            ExecutingSequentialTask.DisposeOf();
-            ExecutingSequentialTask = null;
-            // A completed task without a result view model adds nothing to the results.
-            if(vm != null)
+            lock(_taskExecPadlock)
             {
-				SafeGuiInvoker.TryInvoke(() => _taskResults.Insert(0, vm));
-			}
+                var vm = _executingSequentialBackgroundTask.ResultViewModel;
 
-            StartNext();
+                _executingSequentialBackgroundTask.Cancelled = null;
+                _executingSequentialBackgroundTask.Completed = null;
+                _executingSequentialBackgroundTask.Failed = null;
+                _executingSequentialBackgroundTask.DisposeOf();
+                _executingSequentialBackgroundTask = null;
+
+                ExecutingSequentialTask.DisposeOf();
+                ExecutingSequentialTask = null;
+                // A completed task without a result view model adds nothing to the results.
+                if(vm != null)
+                {
+				    SafeGuiInvoker.TryInvoke(() => _taskResults.Insert(0, vm));
+			    }
+
+                StartNext();
+            }
         }
 
         private void StartNext()
@@ -228,10 +238,14 @@ namespace Daltetia.Host.Infrastructure.ViewModel
                 _cancellationTokenSource = null;
                 if (_pendingSequentialTasks.Any())
                 {
-                    // The wrapper is read before the removal is dispatched, because that removal
-                    // may run later on the UI thread.
+                    // The wrapper itself is taken off on the UI thread (the list is bound there)
+                    // before the lock is released, so no other caller can see it as pending once
+                    // it starts; with no UI dispatcher it is taken off here.
                     var wrapper = _pendingSequentialTasks[0];
-                    SafeGuiInvoker.TryInvoke(() => _pendingSequentialTasks.RemoveAt(0));
+                    if (!SafeGuiInvoker.TryInvoke(() => _pendingSequentialTasks.Remove(wrapper)))
+                    {
+                        _pendingSequentialTasks.Remove(wrapper);
+                    }
                     StartTask(wrapper.Task);
                 }
                 
@@ -258,9 +272,9 @@ namespace Daltetia.Host.Infrastructure.ViewModel
 
                 ExecutingSequentialTask.DisposeOf();
                 ExecutingSequentialTask = null;
-            }
 
-            StartNext();
+                StartNext();
+            }
         }
 
         #endregion
