@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using Daltetia.Security.Properties;
 
@@ -21,6 +22,12 @@ namespace Daltetia.Security.Converters
             if (values.Length < 5)
             {
                 throw new ArgumentException(Resources.IsAnyConcealedExpectedParamsExMsg);
+            }
+
+            // Bindings not yet resolved, or no device OEM id yet, are treated as concealed.
+            if (values.Any(value => value == DependencyProperty.UnsetValue) || values[values.Length - 3] == null)
+            {
+                return true;
             }
 
             var peDeviceOemId = NotNullStringOrThrow(values[values.Length - 3], 
