@@ -53,7 +53,7 @@ namespace Daltetia.Security.Converters
 
                 if ((parameter != null) && (parameter is bool concealedIfUserLevel))
                 {
-                    _convert(entityHideLevel,
+                    return _convert(entityHideLevel,
                         peOemBrandId,
                         currentSecurityPrincipleHideLevel,
                         currentSecurityPrincipleOemId, concealedIfUserLevel);
