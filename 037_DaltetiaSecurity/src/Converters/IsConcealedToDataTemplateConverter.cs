@@ -27,9 +27,9 @@ namespace Daltetia.Security.Converters
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // With a true bool parameter, a user at level 0 (values[2]) always gets
-            // ConcealedTemplate before any other check. values[2] must be a boxed int here or the
-            // cast throws.
-            if ((parameter != null) && (parameter is bool skipSecurity) && (skipSecurity) && ((int)values[2] == 0))
+            // ConcealedTemplate before any other check. values[2] counts here only when it is a
+            // boxed int.
+            if ((parameter != null) && (parameter is bool skipSecurity) && (skipSecurity) && (values[2] is int userLevel) && (userLevel == 0))
                 return ConcealedTemplate;
 
 
