@@ -24,8 +24,8 @@ namespace Daltetia.Security.Converters
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // A true bool parameter at user level 0 yields ConcealedValue without further checks.
-            // values[2] must be a boxed int.
-            if ((parameter != null) && (parameter is bool skipSecurity) && (skipSecurity) && ((int)values[2] == 0))
+            // values[2] is only considered when it is a boxed int.
+            if ((parameter != null) && (parameter is bool skipSecurity) && (skipSecurity) && (values[2] is int userLevel) && (userLevel == 0))
                 return ConcealedValue;
 
 
