@@ -138,7 +138,7 @@ namespace Daltetia.Tune.Groups.Module.Providers
                             _itemsCollection.Remove(i);
                             // GroupMixerStripViewModel instances come from the dictionary given to
                             // Start and are reused, so only strips created here are disposed.
-                            if (i is not GroupMixerStripViewModel) i.DisposeOf();
+                            if (i is not GroupMixerStripViewModel && i != item) i.DisposeOf();
                         });
                     }
 
@@ -389,6 +389,16 @@ namespace Daltetia.Tune.Groups.Module.Providers
                 if (disposing)
                 {
                     _itemsCollection.CollectionChanged -= ItemsCollection_CollectionChanged;
+
+                    if (_groupModelDict is not null)
+                    {
+                        foreach (var key in _groupModelDict.Keys)
+                        {
+                            key.Activated -= Group_Activated;
+                            key.Deactivated -= Group_Deactivated;
+                            key.ParticipationLevelChanged -= Key_ParticipationLevelChanged;
+                        }
+                    }
                 }
 
                 _isDisposed = true;
