@@ -256,7 +256,7 @@ public sealed class LEDIndicatorElement : FrameworkElement, IMeterRenderTarget
             return;
         }
 
-        if (_isOnStateAltered)
+        if (_isOnStateAltered || sizeInfo.WidthChanged || sizeInfo.HeightChanged)
         {
             _isOnStateAltered = false;
 
