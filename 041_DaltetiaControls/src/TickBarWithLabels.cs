@@ -106,7 +106,7 @@ namespace Daltetia.Controls
             {
                 double reversedValue = Maximum - tick;
                 double top = trackableHeightPerValue * reversedValue;
-                double adjustedTop = AdjustTopForReversal(top, trackableHeight + halfThumbHeight);
+                double adjustedTop = AdjustTopForReversal(top, trackableHeight);
                 double lineTopOffset = adjustedTop - halfTextHeight + halfThumbHeight;
                 string lineText = tick.ToString();
 
