@@ -1,6 +1,7 @@
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
 using Daltetia.Host.Infrastructure.Providers;
+using Daltetia.Security;
 using Daltetia.Tune.Charting;
 using Daltetia.Tune.Charting.Curves;
 using Daltetia.Tune.Charting.Providers;
@@ -22,13 +23,16 @@ namespace Daltetia.Tune.Thumbnails.Providers
     private readonly Charting.IOutputEqCurvesBrushFactory _brushFactory;
     private readonly IThumbnailCurvesGraphingConfiguration _graphingConfig;
     private readonly Prism.Events.IEventAggregator _eventAggregator;
+    private readonly ExportFactory<HideLevelEvaluatorProvider> _hideEvaluatorFactory;
 
     [ImportingConstructor]
     public CrossOverThumbnailCurveFactory(IThumbnailCurvesGraphingConfiguration thumbGraphingConfig,
                                           Prism.Events.IEventAggregator eventAggregator,
                                           Charting.IOutputEqCurvesBrushFactory brushFactory,
-                                          ResponseCurveBuilder curveBuilder)
+                                          ResponseCurveBuilder curveBuilder,
+                                          ExportFactory<HideLevelEvaluatorProvider> hideEvaluatorFactory)
     {
+      _hideEvaluatorFactory = hideEvaluatorFactory;
       _graphingConfig = thumbGraphingConfig;
       _eventAggregator = eventAggregator;
       _curveBuilder = curveBuilder;
@@ -65,7 +69,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
       var lpfName = $"chan.thumb.xover.lpf#{channel.ChannelNo}";
       var lpfResponse = new FrequencyResponseCollection(lpfName, responseFreqRange);
 
-      var highPassFroCalc = new XOverHighShelfResponseCalculator(hpfFreq, hpfHideFreq, hpfShape, hpfHideShape, 20.2, hpfResponse, responseFreqRange, coeffsCalculator);
+      var hpfHideEvalLtc = _hideEvaluatorFactory.CreateExport();
+      hpfHideEvalLtc.Value.DeviceOemId = ((Daltetia.IO.IDevice)channel.Device).DeviceInfo.OemBrandId;
+      hpfHideEvalLtc.Value.FetchState = () => new int[] { hpfHideFreq.Value, hpfHideShape.Value };
+      var highPassFroCalc = new XOverHighShelfResponseCalculator(hpfFreq, hpfHideFreq, hpfShape, hpfHideShape, 20.2, hpfResponse, responseFreqRange, coeffsCalculator, hpfHideEvalLtc);
       // The low-pass calculator is anchored at the last, highest frequency of the plotted range.
       var lowPassFroCalc = new XOverLowShelfResponseCalculator(lpfFreq, lpfHideFreq, lpfShape, lpfHideShape, responseFreqRange.Last().Frequency, lpfResponse, responseFreqRange, coeffsCalculator);
 

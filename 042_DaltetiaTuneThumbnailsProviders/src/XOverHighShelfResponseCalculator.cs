@@ -1,12 +1,14 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Composition;
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
+using Daltetia.Security;
 namespace Daltetia.Tune.Thumbnails.Providers
 {
   /// <summary>
-  /// Crossover high-pass thumbnail. Every change, including the hide inputs, recomputes
-  /// synchronously on the raising thread, with no consolidation.
+  /// Crossover high-pass thumbnail. Every change recomputes synchronously on the raising thread,
+  /// with no consolidation; hide changes re-evaluate visibility, and a hidden curve stays flat.
   /// </summary>
   internal sealed class XOverHighShelfResponseCalculator : IThumbnailFrequencyResponseCalculator
   {
@@ -18,12 +20,14 @@ namespace Daltetia.Tune.Thumbnails.Providers
     private readonly HpfHideFrequency _hideFrequency;
     private readonly HpfShape _shape;
     private readonly HpfHideShape _hideShape;
+    private readonly ExportLifetimeContext<HideLevelEvaluatorProvider> _hideEvalLtc;
+    private bool _isHidden;
     private bool disposedValue;
 
     public string Name => _response.Name;
     public FrequencyResponseCollection FrequencyResponse => _response;
 
-    public XOverHighShelfResponseCalculator(HpfFrequency frequency, HpfHideFrequency hideFrequency, HpfShape shape, HpfHideShape hideShape, double outFrequency, FrequencyResponseCollection response, ResponseFreqRangeCollection freqRange, XoverCoefficientsCalculator calculator)
+    public XOverHighShelfResponseCalculator(HpfFrequency frequency, HpfHideFrequency hideFrequency, HpfShape shape, HpfHideShape hideShape, double outFrequency, FrequencyResponseCollection response, ResponseFreqRangeCollection freqRange, XoverCoefficientsCalculator calculator, ExportLifetimeContext<HideLevelEvaluatorProvider> hideEvalLtc)
     {
       _freqRange = freqRange;
       _outFrequency = outFrequency;
@@ -34,13 +38,23 @@ namespace Daltetia.Tune.Thumbnails.Providers
       _hideFrequency = hideFrequency;
       _shape = shape;
       _hideShape = hideShape;
-      // Called before subscribing so the curve is drawn once at construction. The null sender and
-      // args are unused.
-      ParamsChanged(null, null);
+      _hideEvalLtc = hideEvalLtc;
+      _hideEvalLtc.Value.MakeHidden = () =>
+      {
+        _isHidden = true;
+        _response.Flatten();
+      };
+      _hideEvalLtc.Value.MakeVisible = () =>
+      {
+        _isHidden = false;
+        ParamsChanged(null, null);
+      };
+      // Evaluated before subscribing so the curve is drawn once at construction.
+      _hideEvalLtc.Value.Evaluate();
       _frequency.PropertyChanged += ParamsChanged;
-      _hideFrequency.PropertyChanged += ParamsChanged;
+      _hideFrequency.PropertyChanged += HidesChanged;
       _shape.PropertyChanged += ParamsChanged;
-      _hideShape.PropertyChanged += ParamsChanged;
+      _hideShape.PropertyChanged += HidesChanged;
     }
 
     private void ParamsChanged(object sender, PropertyChangedEventArgs e)
@@ -48,7 +62,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       var freq = _freqRange.FindAfterOrDefault(_frequency.Value);
       // The test is inclusive and uses the range entry's frequency: with outFrequency 20 and an
       // entry of 20 the curve is flat.
-      var isOut = freq.Frequency <= _outFrequency;
+      var isOut = freq.Frequency <= _outFrequency || _isHidden;
       // Always high-pass, muted at the top end of the range.
       Biquad[] coef = _calculator.Calc(
   shape: (XoverShape)_shape.Value,
@@ -62,6 +76,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       else
         _response.Evaluate(coef);
     }
+    private void HidesChanged(object sender, PropertyChangedEventArgs e) => _hideEvalLtc.Value.Evaluate();
     private void Dispose(bool disposing)
     {
       if (!disposedValue)
@@ -69,9 +84,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
         if (disposing)
         {
           _frequency.PropertyChanged -= ParamsChanged;
-          _hideFrequency.PropertyChanged -= ParamsChanged;
+          _hideFrequency.PropertyChanged -= HidesChanged;
           _shape.PropertyChanged -= ParamsChanged;
-          _hideShape.PropertyChanged -= ParamsChanged;
+          _hideShape.PropertyChanged -= HidesChanged;
+          _hideEvalLtc.Dispose();
         }
         disposedValue = true;
       }
