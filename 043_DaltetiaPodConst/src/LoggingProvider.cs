@@ -99,15 +99,20 @@ namespace Daltetia.PodConst
                 {
                     return;
                 }
+                var j = 0;
                 for (var i = 0; i < excess; i++)
                 {
-                    // Trimming stops at the first protected entry at the front, so plain entries
-                    // behind it stay and the list can grow past MaxSize.
-                    if (_trace[0].DontScavenge)
+                    // Protected entries are skipped, so the oldest plain entries behind them
+                    // are removed instead.
+                    while (j < _trace.Count && _trace[j].DontScavenge)
+                    {
+                        j++;
+                    }
+                    if (j >= _trace.Count)
                     {
                         break;
                     }
-                    _trace.RemoveAt(0);
+                    _trace.RemoveAt(j);
                 }
             }
         }
