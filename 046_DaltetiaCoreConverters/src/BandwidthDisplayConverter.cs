@@ -53,7 +53,7 @@ namespace Daltetia.Core.Converters
                 case "Q":
                     // Q is derived from octaves here, so a bandwidth of 1 octave shows as about
                     // 1.414 Q.
-                    return string.Format("{0:#.###} Q", ConvertFromOctaveToQ(bandwidth));
+                    return string.Format("{0:0.###} Q", ConvertFromOctaveToQ(bandwidth));
             }
 
             // Default is Octave
@@ -69,13 +69,13 @@ namespace Daltetia.Core.Converters
             var valueRegex = new Regex(@"(\d+[.,]?\d*)\s*(.*)");
             var valueMatch = valueRegex.Match(value);
 
-            var strValue = valueMatch.Groups[1].Value;
+            var strValue = valueMatch.Groups[1].Value.Replace(',', '.');
             double parsedValue;
             try
             {
-                // Tries the current culture first and falls back to invariant, so "1.5" still
-                // parses where the local decimal mark is a comma.
-                parsedValue = Convert.ToDouble(strValue, CultureInfo.CurrentCulture);
+                // A comma mark is turned into a dot and parsed with the invariant culture, so
+                // "1.5" and "1,5" give the same value whatever the local decimal mark is.
+                parsedValue = Convert.ToDouble(strValue, CultureInfo.InvariantCulture);
             }
             catch
             {
