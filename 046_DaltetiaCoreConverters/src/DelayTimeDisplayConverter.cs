@@ -89,7 +89,7 @@ namespace Daltetia.Core.Converters
             double parsedValue;
             try
             {
-                parsedValue = Convert.ToDouble(strValue, CultureInfo.CurrentCulture);
+                parsedValue = double.Parse(strValue.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
             }
             catch
             {
