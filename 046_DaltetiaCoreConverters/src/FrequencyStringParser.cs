@@ -75,14 +75,14 @@ namespace Daltetia.Core.Converters
                     Comments = "Infixed with K  e.g. 1k2",
                     Parser = new Regex(@"^(\d+)[k]\d*$"),
                     Cleaner = p => p.Replace("k", "."),
-                    Converter = p => double.Parse(p) * 1000
+                    Converter = p => double.Parse(p, CultureInfo.InvariantCulture) * 1000
                 },
                 new RegexItem()
                 {
                     Comments = "decimal number suffixed with K[H|z]  e.g. .3K, 1.89Kh",
                     Parser = new Regex(@"^(\d*)([.,][0-9]{1,3})([k]{1})$"),
-                    Cleaner = p => p.Replace("k", string.Empty),
-                    Converter = p => double.Parse(p) * 1000
+                    Cleaner = p => p.Replace("k", string.Empty).Replace(',', '.'),
+                    Converter = p => double.Parse(p, CultureInfo.InvariantCulture) * 1000
                 }
             };
         }
