@@ -146,7 +146,7 @@ namespace Daltetia.Diagnostics.Providers
                 // The bytes are taken before Details is overwritten on the next line, so the
                 // upload holds the full text. Example: 3000 characters give 3000 bytes uploaded
                 // and 1024 characters kept in the entry.
-                var bytes = Encoding.ASCII.GetBytes(item.Details);
+                var bytes = Encoding.UTF8.GetBytes(item.Details);
                 item.Details = string.Format(InvariantResource.ShortenedMsgFormat, item.Details.Substring(0, detailsMaxSize));
                 item.IsBigMessage = true;
                 // The insert must come before the upload because it assigns the Id used as the
@@ -225,17 +225,24 @@ namespace Daltetia.Diagnostics.Providers
                 }
                 #endregion
                 // This loop only ends once the writer is completed in Dispose, so every entry
-                // queued before then is stored.
+                // queued before then is processed.
                 await foreach (var item in _queue.Reader.ReadAllAsync())
                 {
                     // The same lock guards the export copies, so a file copy never overlaps a
                     // database write.
-                    lock (_padlock)
+                    try
                     {
-                        using (var db = _dbFactory.Open())
+                        lock (_padlock)
                         {
-                            Add(db, item, recentItems);
+                            using (var db = _dbFactory.Open())
+                            {
+                                Add(db, item, recentItems);
+                            }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.WriteLine(ex);
                     }
                 }
                 if (_queue.Reader.Count > 0)
