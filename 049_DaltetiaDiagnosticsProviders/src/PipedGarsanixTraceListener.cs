@@ -110,7 +110,7 @@ namespace Daltetia.Diagnostics.Providers
             {
                 if (timedOut)
                 {
-                    timedOut = _binaryQueue.Count != 0;
+                    timedOut = _scalarQueue.Count != 0;
                     if (!timedOut)
                         _timedOut = false;
                     continue;
@@ -170,10 +170,15 @@ namespace Daltetia.Diagnostics.Providers
                 // item is dropped and the consumer moves on to the next one.
                 stream.Connect(timeOut);
                 // The write finishes asynchronously, and AsyncSend then owns the stream and
-                // disposes it. Send therefore disposes the stream only when Connect times out.
+                // disposes it. Send therefore disposes the stream only when connecting or starting the write fails.
                 stream.BeginWrite(buffer, 0, buffer.Length, AsyncSend, stream);
             }
             catch (TimeoutException)
+            {
+                _timedOut = true;
+                stream?.Dispose();
+            }
+            catch (IOException)
             {
                 stream?.Dispose();
             }
