@@ -519,9 +519,9 @@ namespace Daltetia.Firmware.Update.Module.ViewModel
         {
             _folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "FirmwareFileStorage");
             Directory.CreateDirectory(_folderPath);
-            // At startup only files directly in the storage folder are read, not its subfolders.
+            // At startup files in the storage folder and its subfolders are read.
             // Files that fail to read are skipped without any message.
-            var directory = Directory.GetFiles(_folderPath);
+            var directory = Directory.GetFiles(_folderPath, "*", SearchOption.AllDirectories);
 
             using var firmwareFileReaderExport = _firmwareFileReader.CreateExport();
             foreach (var filePath in directory)
