@@ -54,7 +54,10 @@ namespace Daltetia.Firmware.Update.Providers
                 firmwareFile.FileCreatedDate = fileInfo.CreationTime.ToString();
                 // Throws for a model number not listed in GetArchitecture, which lands in the
                 // catch below and marks the whole read as failed.
-                firmwareFile.DeviceArchitecture = GetArchitecture(firmwareFile.FirmwareModel);
+                if (firmwareFile.IsSuccess)
+                {
+                    firmwareFile.DeviceArchitecture = GetArchitecture(firmwareFile.FirmwareModel);
+                }
                 return firmwareFile;
             }
             catch (Exception ex)
