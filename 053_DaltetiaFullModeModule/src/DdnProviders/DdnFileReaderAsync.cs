@@ -60,8 +60,15 @@ namespace Daltetia.FullMode.Module.DdnProviders
                     useAsync: true))
                 {
                     fileData = new byte[fileStream.Length];
-                    await fileStream.ReadAsync(fileData, 0, fileData.Length, cancellationToken)
-                        .ConfigureAwait(false);
+                    int totalRead = 0;
+                    while (totalRead < fileData.Length)
+                    {
+                        int bytesRead = await fileStream.ReadAsync(fileData, totalRead, fileData.Length - totalRead, cancellationToken)
+                            .ConfigureAwait(false);
+                        if (bytesRead == 0)
+                            throw new EndOfStreamException("Unexpected end of DDN file");
+                        totalRead += bytesRead;
+                    }
                 }
 
                 // Process parsed data on a worker task
