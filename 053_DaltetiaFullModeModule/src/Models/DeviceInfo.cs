@@ -725,7 +725,7 @@ namespace Daltetia.FullMode.Module.Models
         {
             var outputChannels = new List<OutputChannelInfo>();
 
-            var ampCurrentLogs = entities.OfType<AmpCurrentLog>()
+            var ampCurrentLogs = (entities ?? Enumerable.Empty<EntityBase>()).OfType<AmpCurrentLog>()
                 .OrderBy(e => e.ObjectNumber)
                 .ToList();
 
