@@ -241,8 +241,9 @@ namespace Daltetia.Host.ViewModel
             if (_provider.CreateExport().Value.Authenticate(authorisationCode, out var info))
             {
                 AuthenticationError = "";
-                // The seed brand is always present, so registering it is refused with an error.
-                if (CurrentBrandPrincipal.SeedBrand.Id == info.Id)
+                // The seed brand is always present and a listed brand is already there, so
+                // registering either is refused with an error.
+                if (CurrentBrandPrincipal.SeedBrand.Id == info.Id || Items.Any(i => i.Id == info.Id))
                 {
                     IsBusy = false;
                     AuthenticationError = info.Name + " brand already configured";
@@ -270,6 +271,7 @@ namespace Daltetia.Host.ViewModel
                     default:
                         throw new System.NotImplementedException();
                 }
+                IsBusy = false;
                 return true;
             }
 
