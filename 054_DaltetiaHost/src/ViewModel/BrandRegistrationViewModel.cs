@@ -201,7 +201,12 @@ namespace Daltetia.Host.ViewModel {
             if (_provider.CreateExport().Value.Authenticate(authorisationCode, out AuthorisedBrandInfoBase authorisedBrandInfo)) {
                 // Clears any earlier error before the seed check.
                 AuthenticationError = "";
+                IsBusy = false;
                 if (CurrentBrandPrincipal.SeedBrand.Id == authorisedBrandInfo.Id) {
+                    AuthenticationError = $"{authorisedBrandInfo.Name} brand already configured";
+                    return false;
+                }
+                if (Items.Any(i => i.Id == authorisedBrandInfo.Id)) {
                     AuthenticationError = $"{authorisedBrandInfo.Name} brand already configured";
                     return false;
                 }
