@@ -77,10 +77,20 @@ namespace Daltetia.Host.ViewModel
             _exportCommand = new DelegateCommand(async () =>
             {
                 IsSaveLogFile = true;
-                // _fileMgr is read when the command runs, not when the lambda is created.
-                // Assigning it at the end of the constructor is therefore enough.
-                var isSaved = await _fileMgr.Open(ReplaceFile);
-                IsSaveLogFile = false;
+                try
+                {
+                    // _fileMgr is read when the command runs, not when the lambda is created.
+                    // Assigning it at the end of the constructor is therefore enough.
+                    var isSaved = await _fileMgr.Open(ReplaceFile);
+                }
+                catch (Exception)
+                {
+                    //cant save the log, just ignore it and return gracefully
+                }
+                finally
+                {
+                    IsSaveLogFile = false;
+                }
             });
 
             _gotoLogFolderCommand = new DelegateCommand(GotoLogFolder);
