@@ -446,10 +446,10 @@ namespace Daltetia.Host.ViewModel
                                         NumberStyles.AllowThousands |
                                         NumberStyles.AllowExponent;
 
-            // The invariant culture is tried first, so "2.5" or "1,234.5" parse the same in every
-            // locale. Only text the invariant rules reject is retried with the current culture.
-            // Exponents are allowed, so "1e3" gives 1000.
-            return double.TryParse(value, Styles, CultureInfo.InvariantCulture, out parsed)
+            // The invariant culture is tried first, without group separators, so "2.5" parses the
+            // same in every locale. Only text the invariant rules reject is retried with the
+            // current culture. Exponents are allowed, so "1e3" gives 1000.
+            return double.TryParse(value, Styles & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsed)
                    || double.TryParse(value, Styles, CultureInfo.CurrentCulture, out parsed);
         }
 
