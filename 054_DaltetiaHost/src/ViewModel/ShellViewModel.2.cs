@@ -219,6 +219,8 @@ namespace Daltetia.Host.ViewModel
                     // _quickViewChangedEventer, _quickViewModuleChoicedEventer and
                     // _deviceViewFunctionCalledEventer are assigned only in Initialize. These
                     // three commands therefore must not run before InitializeCommand has executed.
+                    if (!view.HasValue) return;
+
                     if (Session != null && view.HasValue)
                     {
                         Session.DriveModuleQuickView = view.Value;
