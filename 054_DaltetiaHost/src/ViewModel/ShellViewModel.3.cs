@@ -235,9 +235,9 @@ namespace Daltetia.Host.ViewModel
                                                                 messageResourceName: "Are you sure you want to" + label + "?",
                                                                 style: MahApps.Metro.Controls.Dialogs.MessageDialogStyle.AffirmativeAndNegative);
 
-                            // Only an explicit Negative result cancels; any other result,
-                            // including affirmative, lets the action through.
-                            if (result != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Negative)
+                            // Only an explicit Affirmative result lets the action through; any
+                            // other result, including a cancel, stops it.
+                            if (result == MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative)
                             {
                                 _deviceViewFunctionCalledEventer.Publish(val);
                                 CountlyAnalytics.ButtonPress.LogButtonPress($"DeviceViewFunction {val}", $"Device view function called {val}");
