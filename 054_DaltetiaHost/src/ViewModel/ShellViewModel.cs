@@ -96,7 +96,10 @@ namespace Daltetia.Host.ViewModel
                     Session.DriveModuleQuickView = view.Value;
                 }
                 // The event published here is assigned only in Initialize.
-                _quickViewChangedEventer.Publish(view.Value);
+                if (view.HasValue)
+                {
+                    _quickViewChangedEventer?.Publish(view.Value);
+                }
             });
 
             _deviceViewFunctionCommand = new DelegateCommand<DeviceViewFunctions?>(button =>
