@@ -102,9 +102,10 @@ namespace Daltetia.Host.Views
         public FullModeIcon()
         {
             InitializeComponent();
-            // Parent bindings set on this control with no explicit source resolve against the icon
-            // itself.
-            DataContext = this;
+            // The icon's own content binds against the icon; bindings set on this control by a
+            // parent keep the parent's data context.
+            var root = Content as FrameworkElement;
+            if (root != null) root.DataContext = this;
         }
     }
 }
