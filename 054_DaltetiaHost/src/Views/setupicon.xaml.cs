@@ -169,8 +169,9 @@ namespace Daltetia.Host.Views
         {
             InitializeComponent();
             // Bindings in the control's own XAML resolve against these properties. Bindings a
-            // parent places on this control with no explicit source also resolve against the icon.
-            DataContext = this;
+            // parent places on this control keep the parent's data context.
+            var root = Content as FrameworkElement;
+            if (root != null) root.DataContext = this;
         }
         protected void OnPropertyChanged(string propertyName)
         {
