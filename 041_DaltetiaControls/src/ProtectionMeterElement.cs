@@ -8,8 +8,8 @@ namespace Daltetia.Controls;
 
 /// <summary>
 /// A bar whose height is the event Ratio times the available height, growing down from the top
-/// edge; Inactive empties it. When a background visual exists, it is added after the meter visual
-/// and so renders above it.
+/// edge; Inactive empties it. When a background visual exists, it is inserted before the meter
+/// visual and so renders below it.
 /// </summary>
 public sealed class ProtectionMeterElement : FrameworkElement
 {
@@ -64,11 +64,11 @@ public sealed class ProtectionMeterElement : FrameworkElement
             {
                 _observing = true;
 
-                // In case the initial state is missed, emit explicitly
-                Observer.Emit();
-
                 Observer.Inactive += Observer_Inactive;
                 Observer.Active += Observer_Active;
+
+                // In case the initial state is missed, emit explicitly
+                Observer.Emit();
             }
             else if (_observing && !IsVisible)
             {
