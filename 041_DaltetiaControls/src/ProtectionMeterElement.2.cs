@@ -56,14 +56,14 @@ namespace Daltetia.Controls
         {
             if (this.Observer != null)
             {
-                // Here Emit runs before the handlers are attached, unlike in ProtectionLEDElement,
-                // so the state emitted at that moment does not reach this element.
+                // Emit runs after the handlers are attached, as in ProtectionLEDElement,
+                // so the state emitted at that moment reaches this element.
                 if (this.IsVisible && !_observing)
                 {
                     _observing = true;
-                    this.Observer.Emit();
                     this.Observer.Inactive += this.Observer_Inactive;
                     this.Observer.Active += this.Observer_Active;
+                    this.Observer.Emit();
                 }
                 else if (_observing && !this.IsVisible)
                 {
