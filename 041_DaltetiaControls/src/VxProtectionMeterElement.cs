@@ -219,10 +219,9 @@ namespace Daltetia.Controls
             {
                 _isTriggered = true;
 
-                // The bar height is the level divided by the range, not the offset from MinGain,
-                // so it only tracks the value when MinGain is zero; with a range of 0 to 12, a
-                // level of 6 fills half the height, and anything above MaxGain fills all of it.
-                double cHeight = e.Value > _maxGain ? this.ActualHeight : this.ActualHeight * (e.Value / _gainRange);
+                // The bar height is the offset from MinGain divided by the range; with a range of
+                // 0 to 12, a level of 6 fills half the height, and anything above MaxGain fills all of it.
+                double cHeight = e.Value > _maxGain ? this.ActualHeight : this.ActualHeight * ((e.Value - _minGain) / _gainRange);
                 this.Dispatcher.BeginInvoke(() =>
                 {
                     using (var dc = _drawingVisual.RenderOpen())
