@@ -167,8 +167,6 @@ namespace Daltetia.Controls
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             base.OnRenderSizeChanged(sizeInfo);
-            // Only the first size change after a stale state redraws; later resizes keep the old
-            // drawing size until the state changes.
             _rectangle = new Rect(0, 0, sizeInfo.NewSize.Width, sizeInfo.NewSize.Height);
 
             if (!this.IsVisible)
@@ -176,7 +174,7 @@ namespace Daltetia.Controls
                 return;
             }
 
-            if (_isOnStateAltered)
+            if (_isOnStateAltered || sizeInfo.WidthChanged || sizeInfo.HeightChanged)
             {
                 _isOnStateAltered = false;
                 if (this.IsOn)
