@@ -111,6 +111,19 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void The_flyouts_dante_choice_on_a_3548_with_no_saved_state_is_kept_for_the_next_listing()
+        {
+            var brand = _container.GetExportedValue<IOemBrandingInfoProvider>().Fetch().First(b => b.SupportedModels.Any(m => m.ModelNumber == 3548));
+            var factory = _container.GetExportedValue<VirtualDevicesFactory>();
+            var entry = factory.FetchAll(brand.Id).Single(v => v.ModelNumber == 3548);
+            Assert.False(entry.IsDanteInstalled);
+
+            entry.IsDanteInstalled = true;
+
+            Assert.True(factory.FetchAll(brand.Id).Single(v => v.ModelNumber == 3548).IsDanteInstalled);
+        }
+
+        [Fact]
         public void A_racked_3548s_first_input_joined_to_group_1_takes_the_groups_gain_on_its_layer_1()
         {
             var found = new ManualResetEventSlim();
