@@ -1282,6 +1282,15 @@ namespace Daltetia.Cataloguing.ViewModel
 
                     HideMatchStatus(matchStatus);
                 }
+                catch (Exception ex)
+                {
+                    _eventAggregator.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo
+                    {
+                        Title = "Session Apply Exception",
+                        Details = "Failed to apply session data to a new virtual device",
+                        Exception = ex
+                    });
+                }
                 finally
                 {
                     // Always signal the waiting apply, even if Update threw. Otherwise it would
