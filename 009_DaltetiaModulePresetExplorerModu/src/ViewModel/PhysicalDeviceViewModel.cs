@@ -205,12 +205,12 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
             var currentIp = string.Empty;
 
             // A formatter export is created for each Ready and disposed once the address is
-            // formatted. A null CurrentIp value falls back to the connection address, and that
-            // cast throws for a connection that is not ITcpipConnection.
+            // formatted. A null CurrentIp value falls back to the connection address, which is
+            // null for a connection that is not ITcpipConnection.
             using (var lease = _ipFormatter.CreateExport())
             {
                 currentIp = currentIpValue == null
-                    ? ((ITcpipConnection)Device.Connection).Address.ToString()
+                    ? (Device.Connection as ITcpipConnection)?.Address.ToString()
                     : lease.Value.Format(currentIpValue);
             }
 
