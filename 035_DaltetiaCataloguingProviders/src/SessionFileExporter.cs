@@ -204,7 +204,7 @@ namespace Daltetia.Cataloguing.Providers
                     {
                         // The state file keeps its id, and its name is the id plus ".dat". A null
                         // stream copies nothing.
-                        using (var stream = sourceDb.FileStorage.OpenRead(deviceState.DeviceStateFileId))
+                        using (var stream = sourceDb.FileStorage.Exists(deviceState.DeviceStateFileId) ? sourceDb.FileStorage.OpenRead(deviceState.DeviceStateFileId) : null)
                         {
                             if (stream != null)
                             {
