@@ -87,7 +87,7 @@ namespace Daltetia.Cataloguing.Providers {
                     destDeviceCollection.Insert(device);
 
                     if (!string.IsNullOrEmpty(device.DeviceStateFileId)) {
-                        using (Stream fileStream = sourceDb.FileStorage.OpenRead(device.DeviceStateFileId)) {
+                        using (Stream fileStream = sourceDb.FileStorage.Exists(device.DeviceStateFileId) ? sourceDb.FileStorage.OpenRead(device.DeviceStateFileId) : null) {
                             // Only a returned stream is uploaded; a device whose state file is
                             // absent still has its record exported.
                             if (fileStream != null) {
