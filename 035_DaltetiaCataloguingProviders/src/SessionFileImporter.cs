@@ -132,7 +132,7 @@ namespace Daltetia.Cataloguing.Providers
                         {
                             // The state file is copied under the same id, and its name is the id
                             // plus ".dat".
-                            using (var stream = importDb.FileStorage.OpenRead(deviceState.DeviceStateFileId))
+                            using (var stream = importDb.FileStorage.Exists(deviceState.DeviceStateFileId) ? importDb.FileStorage.OpenRead(deviceState.DeviceStateFileId) : null)
                             {
                                 if (stream != null)
                                 {
