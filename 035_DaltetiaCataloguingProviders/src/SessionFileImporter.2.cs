@@ -88,7 +88,7 @@ namespace Daltetia.Cataloguing.Providers {
                         }
 
                         if (!string.IsNullOrEmpty(device.DeviceStateFileId)) {
-                            using (Stream fileStream = importDbConnection.FileStorage.OpenRead(device.DeviceStateFileId)) {
+                            using (Stream fileStream = importDbConnection.FileStorage.Exists(device.DeviceStateFileId) ? importDbConnection.FileStorage.OpenRead(device.DeviceStateFileId) : null) {
                                 if (fileStream != null) {
                                     mainDbConnection.FileStorage.Upload(
                                         device.DeviceStateFileId,
