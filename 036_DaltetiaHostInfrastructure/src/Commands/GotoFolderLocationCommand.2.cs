@@ -35,10 +35,11 @@ namespace Daltetia.Host.Infrastructure.Commands
         {
             await Task.Factory.StartNew(() =>
             {
-                // The folder is passed as the working directory, not as an argument.
+                // The folder is passed as the argument and as the working directory.
                 ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     FileName = "explorer",
+                    Arguments = "\"" + directory.FullName + "\"",
                     WorkingDirectory = directory.FullName
                 };
                 try
