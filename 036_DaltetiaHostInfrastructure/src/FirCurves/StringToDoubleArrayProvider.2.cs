@@ -14,7 +14,7 @@ namespace Daltetia.Host.Infrastructure.FirCurves
         /// Accepts a comma or a period as the decimal mark plus an optional exponent, so "1,5e-3"
         /// matches as one number.
         /// </summary>
-        private static readonly Regex NumberRegex = new Regex(@"[+-]?\d+([.,]\d+)?([eE][+-]?\d+)?",
+        private static readonly Regex NumberRegex = new Regex(@"[+-]?(\d+([.,]\d+)?|(?<!\d)[.,]\d+)([eE][+-]?\d+)?",
                                       RegexOptions.Compiled);
         public double[] Parse(string rawStringBlock)
         {
