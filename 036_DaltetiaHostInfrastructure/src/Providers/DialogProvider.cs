@@ -98,8 +98,8 @@ namespace Daltetia.Host.Infrastructure.Providers
         public async Task<bool> ConfirmAsync(string title, string message)
         {
             var result = await ShowMessageAsync(title, message, MessageDialogStyle.AffirmativeAndNegative);
-            // Any result other than Negative counts as confirmed.
-            return result != MessageDialogResult.Negative;
+            // Only Affirmative counts as confirmed.
+            return result == MessageDialogResult.Affirmative;
         }
     }
 }
