@@ -157,6 +157,29 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void A_racked_3548s_output_name_read_twice_then_unwatched_tells_no_one_of_a_rename()
+        {
+            var found = new ManualResetEventSlim();
+            IDevice device = null;
+            _supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+            Rack(3548, "Stage L");
+            Assert.True(found.Wait(10000), "no NewDeviceFound");
+
+            // As the preset explorer's output row does: its Name is read on every refresh, and the row unwatches on disposal.
+            var output = device.Layout.OutputDsps.First();
+            var resolver = _container.GetExportedValue<Daltetia.Host.Infrastructure.Providers.ComponentNameResolverProvider>();
+            var told = 0;
+            System.ComponentModel.PropertyChangedEventHandler watcher = (s, e) => told++;
+            resolver.ResolveName(output, watcher);
+            resolver.ResolveName(output, watcher);
+            resolver.RemoveSubscription(output, watcher);
+
+            output.Values.OfType<InfoBandName>().Single().Value = "Sub";
+
+            Assert.Equal(0, told);
+        }
+
+        [Fact]
         public void A_model_the_factory_cannot_build_is_rejected_and_not_supervised()
         {
             var rejected = new ManualResetEventSlim();
