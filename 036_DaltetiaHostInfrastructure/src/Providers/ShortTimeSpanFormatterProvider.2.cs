@@ -23,9 +23,9 @@ namespace Daltetia.Host.Infrastructure.Providers
         {
             string description;
 
-            // Below 59 total minutes only the minutes part is shown, so 45 seconds reads "now" and
-            // 58 minutes 30 seconds reads "58 mins".
-            if (timespan.TotalMinutes < 59)
+            // Below 60 total minutes only the minutes part is shown, so 45 seconds reads "now" and
+            // 59 minutes 30 seconds reads "59 mins".
+            if (timespan.TotalMinutes < 60)
             {
                 description = timespan.Minutes switch
                 {
@@ -36,15 +36,15 @@ namespace Daltetia.Host.Infrastructure.Providers
             }
             else if (timespan.Days > 0 && timespan.Hours > 0)
             {
-                // Days are shown only with a non-zero hours part; exactly 2 days gives "error"
-                // because both hour branches need Hours above zero.
                 description = $"{timespan.Days} d {timespan.Hours} h";
             }
             else if (timespan.Hours > 0)
             {
-                // Spans from 59 minutes up to just under one hour fall through to "error", since
-                // Hours is still zero.
                 description = $"{timespan.Hours} h";
+            }
+            else if (timespan.Days > 0)
+            {
+                description = $"{timespan.Days} d";
             }
             else
                 description = "error";
