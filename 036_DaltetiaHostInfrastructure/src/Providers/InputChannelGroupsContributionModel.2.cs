@@ -186,6 +186,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     value.GainChanged -= Group_GainChanged;
                     value.DelayChanged -= Group_DelayChanged;
                     value.MuteChanged -= Group_MuteChanged;
+                    SummedResponses.Unsubscribe(value.FrequencyResponses);
                 }
             }
 
