@@ -127,6 +127,18 @@ namespace Daltetia.Tests
         }
 
         [Fact]
+        public void The_log_charts_short_time_format_names_whole_days_and_the_last_minute_of_an_hour()
+        {
+            // The formatter that the channel log charts label their time axis with (GraphElementsFactoryProvider).
+            var container = new CompositionContainer(HostCatalog.Create(), true);
+            var format = container.GetExportedValue<ITimeSpanFormatterProvider>("shortform.timespan.formatter");
+
+            Assert.Equal("2 d", format.ToString(TimeSpan.FromDays(2)));
+            Assert.Equal("59 mins", format.ToString(TimeSpan.FromMinutes(59)));
+            Assert.Equal("1 d 3 h", format.ToString(new TimeSpan(1, 3, 0, 0)));
+        }
+
+        [Fact]
         public void The_shells_quick_view_reaches_the_canvas_that_the_drive_module_tiles_bind()
         {
             var container = new CompositionContainer(HostCatalog.Create(), true);
