@@ -12,6 +12,7 @@ using Daltetia.Devices.Explorer.Module.Providers;
 using Daltetia.Diagnostics;
 using Daltetia.Groups.Core;
 using Daltetia.Host.Infrastructure;
+using Daltetia.Host.Infrastructure.Providers;
 using Daltetia.Host.Infrastructure.Providers.Groups;
 using Daltetia.Host.Infrastructure.Events;
 using Daltetia.IO;
@@ -177,6 +178,35 @@ namespace Daltetia.Tests
             output.Values.OfType<InfoBandName>().Single().Value = "Sub";
 
             Assert.Equal(0, told);
+        }
+
+        [Fact]
+        public void A_smoothed_output_meter_falls_to_a_lower_reading_and_stays_there()
+        {
+            var found = new ManualResetEventSlim();
+            IDevice device = null;
+            _supervisor.NewDeviceFound += (s, e) => { device = e.Device; found.Set(); };
+            Rack(3548, "Stage L");
+            Assert.True(found.Wait(10000), "no NewDeviceFound");
+
+            // Output 1's meter from the shipped data, smoothed as SmoothedMetersProvider does for a physical device.
+            var meter = device.Layout.OutputDsps.First().Values.OfType<MeterLevel>().Single();
+            var range = (EntityLegalRange)meter.Contraints;
+            double high = range.RealLower + (range.RealUpper - range.RealLower) * 0.75, low = range.RealLower + (range.RealUpper - range.RealLower) * 0.25;
+            using (var decay = new MasterDecayTimer(10))
+            using (var peak = new MasterDecayTimer(10))
+            using (var level = new GainSmoothedMeterGlobalTimersProvider(meter, decay, peak))
+            {
+                level.Changed += (s, e) => { };
+                meter.Value = high;
+                Assert.True(SpinWait.SpinUntil(() => level.GetLevel(0) == high, 5000), "no rise: " + level.GetLevel(0));
+
+                // The reading drops once and then stays: the bar falls to it and no further.
+                meter.Value = low;
+                Assert.True(SpinWait.SpinUntil(() => level.GetLevel(0) <= low, 5000), "no fall: " + level.GetLevel(0));
+                Thread.Sleep(300);
+                Assert.Equal(low, level.GetLevel(0));
+            }
         }
 
         [Fact]
