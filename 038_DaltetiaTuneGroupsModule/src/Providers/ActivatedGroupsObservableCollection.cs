@@ -393,9 +393,9 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
 
             // Each group event is run through Serialised, so handlers execute one at a time and in
             // order, even when raised during another handler.
-            key.Activated += (s, e) => Serialised(() => Group_Activated(s, e));
-            key.Deactivated += (s, e) => Serialised(() => Group_Deactivated(s, e));
-            key.ParticipationLevelChanged += (s, e) => Serialised(() => Key_ParticipationLevelChanged(s, e));
+            key.Activated += Serialised_Activated;
+            key.Deactivated += Serialised_Deactivated;
+            key.ParticipationLevelChanged += Serialised_ParticipationLevelChanged;
         }
 
         // The shell's add-group request activates the lowest-numbered inactive group; its strip is
@@ -409,6 +409,10 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
 
         Sort(_sortOrder);
     }
+
+    private void Serialised_Activated(object s, EventArgs e) => Serialised(() => Group_Activated(s, e));
+    private void Serialised_Deactivated(object s, EventArgs e) => Serialised(() => Group_Deactivated(s, e));
+    private void Serialised_ParticipationLevelChanged(object s, GroupParticipationLevelChangedEventArgs e) => Serialised(() => Key_ParticipationLevelChanged(s, e));
 
     private void UpdateMixerPositionNumbers()
     {
@@ -447,6 +451,12 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
             {
                 _itemsCollection.CollectionChanged -= ItemsCollection_CollectionChanged;
                 if (_addNewGroupToken != null) _eva.GetEvent<AddNewGroupRequestEvent>().Unsubscribe(_addNewGroupToken);
+                foreach (var key in _groupModelDict?.Keys ?? Enumerable.Empty<GroupModel>())
+                {
+                    key.Activated -= Serialised_Activated;
+                    key.Deactivated -= Serialised_Deactivated;
+                    key.ParticipationLevelChanged -= Serialised_ParticipationLevelChanged;
+                }
             }
 
             _isDisposed = true;
