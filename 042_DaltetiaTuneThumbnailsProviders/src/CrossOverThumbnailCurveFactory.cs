@@ -74,7 +74,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
       hpfHideEvalLtc.Value.FetchState = () => new int[] { hpfHideFreq.Value, hpfHideShape.Value };
       var highPassFroCalc = new XOverHighShelfResponseCalculator(hpfFreq, hpfHideFreq, hpfShape, hpfHideShape, 20.2, hpfResponse, responseFreqRange, coeffsCalculator, hpfHideEvalLtc);
       // The low-pass calculator is anchored at the last, highest frequency of the plotted range.
-      var lowPassFroCalc = new XOverLowShelfResponseCalculator(lpfFreq, lpfHideFreq, lpfShape, lpfHideShape, responseFreqRange.Last().Frequency, lpfResponse, responseFreqRange, coeffsCalculator);
+      var lpfHideEvalLtc = _hideEvaluatorFactory.CreateExport();
+      lpfHideEvalLtc.Value.DeviceOemId = hpfHideEvalLtc.Value.DeviceOemId;
+      lpfHideEvalLtc.Value.FetchState = () => new int[] { lpfHideFreq.Value, lpfHideShape.Value };
+      var lowPassFroCalc = new XOverLowShelfResponseCalculator(lpfFreq, lpfHideFreq, lpfShape, lpfHideShape, responseFreqRange.Last().Frequency, lpfResponse, responseFreqRange, coeffsCalculator, lpfHideEvalLtc);
 
       // The sum follows both responses once they are subscribed below.
       var summedFrq = new SummedFrequencyResponseCollection("xover.eq.sum.response", _eventAggregator);

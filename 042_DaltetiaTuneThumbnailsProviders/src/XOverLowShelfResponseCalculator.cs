@@ -1,12 +1,14 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Composition;
 using Daltetia.Data;
 using Daltetia.Graphing.Services;
+using Daltetia.Security;
 namespace Daltetia.Tune.Thumbnails.Providers
 {
   /// <summary>
-  /// Crossover low-pass thumbnail. Every change, including the hide inputs, recomputes
-  /// synchronously on the raising thread.
+  /// Crossover low-pass thumbnail. Every change recomputes synchronously on the raising thread;
+  /// hide changes re-evaluate visibility, and a hidden curve stays flat.
   /// </summary>
   internal sealed class XOverLowShelfResponseCalculator : IThumbnailFrequencyResponseCalculator
   {
@@ -19,11 +21,13 @@ namespace Daltetia.Tune.Thumbnails.Providers
     private bool disposedValue;
     private readonly LpfShape _shape;
     private readonly LpfHideShape _hideShape;
+    private readonly ExportLifetimeContext<HideLevelEvaluatorProvider> _hideEvalLtc;
+    private bool _isHidden;
 
     public string Name => _response.Name;
     public FrequencyResponseCollection FrequencyResponse => _response;
 
-    public XOverLowShelfResponseCalculator(LpfFrequency frequency, LpfHideFrequency hideFrequency, LpfShape shape, LpfHideShape hideShape, double outFrequency, FrequencyResponseCollection response, ResponseFreqRangeCollection freqRange, XoverCoefficientsCalculator calculator)
+    public XOverLowShelfResponseCalculator(LpfFrequency frequency, LpfHideFrequency hideFrequency, LpfShape shape, LpfHideShape hideShape, double outFrequency, FrequencyResponseCollection response, ResponseFreqRangeCollection freqRange, XoverCoefficientsCalculator calculator, ExportLifetimeContext<HideLevelEvaluatorProvider> hideEvalLtc)
     {
       _outFrequency = outFrequency;
       _freqRange = freqRange;
@@ -34,13 +38,23 @@ namespace Daltetia.Tune.Thumbnails.Providers
       _hideFrequency = hideFrequency;
       _shape = shape;
       _hideShape = hideShape;
-      // Called before subscribing so the curve is drawn once at construction. The null sender and
-      // args are unused.
-      ParamsChanged(null, null);
+      _hideEvalLtc = hideEvalLtc;
+      _hideEvalLtc.Value.MakeHidden = () =>
+      {
+        _isHidden = true;
+        _response.Flatten();
+      };
+      _hideEvalLtc.Value.MakeVisible = () =>
+      {
+        _isHidden = false;
+        ParamsChanged(null, null);
+      };
+      // Evaluated before subscribing so the curve is drawn once at construction.
+      _hideEvalLtc.Value.Evaluate();
       _frequency.PropertyChanged += ParamsChanged;
-      _hideFrequency.PropertyChanged += ParamsChanged;
+      _hideFrequency.PropertyChanged += HidesChanged;
       _shape.PropertyChanged += ParamsChanged;
-      _hideShape.PropertyChanged += ParamsChanged;
+      _hideShape.PropertyChanged += HidesChanged;
     }
 
     private void ParamsChanged(object sender, PropertyChangedEventArgs e)
@@ -58,11 +72,12 @@ namespace Daltetia.Tune.Thumbnails.Providers
   freq: freq.Frequency,
   gain: 0
   );
-      if (isOut)
+      if (isOut || _isHidden)
         _response.Flatten();
       else
         _response.Evaluate(coef);
     }
+    private void HidesChanged(object sender, PropertyChangedEventArgs e) => _hideEvalLtc.Value.Evaluate();
    private void Dispose(bool disposing)
     {
       if (!disposedValue)
@@ -70,9 +85,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
         if (disposing)
         {
           _frequency.PropertyChanged -= ParamsChanged;
-          _hideFrequency.PropertyChanged -= ParamsChanged;
+          _hideFrequency.PropertyChanged -= HidesChanged;
           _shape.PropertyChanged -= ParamsChanged;
-          _hideShape.PropertyChanged -= ParamsChanged;
+          _hideShape.PropertyChanged -= HidesChanged;
+          _hideEvalLtc.Dispose();
         }
         disposedValue = true;
       }
