@@ -266,6 +266,9 @@ namespace Daltetia.Tune.Thumbnails.Providers
             var freqRange = (ResponseFreqRangeCollection)_config.EqResponseRange.Clone();
             var frequencyResponse = new FrequencyResponseCollection("HPF", freqRange);
             var pole = freqRange.FindAfterOrDefault(fHz.Value);
+            var hideLevelEvaluatorCtx = _hideEvaluatorFactory.CreateExport();
+            hideLevelEvaluatorCtx.Value.DeviceOemId = oemId;
+            hideLevelEvaluatorCtx.Value.FetchState = () => new int[] { qhideFreq.Value, qhideShape.Value };
 
             var hp = new InputHighPassParamsFrequencyResponseCalculator(
                 qfreq,
@@ -275,7 +278,8 @@ namespace Daltetia.Tune.Thumbnails.Providers
                 hpfCalc,
                 freqRange,
                 frequencyResponse,
-                qhpfDetune
+                qhpfDetune,
+                hideLevelEvaluatorCtx
                 );
             return hp;
         }

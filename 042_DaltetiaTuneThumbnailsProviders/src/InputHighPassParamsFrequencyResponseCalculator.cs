@@ -4,6 +4,7 @@ using Daltetia.IO;
 using Daltetia.Security;
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 
 namespace Daltetia.Tune.Thumbnails.Providers
@@ -20,20 +21,21 @@ namespace Daltetia.Tune.Thumbnails.Providers
     private readonly XoverCoefficientsCalculator _calculator;
     private readonly EventConsolidationTrigger _consolidator;
     /// <summary>
-    /// Starts true, so the first ComputeResponse in the constructor draws unless the filter is out.
+    /// Set by the hide evaluator before the first ComputeResponse in the constructor.
     /// </summary>
     private bool _isVisible = true;
     private readonly HpfHideFrequency _frequencyHide;
     private readonly HpfFrequency _frequency;
     private readonly HpfHideShape _hideFilter;
     private readonly HpfShape _filter;
+    private readonly ExportLifetimeContext<HideLevelEvaluatorProvider> _hideEvalLtc;
     private bool _isOut;
     private bool _isDisposed;
 
     public string Name { get; }
     public FrequencyResponseCollection FrequencyResponse => _response;
 
-    public InputHighPassParamsFrequencyResponseCalculator(HpfFrequency frequency, HpfHideFrequency frequencyHide,HpfShape filter, HpfHideShape hideFilter, XoverCoefficientsCalculator calculator, ResponseFreqRangeCollection responseRange, FrequencyResponseCollection response, IQuantisedDoubleValue frequencyOutLimit)
+    public InputHighPassParamsFrequencyResponseCalculator(HpfFrequency frequency, HpfHideFrequency frequencyHide,HpfShape filter, HpfHideShape hideFilter, XoverCoefficientsCalculator calculator, ResponseFreqRangeCollection responseRange, FrequencyResponseCollection response, IQuantisedDoubleValue frequencyOutLimit, ExportLifetimeContext<HideLevelEvaluatorProvider> hideEvalLtc)
     {
       var devInfo = ((IDevice)filter.Device).Connection.DeviceInfo;
       Name = devInfo.DeviceName + "/Input High Pass/";
@@ -61,13 +63,25 @@ namespace Daltetia.Tune.Thumbnails.Providers
       _isOut = _frequency.Value <= _frequencyOutLimit.Value;
       // The first curve is computed synchronously on the constructing thread, before the trigger
       // exists.
-      ComputeResponse();
+      _hideEvalLtc = hideEvalLtc;
+      _hideEvalLtc.Value.MakeHidden = () =>
+      {
+        _isVisible = false;
+        ComputeResponse();
+      };
+      _hideEvalLtc.Value.MakeVisible = () =>
+      {
+        _isVisible = true;
+        ComputeResponse();
+      };
+      _hideEvalLtc.Value.Evaluate();
       _consolidator =
       new EventConsolidationTrigger(async () => await Task.Run(() => ComputeResponse()));
     }
 
     private void EvaluateHides(object sender, PropertyChangedEventArgs e)
     {
+      _hideEvalLtc.Value.Evaluate();
     }
 
     private void Filter_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -124,6 +138,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
           // The session event is reached through the type. Without this the handler keeps the
           // instance reachable.
           CurrentUserSecuityPrincipal.SessionChanged -= CurrentUserSecuityPrincipal_SessionChanged;
+          _hideEvalLtc.Dispose();
         }
         _isDisposed = true;
       }
