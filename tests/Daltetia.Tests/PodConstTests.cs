@@ -64,5 +64,19 @@ namespace Daltetia.Tests
             Assert.Equal(error.StackTrace, trace[0].MessageBody);
             Assert.Equal("q104", trace.Last().Messsage);
         }
+
+        [Fact]
+        public void Trace_behind_a_logged_exception_still_stays_at_a_hundred_entries()
+        {
+            LoggingProvider.GetTrace();
+            LoggingProvider.Log(new InvalidOperationException("boom"));
+            for (var i = 0; i < 150; i++) LoggingProvider.Log("r" + i);
+
+            var trace = LoggingProvider.GetTrace();
+            Assert.Equal(100, trace.Count);
+            Assert.Equal("boom", trace[0].Messsage);
+            Assert.Equal("r51", trace[1].Messsage);
+            Assert.Equal("r149", trace.Last().Messsage);
+        }
     }
 }
