@@ -20,7 +20,7 @@ namespace Daltetia.Core.Converters
             double parsedValue;
             try
             {
-                parsedValue = Convert.ToDouble(strValue, CultureInfo.CurrentCulture);
+                parsedValue = Convert.ToDouble(strValue.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
             catch
             {
