@@ -13,10 +13,12 @@ namespace Daltetia.Tests
     {
         static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
-        static void InInvariantCulture(Action action)
+        static void InInvariantCulture(Action action) => InCulture(CultureInfo.InvariantCulture, action);
+
+        static void InCulture(CultureInfo current, Action action)
         {
             var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Thread.CurrentThread.CurrentCulture = current;
             try { action(); }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
@@ -63,6 +65,29 @@ namespace Daltetia.Tests
                 Assert.Equal("2 oct", converter.ConvertToUserSpecifiedUnits(2.0, "Octave"));
                 Assert.Throws<FormatException>(() => converter.ConvertToOctave("wide", "Q"));
             });
+        }
+
+        [Fact]
+        public void Typed_decimals_read_the_same_with_a_dot_or_a_comma_in_either_culture_and_a_Q_below_1_reads_back()
+        {
+            var bandwidth = new BandwidthDisplayConverter();
+            var delay = new DelayTimeDisplayConverter();
+            var temperature = new TemperatureConverter();
+
+            foreach (var culture in new[] { new CultureInfo("en-US"), new CultureInfo("de-DE") })
+                InCulture(culture, () =>
+                {
+                    foreach (var mark in new[] { ".", "," })
+                    {
+                        Assert.Equal(1.5, delay.ConvertToMilliseconds($"1{mark}5 ms", "Time"), 9);
+                        Assert.Equal(20.5, temperature.ConvertToCelsius($"20{mark}5", "Metric"), 9);
+                        Assert.Equal(1.0, bandwidth.ConvertToOctave($"1{mark}4142 q", "Octave"), 3);
+                        Assert.Equal(1890.0, (double)FrequencyStringParser.ToFrequency($"1{mark}89k", culture), 9);
+                    }
+                    Assert.Equal(1200.0, (double)FrequencyStringParser.ToFrequency("1k2", culture), 9);
+
+                    Assert.Equal(2.0, bandwidth.ConvertToOctave(bandwidth.ConvertToUserSpecifiedUnits(2.0, "Q"), "Octave"), 2);
+                });
         }
     }
 }
