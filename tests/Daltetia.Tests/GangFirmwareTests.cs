@@ -150,6 +150,14 @@ namespace Daltetia.Tests
             Assert.Equal(Path.Combine(_stored, "good.dfw"), stored.FileLocation);
             Assert.Equal(File.ReadAllBytes(good), File.ReadAllBytes(stored.FileLocation));
             Assert.Contains(key, vm.FirmwareVersions);
+
+            // After a restart the view reads the stored copy back from its version's folder.
+            using (var restarted = new CompositionContainer(_container.Catalog))
+            {
+                restarted.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+                var listed = Assert.Single(restarted.GetExportedValue<GangFirmwareUpdateViewModel>().FirmwareDictionary[key]);
+                Assert.Equal(stored.FileLocation, listed.FileLocation);
+            }
         }
     }
 }
