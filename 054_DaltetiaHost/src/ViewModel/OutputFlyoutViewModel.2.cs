@@ -60,9 +60,19 @@ namespace Daltetia.Host.ViewModel
             {
                 // IsSaveLogFile is true only while the save is awaited.
                 IsSaveLogFile = true;
-                // ReplaceFile is passed to the log file manager each time the export runs.
-                bool isSaved = await _fileMgr.Open(ReplaceFile);
-                IsSaveLogFile = false;
+                try
+                {
+                    // ReplaceFile is passed to the log file manager each time the export runs.
+                    bool isSaved = await _fileMgr.Open(ReplaceFile);
+                }
+                catch (Exception)
+                {
+                    // ignored
+                }
+                finally
+                {
+                    IsSaveLogFile = false;
+                }
             });
 
             _importReportVmFactory = importReportVmFactory;
