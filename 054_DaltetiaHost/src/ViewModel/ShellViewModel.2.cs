@@ -273,10 +273,10 @@ namespace Daltetia.Host.ViewModel
 
                                                     var result = await dialogProvider.ShowMessageAsync("Confirm action", "Are you sure you want to" + label + "?", MessageDialogStyle.AffirmativeAndNegative);
 
-                                                    // Only an explicit Negative answer cancels. Any
-                                                    // other result goes ahead and publishes the
-                                                    // function.
-                                                    if (result == MessageDialogResult.Negative) return;
+                                                    // Only an explicit Affirmative answer goes ahead and
+                                                    // publishes the function. Any other result, a
+                                                    // cancel included, stops it.
+                                                    if (result != MessageDialogResult.Affirmative) return;
 
                                                     _deviceViewFunctionCalledEventer.Publish(selectedDeviceConfiguration);
                                                     CountlyAnalytics.ButtonPress.LogButtonPress($"DeviceViewFunction {selectedDeviceConfiguration}", $"Device view function called {selectedDeviceConfiguration}");
