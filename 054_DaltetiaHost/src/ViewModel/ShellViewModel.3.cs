@@ -190,13 +190,16 @@ namespace Daltetia.Host.ViewModel
             _changeQuickViewCommand =
                 new DelegateCommand<DriveModuleQuickView?>(view =>
                 {
+                    // A null view is ignored: nothing is stored, published or logged.
+                    if (view == null) return;
+
                     if (Session != null && view != null)
                     {
                         Session.DriveModuleQuickView = (DriveModuleQuickView)view;
                     }
-                    // Publishes even when Session is null or view is null; a null view throws on
-                    // the cast. _quickViewChangedEventer is only set in Initialize, so this
-                    // command fails with a null reference if it runs before InitializeCommand.
+                    // Publishes even when Session is null. _quickViewChangedEventer is only set
+                    // in Initialize, so this command fails with a null reference if it runs
+                    // before InitializeCommand.
                     _quickViewChangedEventer.Publish((DriveModuleQuickView)view);
                     CountlyAnalytics.ButtonPress.LogButtonPress($"TuneQuickView {view}", $"Quick view changed to {view}");
                 });
