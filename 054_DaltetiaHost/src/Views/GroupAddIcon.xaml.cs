@@ -84,7 +84,8 @@ public partial class GroupAddIcon : UserControl, INotifyPropertyChanged
         InitializeComponent();
 
         // Bindings in the XAML read the colour properties of this control itself.
-        DataContext = this;
+        var root = Content as FrameworkElement;
+        if (root != null) root.DataContext = this;
     }
 
 
