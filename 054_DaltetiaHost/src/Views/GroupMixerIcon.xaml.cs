@@ -83,7 +83,8 @@ public partial class GroupMixerIcon : UserControl, INotifyPropertyChanged
         InitializeComponent();
 
         // Bindings in the XAML read the colour properties of this control itself.
-        DataContext = this;
+        var root = Content as FrameworkElement;
+        if (root != null) root.DataContext = this;
     }
 
 
