@@ -17,7 +17,8 @@ public partial class NetworkAmplifierControl : UserControl, INotifyPropertyChang
 
         // Set after InitializeComponent so the XAML bindings resolve against this control's own
         // colour properties.
-        DataContext = this;
+        var root = Content as FrameworkElement;
+        if (root != null) root.DataContext = this;
     }
 
 
