@@ -30,8 +30,9 @@ namespace Daltetia.Host.Views
             InitializeComponent();
 
             // The XAML binds to this control's own colour properties. A Binding set on this icon
-            // from outside therefore resolves against the icon, not the parent's data context.
-            DataContext = this;
+            // from outside keeps the parent's data context.
+            var root = Content as FrameworkElement;
+            if (root != null) root.DataContext = this;
         }
 
         public Color DefaultColour => _nullColor;
