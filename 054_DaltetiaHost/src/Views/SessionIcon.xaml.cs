@@ -21,10 +21,11 @@ public partial class SessionIcon : UserControl, INotifyPropertyChanged
 
     public SessionIcon()
     {
-        // DataContext is set before InitializeComponent, so bindings created while the XAML loads
-        // already see this control.
-        DataContext = this;
         InitializeComponent();
+        // The XAML's bindings resolve against this control; a Binding set on this icon from
+        // outside keeps the parent's data context.
+        var root = Content as FrameworkElement;
+        if (root != null) root.DataContext = this;
     }
     /// <summary>
     /// #00000000 is the reset marker; setters swap it for each part's own grey.
