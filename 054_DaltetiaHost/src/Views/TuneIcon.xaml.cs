@@ -26,8 +26,9 @@ namespace Daltetia.Host.Views
             InitializeComponent();
 
             // The XAML binds to this control's own properties. An outside Binding on this icon
-            // resolves against the icon, not the parent's data context.
-            DataContext = this;
+            // keeps the parent's data context.
+            var root = Content as FrameworkElement;
+            if (root != null) root.DataContext = this;
         }
 
 
