@@ -103,7 +103,8 @@ public partial class XoverNoTextIcon : UserControl, INotifyPropertyChanged
         InitializeComponent();
 
         // Bindings in the XAML resolve against this control's own colour properties.
-        DataContext = this;
+        var root = Content as FrameworkElement;
+        if (root != null) root.DataContext = this;
     }
 
 
