@@ -447,12 +447,16 @@ namespace Daltetia.Cataloguing.ViewModel
                 _syncInterface.Timeout          -= SyncInterface_Timeout;
             }
 
-            // Rack position and location entity handlers stay attached here; only the name entity
-            // is detached.
             if (_deviceNameEntity != null)
             {
                 _deviceNameEntity.PropertyChanged -= DeviceNameChanged;
             }
+
+            if (_deviceIdRackPositionEntity != null)
+                _deviceIdRackPositionEntity.PropertyChanged -= DeviceRackPositionChanged;
+
+            if (_deviceIdRackLocationEntity != null)
+                _deviceIdRackLocationEntity.PropertyChanged -= DeviceRackLocationChanged;
 
             if (_mutleyAll != null && _mutleyAllPropertyChangedHandler != null)
             {
