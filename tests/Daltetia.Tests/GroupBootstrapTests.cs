@@ -13,7 +13,7 @@ using Xunit;
 namespace Daltetia.Tests
 {
     /// <summary>
-    /// Issue 37: the start-up group bootstrap runs on the shipped 3548/2 data, with the Host's catalogs,
+    /// The start-up group bootstrap runs on the shipped 3548/2 data, with the Host's catalogs,
     /// after the session bootstrap, as Bootstrapper.2's CreateShell and InitializeShell run them.
     /// </summary>
     public sealed class GroupBootstrapTests : IDisposable
