@@ -1,4 +1,3 @@
-// ---- file: Models/Session/CurrentSessionConfiguration.cs ----
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

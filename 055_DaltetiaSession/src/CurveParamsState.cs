@@ -1,4 +1,3 @@
-// ---- file: Models/Session/CurveParamsState.cs ----
 using System.Xml.Serialization;
 
 namespace Daltetia.Session

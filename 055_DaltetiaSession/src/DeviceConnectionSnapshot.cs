@@ -1,4 +1,3 @@
-// ---- file: Models/Session/CurrentDeviceConnectionSnapshot.cs ----
 namespace Daltetia.Session
 {
     /// <summary>

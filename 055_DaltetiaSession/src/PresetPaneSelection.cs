@@ -1,4 +1,3 @@
-// ---- file: Models/Session/EqToggleSessionInfo.cs ----
 using System.Collections.Generic;
 
 namespace Daltetia.Session

@@ -1,4 +1,3 @@
-// ---- file: ConfigurationService/IConfigurationService.cs ----
 using System;
 using System.Collections.Generic;
 using System.IO;
