@@ -21,12 +21,11 @@ namespace Daltetia.ModuleConfig
             // belongs to the copy that gets installed.
             ParsePresets( clone, p => presetToMakeCopiesOf.Add( new PresetToCopy( p ) ) );
 
-            var xx = new DeepCloneFolder()
+            return new DeepCloneFolder()
             {
                 _folder = (Folder)clone,
                 PresetsToCopy = presetToMakeCopiesOf
             };
-            return xx;
         }
 
         private void ParsePresets( NodeBase node, Action<DriveModulePresetInfo> found )
