@@ -40,18 +40,18 @@ namespace Daltetia.Data
             var interim = Math.Round(value * (double) 200);
             // Clamping keeps the short cast from wrapping. Anything above 163.835 A is sent as
             // 32767.
-            if (interim > (double)short.MaxValue)
+            if (interim > short.MaxValue)
             {
                 interim = short.MaxValue;
             }
-            else if (interim < (double)short.MinValue)
+            else if (interim < short.MinValue)
             {
                 interim = short.MinValue;
             }
 
             eventArgs.Payload = (short)interim;
             // garsanixValue runs before subscribers are notified, and it must not be null.
-            garsanixValue((short)eventArgs.Payload);
+            garsanixValue(eventArgs.Payload);
             _submitMessage?.Invoke(this, eventArgs);
         }
     }

@@ -40,18 +40,18 @@ namespace Daltetia.Data
          var interim = Math.Round(value * (double)200);
          // Clamping keeps the cast in range. Values beyond ±163.84 dB or so saturate at the short
          // limits.
-         if (interim > (double)short.MaxValue)
+         if (interim > short.MaxValue)
          {
             interim = short.MaxValue;
          }
-         else if (interim < (double)short.MinValue)
+         else if (interim < short.MinValue)
          {
             interim = short.MinValue;
          }
 
          eventArgs.Payload = (short)interim;
          // garsanixValue runs before subscribers are notified.
-         garsanixValue((short)eventArgs.Payload);
+         garsanixValue(eventArgs.Payload);
          _submitMessage?.Invoke(this, eventArgs);
       }
    }

@@ -50,18 +50,18 @@ namespace Daltetia.Data
          value = Math.Round(value);
 
          // Clamping keeps the short cast in range for very large inputs.
-         if (value > (double)short.MaxValue)
+         if (value > short.MaxValue)
          {
             value = short.MaxValue;
          }
-         else if (value < (double)short.MinValue)
+         else if (value < short.MinValue)
          {
             value = short.MinValue;
          }
 
          eventArgs.Payload = (short)value;
          // garsanixValue runs before subscribers are notified.
-         garsanixValue((short)eventArgs.Payload);
+         garsanixValue(eventArgs.Payload);
          _submitMessage?.Invoke(this, eventArgs);
       }
    }

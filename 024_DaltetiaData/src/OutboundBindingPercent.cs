@@ -39,18 +39,18 @@ namespace Daltetia.Data
          // For example, 50% gives 10000. Halves round to even.
          var interim = Math.Round(value * (double)200);
          // Clamping keeps the cast in range, so anything above 163.835% saturates at 32767.
-         if (interim > (double)short.MaxValue)
+         if (interim > short.MaxValue)
          {
             interim = short.MaxValue;
          }
-         else if (interim < (double)short.MinValue)
+         else if (interim < short.MinValue)
          {
             interim = short.MinValue;
          }
 
          eventArgs.Payload = (short)interim;
          // garsanixValue runs before subscribers are notified.
-         garsanixValue((short)eventArgs.Payload);
+         garsanixValue(eventArgs.Payload);
          _submitMessage?.Invoke(this, eventArgs);
       }
    }

@@ -43,11 +43,11 @@ namespace Daltetia.Data
          value = Math.Round(value);
 
          // Clamping keeps the short cast from wrapping for very large inputs.
-         if (value > (double)short.MaxValue)
+         if (value > short.MaxValue)
          {
             value = short.MaxValue;
          }
-         else if (value < (double)short.MinValue)
+         else if (value < short.MinValue)
          {
             value = short.MinValue;
          }
@@ -62,7 +62,7 @@ namespace Daltetia.Data
          };
 
          // garsanixValue runs before subscribers are notified.
-         garsanixValue((short)eventArgs.Payload);
+         garsanixValue(eventArgs.Payload);
          _submitMessage?.Invoke(this, eventArgs);
       }
    }
