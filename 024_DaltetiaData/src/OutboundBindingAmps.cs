@@ -37,7 +37,7 @@ namespace Daltetia.Data
             };
 
             // For example, 1.5 A gives 300. Math.Round rounds halves to even, so 0.0025 gives 0.
-            var interim = Math.Round(value * (double) 200);
+            var interim = Math.Round(value * Consts.LogDbScalingVal);
             // Clamping keeps the short cast from wrapping. Anything above 163.835 A is sent as
             // 32767.
             if (interim > short.MaxValue)

@@ -37,7 +37,7 @@ namespace Daltetia.Data
          };
 
          // For example, -6 dB gives -1200. Halves round to even.
-         var interim = Math.Round(value * (double)200);
+         var interim = Math.Round(value * Consts.LogDbScalingVal);
          // Clamping keeps the cast in range. Values beyond ±163.84 dB or so saturate at the short
          // limits.
          if (interim > short.MaxValue)

@@ -38,14 +38,14 @@ namespace Daltetia.Data
 
          // This avoids Log10 of zero or a negative value, which gives -Infinity or NaN. Such
          // inputs are sent as the short minimum.
-         if (value < 6.4e-9)
+         if (value < Consts.MinLogVal)
          {
             value = -32768;
          }
          else
          {
             // For example, 10 gives 4000 and 0.1 gives -4000.
-            value = Math.Log10(value) * 4000;
+            value = Math.Log10(value) * Consts.LogDbScalingVal20;
          }
          value = Math.Round(value);
 

@@ -37,7 +37,7 @@ namespace Daltetia.Data
          };
 
          // For example, 50% gives 10000. Halves round to even.
-         var interim = Math.Round(value * (double)200);
+         var interim = Math.Round(value * Consts.LogDbScalingVal);
          // Clamping keeps the cast in range, so anything above 163.835% saturates at 32767.
          if (interim > short.MaxValue)
          {

@@ -39,7 +39,7 @@ namespace Daltetia.Data
       { ObjectNumber = objNo, MethodNumber = methodNo, TypeId = methodDataType, LayerNumber = layerNo };
 
       // The value is sent in steps of 1/200 volt, so 1.2345 V gives 246.9, which rounds to 247.
-      var val = Math.Round(value*200.0);
+      var val = Math.Round(value*Consts.LogDbScalingVal);
 
       // Clamp before the cast, which keeps the result within about ±163.8 V.
       if (val > short.MaxValue)

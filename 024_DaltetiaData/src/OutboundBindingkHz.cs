@@ -30,7 +30,7 @@ namespace Daltetia.Data
       {
          // Zero and negative values would make Log10 return -Infinity or NaN. Such values, and
          // anything below the threshold, are sent as the short minimum instead.
-         if (value < 6.4e-9)
+         if (value < Consts.MinLogVal)
          {
             value = short.MinValue;
          }
@@ -38,7 +38,7 @@ namespace Daltetia.Data
          {
             // For example, 1000 gives log10(1)=0, so payload 0, and 10000 gives 4000.
             value = value / 1000;
-            value = 4000 * Math.Log10(value);
+            value = Consts.LogDbScalingVal20 * Math.Log10(value);
          }
          value = Math.Round(value);
 

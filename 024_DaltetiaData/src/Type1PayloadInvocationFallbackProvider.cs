@@ -24,7 +24,7 @@ namespace Daltetia.Data
                 return;
             }
 
-            ReceiveConvertedValue(eventArgs.Payload, Math.Pow(10, (double)eventArgs.Payload / 4000));
+            ReceiveConvertedValue(eventArgs.Payload, Math.Pow(10, (double)eventArgs.Payload / Consts.LogDbScalingVal20));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Daltetia.Data
         /// </summary>
         public void Parse(GarsanixScalarMessageEventArgs eventArgs, DoubleValueArrivedDelegate ReceiveConvertedValue)
         {
-            ReceiveConvertedValue?.Invoke(eventArgs.Payload, eventArgs.Payload / (double) 200);
+            ReceiveConvertedValue?.Invoke(eventArgs.Payload, eventArgs.Payload / Consts.LogDbScalingVal);
         }
     }
 }

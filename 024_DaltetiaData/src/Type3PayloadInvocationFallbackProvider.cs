@@ -19,7 +19,7 @@ namespace Daltetia.Data
         public void Parse(GarsanixScalarMessageEventArgs eventArgs, DoubleValueArrivedDelegate ReceiveConvertedValue)
         {
             var payload = (double)eventArgs.Payload;
-            var interim = 1000 * Math.Pow(10, payload / 4000);
+            var interim = 1000 * Math.Pow(10, payload / Consts.LogDbScalingVal20);
            // Results below 100 keep one decimal place, and larger ones are rounded to a whole
            // number. For example, -8000 gives 10.0.
            ReceiveConvertedValue?.Invoke(eventArgs.Payload, interim < 100 ? Math.Round(interim, 1) : Math.Round(interim));
