@@ -24,7 +24,7 @@ namespace Daltetia.Data
                 return;
             }
 
-            ReceiveConvertedValue(eventArgs.Payload, Math.Pow(10, (double)eventArgs.Payload / Consts.LogDbScalingVal20));
+            ReceiveConvertedValue(eventArgs.Payload, Math.Pow(10, eventArgs.Payload / Consts.LogDbScalingVal20));
         }
     }
 }
