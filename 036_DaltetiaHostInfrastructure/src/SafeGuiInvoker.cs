@@ -147,8 +147,7 @@ namespace Daltetia.Host.Infrastructure
         {
             try
             {
-                var ret = await Application.Current.Dispatcher.InvokeAsync(() => action(), priority);
-                return ret;
+                return await Application.Current.Dispatcher.InvokeAsync(() => action(), priority);
             }
             catch (Exception ex)
             {
@@ -201,8 +200,7 @@ namespace Daltetia.Host.Infrastructure
         public static async Task<T> InvokeAsyncUnsafe<T>(Func<T> fn, int delayMillisecs = 0, bool logError = true)
         {
             if (delayMillisecs > 0) await Task.Delay(delayMillisecs).ConfigureAwait(false);
-            var ret = await Application.Current.Dispatcher.InvokeAsync(fn);
-            return ret;
+            return await Application.Current.Dispatcher.InvokeAsync(fn);
         }
 
         /// <summary>

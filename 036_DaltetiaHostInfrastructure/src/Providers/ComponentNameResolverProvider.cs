@@ -127,8 +127,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 names = Enumerable.Empty<IComponentNameInfo>();
             }
 
-            var internalNames = names.ToList();
-            return internalNames;
+            return names.ToList();
         }
 
         /// <summary>
@@ -138,8 +137,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         /// <returns>The <c>List</c> of component names for the provided <paramref name="device"/> otherwise returns an empty list.</returns>
         public List<ComponentName> DeviceComponentNames(IDevice device)
         {
-            var componentList = device.Layout.AllEntities.OfType<ComponentName>().ToList();
-            return componentList;
+            return device.Layout.AllEntities.OfType<ComponentName>().ToList();
         }
 
         /// <summary>

@@ -29,9 +29,7 @@ namespace Daltetia.Host.Infrastructure.Providers
 
             var lefty = this.PadToBlockSize(value, 4);
 
-            var ip4 = String.Format("{0}.{1}.{2}.{3}", lefty[0], lefty[1], lefty[2], lefty[3]);
-
-            return ip4;
+            return String.Format("{0}.{1}.{2}.{3}", lefty[0], lefty[1], lefty[2], lefty[3]);
         }
     }
 }

@@ -126,8 +126,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 // This check uses reference equality, while RemoveModules below matches by
                 // DeviceIdentity.AreSame. A new instance of the same device therefore replaces the
                 // old instance's modules.
-                var skipAdd = _activeModules.Concat(_inactiveModules).Any(i => i.SourceDevice == device);
-                if (skipAdd) return;
+                if (_activeModules.Concat(_inactiveModules).Any(i => i.SourceDevice == device)) return;
             }
             RemoveModules(device);
             List<DriveModule> discoveredDriveModules = new List<DriveModule>();

@@ -294,8 +294,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     range,
                     s => s.Value);
 
-                var observer = new ProtectionObserver(calculator);
-                return observer;
+                return new ProtectionObserver(calculator);
             }
 
             if (subject is LimitThermalGainReduction)
@@ -318,8 +317,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                     range,
                     s => s.Value);
 
-                var observer = new ProtectionObserver(calculator);
-                return observer;
+                return new ProtectionObserver(calculator);
             }
 
             // The message names the type argument T, which may be a base type of the subject

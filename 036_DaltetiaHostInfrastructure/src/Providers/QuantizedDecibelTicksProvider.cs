@@ -32,8 +32,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 ticks.Add(useValueInsteadOfIndex ? lastItem.Value : lastItem.Index);
             }
 
-            var doubleTicks = new DoubleCollection(ticks);
-            return doubleTicks;
+            return new DoubleCollection(ticks);
         }
     }
 }

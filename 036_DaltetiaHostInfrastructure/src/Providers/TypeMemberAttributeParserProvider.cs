@@ -28,8 +28,7 @@ namespace Daltetia.Host.Infrastructure.Providers
                 .Select(p =>
                 {
                     var params_ = p.GetCustomAttributes(typeof(TAttribute), true);
-                    var desc = (TAttribute)params_.FirstOrDefault();
-                    return desc;
+                    return (TAttribute)params_.FirstOrDefault();
                 }).ToList();
             // An empty list (no property of T by that name) throws ArgumentOutOfRangeException
             // here; a property without the attribute returns default instead.
