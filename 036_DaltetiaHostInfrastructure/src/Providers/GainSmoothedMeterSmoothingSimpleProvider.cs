@@ -305,7 +305,7 @@ namespace Daltetia.Host.Infrastructure.Providers
         internal GainSmoothedMeterSmoothingSimpleProvider(MeterLevel meter, int decayInterval, int peakHoldDecayInterval)
         {
 
-            this._observationState = 0;
+            this._observationState = IDLE;
             this._syncObject = new object();
             this._peakHoldSyncObject = new object();
             this._criticalSection = new object();
