@@ -239,13 +239,13 @@ namespace Daltetia.Host.Infrastructure
             int left = _index - count;
             // Clamps at 0, so a count larger than the current index stops at the first step: index
             // 2 moved left by 5 gives 0.
-            var left2 = left < 0 ? 0 : left;
+            var clampedLeft = left < 0 ? 0 : left;
 
             // Nothing is written and no notification is raised when the clamped index equals the
             // current one, so repeated moves at an end are quiet.
-            if (left2 != _index)
+            if (clampedLeft != _index)
             {
-                _index = left2;
+                _index = clampedLeft;
                 _setValue(_range[_index].Value);
                 _selectedItem = _range[_index];
                 RaisePropertyChanged(@"Index");
@@ -260,10 +260,10 @@ namespace Daltetia.Host.Infrastructure
         {
             int right = _index + count;
             // Clamps at _lastIndex: index 8 with _lastIndex 9 moved right by 3 gives 9.
-            var right2 = right > _lastIndex ? _lastIndex : right;
-            if (right2 != _index)
+            var clampedRight = right > _lastIndex ? _lastIndex : right;
+            if (clampedRight != _index)
             {
-                _index = right2;
+                _index = clampedRight;
                 _setValue(_range[_index].Value);
                 _selectedItem = _range[_index];
                 RaisePropertyChanged(@"Index");

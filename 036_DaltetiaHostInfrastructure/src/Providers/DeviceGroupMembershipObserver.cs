@@ -106,21 +106,21 @@ namespace Daltetia.Host.Infrastructure.Providers
 
                 // The loop runs over a copy so that it does not enumerate the shared window
                 // collection directly.
-                var _windowsClone = _windows.ToList();
+                var windowsClone = _windows.ToList();
 
-                foreach (var info in _windowsClone)
+                foreach (var info in windowsClone)
                 {
                     byte newValue = controllerData[info.ByteIndex];
 
                     foreach (var mask in _channelMasks)
                     {
-                        var b = newValue & mask.Mask;
-                        var b1 = info.CurrentValue & mask.Mask;
+                        var newBit = newValue & mask.Mask;
+                        var currentBit = info.CurrentValue & mask.Mask;
 
                         // This is true when the bit is the same in both values. Combined with the
                         // next test it keeps only bits that are set in both.
-                        var assertNew = b == b1;
-                        var assertModified = assertNew && b == mask.Mask;
+                        var assertNew = newBit == currentBit;
+                        var assertModified = assertNew && newBit == mask.Mask;
 
                         if (assertModified)
                         {
@@ -184,9 +184,9 @@ namespace Daltetia.Host.Infrastructure.Providers
 
                 IDeviceOverlayable overlayable = (IDeviceOverlayable)Device;
 
-                var _windowsClone = _windows.ToList();
+                var windowsClone = _windows.ToList();
 
-                foreach (var info in _windowsClone)
+                foreach (var info in windowsClone)
                 {
                     var groupNo = info.GroupNo;
                     byte newValue = controllerData[info.ByteIndex];

@@ -64,16 +64,16 @@ namespace Daltetia.Host.Infrastructure.Providers
                 }
                 else
                 {
-                    var module1 = _modules.FirstOrDefault(m => m.Outputs.Contains(_dsp1));
+                    var currentModule = _modules.FirstOrDefault(m => m.Outputs.Contains(_dsp1));
                     // First throws if no module's input has the routed channel number.
-                    var module2 = _modules.First(m => m.Input.ChannelNo == _router.Value);
+                    var routedModule = _modules.First(m => m.Input.ChannelNo == _router.Value);
 
                     // A DSP not yet in any module is added; otherwise it is moved from its current
                     // module.
-                    if (module1 == null)
-                        _add(_dsp1, module2);
+                    if (currentModule == null)
+                        _add(_dsp1, routedModule);
                     else
-                        _move(module1, module2, _dsp1);
+                        _move(currentModule, routedModule, _dsp1);
                 }
             }
 

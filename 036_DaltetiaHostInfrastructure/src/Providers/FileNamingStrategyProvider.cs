@@ -40,9 +40,9 @@ namespace Daltetia.Host.Infrastructure.Providers;
         }
 
 
-        internal string ReplaceCharacters(string v, char[] i, Char replacementCharacter = '¿')
+        internal string ReplaceCharacters(string text, char[] charactersToReplace, Char replacementCharacter = '¿')
         {
-            var replacementSet = new HashSet<char>(i);
-            return new string(v.Select(c => replacementSet.Contains(c) ? replacementCharacter : c).ToArray());
+            var replacementSet = new HashSet<char>(charactersToReplace);
+            return new string(text.Select(c => replacementSet.Contains(c) ? replacementCharacter : c).ToArray());
         }
     }

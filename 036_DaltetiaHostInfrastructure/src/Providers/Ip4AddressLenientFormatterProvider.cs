@@ -27,9 +27,9 @@ namespace Daltetia.Host.Infrastructure.Providers
 
         public String Format(Byte[] value) {
 
-            var lefty = this.PadToBlockSize(value, 4);
+            var padded = this.PadToBlockSize(value, 4);
 
-            return String.Format("{0}.{1}.{2}.{3}", lefty[0], lefty[1], lefty[2], lefty[3]);
+            return String.Format("{0}.{1}.{2}.{3}", padded[0], padded[1], padded[2], padded[3]);
         }
     }
 }

@@ -31,11 +31,11 @@ internal sealed class RegionViewRemovalProvider : IRegionViewRemovalProvider
     /// <summary>
     /// A failed removal is logged and skipped, so the remaining views are still removed.
     /// </summary>
-    private void RemoveRegionSafely(object i, IRegion region, string regionName)
+    private void RemoveRegionSafely(object view, IRegion region, string regionName)
     {
         try
         {
-            region.Remove(i);
+            region.Remove(view);
         }
         catch (Exception ex)
         {

@@ -128,9 +128,9 @@ internal static class GroupSessionDocumentMapper
           .Select(m => new GroupMemberSessionInfo { DeviceKey = m.DeviceKey, Channel = m.Channel }).ToList();
       // A null persistMembers means members are persisted.
       if(persistMembers?.Invoke(info.Number) ?? true) {
-        var current2 = info.Members;
-        var same = current2 != null && current2.Count == members.Count
-            && current2.Zip(members, (a, b) => a.DeviceKey == b.DeviceKey && a.Channel == b.Channel).All(x => x);
+        var currentMembers = info.Members;
+        var same = currentMembers != null && currentMembers.Count == members.Count
+            && currentMembers.Zip(members, (a, b) => a.DeviceKey == b.DeviceKey && a.Channel == b.Channel).All(x => x);
         if(!same) info.SetMembers(members);
         // Persisted members replace any provisional ones.
         if(info.ProvisionalMembers != null) info.ProvisionalMembers = null;
