@@ -39,8 +39,7 @@ internal sealed class RegionViewRemovalProvider : IRegionViewRemovalProvider
         }
         catch (Exception ex)
         {
-            var ex2 = new AggregateException($"failed to remove region {region.Name} {region.Context} from {regionName}.", ex);
-            CrashLogger.LogException(ex2);
+            CrashLogger.LogException(new AggregateException($"failed to remove region {region.Name} {region.Context} from {regionName}.", ex));
         }
     }
 }
