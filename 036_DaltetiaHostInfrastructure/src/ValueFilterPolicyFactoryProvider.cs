@@ -22,12 +22,12 @@ namespace Daltetia.Host.Infrastructure
         {
             // Every item must implement IQuantisedDoubleValue or the cast throws; an empty
             // sequence makes First() throw.
-            var s = quantisedSequence.Select(i => (IQuantisedDoubleValue)i).ToList().AsReadOnly();
+            var quantisedValues = quantisedSequence.Select(i => (IQuantisedDoubleValue)i).ToList().AsReadOnly();
             // The bounds are the first and last items, so the sequence is expected in ascending
             // order; otherwise min can exceed max.
-            double min = s.First().Value;
-            double max = s.Last().Value;
-            return new DoubleFilterPolicy(s, min, max);
+            double min = quantisedValues.First().Value;
+            double max = quantisedValues.Last().Value;
+            return new DoubleFilterPolicy(quantisedValues, min, max);
         }
     }
 }

@@ -80,12 +80,12 @@ namespace Daltetia.Host.Infrastructure.Policies
         internal virtual void ApplyOutputs(
             IDriveModuleLibraryPreset config, DriveModule target, bool isForDeviceMemory)
         {
-            var x = 0;
+            var channelIndex = 0;
             // Outputs are paired with preset channels by position: the first output gets
             // OutputChannels[0], and so on. The preset must have at least as many channels as the
             // module has outputs, or the indexer throws. Extra preset channels are ignored.
             target.Outputs
-                .Select(d => new PresetOutputModel { Destination = d, Source = config.OutputChannels[x++] })
+                .Select(d => new PresetOutputModel { Destination = d, Source = config.OutputChannels[channelIndex++] })
                 .ToList()
                 .ForEach(m =>
                 {
@@ -108,9 +108,9 @@ namespace Daltetia.Host.Infrastructure.Policies
         {
             // Pairs outputs with channels by position, as in ApplyOutputs. Every channel's
             // XMaxLimiter must be non-null, since its fields are read without a check.
-            var x = 0;
+            var channelIndex = 0;
             target.Outputs
-                .Select(d => new PresetOutputModel {Destination = d, Source = presetOutputModel.OutputChannels[x++]})
+                .Select(d => new PresetOutputModel {Destination = d, Source = presetOutputModel.OutputChannels[channelIndex++]})
                 .ToList()
                 .ForEach(m =>
                 {
@@ -159,10 +159,10 @@ namespace Daltetia.Host.Infrastructure.Policies
         {
             // Pairs outputs with channels by position, as in ApplyOutputs. The twin-limiter
             // values, including the mode flag, are copied one-to-one.
-            var x = 0;
+            var channelIndex = 0;
             target.Outputs
                 .Select(d => new
-                { Destination = d, Source = config.OutputChannels[x++] })
+                { Destination = d, Source = config.OutputChannels[channelIndex++] })
                 .ToList()
                 .ForEach(m =>
                 {
@@ -290,10 +290,10 @@ namespace Daltetia.Host.Infrastructure.Policies
             // every paired channel must hold exactly one FIR point, or Single throws.
             if (config.OutputChannels.Any(s => s.Eq.OutputFirPoints.Any()))
             {
-                var x = 0;
+                var channelIndex = 0;
                 target.Outputs
                     .Select(d => new
-                        {Destination = d, Source = config.OutputChannels[x++]})
+                        {Destination = d, Source = config.OutputChannels[channelIndex++]})
                     .ToList()
                     .ForEach(i =>
                     {

@@ -97,11 +97,11 @@ namespace Daltetia.Host.Infrastructure.Providers
                 // Each item must implement INotifyPropertyChanged, because the observer depends on
                 // its PropertyChanged event.
                 if (item == null) throw new ArgumentNullException(nameof(item));
-                var d = item as INotifyPropertyChanged;
-                if (d == null) throw new ArgumentException($"{nameof(INotifyPropertyChanged)} expected on {nameof(item)}", nameof(item));
+                var notifier = item as INotifyPropertyChanged;
+                if (notifier == null) throw new ArgumentException($"{nameof(INotifyPropertyChanged)} expected on {nameof(item)}", nameof(item));
                 // Subscribes before adding the key, so a duplicate item makes the dictionary Add
                 // throw after the handler is already attached.
-                d.PropertyChanged += PropertyChanged;
+                notifier.PropertyChanged += PropertyChanged;
                 _targets.Add(item, propertyName);
             }
         }

@@ -36,12 +36,12 @@ namespace Daltetia.Host.Infrastructure.Providers
         {
             // Looks up the memo for this dialog name, passing 1 and the Personal folder to Fetch;
             // a remembered folder that no longer exists is replaced by the fallback directory.
-            var r = _memos.Fetch(dialogName, 1, Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+            var memo = _memos.Fetch(dialogName, 1, Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             return new SaveFileDialogSetupResult
             {
-                SelectedFolder = Directory.Exists(r.SelectedFolder) ? new DirectoryInfo(r.SelectedFolder) : _fallBackFolder.Directory,
-                SelectedFileName = r.SelectedFileName,
-                SelectedFilterIndex = r.SelectedFilterIndex
+                SelectedFolder = Directory.Exists(memo.SelectedFolder) ? new DirectoryInfo(memo.SelectedFolder) : _fallBackFolder.Directory,
+                SelectedFileName = memo.SelectedFileName,
+                SelectedFilterIndex = memo.SelectedFilterIndex
             };
         }
 
