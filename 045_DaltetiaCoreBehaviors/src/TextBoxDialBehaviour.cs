@@ -78,15 +78,15 @@ namespace Daltetia.Core.Behaviors
                 return;
 
             // A zero delta is ignored, which also keeps the division below from dividing by zero.
-            var ae = Math.Abs(e.Delta);
-            if (ae == 0)
+            var absoluteDelta = Math.Abs(e.Delta);
+            if (absoluteDelta == 0)
                 return;
             // The smallest delta seen so far counts as one step. With a 120 notch seen first, a
             // later 240 delta gives a scale of 2, and a 40 delta lowers the unit so later 120s
             // give 3.
-            _minDelta = Math.Min(ae, _minDelta);
+            _minDelta = Math.Min(absoluteDelta, _minDelta);
             var isDecrement = Math.Sign(e.Delta) < 0;
-            var deltaScale = ae / _minDelta;
+            var deltaScale = absoluteDelta / _minDelta;
 
             if (isDecrement)
                 Cursor?.MoveLeft(deltaScale);

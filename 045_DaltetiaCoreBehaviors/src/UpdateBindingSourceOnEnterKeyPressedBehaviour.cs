@@ -31,17 +31,17 @@ namespace Daltetia.Core.Behaviors
             {
                 // Only TextBox.TextProperty is looked up, so on other controls neither branch
                 // finds a binding and only the selection step runs.
-                var b = BindingOperations.GetBindingExpression(AssociatedObject, TextBox.TextProperty);
-                if (b != null)
+                var bindingExpression = BindingOperations.GetBindingExpression(AssociatedObject, TextBox.TextProperty);
+                if (bindingExpression != null)
                 {
-                    b.UpdateSource();
+                    bindingExpression.UpdateSource();
                     SelectAll();
                 }
                 else
                 {
-                    var c = BindingOperations.GetMultiBindingExpression(AssociatedObject, TextBox.TextProperty);
-                    if (c != null)
-                        c.UpdateSource();
+                    var multiBindingExpression = BindingOperations.GetMultiBindingExpression(AssociatedObject, TextBox.TextProperty);
+                    if (multiBindingExpression != null)
+                        multiBindingExpression.UpdateSource();
                     // Selection runs even when no binding exists, so Enter still selects all.
                     SelectAll();
                 }
