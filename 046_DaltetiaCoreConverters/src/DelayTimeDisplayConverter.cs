@@ -10,9 +10,9 @@ namespace Daltetia.Core.Converters
     /// </summary>
     public sealed class DelayTimeDisplayConverter
     {
-        private const double FeetToMilliseconds = 0.3048;
+        private const double MetersPerFoot = 0.3048;
 
-        private const double MetersToMilliseconds = 331.5;
+        private const double SpeedOfSoundAtZeroCelsius = 331.5;
 
         private enum AcceptedDelayUnits
         {
@@ -37,22 +37,22 @@ namespace Daltetia.Core.Converters
                     // Speed of sound in m/s is 331.5 plus 0.6 per degree Celsius, so at 20 °C it
                     // is 343.5, which is also millimetres per millisecond. Ten feet is 3048 mm,
                     // about 8.87 ms.
-                    millisecondsValue = FeetToMilliseconds * (parsed.Item1 * 1000) / (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    millisecondsValue = MetersPerFoot * (parsed.Item1 * 1000) / (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     break;
                 case AcceptedDelayUnits.Inches:
                     // Inches are divided by twelve to reuse the feet formula.
-                    millisecondsValue = FeetToMilliseconds * ((parsed.Item1 / 12) * 1000) / (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    millisecondsValue = MetersPerFoot * ((parsed.Item1 / 12) * 1000) / (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     break;
                 case AcceptedDelayUnits.Millimeters:
                     // Millimetres divided by the speed in m/s give milliseconds directly; 343.5 mm
                     // at 20 °C is 1 ms.
-                    millisecondsValue = parsed.Item1 / (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    millisecondsValue = parsed.Item1 / (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     break;
                 case AcceptedDelayUnits.Centimeters:
-                    millisecondsValue = (parsed.Item1*10) / (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    millisecondsValue = (parsed.Item1*10) / (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     break;
                 case AcceptedDelayUnits.Meters:
-                    millisecondsValue = (parsed.Item1*1000) / (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    millisecondsValue = (parsed.Item1*1000) / (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     break;
             }
 
@@ -66,12 +66,12 @@ namespace Daltetia.Core.Converters
                 case "Metric":
                     // Milliseconds times speed gives millimetres; under 999 mm shows millimetres,
                     // otherwise metres with two decimals.
-                    var converted = delayTime * (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius);
+                    var converted = delayTime * (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius);
                     return converted < 999.0 ? string.Format("{0:F} mm", converted) : string.Format("{0:F} m", converted / 1000);
 
                 case "Imperial":
                     // Millimetres are divided by 0.3048 and by 1000 to give feet.
-                    return string.Format("{0:F} ft", (delayTime * (MetersToMilliseconds + 0.6 * ambientTemperatureCelsius) / FeetToMilliseconds / 1000));
+                    return string.Format("{0:F} ft", (delayTime * (SpeedOfSoundAtZeroCelsius + 0.6 * ambientTemperatureCelsius) / MetersPerFoot / 1000));
 
                 case "Time":
                 default:
