@@ -131,11 +131,10 @@ namespace Daltetia.Core.Converters
             // No negative Q, and no very small numbers to prevent divide by zero
             var q = Math.Max(qValue, 0.00000000000000000001);
 
-            var numerator1 = -1 / (2 * q) * (-1 - Math.Sqrt(1 + 4 * q * q));
-            var tmp = 2 * Math.Log10(numerator1);
-            var denominator0 = tmp / Math.Log10(2);
+            var logArgument = -1 / (2 * q) * (-1 - Math.Sqrt(1 + 4 * q * q));
+            var numerator = 2 * Math.Log10(logArgument);
 
-            return denominator0;
+            return numerator / Math.Log10(2);
         }
 
         /// <summary>
