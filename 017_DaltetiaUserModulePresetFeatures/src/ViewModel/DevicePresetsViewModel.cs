@@ -42,17 +42,17 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     {
       this._nameSubcriptions = new List<INotifyPropertyChanged>();
       this.CheckboxState = CheckboxState.Normal;
-      SafeGuiInvoker.TryInvoke((Action) (() =>
+      SafeGuiInvoker.TryInvoke(() =>
       {
         this.SelectedDevicePresetNames = new ObservableCollection<DevicePresetName>();
-        BindingOperations.EnableCollectionSynchronization((IEnumerable) this.SelectedDevicePresetNames, this._selectedDeviceLock);
-      }), true);
-      this._selectPresetNamesCommand = (ICommand) new DelegateCommand((Action) (() =>
+        BindingOperations.EnableCollectionSynchronization(this.SelectedDevicePresetNames, this._selectedDeviceLock);
+      }, true);
+      this._selectPresetNamesCommand = new DelegateCommand(() =>
       {
         this.SetIsSelectedProperty(true);
         this.CheckboxState = CheckboxState.Checked;
-      }));
-      this._indeterminateSelectPresetNamesCommand = new DelegateCommand((Action) (() =>
+      });
+      this._indeterminateSelectPresetNamesCommand = new DelegateCommand(() =>
       {
         lock (this._selectedDeviceLock)
         {
@@ -67,29 +67,29 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         }
         this.SetIndeterminateIsSelectedProperty();
         this.CheckboxState = CheckboxState.Indeterminate;
-      }));
-      this._deSelectPresetNamesCommand = (ICommand) new DelegateCommand((Action) (() =>
+      });
+      this._deSelectPresetNamesCommand = new DelegateCommand(() =>
       {
         this.SetIsSelectedProperty(false);
         this.CheckboxState = CheckboxState.Normal;
-      }));
+      });
       // A click cycles the states: Checked deselects all, Indeterminate selects all, and Normal
       // restores the partial selection when there is one.
-      this._clickSelectAllCheckbox = (ICommand) new DelegateCommand((Action) (() =>
+      this._clickSelectAllCheckbox = new DelegateCommand(() =>
       {
         switch (this.CheckboxState)
         {
           case CheckboxState.Checked:
-            this.DeSelectPresetNamesCommand.Execute((object) null);
+            this.DeSelectPresetNamesCommand.Execute(null);
             break;
           case CheckboxState.Indeterminate:
-            this.SelectPresetNamesCommand.Execute((object) null);
+            this.SelectPresetNamesCommand.Execute(null);
             break;
           case CheckboxState.Normal:
-            this.IndeterminateSelectPresetNamesCommand.Execute((object) null);
+            this.IndeterminateSelectPresetNamesCommand.Execute(null);
             break;
         }
-      }));
+      });
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
     public ICommand DeSelectPresetNamesCommand => this._deSelectPresetNamesCommand;
 
-    public ICommand IndeterminateSelectPresetNamesCommand => (ICommand) this._indeterminateSelectPresetNamesCommand;
+    public ICommand IndeterminateSelectPresetNamesCommand => this._indeterminateSelectPresetNamesCommand;
 
     public ObservableCollection<DevicePresetName> PresetNames { get; internal set; }
 
@@ -148,7 +148,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     /// <summary>
     /// Each read of the property returns a new command.
     /// </summary>
-    public ICommand LocateCommand => (ICommand) new DelegateCommand((Action) (() =>
+    public ICommand LocateCommand => new DelegateCommand(() =>
     {
       if (this._device == null)
         return;
@@ -158,7 +158,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       // Pulses the Wink entity true and then false. A device without a Wink entity is ignored.
       wink.Value = true;
       wink.Value = false;
-    }));
+    });
 
     public IDevice Device => this._device;
 
@@ -176,11 +176,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       IReadOnlyList<IDevicePreset> presets = device.Layout.Presets;
       // Sets the field directly, so no IsExpanded change is raised during Init.
       this._isExpanded = isExpanded;
-      SafeGuiInvoker.TryInvoke((Action) (() =>
+      SafeGuiInvoker.TryInvoke(() =>
       {
         this.PresetNames = new ObservableCollection<DevicePresetName>();
-        BindingOperations.EnableCollectionSynchronization((IEnumerable) this.PresetNames, this._presetNamesLock);
-      }), true);
+        BindingOperations.EnableCollectionSynchronization(this.PresetNames, this._presetNamesLock);
+      }, true);
       // Attached before the items are added, so each added preset gets its Item_PropertyChanged
       // subscription through PresetNames_CollectionChanged.
       this.PresetNames.CollectionChanged += new NotifyCollectionChangedEventHandler(this.PresetNames_CollectionChanged);
@@ -204,7 +204,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     private void DeviceNameChanged(object sender, PropertyChangedEventArgs e)
     {
       // Raises the change on the dispatcher, and does nothing when there is no Application.
-      Application.Current?.Dispatcher?.Invoke((Action) (() => this.RaisePropertyChanged(nameof (DeviceName))));
+      Application.Current?.Dispatcher?.Invoke(() => this.RaisePropertyChanged(nameof (DeviceName)));
     }
 
     /// <summary>
@@ -239,7 +239,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         lock (this._selectedDeviceLock)
         {
           this.SelectedDevicePresetNames.Clear();
-          this.SelectedDevicePresetNames.AddRange((IEnumerable<DevicePresetName>) list);
+          this.SelectedDevicePresetNames.AddRange(list);
           this.SelectedDevicePresetNames.Remove(devicePresetName);
         }
         this.CheckboxState = CheckboxState.Indeterminate;
@@ -265,7 +265,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     {
       if (e.NewItems != null)
       {
-        foreach (object newItem in (IEnumerable) e.NewItems)
+        foreach (object newItem in e.NewItems)
         {
           INotifyPropertyChanged elem = (INotifyPropertyChanged) newItem;
           // Tracked so that Dispose can detach from every preset added and not yet removed.
@@ -275,7 +275,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       }
       if (e.OldItems == null)
         return;
-      foreach (object oldItem in (IEnumerable) e.OldItems)
+      foreach (object oldItem in e.OldItems)
       {
         INotifyPropertyChanged notifyPropertyChanged = (INotifyPropertyChanged) oldItem;
         if (this._nameSubcriptions.Contains(notifyPropertyChanged))
@@ -290,12 +290,12 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       // below then re-checks only those in the selection.
       HashSet<DevicePresetName> devicePresetNameSet;
       lock (this._selectedDeviceLock)
-        devicePresetNameSet = new HashSet<DevicePresetName>((IEnumerable<DevicePresetName>) this.SelectedDevicePresetNames);
+        devicePresetNameSet = new HashSet<DevicePresetName>(this.SelectedDevicePresetNames);
       if (this._checkboxState == CheckboxState.Checked)
       {
         this.SetIsSelectedProperty(false);
         lock (this._selectedDeviceLock)
-          this.SelectedDevicePresetNames.AddRange((IEnumerable<DevicePresetName>) devicePresetNameSet);
+          this.SelectedDevicePresetNames.AddRange(devicePresetNameSet);
       }
       foreach (DevicePresetName presetName in this.PresetNamesCopy())
       {
@@ -325,7 +325,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       List<DevicePresetName> list = this.PresetNamesCopy();
       foreach (DevicePresetName devicePresetName in list)
       {
-        INotifyPropertyChanged notifyPropertyChanged = (INotifyPropertyChanged) devicePresetName;
+        INotifyPropertyChanged notifyPropertyChanged = devicePresetName;
         notifyPropertyChanged.PropertyChanged -= new PropertyChangedEventHandler(this.Item_PropertyChanged);
         devicePresetName.IsChecked = isSelected;
         devicePresetName.AnyPresetHasBeenSelected = isSelected;
@@ -335,7 +335,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         {
           this.SelectedDevicePresetNames.Clear();
           if (isSelected)
-            this.SelectedDevicePresetNames.AddRange((IEnumerable<DevicePresetName>) list);
+            this.SelectedDevicePresetNames.AddRange(list);
         }
         notifyPropertyChanged.PropertyChanged += new PropertyChangedEventHandler(this.Item_PropertyChanged);
       }
@@ -351,7 +351,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             this.PresetNames.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.PresetNames_CollectionChanged);
           if (this._device != null)
             ((EntityBase) this._device.Layout.DeviceName).PropertyChanged -= new PropertyChangedEventHandler(this.DeviceNameChanged);
-          this._nameSubcriptions.ForEach((Action<INotifyPropertyChanged>) (i => i.PropertyChanged -= new PropertyChangedEventHandler(this.Item_PropertyChanged)));
+          this._nameSubcriptions.ForEach(i => i.PropertyChanged -= new PropertyChangedEventHandler(this.Item_PropertyChanged));
         }
         this._isDisposed = true;
       }
@@ -360,7 +360,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

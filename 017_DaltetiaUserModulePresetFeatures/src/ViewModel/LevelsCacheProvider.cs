@@ -22,10 +22,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       {
         // Returns a new list of the values, so callers that change it do not change the cache.
         // cachedLevels is null when the library is not cached.
-        cachedLevels = lifetimeContextList.Select<ExportLifetimeContext<FolderLevelViewModel>, FolderLevelViewModel>((Func<ExportLifetimeContext<FolderLevelViewModel>, FolderLevelViewModel>) (i => i.Value)).ToList<FolderLevelViewModel>();
+        cachedLevels = lifetimeContextList.Select<ExportLifetimeContext<FolderLevelViewModel>, FolderLevelViewModel>(i => i.Value).ToList<FolderLevelViewModel>();
         return true;
       }
-      cachedLevels = (List<FolderLevelViewModel>) null;
+      cachedLevels = null;
       return false;
     }
 
@@ -39,7 +39,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       }
       else
       {
-        List<ExportLifetimeContext<FolderLevelViewModel>> newLifetimeContextList = new List<ExportLifetimeContext<FolderLevelViewModel>>((IEnumerable<ExportLifetimeContext<FolderLevelViewModel>>) new ExportLifetimeContext<FolderLevelViewModel>[1]
+        List<ExportLifetimeContext<FolderLevelViewModel>> newLifetimeContextList = new List<ExportLifetimeContext<FolderLevelViewModel>>(new ExportLifetimeContext<FolderLevelViewModel>[1]
         {
           newLevel
         });
@@ -56,11 +56,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         return;
       // Keeps the cached contexts whose Value is one of levels, matched by default equality.
       // Levels that are not cached are ignored.
-      List<ExportLifetimeContext<FolderLevelViewModel>> list = source.Join<ExportLifetimeContext<FolderLevelViewModel>, LevelItemViewModelBase, LevelItemViewModelBase, ExportLifetimeContext<FolderLevelViewModel>>((IEnumerable<LevelItemViewModelBase>) levels, (Func<ExportLifetimeContext<FolderLevelViewModel>, LevelItemViewModelBase>) (cachedItem => cachedItem.Value), (Func<LevelItemViewModelBase, LevelItemViewModelBase>) (level => level), (Func<ExportLifetimeContext<FolderLevelViewModel>, LevelItemViewModelBase, ExportLifetimeContext<FolderLevelViewModel>>) ((cachedItem, level) => cachedItem)).ToList<ExportLifetimeContext<FolderLevelViewModel>>();
+      List<ExportLifetimeContext<FolderLevelViewModel>> list = source.Join<ExportLifetimeContext<FolderLevelViewModel>, LevelItemViewModelBase, LevelItemViewModelBase, ExportLifetimeContext<FolderLevelViewModel>>(levels, cachedItem => cachedItem.Value, level => level, (cachedItem, level) => cachedItem).ToList<ExportLifetimeContext<FolderLevelViewModel>>();
       // Removed from the cache before disposal. The library's list stays in place even when it is
       // empty, so TryGet then returns true with an empty list.
       source.RemoveAll(new Predicate<ExportLifetimeContext<FolderLevelViewModel>>(list.Contains));
-      list.ForEach((Action<ExportLifetimeContext<FolderLevelViewModel>>) (i => i.Dispose()));
+      list.ForEach(i => i.Dispose());
     }
 
     public void Remove(IUserDriveModulePresetLibraryProvider library)
@@ -70,7 +70,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         return;
       // Disposes every context of the library and then drops the key. An unknown library is a
       // no-op.
-      lifetimeContextList.ForEach((Action<ExportLifetimeContext<FolderLevelViewModel>>) (i => i.Dispose()));
+      lifetimeContextList.ForEach(i => i.Dispose());
       this._items.Remove(library);
     }
 

@@ -38,11 +38,11 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     {
       // Modules exposes this default view, so sorting or filtering set by bindings applies to the
       // view over _items.
-      this._itemsView = CollectionViewSource.GetDefaultView((object) this._items);
+      this._itemsView = CollectionViewSource.GetDefaultView(this._items);
       this._driveModuleViewModelFactory = driveModuleViewModelFactory;
       // Publishes a snapshot list of the current entries, so later changes to _items do not alter
       // the published payload.
-      this.SaveToRepositoryCommand = (ICommand) new DelegateCommand((Action) (() => eventAggregator.GetEvent<ShowModulePresetsToRepositoryEvent>().Publish(this._items.ToList<DeviceModulePresetsViewModel>())));
+      this.SaveToRepositoryCommand = new DelegateCommand(() => eventAggregator.GetEvent<ShowModulePresetsToRepositoryEvent>().Publish(this._items.ToList<DeviceModulePresetsViewModel>()));
     }
 
     public ICommand SaveToRepositoryCommand { get; }
@@ -53,10 +53,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     {
       // Runs on the GUI thread before any item is added, so entries added below under _itemsLock
       // from a worker thread can be observed by bindings.
-      SafeGuiInvoker.TryInvoke((Action) (() => BindingOperations.EnableCollectionSynchronization((IEnumerable) this._items, this._itemsLock)), true);
+      SafeGuiInvoker.TryInvoke(() => BindingOperations.EnableCollectionSynchronization(this._items, this._itemsLock), true);
       // One entry per source device, ordered by device name.
-      IOrderedEnumerable<IGrouping<IDevice, Host.Infrastructure.DriveModule>> source = driveModules.GroupBy<Host.Infrastructure.DriveModule, IDevice>((Func<Host.Infrastructure.DriveModule, IDevice>) (d => d.SourceDevice)).OrderBy<IGrouping<IDevice, Host.Infrastructure.DriveModule>, string>((Func<IGrouping<IDevice, Host.Infrastructure.DriveModule>, string>) (d => d.Key.Layout.DeviceName.Value));
-      foreach (IGrouping<IDevice, Host.Infrastructure.DriveModule> grouping in (IEnumerable<IGrouping<IDevice, Host.Infrastructure.DriveModule>>) source)
+      IOrderedEnumerable<IGrouping<IDevice, Host.Infrastructure.DriveModule>> source = driveModules.GroupBy<Host.Infrastructure.DriveModule, IDevice>(d => d.SourceDevice).OrderBy<IGrouping<IDevice, Host.Infrastructure.DriveModule>, string>(d => d.Key.Layout.DeviceName.Value);
+      foreach (IGrouping<IDevice, Host.Infrastructure.DriveModule> grouping in source)
       {
         IDevice key = grouping.Key;
         // ToList fixes one export per module. Without it, the Select at 63 would run again and
@@ -69,7 +69,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
         foreach (var ltcWithDrivemodule in driveModulesWithContext)
           ltcWithDrivemodule.VmLtc.Value.Init(ltcWithDrivemodule.Module);
         DeviceModulePresetsViewModel modulePresetsViewModel = new DeviceModulePresetsViewModel();
-        modulePresetsViewModel.Init(key, (IEnumerable<ExportLifetimeContext<DriveModuleViewModel>>) driveModulesWithContext.Select(d => d.VmLtc));
+        modulePresetsViewModel.Init(key, driveModulesWithContext.Select(d => d.VmLtc));
         lock (this._itemsLock)
           this._items.Add(modulePresetsViewModel);
       }
@@ -83,7 +83,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       if (!this.isDisposed)
       {
         if (disposing)
-          this._items.ToList<DeviceModulePresetsViewModel>().ForEach((Action<DeviceModulePresetsViewModel>) (i => i.DisposeOf()));
+          this._items.ToList<DeviceModulePresetsViewModel>().ForEach(i => i.DisposeOf());
         this.isDisposed = true;
       }
     }
@@ -91,7 +91,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }
