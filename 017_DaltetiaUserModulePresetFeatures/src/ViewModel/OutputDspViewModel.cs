@@ -83,7 +83,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 		/// <summary>
 		/// Compares equal to its subject model as well as to itself.
 		/// </summary>
-		public override bool Equals(object obj) => obj == (object)_subject || obj == this;
+		public override bool Equals(object obj) => obj == _subject || obj == this;
 		public override int GetHashCode() => base.GetHashCode();
 
 		#region IDisposable Support

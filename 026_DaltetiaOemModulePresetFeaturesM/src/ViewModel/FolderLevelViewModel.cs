@@ -482,7 +482,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 }
 
                 // A drop on empty space targets this level itself.
-                object targetItem = (object)dropInfo.TargetItem ?? this;
+                object targetItem = dropInfo.TargetItem ?? this;
                 Type destinationType = targetItem.GetType();
 
                 // Types must match exactly, so a subclass of a registered type finds no policy.
@@ -591,7 +591,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 return;
             }
 
-            object targetItem = (object)dropInfo.TargetItem ?? this;
+            object targetItem = dropInfo.TargetItem ?? this;
 
             object payload;
             // When Data is a WPF DataObject, the object carried in DragInfo.Data is used if

@@ -134,14 +134,14 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                         this._droppedFilesinstaller.TaskCanceled      += InstallerCanceled ;
                         this._droppedFilesinstaller.TaskCompleted     += InstallerCompleted;
                         this._droppedFilesinstaller.TaskCancellationCommenced += InstallerCanceling;
-                        SafeGuiInvoker.TryInvoke((Action) (() =>
+                        SafeGuiInvoker.TryInvoke(() =>
                         {
                             this._installingLibsVm.MessageLine1  = 
                                 string.Format( Resources.InstallingDroppedLibraries , DroppedFileCount );
                             this._installingLibsVm.MessageLine2  = Resources.SeeTasksOutputViewForMoreInfo;
                             this._installingLibsVm.IsError       = false ;
                             View = _installingLibsVm;
-                        }),true);
+                        },true);
                         // Enqueued only after the handlers are attached and the message is shown,
                         // so no early event is missed.
                         _backgroundTasks.Enqueue(seqTask);
@@ -162,13 +162,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                     {
                         await Task.Delay(TimeSpan.FromSeconds(1.5));
                         var seqTask = _importTaskFactory.Create(result.ApprovedIFiles);
-                        SafeGuiInvoker.TryInvoke((Action) (() =>
+                        SafeGuiInvoker.TryInvoke(() =>
                         {
                             this._installingLibsVm.MessageLine1  = string.Format( Resources.InstallingDroppedLibraries , DroppedFileCount );
                             this._installingLibsVm.MessageLine2  = Resources.SeeTasksOutputViewForMoreInfo;
                             this._installingLibsVm.IsError       = true ;
                             View = _installingLibsVm;
-                        }),true);
+                        },true);
                         _backgroundTasks.Enqueue(seqTask);
                     }
                     else
@@ -187,12 +187,12 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
 
         private void InstallerCanceling(object sender, EventArgs e)
         {
-            SafeGuiInvoker.TryInvoke((Action)(() =>
+            SafeGuiInvoker.TryInvoke(() =>
             {
                 this._installingLibsVm.MessageLine1  = Resources.CancelingLibraryInstallation ;
                 this._installingLibsVm.MessageLine2  = string.Empty;
                 View = _installingLibsVm;
-            }),true);
+            },true);
         }
       
         /// <summary>
