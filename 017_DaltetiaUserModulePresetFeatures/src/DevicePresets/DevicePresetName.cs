@@ -130,7 +130,7 @@ namespace Daltetia.UserModulePreset.Features.Module.DevicePresets
             _presetData = preset.Items.OfType<ProgData>().Single();
             // The module type entity is the one in the device layout with the same object number
             // as the preset data.
-            _moduleType = ((IDevice)(object)preset.Device).Layout.AllEntities.OfType<ProgModuleType>().Single(i => i.ObjectNumber == _presetData.ObjectNumber);
+            _moduleType = ((IDevice)preset.Device).Layout.AllEntities.OfType<ProgModuleType>().Single(i => i.ObjectNumber == _presetData.ObjectNumber);
             _name.PropertyChanged += (sender, args) => RaisePropertyChanged("PresetName");
             // Any change to the preset data pulses PresetAppliedTrigger.
             _presetData.PropertyChanged += (sender, args) => PresetAppliedTrigger.Trigger();

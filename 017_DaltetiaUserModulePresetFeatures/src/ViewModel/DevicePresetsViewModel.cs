@@ -106,7 +106,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
     {
       if (this._device == null)
         return;
-      ((EntityBase) this._device.Layout.DeviceName).PropertyChanged -= new PropertyChangedEventHandler(this.DeviceNameChanged);
+      this._device.Layout.DeviceName.PropertyChanged -= new PropertyChangedEventHandler(this.DeviceNameChanged);
     }
 
     public CheckboxState CheckboxState
@@ -198,7 +198,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
       // handler on the old device.
       this.UnsubscribeDeviceNameListener();
       this._device = device;
-      ((EntityBase) this._device.Layout.DeviceName).PropertyChanged += new PropertyChangedEventHandler(this.DeviceNameChanged);
+      this._device.Layout.DeviceName.PropertyChanged += new PropertyChangedEventHandler(this.DeviceNameChanged);
     }
 
     private void DeviceNameChanged(object sender, PropertyChangedEventArgs e)
@@ -350,7 +350,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
           if (this.PresetNames != null)
             this.PresetNames.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.PresetNames_CollectionChanged);
           if (this._device != null)
-            ((EntityBase) this._device.Layout.DeviceName).PropertyChanged -= new PropertyChangedEventHandler(this.DeviceNameChanged);
+            this._device.Layout.DeviceName.PropertyChanged -= new PropertyChangedEventHandler(this.DeviceNameChanged);
           this._nameSubcriptions.ForEach(i => i.PropertyChanged -= new PropertyChangedEventHandler(this.Item_PropertyChanged));
         }
         this._isDisposed = true;

@@ -392,7 +392,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
                     IsMuted = outputDsp.FetchOne<OutputMute>().Value,
                     Polarity = outputDsp.FetchOne<OutputPolarity>().Value,
                     IsPolarityHidden = outputDsp.FetchOne<OutputHidePolarity>().Value,
-                    Name = _componentNameResolver.ResolveName(channel, (PropertyChangedEventHandler)null),
+                    Name = _componentNameResolver.ResolveName(channel, null),
                     Eq = new OutputDspEqConfig
                     {
                         BellEqPoints = bellEqPoints,
