@@ -169,8 +169,7 @@ namespace Daltetia.ModulePreset.Infrastructure.Providers
             
             // The attachments view model is constructed on the UI dispatcher. Invoke blocks until
             // it is created, so the returned instance is always fully built.
-            var vm = Application.Current.Dispatcher.Invoke(()=> new AttachmentsViewModel(viewModels, provider));
-            return vm;
+            return Application.Current.Dispatcher.Invoke(()=> new AttachmentsViewModel(viewModels, provider));
         }
 
         private void BuildXoverForInput(PresetViewModel result, SharedLists sharedLists)

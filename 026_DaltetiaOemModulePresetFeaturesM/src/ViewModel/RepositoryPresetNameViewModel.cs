@@ -147,8 +147,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // 2, so 17. Results stay distinct only for indexes 0 to 49.
                 var row = _index % MEMORY_SLOT_ROWS * 5;
                 var col = (int)System.Math.Floor(_index / (decimal)MEMORY_SLOT_ROWS);
-                int offset = row + col;
-                return offset;
+                return row + col;
             }
         }
 

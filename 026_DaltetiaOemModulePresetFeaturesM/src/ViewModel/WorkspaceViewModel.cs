@@ -97,8 +97,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 // Start navigates back to the bootstrap view only when no RepositoryView is active
                 // in the bottom repository region.
                 var activeViews = _regionManager.Regions[RegionNames.RepoLevelsBottom].ActiveViews;
-                var repo = activeViews.OfType<RepositoryView>().Any();
-                if (!repo)
+                if (!activeViews.OfType<RepositoryView>().Any())
                     _regionManager.RequestNavigate(RegionNames.All, new System.Uri(ViewNames.BootStrap, UriKind.Relative));
 
                
