@@ -74,7 +74,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
 
             // The device snapshots are read on pool threads, but every add goes through
             // SafeGuiInvoker, like the other changes to _componentNames.
-            Task t1 = Task.Factory.StartNew(() => {
+            Task addPhysicalDevices = Task.Factory.StartNew(() => {
                 var physicalDevices = _deviceSupervisors.Physical.DevicesCopy;
                 SafeGuiInvoker.TryInvoke(() => {
                     foreach (var device in physicalDevices) {
@@ -82,7 +82,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                     }
                 }, true);
             });
-            Task t2 = Task.Factory.StartNew(() => {
+            Task addVirtualDevices = Task.Factory.StartNew(() => {
                 var virtualDevices = _deviceSupervisors.Virtual.DevicesCopy;
                 SafeGuiInvoker.TryInvoke(() => {
                     foreach (var device in virtualDevices) {
@@ -91,7 +91,7 @@ namespace Daltetia.UserModulePreset.Features.Module.Providers
                 }, true);
             });
 
-            await Task.WhenAll(t1, t2);
+            await Task.WhenAll(addPhysicalDevices, addVirtualDevices);
         }
 
         private void AddNewDevice(IDevice device) {

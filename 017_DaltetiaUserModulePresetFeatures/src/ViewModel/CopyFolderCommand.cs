@@ -59,8 +59,8 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             }
             catch (Exception ex)
             {
-                var tn = _eventAggregator?.GetEvent<InsertExceptionEvent>();
-                tn?.Publish(new LogExceptionInfo { Exception = ex, Details = $"{nameof(CopyFolderCommand)} copying folder '{TargetFolder?.Name}' to the clipboard", Title = ex.Message });
+                var insertExceptionEvent = _eventAggregator?.GetEvent<InsertExceptionEvent>();
+                insertExceptionEvent?.Publish(new LogExceptionInfo { Exception = ex, Details = $"{nameof(CopyFolderCommand)} copying folder '{TargetFolder?.Name}' to the clipboard", Title = ex.Message });
             }
         }
 

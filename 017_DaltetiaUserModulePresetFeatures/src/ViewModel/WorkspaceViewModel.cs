@@ -74,10 +74,10 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             _startCommand = new DelegateCommand(() =>
             {
-                var uc = _regionManager.Regions["user.preset.epo.levels.bottom"].ActiveViews;
+                var activeViews = _regionManager.Regions["user.preset.epo.levels.bottom"].ActiveViews;
                 // Go back to the start screen only when no RepositoryView is active in the bottom
                 // region, so an open repository view stays on screen.
-                if (!uc.OfType<RepositoryView>().Any())
+                if (!activeViews.OfType<RepositoryView>().Any())
                 {
                     _regionManager.RequestNavigate("user.preset.all.region", new Uri("user.Preset.BootStrap.View", UriKind.Relative));
                 }

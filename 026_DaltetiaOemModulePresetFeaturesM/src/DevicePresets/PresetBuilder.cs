@@ -67,12 +67,12 @@ namespace Daltetia.OemModulePreset.Features.Module.DevicePresets
             // This keeps one output DSP per preset output, lowest ChannelNo first. For example, a
             // 4-output preset on an 8-channel layout uses the 4 lowest channels. If the preset has
             // more outputs than the layout, fewer are taken.
-            var temp = device.Layout.OutputDsps
+            var outputDsps = device.Layout.OutputDsps
                 .OrderBy(i => i.ChannelNo)
                 .Take(selectedPreset.OutputChannels.Count)
                 .ToList();
 
-            temp.ForEach(i => module.Add(i));
+            outputDsps.ForEach(i => module.Add(i));
             
             // This cast assumes ModelNo matches a SupportedModelTypes value.
             var supportedModel = (SupportedModelTypes)deviceInfo.ModelNo;

@@ -153,10 +153,10 @@ namespace Daltetia.OemModulePreset.Features.Module.Providers {
 					destination.AddPreset(newName, outputCount, newId, 0);
 				}
 			} else {
-				var p1 = LoadPreset(presetId, sourceProvider as IDriveModulePresetLibraryConnection);
-				if (p1 == null)
+				var preset = LoadPreset(presetId, sourceProvider as IDriveModulePresetLibraryConnection);
+				if (preset == null)
 					return;
-				CopyPresetToFolder(destination, name, p1, dest as IDriveModulePresetLibraryAmendable, slotNumber);
+				CopyPresetToFolder(destination, name, preset, dest as IDriveModulePresetLibraryAmendable, slotNumber);
 			}
 			Complete?.Invoke(this, null);
 		}

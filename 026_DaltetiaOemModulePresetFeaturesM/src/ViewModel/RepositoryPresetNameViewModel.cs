@@ -289,13 +289,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                 else
                 {
                     _pasteRepositoryCommand.Target = _folder;
-                    var source2 = new PresetCopySource
+                    var copySource = new PresetCopySource
                     {
                         Location = driveModulePresetInfo.Root.Provider.FilePath,
                         Id = driveModulePresetInfo.Id,
                         Name = droppedPreset.Name
                     };
-                    _pasteRepositoryCommand.PastePreset(source2, this.SlotNumber);
+                    _pasteRepositoryCommand.PastePreset(copySource, this.SlotNumber);
                 }
             }
             // Runs even for a null preset, so the pending drop and the removal mark are always
