@@ -22,7 +22,7 @@ namespace Daltetia.Host.ViewModel
 
             return int.TryParse(value.ToString(), out var intValue)
                 ? (intValue == 0 ? ZeroValue : NonZeroValue)
-                : (object)ZeroValue;
+                : ZeroValue;
         }
 
         /// <summary>
