@@ -59,13 +59,13 @@ namespace Daltetia.Diagnostics.Providers
                     _binaryQueue.Add(new GarsanixBinaryMessageTraceItem
                     {
                         TimeIndex = DateTime.Now.Ticks,
-                        Index = (long)_index++,
+                        Index = _index++,
                         ObjectNumber = message.Destination,
                         DeviceHandle = device.DeviceHandle,
                         DeviceName = device.DeviceName,
                         ModelNo = device.ModelNo,
                         InterfaceNo = device.InterfaceNo,
-                        MethodNumber = (uint)message.Mindex,
+                        MethodNumber = message.Mindex,
                         Payload = message.Data,
                         DataType = message.DataType,
                         NumBytes = message.Parameter
@@ -75,13 +75,13 @@ namespace Daltetia.Diagnostics.Providers
                 (device, message) => _scalarQueue.Add(new GarsanixScalarMessageTraceItem
                 {
                     TimeIndex = DateTime.Now.Ticks,
-                    Index = (long)_index++,
+                    Index = _index++,
                     Destination = message.Destination,
                     DeviceHandle = device.DeviceHandle,
                     DeviceName = device.DeviceName,
                     ModelNo = device.ModelNo,
                     InterfaceNo = device.InterfaceNo,
-                    MethodNumber = (uint)message.Mindex,
+                    MethodNumber = message.Mindex,
                     Payload = message.Parameter,
                     DataType = message.DataType
                 });
