@@ -33,8 +33,7 @@ namespace Daltetia.Diagnostics.Providers
             {
                 // Trims text to MaxLen characters for the debugger view only. A null Details
                 // throws here.
-                var str = Details.Substring(0, Details.Length < MaxLen ? Details.Length : MaxLen);
-                return str;
+                return Details.Substring(0, Details.Length < MaxLen ? Details.Length : MaxLen);
             }
         }
 

@@ -37,8 +37,7 @@ namespace Daltetia.Diagnostics.Providers
             {
                 // Shares LogItem.MaxLen so both debugger views trim to the same 500 characters. A
                 // null Details throws.
-                var str = Details.Substring(0, Details.Length < LogItem.MaxLen ? Details.Length : LogItem.MaxLen);
-                return str;
+                return Details.Substring(0, Details.Length < LogItem.MaxLen ? Details.Length : LogItem.MaxLen);
             }
         }
 
