@@ -322,8 +322,7 @@ namespace Daltetia.Host
 
         protected override IRegionBehaviorFactory ConfigureDefaultRegionBehaviors()
         {
-            var factory = base.ConfigureDefaultRegionBehaviors();
-            return factory;
+            return base.ConfigureDefaultRegionBehaviors();
         }
 
         protected override IModuleCatalog CreateModuleCatalog()
