@@ -12,7 +12,7 @@ namespace Daltetia.Helper {
                     case "restart":
                         var r = new Restarter();
                         var pid = int.Parse(args[1]);
-                        r.restarter2(pid, args[2]);
+                        r.KillAndRestart(pid, args[2]);
                         break;
                 }
             } catch (Exception e) {

@@ -17,7 +17,7 @@ namespace Daltetia.Helper {
             Process.Start(applicationName, "");
         }
 
-        public void restarter2(int pid, string applicationName) {
+        public void KillAndRestart(int pid, string applicationName) {
                 // A zero pid means no process to end, so nothing is restarted either.
                 if (pid == 0) {
                 return;
