@@ -7,8 +7,7 @@ namespace Daltetia.Helper {
             try {
                 // The first argument picks the command; any other value does nothing and exits
                 // quietly.
-                var process = args[0];
-                switch (process) {
+                switch (args[0]) {
                     case "restart":
                         var r = new Restarter();
                         var pid = int.Parse(args[1]);
