@@ -309,6 +309,6 @@ namespace Daltetia.Updates
         System.Threading.Tasks.Task<UpdateInfo> IDaltetiaSparkleUpdate.CheckForUpdatesAtUserRequest(bool ignoreSkippedVersions = false) => base.CheckForUpdatesAtUserRequest(ignoreSkippedVersions);
 
         /// <inheritdoc/>
-        void IDaltetiaSparkleUpdate.StartLoop(bool v1, bool v2) => base.StartLoop(v1, v2);
+        void IDaltetiaSparkleUpdate.StartLoop(bool doInitialCheck, bool forceInitialCheck) => base.StartLoop(doInitialCheck, forceInitialCheck);
     }
 }
