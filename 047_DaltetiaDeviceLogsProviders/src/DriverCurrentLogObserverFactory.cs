@@ -44,16 +44,16 @@ namespace Daltetia.Device.Logs.Providers
             var chart = _timeSeriesprovider.Create().Reverse();
             // Every slot starts as NaN so no line is drawn until log data fills it.
             var values = new ChartValues<ObservablePoint>(chart.Select(i => new ObservablePoint(i.Index, double.NaN)));
-            var share = new DriverCurrentLogDependency
+            var dependency = new DriverCurrentLogDependency
             {
                 Blob2Params = _blob2ParamsFactory.CreateExport(), Values = values, _logSource = source, ConverterExport = converter,
                 MarkerPoints = new List<int>()
             };
             // Fills the points from the log's current content before subscribing, so the view is
             // complete without waiting for the first change.
-            share.Log_PropertyChanged(null, null);
-            source.PropertyChanged += share.Log_PropertyChanged;
-            return share;
+            dependency.Log_PropertyChanged(null, null);
+            source.PropertyChanged += dependency.Log_PropertyChanged;
+            return dependency;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Daltetia.Device.Logs.Providers
             var chart = _timeSeriesprovider.Create().Reverse();
             // NaN placeholders leave gaps until the log supplies values.
             var values = new ChartValues<ObservablePoint>(chart.Select(i => new ObservablePoint(i.Index, double.NaN)));
-            var share = new DriverImpedanceLogObserver()
+            var dependency = new DriverImpedanceLogObserver()
             {
                 Blob2ParamsExport = _blob2Params.CreateExport(),
                 Values = values,
@@ -49,9 +49,9 @@ namespace Daltetia.Device.Logs.Providers
             };
             // Initial fill from the current log state comes before subscribing, so the view shows
             // existing data at once.
-            share.Log_PropertyChanged(null, null);
-            source.PropertyChanged += share.Log_PropertyChanged;
-            return share;
+            dependency.Log_PropertyChanged(null, null);
+            source.PropertyChanged += dependency.Log_PropertyChanged;
+            return dependency;
         }
     }
 }

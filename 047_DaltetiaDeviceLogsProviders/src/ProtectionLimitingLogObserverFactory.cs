@@ -39,7 +39,7 @@ namespace Daltetia.Device.Logs.Providers
             var chart = _timeSeriesprovider.Create().Reverse();
             // NaN marks slots with no data yet, so the chart leaves them blank.
             var values = new ChartValues<ObservablePoint>(chart.Select(i => new ObservablePoint(i.Index, double.NaN)));
-            var share = new ProtectionLimitingLogObserver()
+            var dependency = new ProtectionLimitingLogObserver()
             {
                 Blob2ParamsExport = _blob2ParamsAutoFac.CreateExport(),
                 Values = values,
@@ -49,9 +49,9 @@ namespace Daltetia.Device.Logs.Providers
             };
             // Populates points from existing log content before subscribing, so the first change
             // handler runs on an already filled series.
-            share.Log_PropertyChanged(null, null);
-            source.PropertyChanged += share.Log_PropertyChanged;
-            return share;
+            dependency.Log_PropertyChanged(null, null);
+            source.PropertyChanged += dependency.Log_PropertyChanged;
+            return dependency;
         }
     }
 }
