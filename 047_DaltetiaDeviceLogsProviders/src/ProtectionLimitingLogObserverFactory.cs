@@ -13,17 +13,17 @@ namespace Daltetia.Device.Logs.Providers
     {
         private readonly IChartTimeSeriesFactory _timeSeriesprovider;
         private readonly ExportFactory<IGarsanixValueToDoubleConverter> _converterFactory;
-        private readonly ExportFactory<IBlobArrayToParameterArrayProvider> _blob2ParamsAutoFac;
+        private readonly ExportFactory<IBlobArrayToParameterArrayProvider> _blob2ParamsFactory;
 
         [ImportingConstructor]
         public ProtectionLimitingLogObserverFactory(
             IChartTimeSeriesFactory timeSeriesProvider,
             [Import("bar.level.converter")] ExportFactory<IGarsanixValueToDoubleConverter> converterFactory,
-            ExportFactory<IBlobArrayToParameterArrayProvider> blob2ParamsAutoFac)
+            ExportFactory<IBlobArrayToParameterArrayProvider> blob2ParamsFactory)
         {
             _timeSeriesprovider = timeSeriesProvider;
             _converterFactory = converterFactory;
-            _blob2ParamsAutoFac = blob2ParamsAutoFac;
+            _blob2ParamsFactory = blob2ParamsFactory;
         }
 
         public ILogEntityDependency Create(IOutputDspModel channel)
@@ -41,7 +41,7 @@ namespace Daltetia.Device.Logs.Providers
             var values = new ChartValues<ObservablePoint>(chart.Select(i => new ObservablePoint(i.Index, double.NaN)));
             var dependency = new ProtectionLimitingLogObserver()
             {
-                Blob2ParamsExport = _blob2ParamsAutoFac.CreateExport(),
+                Blob2ParamsExport = _blob2ParamsFactory.CreateExport(),
                 Values = values,
                 _logSource = source,
                 ConverterExport = converter,
