@@ -183,9 +183,9 @@ namespace Daltetia.Diagnostics.Providers
                     // 31st error deletes the first one, leaving 30.
                     if (recentItems.Count > MaxRecentLogItems)
                     {
-                        RecentLogItem bi = recentItems[0];
+                        RecentLogItem oldest = recentItems[0];
                         recentItems.RemoveAt(0);
-                        recentCollection.Delete(bi.Id);
+                        recentCollection.Delete(oldest.Id);
                     }
                     break;
             }
