@@ -226,7 +226,7 @@ namespace Daltetia.Firmware.Update.Providers
             // One byte, so at most 255 image entries are read.
             var byteCount = new byte[1]; //# of images
             stream.Read(byteCount, 0, 1);
-            firmwareFile.ImageCount = (ushort)byteCount[0];
+            firmwareFile.ImageCount = byteCount[0];
 
             var mainImageFound = false;
 
