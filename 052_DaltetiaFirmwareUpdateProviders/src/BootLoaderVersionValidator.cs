@@ -72,11 +72,9 @@ namespace Daltetia.Firmware.Update.Providers
 
                 ftpClient.Connect();
 
-                bool fileExists = ftpClient.FileExists(BootVersionFileName);
-
                 // A missing version file returns false without caching, so the next call checks
                 // over FTP again.
-                if (!fileExists)
+                if (!ftpClient.FileExists(BootVersionFileName))
                     return false;
 
                 bool success = ftpClient.Download(out byte[] fileData, BootVersionFileName);
