@@ -521,10 +521,10 @@ namespace Daltetia.Firmware.Update.Module.ViewModel
             Directory.CreateDirectory(_folderPath);
             // At startup files in the storage folder and its subfolders are read.
             // Files that fail to read are skipped without any message.
-            var directory = Directory.GetFiles(_folderPath, "*", SearchOption.AllDirectories);
+            var storedFiles = Directory.GetFiles(_folderPath, "*", SearchOption.AllDirectories);
 
             using var firmwareFileReaderExport = _firmwareFileReader.CreateExport();
-            foreach (var filePath in directory)
+            foreach (var filePath in storedFiles)
             {
                 var firmwareFile = firmwareFileReaderExport.Value.ReadFile(filePath);
                 if (firmwareFile.IsSuccess)
