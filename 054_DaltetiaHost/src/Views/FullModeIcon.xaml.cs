@@ -47,19 +47,19 @@ namespace Daltetia.Host.Views
         {
             // The callback is static, so the target icon is taken from d; any other object is
             // ignored.
-            var f = d as FullModeIcon;
-            if (f != null)
+            var icon = d as FullModeIcon;
+            if (icon != null)
             {
-                Color bv;
+                Color colour;
                 // A SolidColorBrush gives its Color; any other value is unboxed as a Color and
                 // throws if it is of another type.
-                var sb = e.NewValue as SolidColorBrush;
-                if (sb != null)
-                    bv = sb.Color;
+                var brush = e.NewValue as SolidColorBrush;
+                if (brush != null)
+                    colour = brush.Color;
                 else
-                    bv = (Color)e.NewValue;
-                f.ToolColour = bv;
-                f.DetailColour = bv;
+                    colour = (Color)e.NewValue;
+                icon.ToolColour = colour;
+                icon.DetailColour = colour;
             }
         }
 

@@ -57,26 +57,26 @@ namespace Daltetia.Host.Views
         {
             // The callback is static and shared by all instances, so the target icon is taken from
             // d; any other object is ignored.
-            var f = d as SetupIcon;
-            if (f != null)
+            var icon = d as SetupIcon;
+            if (icon != null)
             {
-                Color bv;
+                Color colour;
                 // A SolidColorBrush gives its Color; any other value is unboxed as a Color, and a
                 // value of another type throws InvalidCastException.
-                var sb = e.NewValue as SolidColorBrush;
-                if (sb != null)
-                    bv = sb.Color;
+                var brush = e.NewValue as SolidColorBrush;
+                if (brush != null)
+                    colour = brush.Color;
                 else
-                    bv = (Color)e.NewValue;
+                    colour = (Color)e.NewValue;
                 // Every part gets the same colour. The callback only runs when the value actually
                 // changes, so setting the starting transparent value again does nothing.
-                f.AmpBorderColour = bv;
-                f.AmpDustCoverColour = bv;
-                f.CogsColour = bv;
-                f.AmpMuteButtonsColour = bv;
-                f.AmpScreenColour = bv;
-                f.AmpHandlesColour = bv;
-                f.AmpControlButtonsColour = bv;
+                icon.AmpBorderColour = colour;
+                icon.AmpDustCoverColour = colour;
+                icon.CogsColour = colour;
+                icon.AmpMuteButtonsColour = colour;
+                icon.AmpScreenColour = colour;
+                icon.AmpHandlesColour = colour;
+                icon.AmpControlButtonsColour = colour;
             }
         }
 
