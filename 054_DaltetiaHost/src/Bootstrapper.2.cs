@@ -168,25 +168,25 @@ namespace Daltetia.Host
             var logger = this.Container.GetExportedValue<Diagnostics.ILoggingProvider>();
             logger.Start();
 
-            var hi = (Hierarchy)log4net.LogManager.GetRepository();
+            var hierarchy = (Hierarchy)log4net.LogManager.GetRepository();
 
             var almevioLogger = this.Container.GetExport<IAlmevioLoggingProvider>().Value;
-            AppenderSkeleton apSk = almevioLogger as AppenderSkeleton;
-            if (null != apSk)
+            AppenderSkeleton appender = almevioLogger as AppenderSkeleton;
+            if (null != appender)
             {
                 LevelRangeFilter almevioLoggerFilteringIssues = new LevelRangeFilter { LevelMin = Level.Warn, LevelMax = Level.Fatal, AcceptOnMatch = true };
-                apSk.AddFilter(almevioLoggerFilteringIssues);
+                appender.AddFilter(almevioLoggerFilteringIssues);
                 // DenyAllFilter must stay after the range filter: log4net stops at the first
                 // filter that accepts or denies, so only Warn, Error and Fatal reach this
                 // appender. Without it, lower levels would pass as neutral and be logged.
-                apSk.AddFilter(new DenyAllFilter());
+                appender.AddFilter(new DenyAllFilter());
             }
 
-            hi.Root.AddAppender(almevioLogger);
+            hierarchy.Root.AddAppender(almevioLogger);
             // Root is set to Debug so other appenders still get everything. An appender that is
             // not an AppenderSkeleton gets no filters and receives every level from Debug up.
-            hi.Root.Level = Level.Debug;
-            hi.Configured = true;
+            hierarchy.Root.Level = Level.Debug;
+            hierarchy.Configured = true;
 
             var updatesExecutor = this.Container.GetExport<ApplyDatabaseUpdates>();
             var updatedApplied = updatesExecutor.Value.Execute(this.Container);
