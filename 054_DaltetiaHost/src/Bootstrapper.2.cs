@@ -338,11 +338,10 @@ namespace Daltetia.Host
         /// </summary>
         void ControlledDisposal<T>()
         {
-            var o = this.Container.GetExportedValueOrDefault<T>();
-            var d = o as IDisposable;
-            if (null != d)
+            var disposable = this.Container.GetExportedValueOrDefault<T>() as IDisposable;
+            if (null != disposable)
             {
-                d.DisposeOf();
+                disposable.DisposeOf();
             }
         }
 
