@@ -566,10 +566,9 @@ namespace Daltetia.Host.ViewModel
             get
             {
                 // Levels are matched by name against the stored level text. No match returns null.
-                var temp = SupportedLoggingLevelsAlmevio.ToList();
-                var found = temp.FirstOrDefault(a => a.Name == CurrentSessionConfiguration
+                var levels = SupportedLoggingLevelsAlmevio.ToList();
+                return levels.FirstOrDefault(a => a.Name == CurrentSessionConfiguration
                                     .AlmevioLoggingLevel.ToString());
-                return found;
             }
             set
             {
