@@ -25,11 +25,11 @@ namespace Daltetia.Host.Providers {
             try {
                 string filePath;
                 // Returns false without publishing an event; the base records the failure.
-                if(!FetchArchivePath(out var _logPath)) {
+                if(!FetchArchivePath(out var logPath)) {
                     return false;
                 }
 
-                var defaultFilePath = System.IO.Path.Combine(_logPath, Properties.Resources.LogFileBodyName + "." + Properties.Resources.LogFileExtName);
+                var defaultFilePath = System.IO.Path.Combine(logPath, Properties.Resources.LogFileBodyName + "." + Properties.Resources.LogFileExtName);
                 if (replaceFile) {
                     filePath = defaultFilePath;
                     if(System.IO.File.Exists(filePath)) {
@@ -42,7 +42,7 @@ namespace Daltetia.Host.Providers {
                         // the export goes to "(2)".
                         var index = 1;
                         do {
-                            filePath = System.IO.Path.Combine(_logPath, $"{Properties.Resources.LogFileBodyName} ({index++}).{Properties.Resources.LogFileExtName}");
+                            filePath = System.IO.Path.Combine(logPath, $"{Properties.Resources.LogFileBodyName} ({index++}).{Properties.Resources.LogFileExtName}");
                         } while (System.IO.File.Exists(filePath));
                     } else {
                         filePath = defaultFilePath;
