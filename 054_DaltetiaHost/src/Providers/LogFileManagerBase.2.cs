@@ -15,7 +15,7 @@ namespace Daltetia.Host.Providers {
         protected async Task ShowInFileExplorer(string filePath) {
             // /select opens the folder with the file highlighted; the path is quoted so spaces
             // survive.
-            var process = Process.Start("explorer.exe", "/select,\"" + filePath + "\"");
+            Process.Start("explorer.exe", "/select,\"" + filePath + "\"");
             // Completes after a fixed 1.5 s; the Explorer process itself is not awaited.
             await Task.Delay(1500);
         }
