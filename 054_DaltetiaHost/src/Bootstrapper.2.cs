@@ -132,7 +132,7 @@ namespace Daltetia.Host
 
             if (Host.Properties.Settings.Default.MeterDecayInterval == LegacyMeterIntervalDefault)
             {
-                Host.Properties.Settings.Default.MeterDecayInterval = 33;
+                Host.Properties.Settings.Default.MeterDecayInterval = MeterRenderingConfiguration.DefaultMs;
             }
             if (Host.Properties.Settings.Default.MeterPeakHoldDecayInterval == LegacyMeterIntervalDefault)
             {
