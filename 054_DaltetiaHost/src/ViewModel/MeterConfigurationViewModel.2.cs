@@ -26,9 +26,9 @@ namespace Daltetia.Host.ViewModel
         /// <summary>
         /// These bounds are for the bound control. The setter does not clamp values itself.
         /// </summary>
-        public int MinDecayInterval => 10;
+        public int MinDecayInterval => MeterRenderingConfiguration.MinMs;
 
-        public int MaxDecayInterval => 500;
+        public int MaxDecayInterval => MeterRenderingConfiguration.MaxMs;
 
         public int DecayInterval
         {
