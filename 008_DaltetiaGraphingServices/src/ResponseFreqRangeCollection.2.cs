@@ -29,10 +29,9 @@ namespace Daltetia.Graphing.Services
                                                 {
                                                     Step = i.Step
                                                 }).ToList();
-            var obj = new ResponseFreqRangeCollection(items, 
-                                                      _twoPiFoversamplerate,
-                                                      _sampleRate);
-            return obj;
+            return new ResponseFreqRangeCollection(items, 
+                                                   _twoPiFoversamplerate,
+                                                   _sampleRate);
         }
 
         public int StartFrequency => _startFrequency;

@@ -42,8 +42,7 @@ namespace Daltetia.Math
         {
             // I0(x) as the truncated series Σ x^(2n) / (4^n·(n!)²). x = 0 gives 1, since
             // Math.Pow(0, 0) is 1.
-            var res = _cache.Sum(i => System.Math.Pow(x, i.TwoQPower) / i.Denominator);
-            return res;
+            return _cache.Sum(i => System.Math.Pow(x, i.TwoQPower) / i.Denominator);
         }
 
         /// <summary>

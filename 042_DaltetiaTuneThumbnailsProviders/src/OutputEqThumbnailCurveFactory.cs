@@ -111,8 +111,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       // slope, gain.
       hideEvalLtc.Value.FetchState = () => new int[] { hideFreq.Value, hideSlope.Value, hideGain.Value };
       var calculator = hsqf.CreateHighShelf(false, new BiquadConformalMapFactory());
-      var fc = new OutputHighShelfThumbnailCurveResponseCalculator(eqGain, hideGain, freq, hideFreq, slope, hideSlope, frequencyResponse, calculator, filterLtc, hideEvalLtc);
-      return fc;
+      return new OutputHighShelfThumbnailCurveResponseCalculator(eqGain, hideGain, freq, hideFreq, slope, hideSlope, frequencyResponse, calculator, filterLtc, hideEvalLtc);
     }
 
     private IThumbnailFrequencyResponseCalculator CreateLowShelf(IOutputDspModel channel, string oemId)
@@ -139,9 +138,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       hideEvalLtc.Value.DeviceOemId = oemId;
       hideEvalLtc.Value.FetchState = () => new int[] { hideFreq.Value, hideSlope.Value, hideGain.Value };
       var calculator = hsqf.CreateLowShelf(false, new BiquadConformalMapFactory());
-      var fc = new OutputLowShelfThumbnailCurveResponseCalculator(eqGain, hideGain, freq, hideFreq, slope, hideSlope, frequencyResponse, calculator, filterLtc, hideEvalLtc);
-
-      return fc;
+      return new OutputLowShelfThumbnailCurveResponseCalculator(eqGain, hideGain, freq, hideFreq, slope, hideSlope, frequencyResponse, calculator, filterLtc, hideEvalLtc);
     }
 
     private List<IThumbnailFrequencyResponseCalculator> CreateBells(IOutputDspModel channel, string oemId)

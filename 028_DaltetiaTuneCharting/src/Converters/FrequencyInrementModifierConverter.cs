@@ -52,8 +52,7 @@ namespace Daltetia.Tune.Charting.Converters
             var end    = freqs[1];
             // Example: for about 1000 Hz the gap is near 21 Hz, because each step adds about 2.1
             // %.
-            var result = System.Math.Round(end.Value - start.Value, 1, MidpointRounding.AwayFromZero);
-            return result;
+            return System.Math.Round(end.Value - start.Value, 1, MidpointRounding.AwayFromZero);
         }
 
         public object ConvertBack(object         value,

@@ -39,8 +39,7 @@ namespace Daltetia.Tune.Charting.Converters
             if(values.Any(i => i == DependencyProperty.UnsetValue))
             {
                 //Cause we have a connection loss from display
-                var result = default(double);
-                return result;
+                return default(double);
             }
 
             // Conversion

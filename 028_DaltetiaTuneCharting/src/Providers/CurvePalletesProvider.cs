@@ -120,8 +120,7 @@ namespace Daltetia.Tune.Charting.Providers
         private Stream Fetch(string resourceName)
         {
             var name = "Daltetia.Tune.Charting.Resources." + resourceName;
-            var res = GetType().Assembly.GetManifestResourceStream(name);
-            return res;
+            return GetType().Assembly.GetManifestResourceStream(name);
         }
     }
 }
