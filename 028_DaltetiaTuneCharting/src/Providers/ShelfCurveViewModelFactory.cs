@@ -403,8 +403,7 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 responseList.ForEach(r =>
                 {
-                    bool b = _allFreqResponses.Remove(r);
-                    if (b)
+                    if (_allFreqResponses.Remove(r))
                     {
                         isAltered = true;
                         r.Altered -= Response_Altered;
