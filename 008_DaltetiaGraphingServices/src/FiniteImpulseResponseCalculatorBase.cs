@@ -18,12 +18,12 @@ namespace Daltetia.Graphing.Services {
       var aCast = new Complex(1, 0);
       aCast *= complexResponse;
       // The result is clamped to ±1000 dB, so a zero magnitude (log of 0 is −∞) stays finite.
-      var num = 20 * System.Math.Log10(aCast.Modulus);
-      if (num < -1000)
-        num = -1000;
-      if (num > 1000)
-        num = 1000;
-      return num;
+      var decibels = 20 * System.Math.Log10(aCast.Modulus);
+      if (decibels < -1000)
+        decibels = -1000;
+      if (decibels > 1000)
+        decibels = 1000;
+      return decibels;
     }
     protected FiniteImpulseResponseCalculatorBase(ResponseFreqRangeCollection range) {
       Range = range;

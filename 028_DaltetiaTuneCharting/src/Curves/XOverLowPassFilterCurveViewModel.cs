@@ -102,7 +102,7 @@ namespace Daltetia.Tune.Charting.Curves
                 var isOut      = _rangePoint.Frequency >= _outFrequency;
 
                 // IsOut is raised only when its value flips, avoiding redundant repaints.
-                var flagToRepaint = ( _isOut != isOut );
+                var isOutChanged = ( _isOut != isOut );
 
                 _isOut                      = isOut;
                 // Keeps the dial cursor on the same index as the quantised frequency.
@@ -112,7 +112,7 @@ namespace Daltetia.Tune.Charting.Curves
 
                 RaisePropertyChanged();
 
-                if( flagToRepaint )
+                if( isOutChanged )
                 {
                     RaisePropertyChanged( nameof( IsOut ) );
                 }
@@ -200,9 +200,9 @@ namespace Daltetia.Tune.Charting.Curves
         {
             // Compares the exact value; the Frequency setter still ignores changes within the same
             // quantisation step.
-            var flagToRepaint = ( _frequency.Value != frequency );
+            var frequencyAltered = ( _frequency.Value != frequency );
 
-            if( flagToRepaint )
+            if( frequencyAltered )
             {
                 Frequency = frequency;
             }
