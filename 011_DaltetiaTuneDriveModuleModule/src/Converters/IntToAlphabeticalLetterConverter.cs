@@ -20,7 +20,7 @@ namespace Daltetia.TuneDriveModule.Module.Converters
             string identifier = string.Empty;
             // Integer division picks the first letter; the minus one shifts it so 26 maps to A,
             // not B.
-            if (index >= alphanumerics.Length) identifier += alphanumerics[(int)(index / alphanumerics.Length) - 1];
+            if (index >= alphanumerics.Length) identifier += alphanumerics[index / alphanumerics.Length - 1];
             identifier += alphanumerics[index % alphanumerics.Length];
 
             return identifier;
