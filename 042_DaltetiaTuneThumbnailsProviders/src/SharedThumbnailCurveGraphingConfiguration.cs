@@ -36,10 +36,10 @@ namespace Daltetia.Tune.Thumbnails.Providers
             var respRangeFactory = new ResponseFreqRangeCollectionFactory();
 
             var neededRespRanges =
-                respRangeFactory.Create(200, 96000d, 10, new int[] { 20000, 25590 }).ToList();
+                respRangeFactory.Create(EqLimits.ThumbnailStepCount, EqLimits.SampleRate, 10, new int[] { 20000, 25590 }).ToList();
 
             var neededEqRespRanges =
-                respRangeFactory.Create(250, 96000d, 10, new int[] { 25590 }).ToList();
+                respRangeFactory.Create(XoverLimits.ThumbnailStepCount, XoverLimits.SampleRate, 10, new int[] { 25590 }).ToList();
 
             // Only the first collection from each factory call is used.
             EqResponseRange = neededRespRanges[0];
