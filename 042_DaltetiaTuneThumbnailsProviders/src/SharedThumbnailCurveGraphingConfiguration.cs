@@ -38,12 +38,12 @@ namespace Daltetia.Tune.Thumbnails.Providers
             var neededRespRanges =
                 respRangeFactory.Create(EqLimits.ThumbnailStepCount, EqLimits.SampleRate, 10, new int[] { 20000, 25590 }).ToList();
 
-            var neededEqRespRanges =
+            var neededXoverRespRanges =
                 respRangeFactory.Create(XoverLimits.ThumbnailStepCount, XoverLimits.SampleRate, 10, new int[] { 25590 }).ToList();
 
             // Only the first collection from each factory call is used.
             EqResponseRange = neededRespRanges[0];
-            XoverResponseRange = neededEqRespRanges[0];
+            XoverResponseRange = neededXoverRespRanges[0];
         }
     }
 }
