@@ -72,7 +72,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
       var hpfHideEvalLtc = _hideEvaluatorFactory.CreateExport();
       hpfHideEvalLtc.Value.DeviceOemId = ((Daltetia.IO.IDevice)channel.Device).DeviceInfo.OemBrandId;
       hpfHideEvalLtc.Value.FetchState = () => new int[] { hpfHideFreq.Value, hpfHideShape.Value };
-      var highPassFroCalc = new XOverHighShelfResponseCalculator(hpfFreq, hpfHideFreq, hpfShape, hpfHideShape, 20.2, hpfResponse, responseFreqRange, coeffsCalculator, hpfHideEvalLtc);
+      var highPassFroCalc = new XOverHighShelfResponseCalculator(hpfFreq, hpfHideFreq, hpfShape, hpfHideShape, XoverCoefficientsCalculator.HighPassMinimumOffFrequency, hpfResponse, responseFreqRange, coeffsCalculator, hpfHideEvalLtc);
       // The low-pass calculator is anchored at the last, highest frequency of the plotted range.
       var lpfHideEvalLtc = _hideEvaluatorFactory.CreateExport();
       lpfHideEvalLtc.Value.DeviceOemId = hpfHideEvalLtc.Value.DeviceOemId;
