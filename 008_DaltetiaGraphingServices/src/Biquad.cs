@@ -46,8 +46,7 @@ namespace Daltetia.Graphing.Services {
     /// gain is in dB. For example, 6 dB sets a0 ≈ 1.995 and 0 dB sets a0 = 1.
     /// </summary>
     public Biquad Bypass( double gain ) {
-      var res = System.Math.Pow(10.0, gain / 20.0);
-      a0 = res;
+      a0 = System.Math.Pow(10.0, gain / 20.0);
       a1 = 0;
       a2 = 0;
 

@@ -18,7 +18,7 @@ namespace Daltetia.Tune.Charting.Providers
             {
                 var config = XmlFile.Deserialize<InputCurveColors>(stream);
                 // Throws if there is no current Application, as in tests or non-WPF hosts.
-                var res = System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                return System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     // GroupSigmaLine gets no highlighted brush, unlike every other input colour.
                     return new InputCurveBrushPallete
@@ -36,8 +36,6 @@ namespace Daltetia.Tune.Charting.Providers
                         HighOpacitySigmaLine = ToBrushHighOpacity(config.SigmaLine)
                     };
                 });
-
-                return res;
             }
         }
 
@@ -50,7 +48,7 @@ namespace Daltetia.Tune.Charting.Providers
             using (var stream = Fetch("output.curve.colors.xml"))
             {
                 var config = XmlFile.Deserialize<OutputCurveColors>(stream);
-                var ret = System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                return System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     return new OutputCurveBrushPallete
                     {
@@ -70,8 +68,6 @@ namespace Daltetia.Tune.Charting.Providers
                         HighOpacityXOvers = config.XOvers.OrderBy(i => i.Index).ToDictionary(k => k.Index, ToBrushHighOpacity)
                     };
                 });
-
-                return ret;
             }
         }
 
