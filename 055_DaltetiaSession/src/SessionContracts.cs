@@ -418,7 +418,7 @@ namespace Daltetia.Session
     {
         Task<NetSparkleUpdater.UpdateInfo> CheckForUpdatesAtUserRequest(bool ignoreSkippedVersions = false);
         Task RunLocalInstaller(string downloadFilePath);
-        void StartLoop(bool v1, bool v2);
+        void StartLoop(bool doInitialCheck, bool forceInitialCheck);
     }
 
     public interface ISplashWindowPositionProvider
