@@ -1,4 +1,5 @@
 using Daltetia.Data;
+using Daltetia.FullMode.Module.DdnProviders.Configuration;
 using System;
 using System.Collections.Generic;
 
@@ -31,7 +32,7 @@ namespace Daltetia.FullMode.Module.DdnProviders.Factories
         public override bool CanHandle(int objectNumber, int methodIndex)
         {
             // Only object 1 is accepted, and only for method indices listed in the table above.
-            return objectNumber == 1 && _methodFactories.ContainsKey(methodIndex);
+            return objectNumber == DdnConstants.ObjectNumbers.DeviceSettings && _methodFactories.ContainsKey(methodIndex);
         }
 
         /// <inheritdoc/>
