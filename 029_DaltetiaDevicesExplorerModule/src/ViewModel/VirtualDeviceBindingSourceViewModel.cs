@@ -18,7 +18,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel {
             ModelName = device.DeviceInfo.OemModelName;
             // The connection must implement ITcpipConnection; otherwise the cast yields null and
             // reading Address throws.
-            IPAddress = ((object)device.Connection as ITcpipConnection).Address.ToString();
+            IPAddress = (device.Connection as ITcpipConnection).Address.ToString();
         }
 
         public string Name { get; private set; }

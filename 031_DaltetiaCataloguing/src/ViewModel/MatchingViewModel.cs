@@ -652,7 +652,7 @@ namespace Daltetia.Cataloguing.ViewModel
             // Example: 2048×512 gives scale 0.5 and 1024×256, while 300×200 keeps scale 1 and is
             // unchanged. Sizes are truncated but never below 1, so 4000×1 gives 1024×1.
             double scale = System.Math.Min(1.0, (double)MaxScreenshotSide / System.Math.Max(width, height));
-            return ((int)System.Math.Max(1, (int)(width * scale)), (int)System.Math.Max(1, (int)(height * scale)));
+            return (System.Math.Max(1, (int)(width * scale)), System.Math.Max(1, (int)(height * scale)));
         }
 
         internal void SessionFileSelected(SessionModel model)

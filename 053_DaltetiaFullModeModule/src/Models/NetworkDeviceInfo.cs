@@ -25,7 +25,7 @@ namespace Daltetia.FullMode.Module.Models
 
             _deviceName = device.DeviceInfo?.DeviceName ?? "Unknown";
             _modelName = device.DeviceInfo?.OemModelName ?? "Unknown Model";
-            _deviceHandle = (uint)(device.DeviceInfo?.DeviceHandle ?? 0);
+            _deviceHandle = device.DeviceInfo?.DeviceHandle ?? 0;
             _firmwareVersion = device.DeviceInfo?.FirmwareVersion ?? 0;
             _isConnected = device.IsConnected();
             _isUnavailable = device.IsUnavailable;
