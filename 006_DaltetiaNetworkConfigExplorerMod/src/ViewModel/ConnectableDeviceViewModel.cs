@@ -48,8 +48,7 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
             {
                 // Each read builds a new Lazy, so the address is not cached between reads; callers
                 // must keep the returned instance to reuse its value.
-                Lazy<IPAddress> local = new(GetLocalInterfaceAddress);
-                return local;
+                return new Lazy<IPAddress>(GetLocalInterfaceAddress);
             }
         }
 

@@ -333,11 +333,9 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                 // Text is read in the session's current units and ambient temperature. It is
                 // converted to milliseconds, applied, then converted back, so the field shows the
                 // applied value rather than the raw text.
-                var num = _displayDelayTimeConverter.ConvertToMilliseconds(value,
+                DelayTime = _displayDelayTimeConverter.ConvertToMilliseconds(value,
                     CurrentSessionConfiguration.DelayDisplayUnits.ToString(),
                     CurrentSessionConfiguration.AmbientTemperature);
-
-                DelayTime = num;
 
                 // This reads DelayTime after the apply. In multi-select, _delayTimeSubject is one
                 // of the written delays, so the round trip reflects the value it now holds.
