@@ -532,12 +532,12 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
             var networkConnectionSessionInfo = _networkSessionInfoProvider.Fetch();
             var redHash = new HashSet<uint>(networkConnectionSessionInfo.GetNetworkRedList());
             var adapters = _networkInterfaces.Snapshot();
-            var tmp = adapters.SelectMany(a => a.Ipv4Networks, (nic, address) => new { nic, address })
+            var networksByRedListed = adapters.SelectMany(a => a.Ipv4Networks, (nic, address) => new { nic, address })
                 .ToLookup(a => redHash.Contains((uint)a.address.Address.Address));
             // The two command arguments are passed in the opposite order for connectable and
             // ignored networks.
-            var connectableList = tmp[false].Select(a => new ConnectableNetworkViewModel(a.nic, a.address, _cantExecuteCommand, _canExecuteCommand)).ToList();
-            var ignoreList = tmp[true].Select(a => new ConnectableNetworkViewModel(a.nic, a.address, _canExecuteCommand, _cantExecuteCommand)).ToList();
+            var connectableList = networksByRedListed[false].Select(a => new ConnectableNetworkViewModel(a.nic, a.address, _cantExecuteCommand, _canExecuteCommand)).ToList();
+            var ignoreList = networksByRedListed[true].Select(a => new ConnectableNetworkViewModel(a.nic, a.address, _canExecuteCommand, _cantExecuteCommand)).ToList();
 
             // Connectable networks appear in both the online and the available lists. Each list
             // always ends with its own unknown-adapter placeholder. The placeholder is the same

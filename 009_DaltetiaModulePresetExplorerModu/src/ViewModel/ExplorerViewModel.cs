@@ -218,9 +218,9 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
 
         }
 
-        private void SetInverseEnabled(bool obj)
+        private void SetInverseEnabled(bool isLoading)
         {
-            IsEnabled = !obj;
+            IsEnabled = !isLoading;
         }
 
         private void DriveModulePresetLoaded(System.Collections.Generic.IEnumerable<IDriveModule> enumerable)
