@@ -19,7 +19,7 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
         private bool _isSelected;
         private DeviceViewState _state;
         private readonly string _modelName;
-        private Muteall _mutleyAll;
+        private Muteall _muteAll;
         private object _selectedItem;
         private readonly IDevice _device;
         private readonly IEventAggregator _eventAggregator;
@@ -61,7 +61,7 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
 
 
         public MuteState MuteState => 
-            _mutleyAll.Value 
+            _muteAll.Value 
             ? MuteState.MuteAll
             : MuteState.StandardMuteOff;
 
@@ -91,9 +91,9 @@ namespace Daltetia.NetworkConfig.Explorer.Module.ViewModel
             _modelName = _device.DeviceInfo.OemModelName;
 
             // The layout must hold exactly one Muteall entity; Single throws on none or several.
-            _mutleyAll = device.Layout.UncategorizedEntities.OfType<Muteall>()?.Single();
+            _muteAll = device.Layout.UncategorizedEntities.OfType<Muteall>()?.Single();
 
-            _mutleyAll.PropertyChanged += (s, ea) =>
+            _muteAll.PropertyChanged += (s, ea) =>
             {
                 SafeGuiInvoker.TryInvoke( () => { RaisePropertyChanged( nameof( MuteState ) ); } );
             };

@@ -28,8 +28,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         private readonly OutputHideDelay _hideDelay;
         private readonly OutputHideGain _hideGain;
         private readonly OutputHidePolarity _hidePolarity;
-        private readonly OutputMute _mutley;
-        private readonly Muteall _mutleyAll;
+        private readonly OutputMute _mute;
+        private readonly Muteall _muteAll;
         private readonly InfoBandName _nameSubject;
         private readonly OutputPolarity _polaritySubject;
         private readonly OutputChannelTitleFormatter _titleFormatter;
@@ -89,11 +89,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             var nameRange = (EntityLegalRange)_nameSubject.Contraints;
             MaxNameLength = (int)nameRange.RealUpper;
 
-            _mutley = entityPicker.FetchOne<OutputMute>();
-            _mutley.PropertyChanged += Mutley_PropertyChanged;
+            _mute = entityPicker.FetchOne<OutputMute>();
+            _mute.PropertyChanged += Mute_PropertyChanged;
 
-            _mutleyAll = muteAll;
-            _mutleyAll.PropertyChanged += MutleyAll_PropertyChanged;
+            _muteAll = muteAll;
+            _muteAll.PropertyChanged += MuteAll_PropertyChanged;
 
             _polaritySubject = entityPicker.FetchOne<OutputPolarity>();
             _polaritySubject.PropertyChanged += PolaritySubject_PropertyChanged;
@@ -283,7 +283,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             }
             else
             {
-                _mutley.Value = value;
+                _mute.Value = value;
             }
         }
 
@@ -412,11 +412,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
         public int IsGainHidden => _hideGain.Value;
 
-        public bool IsMuteAll => _mutleyAll.Value;
+        public bool IsMuteAll => _muteAll.Value;
 
         public bool IsMuted
         {
-            get => _mutley.Value;
+            get => _mute.Value;
             set => ApplyMute(value);
         }
 
@@ -434,8 +434,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             // is the channel Active.
             get
             {
-                if (_mutley.Value) return MuteState.StandardMuteOn;
-                if (_mutleyAll.Value) return MuteState.MuteAll;
+                if (_mute.Value) return MuteState.StandardMuteOn;
+                if (_muteAll.Value) return MuteState.MuteAll;
                 return MuteState.StandardMuteOff;
             }
         }
@@ -504,13 +504,13 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             RaisePropertyChanged(nameof(Polarity));
         }
 
-        private void MutleyAll_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void MuteAll_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(IsMuteAll));
             RaisePropertyChanged(nameof(MuteState));
         }
 
-        private void Mutley_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Mute_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(IsMuted));
             RaisePropertyChanged(nameof(MuteState));
@@ -558,8 +558,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     _hideGain.PropertyChanged -= HideGain_PropertyChanged;
                     _hideDelay.PropertyChanged -= HideDelay_PropertyChanged;
                     _nameSubject.PropertyChanged -= NameSubject_PropertyChanged;
-                    _mutley.PropertyChanged -= Mutley_PropertyChanged;
-                    _mutleyAll.PropertyChanged -= MutleyAll_PropertyChanged;
+                    _mute.PropertyChanged -= Mute_PropertyChanged;
+                    _muteAll.PropertyChanged -= MuteAll_PropertyChanged;
                     _polaritySubject.PropertyChanged -= PolaritySubject_PropertyChanged;
                     _gainSubject.PropertyChanged -= GainSubject_PropertyChanged;
                     CurrentSessionConfiguration.StaticPropertyChanged -= SessionPropertyChanged;

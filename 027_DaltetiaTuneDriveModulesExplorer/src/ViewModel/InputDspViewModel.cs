@@ -35,8 +35,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
         private readonly InputHideGain _hideGain;
         private readonly InputHidePolarity _hidePolarity;
         private readonly DelegateCommand _loadedCommand;
-        private readonly InputMute _mutley;
-        private readonly Muteall _mutleyAll;
+        private readonly InputMute _mute;
+        private readonly Muteall _muteAll;
         private readonly BandInfoPath _nameSubject;
         private readonly InputPolarity _polaritySubject;
         private readonly ISmoothedMeterLevel _smoothedGainMeter;
@@ -88,10 +88,10 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             MaxNameLength = (int)namingLegalRange.RealUpper;
             _nameSubject.PropertyChanged += NameSubject_PropertyChanged;
             // Mute
-            _mutley = provider.FetchOne<InputMute>();
-            _mutley.PropertyChanged += Mutley_PropertyChanged;
-            _mutleyAll = muteAll;
-            _mutleyAll.PropertyChanged += MutleyAll_PropertyChanged;
+            _mute = provider.FetchOne<InputMute>();
+            _mute.PropertyChanged += Mute_PropertyChanged;
+            _muteAll = muteAll;
+            _muteAll.PropertyChanged += MuteAll_PropertyChanged;
             // Hide Polarity
             _hidePolarity = provider.FetchOne<InputHidePolarity>();
             _hidePolarity.PropertyChanged += HidePolarity_PropertyChanged;
@@ -283,7 +283,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                 return;
             }
 
-            _mutley.Value = value;
+            _mute.Value = value;
         }
 
         private void ApplyPolarity(bool value)
@@ -486,7 +486,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
         public bool IsMuted
         {
-            get => _mutley.Value;
+            get => _mute.Value;
             set => ApplyMute(value);
         }
 
@@ -681,12 +681,12 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
             SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(Name)), true);
         }
 
-        private void MutleyAll_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void MuteAll_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             SafeGuiInvoker.TryInvoke(() => RaisePropertyChanged(nameof(MuteState)), true);
         }
 
-        private void Mutley_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Mute_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             SafeGuiInvoker.TryInvoke(() =>
             {
@@ -763,8 +763,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
                     Module.GroupContribution.MuteChanged -= Contribution_MuteChanged;
                     Module.GroupContribution.Withdrawn -= Contribution_Withdrawn;
                     _nameSubject.PropertyChanged -= NameSubject_PropertyChanged;
-                    _mutley.PropertyChanged -= Mutley_PropertyChanged;
-                    _mutleyAll.PropertyChanged -= MutleyAll_PropertyChanged;
+                    _mute.PropertyChanged -= Mute_PropertyChanged;
+                    _muteAll.PropertyChanged -= MuteAll_PropertyChanged;
                     _hidePolarity.PropertyChanged -= HidePolarity_PropertyChanged;
                     _hideGain.PropertyChanged -= HideGain_PropertyChanged;
                     _hideDelay.PropertyChanged -= HideDelay_PropertyChanged;

@@ -36,8 +36,8 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 		private readonly OutputHideGain _hideGain;
 		private readonly OutputHidePolarity _hidePolarity;
 		private readonly DriverImpedance _impedanceModel;
-		private readonly OutputMute _mutley;
-		private readonly Muteall _mutleyAll;
+		private readonly OutputMute _mute;
+		private readonly Muteall _muteAll;
 		private readonly InfoBandName _nameSubject;
 		private readonly OutputPolarity _polaritySubject;
 		private readonly OutputChannelTitleFormatter _titleFormatter;
@@ -100,12 +100,12 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 			// truncated to an int.
 			MaxNameLength = (int)range.RealUpper;
 
-			_mutley = factory.FetchOne<OutputMute>();
-			_mutley.PropertyChanged += Mutley_PropertyChanged;
+			_mute = factory.FetchOne<OutputMute>();
+			_mute.PropertyChanged += Mute_PropertyChanged;
 
 			// _muteAll handled by injected model
-			_mutleyAll = muteAll;
-			_mutleyAll.PropertyChanged += MutleyAll_PropertyChanged;
+			_muteAll = muteAll;
+			_muteAll.PropertyChanged += MuteAll_PropertyChanged;
 
 			_polaritySubject = factory.FetchOne<OutputPolarity>();
 			_polaritySubject.PropertyChanged += PolaritySubject_PropertyChanged;
@@ -313,7 +313,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 			}
 			else
 			{
-				_mutley.Value = value;
+				_mute.Value = value;
 			}
 		}
 
@@ -416,11 +416,11 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 		public bool IsVxLimiterActive { get; private set; }
 		public int IsDelayHidden => _hideDelay.Value;
 		public int IsGainHidden => _hideGain.Value;
-		public bool IsMuteAll => _mutleyAll.Value;
+		public bool IsMuteAll => _muteAll.Value;
 
 		public bool IsMuted
 		{
-			get => _mutley.Value;
+			get => _mute.Value;
 			set => ApplyMute(value);
 		}
 
@@ -433,7 +433,7 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 		/// <summary>
 		/// A channel's own mute takes precedence over mute-all when reporting the state.
 		/// </summary>
-		public MuteState MuteState => IsMuted ? MuteState.StandardMuteOn : _mutleyAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
+		public MuteState MuteState => IsMuted ? MuteState.StandardMuteOn : _muteAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
 
 		public string Name
 		{
@@ -465,13 +465,13 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 
 		public IProtectionMeterObserver DriverProtectMeter { get; }
 
-		private void MutleyAll_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
+		private void MuteAll_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
 		{
 			RaisePropertyChanged(nameof(IsMuteAll));
 			RaisePropertyChanged(nameof(MuteState));
 		});
 
-		private void Mutley_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
+		private void Mute_PropertyChanged(object sender, PropertyChangedEventArgs e) => SafeGuiInvoker.TryInvoke(() =>
 		{
 			RaisePropertyChanged(nameof(IsMuted));
 			RaisePropertyChanged(nameof(MuteState));
@@ -542,10 +542,10 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.ViewModel
 					_ampClipping.PropertyChanged -= _ampClippingChangedHandler;
 					_hidePolarity.PropertyChanged -= HidePolarity_PropertyChanged;
 					_hideGain.PropertyChanged -= HideGain_PropertyChanged;
-					_mutley.PropertyChanged -= Mutley_PropertyChanged;
+					_mute.PropertyChanged -= Mute_PropertyChanged;
 					_hideDelay.PropertyChanged -= HideDelay_PropertyChanged;
 					_nameSubject.PropertyChanged -= NameSubject_PropertyChanged;
-					_mutleyAll.PropertyChanged -= MutleyAll_PropertyChanged;
+					_muteAll.PropertyChanged -= MuteAll_PropertyChanged;
 					_polaritySubject.PropertyChanged -= PolaritySubject_PropertyChanged;
 					_gainSubject.PropertyChanged -= GainSubject_PropertyChanged;
 					_delayTimeSubject.PropertyChanged -= DelayTimeSubject_PropertyChanged;

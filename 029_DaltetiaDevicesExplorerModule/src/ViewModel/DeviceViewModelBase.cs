@@ -46,8 +46,8 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
         private DeviceViewState _state;
         private bool _isSelected;
         private bool _isDisposed;
-        private Muteall _mutleyAll;
-        private PropertyChangedEventHandler _mutleyAllPropertyChangedHandler;
+        private Muteall _muteAll;
+        private PropertyChangedEventHandler _muteAllPropertyChangedHandler;
         private DriveModuleDisplayChoice _displayChoice;
         private string _rackLocation;
         private string _rackPosition;
@@ -304,7 +304,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
         public string ModelName => _modelName;
 
-        public MuteState MuteState => _mutleyAll?.Value == true ? MuteState.StandardMuteOn : MuteState.StandardMuteOff;
+        public MuteState MuteState => _muteAll?.Value == true ? MuteState.StandardMuteOn : MuteState.StandardMuteOff;
 
         /// <summary>
         /// Public setter, protected getter: callers hand in a device but read it back only through
@@ -418,21 +418,21 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     _deviceIdRackLocationEntity.PropertyChanged += DeviceRackLocationChanged;
                 }
 
-                if ((_mutleyAll != null) && (_mutleyAllPropertyChangedHandler != null))
+                if ((_muteAll != null) && (_muteAllPropertyChangedHandler != null))
                 {
-                    _mutleyAll.PropertyChanged -= _mutleyAllPropertyChangedHandler;
+                    _muteAll.PropertyChanged -= _muteAllPropertyChangedHandler;
                 }
 
                 // When a layout exists it must hold exactly one Muteall entity; Single throws if
                 // there are none or several.
-                _mutleyAll = value.Layout?.UncategorizedEntities.OfType<Muteall>().Single();
-                if (_mutleyAll != null)
+                _muteAll = value.Layout?.UncategorizedEntities.OfType<Muteall>().Single();
+                if (_muteAll != null)
                 {
                     // The handler is kept in a field so the same delegate instance can be removed
                     // on the next device or in Dispose.
-                    _mutleyAllPropertyChangedHandler = (s, ea) =>
+                    _muteAllPropertyChangedHandler = (s, ea) =>
                         SafeGuiInvoker.TryInvoke(() => { RaisePropertyChanged(nameof(MuteState)); });
-                    _mutleyAll.PropertyChanged += _mutleyAllPropertyChangedHandler;
+                    _muteAll.PropertyChanged += _muteAllPropertyChangedHandler;
                 }
             }
         }
@@ -618,10 +618,10 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                     if (_deviceIdRackLocationEntity != null)
                         _deviceIdRackLocationEntity.PropertyChanged -= DeviceRackLocationChanged;
 
-                    if (_mutleyAll != null && _mutleyAllPropertyChangedHandler != null)
+                    if (_muteAll != null && _muteAllPropertyChangedHandler != null)
                     {
-                        _mutleyAll.PropertyChanged -= _mutleyAllPropertyChangedHandler;
-                        _mutleyAllPropertyChangedHandler = null;
+                        _muteAll.PropertyChanged -= _muteAllPropertyChangedHandler;
+                        _muteAllPropertyChangedHandler = null;
                     }
                     _rackLocationNameMapProvider.NamesUpdated -= RackLocationDisplayNameUpdated;
                 }

@@ -35,8 +35,8 @@ namespace Daltetia.Cataloguing.ViewModel
         private DeviceViewState                 _state;
         private bool                            _isSelected;
         private bool                            _isDisposed;
-        private Muteall                         _mutleyAll;
-        private PropertyChangedEventHandler     _mutleyAllPropertyChangedHandler;
+        private Muteall                         _muteAll;
+        private PropertyChangedEventHandler     _muteAllPropertyChangedHandler;
         private bool _isVirtualDevice;
 
         #region Constructor
@@ -157,9 +157,9 @@ namespace Daltetia.Cataloguing.ViewModel
 
         public MuteState MuteState
         {
-            // Reads _mutleyAll without a null check; it is meaningful only after a Device with a
+            // Reads _muteAll without a null check; it is meaningful only after a Device with a
             // Muteall entity has been assigned.
-            get => _mutleyAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
+            get => _muteAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
         }
 
         /// <summary>
@@ -272,15 +272,15 @@ namespace Daltetia.Cataloguing.ViewModel
 
                 // The handler is recreated on every assignment, so the previous instance must be
                 // detached using the stored reference.
-                if (_mutleyAll != null && _mutleyAllPropertyChangedHandler != null)
-                    _mutleyAll.PropertyChanged -= _mutleyAllPropertyChangedHandler;
+                if (_muteAll != null && _muteAllPropertyChangedHandler != null)
+                    _muteAll.PropertyChanged -= _muteAllPropertyChangedHandler;
 
                 // SingleOrDefault throws if the layout holds more than one Muteall entity; with
                 // none, the field stays null.
-                _mutleyAll = value.Layout.UncategorizedEntities.
+                _muteAll = value.Layout.UncategorizedEntities.
                              OfType<Muteall>().
                              SingleOrDefault();
-                _mutleyAllPropertyChangedHandler = (s, ea) =>
+                _muteAllPropertyChangedHandler = (s, ea) =>
                 {
                     SafeGuiInvoker.TryInvoke(() =>
                     {
@@ -288,8 +288,8 @@ namespace Daltetia.Cataloguing.ViewModel
                     });
                 };
 
-                if (_mutleyAll != null)
-                    _mutleyAll.PropertyChanged += _mutleyAllPropertyChangedHandler;
+                if (_muteAll != null)
+                    _muteAll.PropertyChanged += _muteAllPropertyChangedHandler;
             }
         }
 
@@ -458,10 +458,10 @@ namespace Daltetia.Cataloguing.ViewModel
             if (_deviceIdRackLocationEntity != null)
                 _deviceIdRackLocationEntity.PropertyChanged -= DeviceRackLocationChanged;
 
-            if (_mutleyAll != null && _mutleyAllPropertyChangedHandler != null)
+            if (_muteAll != null && _muteAllPropertyChangedHandler != null)
             {
-                _mutleyAll.PropertyChanged -= _mutleyAllPropertyChangedHandler;
-                _mutleyAllPropertyChangedHandler = null;
+                _muteAll.PropertyChanged -= _muteAllPropertyChangedHandler;
+                _muteAllPropertyChangedHandler = null;
             }
 
             _isDisposed = true;
