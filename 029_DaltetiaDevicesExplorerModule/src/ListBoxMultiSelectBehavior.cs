@@ -59,9 +59,9 @@ namespace Daltetia.Devices.Explorer.Module
                         // A new list is built on each change, so the command keeps its own
                         // snapshot that later selection changes do not alter.
                         List<DeviceViewModelBase> result = new List<DeviceViewModelBase>();
-                        foreach (Object tmp in AssociatedObject.SelectedItems)
+                        foreach (Object selectedItem in AssociatedObject.SelectedItems)
                         {
-                            result.Add((DeviceViewModelBase)tmp);
+                            result.Add((DeviceViewModelBase)selectedItem);
                         }
                         MultipleItemsSelectedCommand.Execute(result);
                     }
