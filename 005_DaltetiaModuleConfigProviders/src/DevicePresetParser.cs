@@ -180,7 +180,7 @@ namespace Daltetia.ModuleConfig.Providers
                                 {
                                     MethodNumber = methodNumber,
                                     ObjectNumber = (uint)parsedObjectNo,
-                                    Value = isBlob ? byteValue : (object)methodValue
+                                    Value = isBlob ? byteValue : methodValue
                                 });
                             }
                         }

@@ -169,7 +169,7 @@ namespace Daltetia.ModuleConfig.Providers
             var shelfPoints = new System.Collections.ObjectModel.Collection<ShelfEqPoint>();
             foreach (var lowShelfParam in lowShelfParams)
             {
-                var lowShelfParamEntities = new EntityPickerProvider(((EntityGroupBase)lowShelfParam).Values);
+                var lowShelfParamEntities = new EntityPickerProvider(lowShelfParam.Values);
                 shelfPoints.Add(new ShelfEqPoint
                 {
                     Id = lowShelfParam.Index,
@@ -292,7 +292,7 @@ namespace Daltetia.ModuleConfig.Providers
             var highShelfPoints = new System.Collections.ObjectModel.Collection<ShelfEqPoint>();
             foreach (var highShelfParam in channel.EqCurveParameters.OfType<HighShelfEqParameters>())
             {
-                var highShelfParamEntities = new EntityPickerProvider(((EntityGroupBase)highShelfParam).Values);
+                var highShelfParamEntities = new EntityPickerProvider(highShelfParam.Values);
                 highShelfPoints.Add(new ShelfEqPoint
                 {
                     Id = highShelfParam.Index,
@@ -309,7 +309,7 @@ namespace Daltetia.ModuleConfig.Providers
             var lowShelfPoints = new System.Collections.ObjectModel.Collection<ShelfEqPoint>();
             foreach (var lowShelfParam in channel.EqCurveParameters.OfType<LowShelfEqParameters>())
             {
-                var lowShelfParamEntities = new EntityPickerProvider(((EntityGroupBase)lowShelfParam).Values);
+                var lowShelfParamEntities = new EntityPickerProvider(lowShelfParam.Values);
                 lowShelfPoints.Add(new ShelfEqPoint
                 {
                     Id = lowShelfParam.Index,
@@ -326,7 +326,7 @@ namespace Daltetia.ModuleConfig.Providers
             var firPoints = new System.Collections.ObjectModel.Collection<OutputFirEqPoint>();
             foreach (var firParam in channel.EqCurveParameters.OfType<OutputFirEqParameters>())
             {
-                var firParamEntities = new EntityPickerProvider(((EntityGroupBase)firParam).Values);
+                var firParamEntities = new EntityPickerProvider(firParam.Values);
                 firPoints.Add(new OutputFirEqPoint
                 {
                     Index = firParam.Index,

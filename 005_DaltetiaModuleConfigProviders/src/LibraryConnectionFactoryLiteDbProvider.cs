@@ -139,7 +139,7 @@ namespace Daltetia.ModuleConfig.Providers
                 {
 					var ex = new DriveModuleLibraryException(SkyResources.LibraryInfoDocMissing);
 					var fi = new FileInfo(filename);
-					exportLifetimeContext.Value.Append(fi, (Exception)ex, "file");
+					exportLifetimeContext.Value.Append(fi, ex, "file");
 					ex.Data.Add(SkyResources.CollectionName, SkyResources.UserLibraryInfo);
 					throw ex;
 				}
@@ -173,7 +173,7 @@ namespace Daltetia.ModuleConfig.Providers
                 {
 					var ex = new DriveModuleLibraryException(SkyResources.LibraryInfoDocMissing);
 					var fi = new FileInfo(filename);
-					exportLifetimeContext.Value.Append(fi, (Exception)ex, "file");
+					exportLifetimeContext.Value.Append(fi, ex, "file");
 					ex.Data.Add(SkyResources.CollectionName, SkyResources.MasterLibraryInfo);
 					throw ex;
 				}

@@ -108,7 +108,7 @@ namespace Daltetia.IO.File.Providers
                     Method = item.MethodNumber,
                     Layer = item.LayerNumber,
                     Object = item.ObjectNumber,
-                    ValueGarsanix = (int)item.GarsanixScalarValue
+                    ValueGarsanix = item.GarsanixScalarValue
                 }); ;
             }
 
