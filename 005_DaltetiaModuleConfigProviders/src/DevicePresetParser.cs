@@ -73,11 +73,11 @@ namespace Daltetia.ModuleConfig.Providers
                     var version = _reverseEndian.Parse(reader.ReadInt16());
                     var oemNameBytes = reader.ReadBytes(12);
                     var oemName = Encoding.UTF8.GetString(oemNameBytes);
-                    var flag = reader.ReadByte();
+                    var flags = reader.ReadByte();
                     var spare = reader.ReadByte();
-                    trace.AppendLine(string.Format("Preset Header Info: Model: {0}, Version: {1}, OemName: {2}, Flags: {3}, Spare: {4}", model, version, oemName, flag, spare));
+                    trace.AppendLine(string.Format("Preset Header Info: Model: {0}, Version: {1}, OemName: {2}, Flags: {3}, Spare: {4}", model, version, oemName, flags, spare));
 
-                    if ((flag & HasChecksum) != 0)
+                    if ((flags & HasChecksum) != 0)
                     {
                         //check the CheckSum
                         var readCheckSum = presetBlob[presetBlob.Length - 1];
@@ -192,7 +192,7 @@ namespace Daltetia.ModuleConfig.Providers
                     {
                         Items =  garsanixObjectList,
                         OutputCount =  pathCount - 1, //whe deduct input stream
-                        Flags = flag,
+                        Flags = flags,
                         Spare = spare,
                         OemName = oemName
                     };

@@ -703,9 +703,9 @@ namespace Daltetia.ModuleConfig.Providers
         public RootFolder RevertFolderTreeTo(int id)
         {
             AssertPowerUser();
-            var procider = new RevertCurrentFolderTreeToProvider();
+            var provider = new RevertCurrentFolderTreeToProvider();
             
-            procider.Execute(_connection, id);
+            provider.Execute(_connection, id);
             var ret = this.FetchFolderTree();
             return ret;
         }

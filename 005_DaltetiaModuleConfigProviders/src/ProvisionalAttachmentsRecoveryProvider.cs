@@ -159,9 +159,9 @@ namespace Daltetia.ModuleConfig.Providers
                 {
                     case PresetAttachmentType.TextNote:
                         var note = provisionalNoteAttachment.First(i => i.Subject.Id == item.latest.Id);
-                        var item2 = _connection.PresetNoteAttachments.FindById(note.Subject.ResourceId);
-                        item2.Content = note.Content;
-                        _connection.PresetNoteAttachments.Update(item2);
+                        var storedNote = _connection.PresetNoteAttachments.FindById(note.Subject.ResourceId);
+                        storedNote.Content = note.Content;
+                        _connection.PresetNoteAttachments.Update(storedNote);
                         break;
                     default:
                         throw new NotImplementedException();
