@@ -391,8 +391,8 @@
                           {
                               // Each document is mapped separately. A corrupt one is logged by its
                               // _id and skipped, and the others are still returned.
-                              var obj = BsonMapper.Global.ToObject<DeviceInfoState>(doc);
-                              devices.Add(obj);
+                              var deviceState = BsonMapper.Global.ToObject<DeviceInfoState>(doc);
+                              devices.Add(deviceState);
                           }
                           catch (Exception ex)
                           {
