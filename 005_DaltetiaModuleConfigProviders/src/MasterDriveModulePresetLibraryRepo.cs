@@ -258,8 +258,7 @@ namespace Daltetia.ModuleConfig.Providers
         {
             get
             {
-                var count = _connection.ProvisionalPresets.Count(i => i.IsAltered);
-                return count;
+                return _connection.ProvisionalPresets.Count(i => i.IsAltered);
             }
         }
 
@@ -706,8 +705,7 @@ namespace Daltetia.ModuleConfig.Providers
             var provider = new RevertCurrentFolderTreeToProvider();
             
             provider.Execute(_connection, id);
-            var ret = this.FetchFolderTree();
-            return ret;
+            return this.FetchFolderTree();
         }
 
         /// <summary>

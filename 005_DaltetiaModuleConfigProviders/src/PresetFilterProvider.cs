@@ -51,8 +51,7 @@ namespace Daltetia.ModuleConfig.Providers
 
             RemoveUnusedPresetInfo(conn, presets.Select(a => a.Id).ToArray());
 
-            bool outcome = UpdateRelatedCollections(conn, folders, rootFolderLiteDb, rootFolder);
-            return outcome;
+            return UpdateRelatedCollections(conn, folders, rootFolderLiteDb, rootFolder);
         }
 
         /// <summary>
@@ -112,8 +111,7 @@ namespace Daltetia.ModuleConfig.Providers
             // makes the cast throw.
             PresetLibraryManuscript castManuscript = (PresetLibraryManuscript)manuscript;
 
-            LiteDB.ILiteDatabase conn = castManuscript.Connection;
-            return conn;
+            return castManuscript.Connection;
         }
 
         /// <summary>
@@ -122,8 +120,7 @@ namespace Daltetia.ModuleConfig.Providers
         private static RootFolder CreateNewRoot(LiteDB.ILiteDatabase conn, LiteDB.ILiteCollection<RootFolderLiteDb> rootFolderCollection, RootFolderLiteDb rootFolderLiteDb)
         {
             RootFolder folder1 = Serialize.DeserializeRootFolder(rootFolderLiteDb.Folders);
-            RootFolder rootFolder = new RootFolder() { Name = folder1.Name };
-            return rootFolder;
+            return new RootFolder() { Name = folder1.Name };
         }
 
         /// <summary>

@@ -20,8 +20,7 @@ namespace Daltetia.ModuleConfig.Providers
 			}
 
 			var converter	= new PresetConverter();
-			var config		= converter.ToExternalPreset(match, connection);
-			return config;
+			return converter.ToExternalPreset(match, connection);
 		}
 	}
 }

@@ -22,8 +22,7 @@ namespace Daltetia.ModuleConfig.Providers
 				throw err;
 			}
 
-			var folders		= Deserialize(match);
-			return folders;
+			return Deserialize(match);
 		}
 
 		/// <summary>Retrieve user library info from the persistence store.</summary>
@@ -59,8 +58,7 @@ namespace Daltetia.ModuleConfig.Providers
 		{
 			var collDoc		= connection.GetCollection<RootFolderLiteDb>(Resources.FolderStructureCollection);
 			RootFolderLiteDb match	= collDoc.FindById(1); // Retrieve the only record there is.
-			var folders		= Deserialize(match);
-			return folders;
+			return Deserialize(match);
 		}
 
 		/// <summary>Retrieve user library info from the persistence store.</summary>

@@ -77,8 +77,7 @@ namespace Daltetia.ModuleConfig.Providers
 			get
 			{
 				// Counts only drafts flagged as altered, not every provisional record.
-				int nacent = _connection.ProvisionalPresets.Count(i => i.IsAltered);
-				return nacent;
+				return _connection.ProvisionalPresets.Count(i => i.IsAltered);
 			}
 		}
 
@@ -90,8 +89,7 @@ namespace Daltetia.ModuleConfig.Providers
 		public IDriveModuleLibraryPreset FetchById(int id)
 		{
 			RetrieveDriveModulePresetProvider r = new RetrieveDriveModulePresetProvider();
-			DriveModuleLibraryPreset d = r.Fetch(_connection, id);
-			return d;
+			return r.Fetch(_connection, id);
 		}
 
 		public RootFolder FetchFolderTree()
@@ -119,8 +117,7 @@ namespace Daltetia.ModuleConfig.Providers
 			}
 
 			InsertDriveModulePresetProvider op = new InsertDriveModulePresetProvider();
-			IDriveModuleLibraryPreset inserted = op.Insert(_connection, config);
-			return inserted;
+			return op.Insert(_connection, config);
 		}
 
 		public void Update(RootFolder folder)
