@@ -119,8 +119,8 @@ namespace Daltetia.ModuleConfig.Providers
         /// </summary>
         private static RootFolder CreateNewRoot(LiteDB.ILiteDatabase conn, LiteDB.ILiteCollection<RootFolderLiteDb> rootFolderCollection, RootFolderLiteDb rootFolderLiteDb)
         {
-            RootFolder folder1 = Serialize.DeserializeRootFolder(rootFolderLiteDb.Folders);
-            return new RootFolder() { Name = folder1.Name };
+            RootFolder oldRoot = Serialize.DeserializeRootFolder(rootFolderLiteDb.Folders);
+            return new RootFolder() { Name = oldRoot.Name };
         }
 
         /// <summary>
