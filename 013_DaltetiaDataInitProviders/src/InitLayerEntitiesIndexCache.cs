@@ -67,8 +67,7 @@ namespace Daltetia.Data.Init.Providers
         private Stream Fetch(string resourceName)
         {
             var name = typeof(InitLayerEntitiesIndexCache).Namespace + ".Resources." + resourceName;
-            var stream = GetType().Assembly.GetManifestResourceStream(name);
-            return stream;
+            return GetType().Assembly.GetManifestResourceStream(name);
         }
     }
 }

@@ -84,8 +84,7 @@ namespace Daltetia.Data.Init.Providers
         internal Stream Fetch(string resourceName)
         {
             var name = typeof(InitialiseDeviceEntityProvider).Namespace + ".Resources." + resourceName;
-            var stream = GetType().Assembly.GetManifestResourceStream(name);
-            return stream;
+            return GetType().Assembly.GetManifestResourceStream(name);
         }
     }
 }
