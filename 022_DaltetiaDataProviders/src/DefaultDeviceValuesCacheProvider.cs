@@ -115,8 +115,7 @@ namespace Daltetia.Data.Providers
                 {
                     var deviceModel = model.Value.Create(modelNumber, interfaceNumber, danteCardInstalled);
                     initializer.Value.Parse(modelNumber, interfaceNumber, deviceModel.AllEntities);
-                    var values = new DeviceInitialValues(deviceModel);
-                    return values;
+                    return new DeviceInitialValues(deviceModel);
                 }
             }
         }

@@ -122,8 +122,7 @@ namespace Daltetia.Data.Providers
             {
                 using (GZipStream gz = new GZipStream(zm, CompressionMode.Decompress))
                 {
-                    var res = XmlFile.Deserialize<List<T>>(gz);
-                    return res;
+                    return XmlFile.Deserialize<List<T>>(gz);
                 }
             }
         }

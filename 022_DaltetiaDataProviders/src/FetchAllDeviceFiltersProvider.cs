@@ -73,8 +73,7 @@ namespace Daltetia.Data.Providers
 
             public int GetHashCode(ISupportedFilter obj)
             {
-                var xor = obj.Name.GetHashCode() ^ obj.Group.GetHashCode() ^ obj.DeviceValue.GetHashCode();
-                return xor;
+                return obj.Name.GetHashCode() ^ obj.Group.GetHashCode() ^ obj.DeviceValue.GetHashCode();
             }
         }
     }

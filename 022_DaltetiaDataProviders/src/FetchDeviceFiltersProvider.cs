@@ -14,8 +14,7 @@ namespace Daltetia.Data.Providers
         {
             var path = string.Format("Daltetia.Data.Providers.Resources.device.filters.{0}.{1}.gz", modelNumber,
                 interfaceNumber);
-            var filters = FetchCompressedResource.Fetch<DeviceSupportedFilters>(path);
-            return filters;
+            return FetchCompressedResource.Fetch<DeviceSupportedFilters>(path);
         }
     }
 }

@@ -79,8 +79,7 @@ namespace Daltetia.Data.Providers
                     return _maxValue;
                 }
 
-                var result = _quantisedSequence.First(i => i.Value >= value);
-                return result;
+                return _quantisedSequence.First(i => i.Value >= value);
             }
         }
 

@@ -30,8 +30,7 @@ namespace Daltetia.Data.Providers
                     {
                         // Assumes the assembly name equals the namespace. Type.GetType returns
                         // null when no such type is found.
-                        var typeResult = Type.GetType(typeNamespace + "." + typeName + "," + typeNamespace);
-                        return typeResult;
+                        return Type.GetType(typeNamespace + "." + typeName + "," + typeNamespace);
                     }
                     break;
             }

@@ -84,8 +84,7 @@ namespace Daltetia.Data.Providers
         public Stream Fetch(string resourceName)
         {
             string assemblyNamespacePath = "Daltetia.Data.Providers.Resources." + resourceName;
-            Stream result = GetType().Assembly.GetManifestResourceStream(assemblyNamespacePath);
-            return result;
+            return GetType().Assembly.GetManifestResourceStream(assemblyNamespacePath);
         }
     }
 }
