@@ -12,8 +12,7 @@ namespace Daltetia.IO.File.Providers
             // Names resolve under a fixed namespace prefix. GetManifestResourceStream returns null
             // when no resource matches.
             string fullResourceName = "Daltetia.IO.File.Providers" + ".Resources." + resourceName;
-            Stream imageStream = GetType().Assembly.GetManifestResourceStream(fullResourceName);
-            return imageStream;
+            return GetType().Assembly.GetManifestResourceStream(fullResourceName);
         }
     }
 }

@@ -169,8 +169,7 @@ namespace Daltetia.IO.File.Providers
                 actionItems.Add(item);
             }
 
-            IDeviceBulkUpdateAdapter ret = new DeviceBulkUpdateAdapter(destinationDevice, actionItems);
-            return ret;
+            return new DeviceBulkUpdateAdapter(destinationDevice, actionItems);
         }
     }
 }
