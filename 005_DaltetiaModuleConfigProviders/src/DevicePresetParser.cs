@@ -157,7 +157,7 @@ namespace Daltetia.ModuleConfig.Providers
                                 // output block) carry binary values even without bit 7.
                                 if ((methodNumber == 0x02 || methodNumber == 0x00)
                                     && ((parsedObjectNo - 172) % 25 == 0)
-                                    && parsedObjectNo > 170)
+                                    && parsedObjectNo > outputStartObject)
                                 {
                                     isBlob = true;
                                 }
