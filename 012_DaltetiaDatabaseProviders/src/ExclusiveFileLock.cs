@@ -10,7 +10,7 @@ namespace Daltetia.Database.Providers
     internal sealed class ExclusiveFileLock : IDisposable
     {
         private readonly FileInfo _info;
-        private FileStream _treasure;
+        private FileStream _lockedStream;
 
         public ExclusiveFileLock(FileInfo info)
         {
@@ -28,22 +28,22 @@ namespace Daltetia.Database.Providers
         /// </summary>
         public void Unlock()
         {
-            if (_treasure != null)
+            if (_lockedStream != null)
             {
-                _treasure.Dispose();
-                _treasure = null;
+                _lockedStream.Dispose();
+                _lockedStream = null;
             }
         }
 
         public void Lock()
         {
-            if (_treasure != null)
+            if (_lockedStream != null)
             {
                 // A second Lock without Unlock throws rather than opening another handle.
                 throw new System.UnauthorizedAccessException(
                     "Exclusive Lock already applied " + "on " + _info.FullName);
             }
-            _treasure = File.Open(_info.FullName, FileMode.Open, FileAccess.Read, FileShare.None);
+            _lockedStream = File.Open(_info.FullName, FileMode.Open, FileAccess.Read, FileShare.None);
         }
     }
 }
