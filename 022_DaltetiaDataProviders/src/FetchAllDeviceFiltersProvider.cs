@@ -34,14 +34,14 @@ namespace Daltetia.Data.Providers
         {
 
             // The first device seeds each set; an empty master list makes First throw.
-            var item0I = _resources.DeviceMasterList.First();
+            var firstDevice = _resources.DeviceMasterList.First();
             using (var filtersProvider = _filtersProviderFactory.CreateExport())
             {
 
-                var filters0 = filtersProvider.Value.Fetch(item0I.ModelNumber, item0I.InterfaceNumber);
-                IEnumerable<ISupportedFilter> commonInputHighPassFilters = filters0.InputHighPass.Select(i => i.AsReadonly());
-                IEnumerable<ISupportedFilter> commonXOverHighPassFilters = filters0.XOverHighPass.Select(i => i.AsReadonly());
-                IEnumerable<ISupportedFilter> commonXOverLowPassFilters = filters0.XOverLowPass.Select(i => i.AsReadonly());
+                var firstDeviceFilters = filtersProvider.Value.Fetch(firstDevice.ModelNumber, firstDevice.InterfaceNumber);
+                IEnumerable<ISupportedFilter> commonInputHighPassFilters = firstDeviceFilters.InputHighPass.Select(i => i.AsReadonly());
+                IEnumerable<ISupportedFilter> commonXOverHighPassFilters = firstDeviceFilters.XOverHighPass.Select(i => i.AsReadonly());
+                IEnumerable<ISupportedFilter> commonXOverLowPassFilters = firstDeviceFilters.XOverLowPass.Select(i => i.AsReadonly());
 
                 var comparator = new DeviceSupportedFiltersComparator();
                 // Union keeps every filter found on any device, each once, keeping the first copy
