@@ -29,18 +29,18 @@ namespace Daltetia.IO.File.Providers
 		/// </summary>
 		public string FileNameFrom(IDevice device)
 		{
-			var name1 = _devNamConverters.Parse(device.Layout.DeviceName);
+			var name = _devNamConverters.Parse(device.Layout.DeviceName);
 
-			if (string.IsNullOrWhiteSpace(name1))
+			if (string.IsNullOrWhiteSpace(name))
 			{
-				string name2 = device.DeviceInfo.OemModelName;
+				string oem = device.DeviceInfo.OemModelName;
 
-				name1 = string.IsNullOrWhiteSpace(name2)
+				name = string.IsNullOrWhiteSpace(oem)
 					? $"{Resources.UnresolvedDeviceSettingsFilenamePrefix} {device.DeviceInfo.FirmwareVersion}"
-					: name2;
+					: oem;
 			}
 
-			string result = _illegals.Parse(name1 + Resources.DeviceSettingsFilenameSuffix);
+			string result = _illegals.Parse(name + Resources.DeviceSettingsFilenameSuffix);
 
 			return result;
 		}
