@@ -129,22 +129,22 @@ internal sealed class SnapshotBlobPresetSlotRemapper : ISnapshotBlobPresetSlotRe
 			else if (!isBlob && entity is InfoComponentNumber && methodValue != 0)
 			{
 				// Value / 200 gives the slot plus a fractional part; remap the whole slot and keep the fraction.
-				double action2 = methodValue / InfoComponentNumberScale;
+				double slotPosition = methodValue / InfoComponentNumberScale;
 
-				int sourceSlot = (int)System.Math.Truncate(action2);
+				int sourceSlot = (int)System.Math.Truncate(slotPosition);
 
 				// Values below 200, which are slot 0, and negative values are left unchanged.
 				if (sourceSlot > 0)
 				{
 					int remappedSlot = _presetSlotRemapper.Remap(sourceSlot, sourceEntities, destinationDevice);
 
-					double interpolation = action2 - sourceSlot;
+					double interpolation = slotPosition - sourceSlot;
 
-					double remappedAction2 = remappedSlot + interpolation;
+					double remappedSlotPosition = remappedSlot + interpolation;
 
 					// For example, 640 is slot 3 plus 0.2. If slot 3 maps to 5, then 5.2 × 200 =
 					// 1040 is written.
-					double encoded = System.Math.Round(remappedAction2 * InfoComponentNumberScale);
+					double encoded = System.Math.Round(remappedSlotPosition * InfoComponentNumberScale);
 
 					// The value is clamped to the short range before the cast, so it cannot wrap.
 					short encodedShort = (short)System.Math.Max(short.MinValue, System.Math.Min(short.MaxValue, encoded));
