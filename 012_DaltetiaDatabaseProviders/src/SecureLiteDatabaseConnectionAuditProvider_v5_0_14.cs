@@ -166,9 +166,7 @@ namespace Daltetia.Database.Providers
                 });
             }
 
-            var result = list.AsReadOnly();
-
-            return result;
+            return list.AsReadOnly();
         }
     }
 }
