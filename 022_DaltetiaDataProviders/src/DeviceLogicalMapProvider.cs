@@ -14,9 +14,7 @@ namespace Daltetia.Data.Providers
         {
             var resKey = String.Format("Daltetia.Data.Providers.Resources.device.logical.map.{0}.{1}.gz", modelNumber, interfaceNumber);
 
-            var ret = FetchCompressedResource.Fetch<DeviceLogicalMap>(resKey);
-
-            return ret;
+            return FetchCompressedResource.Fetch<DeviceLogicalMap>(resKey);
         }
     }
 }
