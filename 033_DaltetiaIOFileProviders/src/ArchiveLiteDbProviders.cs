@@ -191,11 +191,7 @@ namespace Daltetia.IO.File.Providers {
                 adapters.Add(adapterItem);
             }
 
-            IDeviceBulkUpdateAdapter result = new DeviceBulkUpdateAdapter(destinationDevice, adapters);
-            
-
-
-            return result;
+            return new DeviceBulkUpdateAdapter(destinationDevice, adapters);
         }
 
         #endregion

@@ -46,9 +46,7 @@ internal sealed class DeviceBulkUpdateAdapter : IDeviceBulkUpdateAdapter
 
 		// _failedItems is never cleared, so a failure from an earlier call also makes later calls
 		// return false.
-		bool result = !_failedItems.Any();
-
-		return result;
+		return !_failedItems.Any();
 	}
 
 	internal DeviceBulkUpdateAdapter(IDevice device, List<ActionItem> valueUpdateItems)

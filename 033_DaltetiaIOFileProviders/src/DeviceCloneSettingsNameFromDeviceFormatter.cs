@@ -40,9 +40,7 @@ namespace Daltetia.IO.File.Providers
 					: oem;
 			}
 
-			string result = _illegals.Parse(name + Resources.DeviceSettingsFilenameSuffix);
-
-			return result;
+			return _illegals.Parse(name + Resources.DeviceSettingsFilenameSuffix);
 		}
 
 		public string ArchiveNameFrom(IDevice device)
