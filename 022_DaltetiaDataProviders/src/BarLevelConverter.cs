@@ -39,8 +39,7 @@ namespace Daltetia.Data.Providers
         /// </summary>
         private void ComputeDenom()
         {
-            var fraction1 = (this.GarsanixMax - this.GarsanixMin);
-            this._denominator = fraction1;
+            this._denominator = (this.GarsanixMax - this.GarsanixMin);
         }
 
         public double Convert(short value)
