@@ -230,7 +230,7 @@ namespace Daltetia.Tests
     }
 
     /// <summary>
-    /// 010's connection wrapper (LincoModel.cs) over details that outlive it: once disposed, its collection must not
+    /// 010's connection wrapper (DeviceConnectionModel.cs) over details that outlive it: once disposed, its collection must not
     /// disconnect the details again, which would end the connection they were given since.
     /// </summary>
     public sealed class DeviceConnectionWrapperTests
