@@ -48,9 +48,7 @@ namespace Daltetia.IO.Providers
 
             // The task has already completed here, so this only unwraps its result or rethrows its
             // exception.
-            var result = await completionTask.ConfigureAwait(false);
-
-            if (result)
+            if (await completionTask.ConfigureAwait(false))
             {
                 System.Console.WriteLine($"AlmevioConnection.ConnectInternal: {_deviceConnectionDetails.GarsanixHandle:x} connected successfully");
                 // Looked up before DeviceConnected is raised so handlers see a filled MacAddress;

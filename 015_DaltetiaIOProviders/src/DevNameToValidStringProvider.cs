@@ -12,8 +12,7 @@ namespace Daltetia.IO.Providers
             // Null or empty yields an empty string. Embedded NUL characters are removed before
             // whitespace is trimmed.
             if (string.IsNullOrEmpty(value.Value)) return string.Empty;
-            string result = value.Value.Replace("\0", "").Trim();
-            return result;
+            return value.Value.Replace("\0", "").Trim();
         }
     }
 }

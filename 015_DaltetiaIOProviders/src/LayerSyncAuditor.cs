@@ -90,8 +90,7 @@ namespace Daltetia.IO.Providers
       _hardDeadlineTimer = new Timer(TimedOutHandler, null, hardDeadlineMillisecs, Timeout.Infinite);
 
       _endpoint.ScalarMessageReceived += Connection_ScalarMessageReceived;
-      bool result = await Task.Run(() => Consumer(expectedItems));
-      return result;
+      return await Task.Run(() => Consumer(expectedItems));
     }
 
     /// <summary>

@@ -27,8 +27,7 @@ namespace Daltetia.IO.Providers
         /// </summary>
         public string Parse(string filepath)
         {
-            var outstr = _filter.Replace(filepath, "");            
-            return outstr;
+            return _filter.Replace(filepath, "");
         }
     }
 }

@@ -282,8 +282,7 @@ namespace Daltetia.StackLib
             if ( groupIndex >= 0 && groupIndex < NUM_VECTORS )
             {
                 var secGroup = ( groupIndex & 0x01 ) > 0 ? secGroupParamCatO : secGroupParamCatE;
-                var result = (uint)aBv[FIRST_GROUP_VECT + (groupIndex / 2)][secGroup];
-                return result;
+                return (uint)aBv[FIRST_GROUP_VECT + (groupIndex / 2)][secGroup];
             }
 
             return 0U;

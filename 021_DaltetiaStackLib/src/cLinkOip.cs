@@ -697,8 +697,7 @@ namespace Daltetia.StackLib
             {
                 // Returns the stream's own result. Any exception is logged and counts as a failed
                 // send.
-                var b = oTcpstream.SendTcpBytes(aby);
-                return b;
+                return oTcpstream.SendTcpBytes(aby);
             }
             catch (Exception e)
             {

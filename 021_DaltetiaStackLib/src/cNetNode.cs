@@ -505,9 +505,7 @@ namespace Daltetia.StackLib
 
             // When the counter reaches zero without dontTimeOut, this returns true once and then
             // stays at zero. Later calls return false until RefreshKeepAlive reloads it.
-            uint x = --uKeepAliveTimer;
-
-            if (x != 0) return false;
+            if (--uKeepAliveTimer != 0) return false;
             if (dontTimeOut)
             {
                 // The counter is parked at 1 rather than 0, so the next call counts down to zero
@@ -569,18 +567,14 @@ namespace Daltetia.StackLib
                 int num2 = 1 << i;
                 // Bit i of the membership word maps to module i, for bits 0..7 only, e.g. 0x05
                 // gives modules 0 and 2.
-                bool flag = ((long)(ulong)num & num2) == num2;
-                array[i] = flag;
+                array[i] = ((long)(ulong)num & num2) == num2;
             }
             return array;
         }
 
         public uint GetGroupParamCategories(int groupIndex)
         {
-            uint num = this.deviceUiData.GetGroupParamCategories(groupIndex);
-
-
-            return num;
+            return this.deviceUiData.GetGroupParamCategories(groupIndex);
         }
 
         public bool GetGroupPrimary(int groupIndex)

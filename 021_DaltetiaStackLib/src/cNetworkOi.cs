@@ -288,9 +288,7 @@ namespace Daltetia.StackLib
         {
             if (MyLink != null)
             {
-                var i = MyLink.GetMessage(out aby, out uLinkAddress, out uRxSeq);
-
-                return i;
+                return MyLink.GetMessage(out aby, out uLinkAddress, out uRxSeq);
             }
             else
             {

@@ -16,11 +16,7 @@ namespace Daltetia.GarsanixLib
         /// </summary>
         protected int GetDataLength(sMsg msg)
         {
-            DataTypes objt = msg.GarsanixType;
-
-            int n = (objt == DataTypes.Blob) ? (int)msg.Parameter : 0;
-
-            return n;
+            return (msg.GarsanixType == DataTypes.Blob) ? (int)msg.Parameter : 0;
         }
 
 
