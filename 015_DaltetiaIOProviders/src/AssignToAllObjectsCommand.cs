@@ -26,13 +26,13 @@ namespace Daltetia.IO.Providers
 
         public AssignToAllObjectsCommand(SpecialEntitiesResult item, IGarsanixEndpoint endpoint)
         {
-            var obj = item.AssignToAll;
+            var assignToAll = item.AssignToAll;
             // This cast throws InvalidCastException if the outbound binding is of any other type,
             // so construction fails for it.
-            var rout = (OutboundBindingScalarConvNone)obj.OutboundBinding;
-            _object = obj.ObjectNumber;
-            _method = obj.MethodNumber;
-            _type = obj.MethodDataType;
+            var rout = (OutboundBindingScalarConvNone)assignToAll.OutboundBinding;
+            _object = assignToAll.ObjectNumber;
+            _method = assignToAll.MethodNumber;
+            _type = assignToAll.MethodDataType;
             _endpoint = endpoint;
         }
     }

@@ -157,12 +157,12 @@ namespace Daltetia.StackLib
         {
             get
             {
-                string text = this.deviceName;
+                string fullName = this.deviceName;
                 if (this.Role != 0)
                 {
-                    text = text + "[" + this.Role.ToString() + "]";
+                    fullName = fullName + "[" + this.Role.ToString() + "]";
                 }
-                return text;
+                return fullName;
             }
         }
 
@@ -471,11 +471,11 @@ namespace Daltetia.StackLib
             {
                 return false;
             }
-            uint num = uConnTimer - 1U;
-            uConnTimer = num;
+            uint remaining = uConnTimer - 1U;
+            uConnTimer = remaining;
             // Returns true only on the step that reaches zero, so a timeout is reported once per
             // load.
-            return num == 0U;
+            return remaining == 0U;
         }
 
         public void ChangeConnectedState(bool newState, string reason)
@@ -560,16 +560,16 @@ namespace Daltetia.StackLib
 
         public bool[] GetGroupModuleMemberships(int groupIndex)
         {
-            uint num = this.deviceUiData.GetGroupModuleMemberships(groupIndex);
-            bool[] array = new bool[8];
-            for (int i = 0; i < array.Length; i++)
+            uint memberships = this.deviceUiData.GetGroupModuleMemberships(groupIndex);
+            bool[] modules = new bool[8];
+            for (int i = 0; i < modules.Length; i++)
             {
-                int num2 = 1 << i;
+                int bit = 1 << i;
                 // Bit i of the membership word maps to module i, for bits 0..7 only, e.g. 0x05
                 // gives modules 0 and 2.
-                array[i] = ((long)(ulong)num & num2) == num2;
+                modules[i] = ((long)(ulong)memberships & bit) == bit;
             }
-            return array;
+            return modules;
         }
 
         public uint GetGroupParamCategories(int groupIndex)
