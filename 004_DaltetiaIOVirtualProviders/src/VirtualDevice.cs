@@ -261,7 +261,7 @@ namespace Daltetia.IO.Virtual.Providers
                 var value = ValueProperty(entity)?.GetValue(entity);
                 if (value != null)
                     snapshot[(entity.ObjectNumber, entity.MethodNumber)] =
-                        value is byte[] bytes ? (object) (byte[]) bytes.Clone() : value;
+                        value is byte[] bytes ? bytes.Clone() : value;
             }
             return snapshot;
         }
@@ -285,7 +285,7 @@ namespace Daltetia.IO.Virtual.Providers
         {
             // GetProperty throws AmbiguousMatchException if the type has more than one public
             // Value, for example one hiding a base member.
-            var property = ((object) entity).GetType().GetProperty("Value", BindingFlags.Public | BindingFlags.Instance);
+            var property = entity.GetType().GetProperty("Value", BindingFlags.Public | BindingFlags.Instance);
             return property != null && property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0
                 ? property
                 : null;

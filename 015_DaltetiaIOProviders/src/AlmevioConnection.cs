@@ -86,7 +86,7 @@ namespace Daltetia.IO.Providers
         /// </summary>
         public void FetchState(uint objectId, uint methodId, uint methodType, ushort layer)
         {
-            _deviceConnection.GetValue((int)objectId, (int)methodId, (int)layer, (int)methodType);
+            _deviceConnection.GetValue((int)objectId, (int)methodId, layer, (int)methodType);
         }
 
         public void OnParam(IParameterBlob parameter)
@@ -141,17 +141,17 @@ namespace Daltetia.IO.Providers
 
         public void SetState(uint objectId, uint methodId, uint methodType, ushort layer, short value, string tag)
         {
-            _deviceConnection.SetValue((int)objectId, (int)methodId, (int)layer, (int)methodType, (int)value);
+            _deviceConnection.SetValue((int)objectId, (int)methodId, layer, (int)methodType, value);
         }
 
         public void SetState(uint objectId, uint methodId, uint methodType, ushort layer, short value)
         {
-            _deviceConnection.SetValue((int)objectId, (int)methodId, (int)layer, (int)methodType, (int)value);
+            _deviceConnection.SetValue((int)objectId, (int)methodId, layer, (int)methodType, value);
         }
 
         public void SetState(uint objectId, uint methodId, ushort layer, byte[] blob)
         {
-            _deviceConnection.SetBlob((int)objectId, (int)methodId, (int)layer, blob);
+            _deviceConnection.SetBlob((int)objectId, (int)methodId, layer, blob);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Daltetia.GarsanixLib
         /// </summary>
         protected int GetDataLength(sMsg msg)
         {
-            return (msg.GarsanixType == DataTypes.Blob) ? (int)msg.Parameter : 0;
+            return (msg.GarsanixType == DataTypes.Blob) ? msg.Parameter : 0;
         }
 
 
