@@ -475,11 +475,11 @@ namespace Daltetia.IO.Providers
         {
             StringBuilder sb = new StringBuilder();
 
-            var repeatedItems1 = repeatedItems.Select(i => new { i.ObjectNumber,  i.MethodNumber, RepeatedCount = i.ReceivedTimes.Count() }).ToList();
+            var repeatCounts = repeatedItems.Select(i => new { i.ObjectNumber,  i.MethodNumber, RepeatedCount = i.ReceivedTimes.Count() }).ToList();
 
             sb.AppendFormat(Properties.Resources.String4, _connection.DeviceInfo.ToString(), _connection.DeviceInfo.InterfaceNo);
 
-            sb.AppendLine(JsonConvert.SerializeObject(repeatedItems1, Formatting.Indented));
+            sb.AppendLine(JsonConvert.SerializeObject(repeatCounts, Formatting.Indented));
 
             _eventAggregator.GetEvent<InsertErrorEvent>().Publish(new LogInformation
             {
