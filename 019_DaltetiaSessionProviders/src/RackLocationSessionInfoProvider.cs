@@ -46,8 +46,7 @@ namespace Daltetia.Session.Providers
                             return null;
                         try
                         {
-                            var document = _connection.Db.GetCollection<RackLocationSessionInfoLiteDb>().FindAll().FirstOrDefault();
-                            return document;
+                            return _connection.Db.GetCollection<RackLocationSessionInfoLiteDb>().FindAll().FirstOrDefault();
                         }
                         finally
                         {

@@ -53,8 +53,7 @@ namespace Almevio.NET.Logging
         private static string IndentForTabs(int tabCount)
         {
             // Four spaces per level, so tabCount 2 gives 8 spaces.
-            string tab = "".PadLeft(tabCount * 4);
-            return tab;
+            return "".PadLeft(tabCount * 4);
         }
 
         /// <summary>
