@@ -218,10 +218,7 @@ namespace Daltetia.IO.Providers
     /// </summary>
     private Dictionary<string, ILayerMemberInfo> ExpectedItems()
     {
-      var probes = ProbeTargets;
-
-      var tempCache = probes ?? (IEnumerable<ILayerMemberInfo>)LayerSyncInfo.Members;
-      return tempCache.ToDictionary(i => _keyFormatter.Parse(i));
+      return (ProbeTargets ?? (IEnumerable<ILayerMemberInfo>)LayerSyncInfo.Members).ToDictionary(i => _keyFormatter.Parse(i));
     }
     private void RequestValues()
     {

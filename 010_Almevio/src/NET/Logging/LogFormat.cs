@@ -88,8 +88,7 @@ namespace Almevio.NET.Logging
             {
                 // A nested structure opens on the next line at the label's indent.
                 sb.AppendLine(tab + name + ":");
-                string s = GetStructAsString(value, tabCount);
-                sb.Append(s);
+                sb.Append(GetStructAsString(value, tabCount));
             }
             // Every pair, the last one included, ends with a comma.
             sb.Append(",");
