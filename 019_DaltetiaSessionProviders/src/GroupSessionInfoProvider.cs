@@ -259,27 +259,27 @@ namespace Daltetia.Session.Providers
         /// LastAccessedOn is stamped with local time when the change is queued, not when it is
         /// saved.
         /// </summary>
-        private void ApplyChange(GroupSessionInfo obj)
+        private void ApplyChange(GroupSessionInfo groupInfo)
         {
             
             var change = new ChangeItem
             {
-                X = obj.X,
-                Y = obj.Y,
+                X = groupInfo.X,
+                Y = groupInfo.Y,
                 LastAccessedOn = System.DateTime.Now,
-                Color = obj.Color,
-                MixerPosition = obj.MixerPosition,
-                Name = obj.Name,
-                Number = obj.Number,
-                IsVisible = obj.IsVisible,
-                BellCurves = obj.BellCurves,
-                HighShelfCurve = obj.HighShelfCurve,
-                LowShelfCurves = obj.LowShelfCurves,
-                MasterGain = obj.MasterGain,
-                MasterDelayTime = obj.MasterDelayTime,
-                IsMasterMuted = obj.IsMasterMuted,
-                Members = obj.Members,
-                ProvisionalMembers = obj.ProvisionalMembers
+                Color = groupInfo.Color,
+                MixerPosition = groupInfo.MixerPosition,
+                Name = groupInfo.Name,
+                Number = groupInfo.Number,
+                IsVisible = groupInfo.IsVisible,
+                BellCurves = groupInfo.BellCurves,
+                HighShelfCurve = groupInfo.HighShelfCurve,
+                LowShelfCurves = groupInfo.LowShelfCurves,
+                MasterGain = groupInfo.MasterGain,
+                MasterDelayTime = groupInfo.MasterDelayTime,
+                IsMasterMuted = groupInfo.IsMasterMuted,
+                Members = groupInfo.Members,
+                ProvisionalMembers = groupInfo.ProvisionalMembers
             };
 
             _backgroundSaverLtc.Value.Add(change);
@@ -470,34 +470,34 @@ namespace Daltetia.Session.Providers
                         }
 
                         var adopted = new List<GroupSessionInfo>();
-                        foreach (var obj in incoming)
+                        foreach (var incomingGroup in incoming)
                         {
                             var adoptedLiveItem = false;
-                            foreach (var existing in byNumber[obj.Number])
+                            foreach (var existing in byNumber[incomingGroup.Number])
                             {
                                 adoptedLiveItem = true;
                                 // Update in place: existing members and group controls retain a
                                 // stable reference, so audio routing survives the reload.
-                                existing.X = obj.X;
-                                existing.Y = obj.Y;
-                                existing.Name = obj.Name;
-                                existing.Color = obj.Color;
-                                existing.MixerPosition = obj.MixerPosition;
-                                existing.IsVisible = obj.IsVisible;
-                                existing.BellCurves = obj.BellCurves;
-                                existing.HighShelfCurve = obj.HighShelfCurve;
-                                existing.LowShelfCurves = obj.LowShelfCurves;
-                                existing.MasterGain = obj.MasterGain;
-                                existing.MasterDelayTime = obj.MasterDelayTime;
-                                existing.IsMasterMuted = obj.IsMasterMuted;
-                                existing.Members = obj.Members;
-                                existing.ProvisionalMembers = obj.ProvisionalMembers;
+                                existing.X = incomingGroup.X;
+                                existing.Y = incomingGroup.Y;
+                                existing.Name = incomingGroup.Name;
+                                existing.Color = incomingGroup.Color;
+                                existing.MixerPosition = incomingGroup.MixerPosition;
+                                existing.IsVisible = incomingGroup.IsVisible;
+                                existing.BellCurves = incomingGroup.BellCurves;
+                                existing.HighShelfCurve = incomingGroup.HighShelfCurve;
+                                existing.LowShelfCurves = incomingGroup.LowShelfCurves;
+                                existing.MasterGain = incomingGroup.MasterGain;
+                                existing.MasterDelayTime = incomingGroup.MasterDelayTime;
+                                existing.IsMasterMuted = incomingGroup.IsMasterMuted;
+                                existing.Members = incomingGroup.Members;
+                                existing.ProvisionalMembers = incomingGroup.ProvisionalMembers;
                             }
 
                             if (!adoptedLiveItem)
                             {
                                 // A new group becomes the one canonical object for its number.
-                                adopted.Add(CreateWiredSessionInfo(obj));
+                                adopted.Add(CreateWiredSessionInfo(incomingGroup));
                             }
                         }
 
@@ -513,7 +513,7 @@ namespace Daltetia.Session.Providers
                         // No live collection yet, so every incoming record becomes a new wired
                         // object.
                         _sessionItems = incoming
-                            .Select(obj => CreateWiredSessionInfo(obj))
+                            .Select(incomingGroup => CreateWiredSessionInfo(incomingGroup))
                             .ToList()
                             .AsReadOnly();
                     }
@@ -524,27 +524,27 @@ namespace Daltetia.Session.Providers
                 // while live members were still being bound to old group objects can serialize a
                 // zero-member document (or override a record being adopted) even though neither the
                 // incoming database nor the active session contained empty groups.
-                foreach (var obj in incoming)
+                foreach (var incomingGroup in incoming)
                 {
                     // These land on the document just inserted, so the background path rewrites
                     // the same values with a fresh LastAccessedOn.
                     _backgroundSaverLtc.Value.Add(new ChangeItem
                     {
-                        X = obj.X,
-                        Y = obj.Y,
-                        Color = obj.Color,
-                        MixerPosition = obj.MixerPosition,
-                        Name = obj.Name,
-                        Number = obj.Number,
-                        IsVisible = obj.IsVisible,
-                        BellCurves = obj.BellCurves,
-                        HighShelfCurve = obj.HighShelfCurve,
-                        LowShelfCurves = obj.LowShelfCurves,
-                        MasterGain = obj.MasterGain,
-                        MasterDelayTime = obj.MasterDelayTime,
-                        IsMasterMuted = obj.IsMasterMuted,
-                        Members = obj.Members,
-                        ProvisionalMembers = obj.ProvisionalMembers,
+                        X = incomingGroup.X,
+                        Y = incomingGroup.Y,
+                        Color = incomingGroup.Color,
+                        MixerPosition = incomingGroup.MixerPosition,
+                        Name = incomingGroup.Name,
+                        Number = incomingGroup.Number,
+                        IsVisible = incomingGroup.IsVisible,
+                        BellCurves = incomingGroup.BellCurves,
+                        HighShelfCurve = incomingGroup.HighShelfCurve,
+                        LowShelfCurves = incomingGroup.LowShelfCurves,
+                        MasterGain = incomingGroup.MasterGain,
+                        MasterDelayTime = incomingGroup.MasterDelayTime,
+                        IsMasterMuted = incomingGroup.IsMasterMuted,
+                        Members = incomingGroup.Members,
+                        ProvisionalMembers = incomingGroup.ProvisionalMembers,
                         LastAccessedOn = System.DateTime.Now
                     });
                 }
