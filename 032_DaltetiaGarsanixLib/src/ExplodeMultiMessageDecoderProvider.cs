@@ -40,8 +40,8 @@ namespace Daltetia.GarsanixLib
 
                                 // The first blob byte is the count of sub-messages, so at most
                                 // 255.
-                                byte b = br.ReadByte();
-                                if (b == 0)
+                                byte subMessageCount = br.ReadByte();
+                                if (subMessageCount == 0)
                                 {
                                     return l;
                                 }
@@ -49,7 +49,7 @@ namespace Daltetia.GarsanixLib
                                 {
                                     // Each entry holds 2+2+4+2 bytes, then Parameter bytes of data
                                     // when its type is Blob.
-                                    for (int i = 0; i < b; i++)
+                                    for (int i = 0; i < subMessageCount; i++)
                                     {
                                         var m = new sMsg(0);
                                         m.Source = this._reverseEndian.Parse(br.ReadUInt16()) | dh1;

@@ -47,13 +47,13 @@ namespace Daltetia.GarsanixLib
                 _stream.Write(blob, 0, blob.Length);
                 _br.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-                byte b = this._br.ReadByte();
-                if (b == 0)
+                byte subMessageCount = this._br.ReadByte();
+                if (subMessageCount == 0)
                 {
                     return l;
                 }
 
-                for (int i = 0; i < b; i++)
+                for (int i = 0; i < subMessageCount; i++)
                 {
                     ushort uSource = _reverseEndian.Parse(_br.ReadUInt16());
                     ushort uDestination = _reverseEndian.Parse(_br.ReadUInt16());
