@@ -51,19 +51,17 @@ namespace Daltetia.Data
                     // type fails this cast, and a null binding fails on the next line.
                     _inboundBinding = (InboundBindingEnumSelect)value;
                     // Plain assignment replaces any callback already on the binding, so one
-                    // binding instance feeds only the entity it was last assigned to. The (Int32)
-                    // cast unboxes, so the binding must deliver a boxed Int32 exactly; a boxed
-                    // Int16 or Int64 throws.
+                    // binding instance feeds only the entity it was last assigned to.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Int32)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Int32)convertedValue;
+                            this._value = convertedValue;
                             // The field is written directly rather than through Value, so a
                             // received value never reaches the outbound binding and is not sent
                             // back. A converted value equal to the held one returns early, so
@@ -149,18 +147,17 @@ namespace Daltetia.Data
                     // Must be a non-null InboundBindingScalarConvNone; the cast and the callback
                     // assignment below depend on it.
                     _inboundBinding = (InboundBindingScalarConvNone)value;
-                    // Replaces any earlier callback on this binding. The binding must deliver a
-                    // boxed Int32 exactly, or the unboxing throws.
+                    // Replaces any earlier callback on this binding.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Int32)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Int32)convertedValue;
+                            this._value = convertedValue;
                             // Writing the field bypasses Parse, so received values are not echoed
                             // back. An equal converted value leaves GarsanixScalarValue unchanged.
                             GarsanixScalarValue = garsanixValue;
@@ -236,17 +233,17 @@ namespace Daltetia.Data
                 {
                     // Must be a non-null InboundBindingScalarConvNone.
                     _inboundBinding = (InboundBindingScalarConvNone)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Int32.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Int32)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Int32)convertedValue;
+                            this._value = convertedValue;
                             // Bypasses Parse so the received value is not sent back. Stored before
                             // the notification.
                             GarsanixScalarValue = garsanixValue;
@@ -330,11 +327,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Byte[])convertedValue || (this._value != null && this._value.SequenceEqual((Byte[])convertedValue) ))
+                            if (this._value == convertedValue || (this._value != null && this._value.SequenceEqual(convertedValue) ))
                                 return;
     
                             // set the private field
-                            this._value = (Byte[])convertedValue;
+                            this._value = convertedValue;
                             // The received array is kept by reference, and the raw bytes go to
                             // GarsanixBinaryValue rather than the scalar slot.
                             GarsanixBinaryValue = garsanixValue;
@@ -421,11 +418,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Byte[])convertedValue || (this._value != null && this._value.SequenceEqual((Byte[])convertedValue) ))
+                            if (this._value == convertedValue || (this._value != null && this._value.SequenceEqual(convertedValue) ))
                                 return;
     
                             // set the private field
-                            this._value = (Byte[])convertedValue;
+                            this._value = convertedValue;
                             // The array is kept by reference, and the raw bytes go to
                             // GarsanixBinaryValue.
                             GarsanixBinaryValue = garsanixValue;
@@ -500,18 +497,17 @@ namespace Daltetia.Data
                 {
                     // Must be a non-null InboundBindingLog.
                     _inboundBinding = (InboundBindingLog)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Double; a
-                    // boxed Single or Int32 fails to unbox.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Double)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Double)convertedValue;
+                            this._value = convertedValue;
                             // NaN never equals itself, so a repeated NaN reading passes the check
                             // and notifies every time. 0.0 and -0.0 compare equal, so a change
                             // between them is dropped.
@@ -594,11 +590,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (String)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (String)convertedValue;
+                            this._value = convertedValue;
                             // Text entities keep their raw form in GarsanixBinaryValue, not in the
                             // scalar slot.
                             GarsanixBinaryValue = garsanixValue;
@@ -671,17 +667,17 @@ namespace Daltetia.Data
                 {
                     // Must be a non-null InboundBindingDecibels.
                     _inboundBinding = (InboundBindingDecibels)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Double.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Double)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Double)convertedValue;
+                            this._value = convertedValue;
                             // NaN always passes the equality check, so it notifies on every
                             // arrival.
                             GarsanixScalarValue = garsanixValue;
@@ -758,11 +754,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Byte[])convertedValue || (this._value != null && this._value.SequenceEqual((Byte[])convertedValue) ))
+                            if (this._value == convertedValue || (this._value != null && this._value.SequenceEqual(convertedValue) ))
                                 return;
     
                             // set the private field
-                            this._value = (Byte[])convertedValue;
+                            this._value = convertedValue;
                             GarsanixBinaryValue = garsanixValue;
                             NotifyPropertyChanged("Value");
                         }
@@ -840,11 +836,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (String)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (String)convertedValue;
+                            this._value = convertedValue;
                             GarsanixBinaryValue = garsanixValue;
                             NotifyPropertyChanged("Value");
                         }
@@ -913,17 +909,17 @@ namespace Daltetia.Data
                 set
                 {
                     _inboundBinding = (InboundBindingPercent)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Double.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Double)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Double)convertedValue;
+                            this._value = convertedValue;
                             // A repeated NaN reading notifies each time, because NaN never equals
                             // itself.
                             GarsanixScalarValue = garsanixValue;
@@ -1002,11 +998,11 @@ namespace Daltetia.Data
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (String)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (String)convertedValue;
+                            this._value = convertedValue;
                             GarsanixBinaryValue = garsanixValue;
                             NotifyPropertyChanged("Value");
                         }
@@ -1075,17 +1071,17 @@ namespace Daltetia.Data
                 set
                 {
                     _inboundBinding = (InboundBindingScalarConvNone)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Int32.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Int32)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Int32)convertedValue;
+                            this._value = convertedValue;
                             GarsanixScalarValue = garsanixValue;
                             NotifyPropertyChanged("Value");
                         }
@@ -1155,18 +1151,17 @@ namespace Daltetia.Data
                 {
                     // Must be a non-null InboundBindingBool.
                     _inboundBinding = (InboundBindingBool)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Boolean;
-                    // a boxed integer 0 or 1 fails to unbox.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Boolean)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Boolean)convertedValue;
+                            this._value = convertedValue;
                             GarsanixScalarValue = garsanixValue;
                             NotifyPropertyChanged("Value");
                         }
@@ -1236,17 +1231,17 @@ namespace Daltetia.Data
                 set
                 {
                     _inboundBinding = (InboundBindingScalarConvNone)value;
-                    // Replaces any earlier callback. The converted value must be a boxed Int32.
+                    // Replaces any earlier callback.
                     _inboundBinding.ReceiveConvertedValue = 
                     ( 
                         (garsanixValue, convertedValue) =>
                         {
                             // are they equal? then don't change anything
-                            if (this._value == (Int32)convertedValue)
+                            if (this._value == convertedValue)
                                 return;
     
                             // set the private field
-                            this._value = (Int32)convertedValue;
+                            this._value = convertedValue;
                             // Writing the field bypasses Parse, so the received value is not sent
                             // back.
                             GarsanixScalarValue = garsanixValue;
