@@ -335,7 +335,7 @@ namespace Daltetia.IO.Providers
                 /// Mandatory properties to optimize identification to distinguish physical units from one another.
                 ModelNo = modelNo,
                 FirmwareVersion = (int)firmwareVersion,
-                InterfaceNo = (short)interfaceVersion,
+                InterfaceNo = interfaceVersion,
 
                 DeviceHandle = netNode.DeviceHandle,
                 IsDanteInstalled = netNode.IsDanteInstalled,

@@ -81,7 +81,7 @@ namespace Daltetia.StackLib
         /// </summary>
         internal void Received(sMsg msg)
         {
-            if (msg.MethodCode == (eMethodCodes)eMethodCodes.eMultiMethodCode)
+            if (msg.MethodCode == eMethodCodes.eMultiMethodCode)
             {
                 var msgs = _messageDecoderParser.Parse(msg);
                 foreach (var m in msgs)

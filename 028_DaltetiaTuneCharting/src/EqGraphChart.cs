@@ -1259,7 +1259,7 @@ namespace Daltetia.Tune.Charting
                         var majorLine = new System.Windows.Shapes.Line
                         {
                             Uid = string.Format(GraphPaperElementKeyFormat, imageIndex),
-                            Stroke = (SolidColorBrush)_majorGridLinesBrush.Clone(),
+                            Stroke = _majorGridLinesBrush.Clone(),
                             StrokeThickness = isMainMark
                                 ? _majorGridLineStrokeThickness
                                 : _majorGridLineStrokeThicknessDelta,
@@ -1310,7 +1310,7 @@ namespace Daltetia.Tune.Charting
                         var minorLine = new System.Windows.Shapes.Line
                         {
                             Uid = string.Format(GraphPaperElementKeyFormat, imageIndex),
-                            Stroke = (SolidColorBrush)_minorGridLinesBrush.Clone(),
+                            Stroke = _minorGridLinesBrush.Clone(),
                             StrokeThickness = _minorGridLineStrokeThickness,
                             SnapsToDevicePixels = true,
                             UseLayoutRounding = true,
@@ -1334,7 +1334,7 @@ namespace Daltetia.Tune.Charting
                         var majorLine = new System.Windows.Shapes.Line
                         {
                             Uid = string.Format(GraphPaperElementKeyFormat, imageIndex),
-                            Stroke = (SolidColorBrush)_majorGridLinesBrush.Clone(),
+                            Stroke = _majorGridLinesBrush.Clone(),
                             StrokeThickness = _majorGridLineStrokeThickness,
                             SnapsToDevicePixels = true,
                             UseLayoutRounding = true,
@@ -1382,7 +1382,7 @@ namespace Daltetia.Tune.Charting
                         var minorLine = new System.Windows.Shapes.Line
                         {
                             Uid = string.Format(GraphPaperElementKeyFormat, imageIndex),
-                            Stroke = (SolidColorBrush)_minorGridLinesBrush.Clone(),
+                            Stroke = _minorGridLinesBrush.Clone(),
                             StrokeThickness = _minorGridLineStrokeThickness,
                             SnapsToDevicePixels = true,
                             UseLayoutRounding = true,

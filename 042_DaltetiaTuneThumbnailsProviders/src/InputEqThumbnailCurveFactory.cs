@@ -257,7 +257,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
             // The detune value is the second entry of the frequency's quantised sequence; First()
             // throws if the sequence has fewer than two entries.
             var qhpfDetune = (IQuantisedDoubleValue)qfreq.QuantisedValues.Skip(1).First();
-            bool isDetuneActive = qfreq.Value <= ((IQuantisedDoubleValue)qhpfDetune).Value;
+            bool isDetuneActive = qfreq.Value <= qhpfDetune.Value;
 
             // Snaps the current frequency to the quantised value under EqualOrJustBelow, using
             // the factory held for this instance's lifetime.

@@ -175,7 +175,7 @@ namespace Almevio.NET
 
             if (dataResults.lBlobLength > 0)
             {
-                int length = (int)dataResults.lBlobLength;
+                int length = dataResults.lBlobLength;
                 var blob = new byte[length];
                 Marshal.Copy(dataResults.pBlobData, blob, 0, length);
                 _parameterCallback?.OnParam(new ParameterBlob
@@ -188,7 +188,7 @@ namespace Almevio.NET
                 });
                 // Reads the same bytes again as ANSI text for the log. This is still inside the
                 // callback, so the buffer is still valid.
-                var str = Marshal.PtrToStringAnsi(dataResults.pBlobData, (int)dataResults.lBlobLength);
+                var str = Marshal.PtrToStringAnsi(dataResults.pBlobData, dataResults.lBlobLength);
                 var message = $"Param update {dataResults.method} {str}";
                 log.Info(message);
                 AddDebugLogging(ref dataResults);

@@ -45,7 +45,7 @@ namespace Daltetia.Host.Infrastructure.FirCurves
                     };
                     // Plain number lists carry no latency, so it is fixed at 0 and flagged as
                     // changed.
-                    firFile.Controls.Latencies.Parameter = (short) 0;
+                    firFile.Controls.Latencies.Parameter = 0;
                     firFile.Controls.Latencies.Changed = true;
                     List<string> allLines = new List<string>();
                     string line;
