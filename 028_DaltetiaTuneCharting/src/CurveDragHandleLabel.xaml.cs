@@ -1,69 +1,83 @@
-using Daltetia.Tune.Charting.Curves;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
-
+using System.Windows.Input;
+using System.Windows.Shapes;
+using Daltetia.Tune.Charting.Curves;
+using Application = System.Windows.Application;
+using Path = System.Windows.Shapes.Path;
+using UserControl = System.Windows.Controls.UserControl;
 
 namespace Daltetia.Tune.Charting
 {
     /// <summary>
-    /// Interaction logic for CurveDragHandleLabel.xaml
+    /// Class to represent all drag handle labels
     /// </summary>
     public partial class CurveDragHandleLabel : UserControl
     {
-        readonly ResponseCurveBase _associatedCurve;
-        DragHandleShape _style;
-        bool _isDragable;
+        private readonly ResponseCurveBase _associatedCurve;
+        private DragHandleShape _style;
+        private bool _isDragable;
+
         internal CurveDragHandleLabel(ResponseCurveBase associatedCurve, IEqCurveColors colors)
         {
             InitializeComponent();
-            // Invoke blocks until the delegate finishes on the UI thread, so the brushes and the
-            // Circle shape are set before the constructor continues.
+            // Invoke runs on the application's UI thread and blocks, so both shapes are coloured
+            // and the circle style is applied before the constructor returns.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // The casts throw if the colour source supplies anything other than a Brush.
-                Circle.Fill = (Brush)colors.GrabHandleFill;
-                Circle.Stroke = (Brush)colors.GrabHandleStroke;
-                Square.Fill = (Brush)colors.GrabHandleFill;
-                Square.Stroke = (Brush)colors.GrabHandleStroke;
+                Circle.Fill = colors.GrabHandleFill;
+                Circle.Stroke = colors.GrabHandleStroke;
+                Square.Fill = colors.GrabHandleFill;
+                Square.Stroke = colors.GrabHandleStroke;
                 _style = DragHandleShape.Circle;
                 SetStyle();
             });
             _associatedCurve = associatedCurve;
             DataContext = associatedCurve;
             _isDragable = true;
-
         }
-
 
         private void SetStyle()
         {
-            // Hidden rather than Collapsed keeps both overlaid shapes sized in the Grid, so
-            // switching shape never changes layout.
-            Square.Visibility =  (_style==DragHandleShape.Square)? Visibility.Visible: Visibility.Hidden;
-            Circle.Visibility = (_style==DragHandleShape.Circle)? Visibility.Visible : Visibility.Hidden;
+            // Hidden rather than Collapsed keeps the label's size when the shape changes.
+            Square.Visibility = _style == DragHandleShape.Square ? Visibility.Visible : Visibility.Hidden;
+            Circle.Visibility = _style == DragHandleShape.Circle ? Visibility.Visible : Visibility.Hidden;
         }
+
         public DragHandleShape HandleShape
         {
-            get { return _style; }
-            set
+            get => _style;
+            // Unlike the getter, the setter is marshalled to the UI thread and waits for it.
+            set => Application.Current.Dispatcher.Invoke(() =>
             {
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    _style = value;
-                    SetStyle();
-                });
+                _style = value;
+                SetStyle();
+            });
+        }
+
+        internal void AddMouseEnterHandler(MouseEventHandler handler) => Dispatcher.Invoke(() => MouseEnter += handler);
+        internal void RemoveMouseEnterHandler(MouseEventHandler handler)
+        {
+            if (CheckAccess())
+            {
+                MouseEnter -= handler;
+            }
+            else
+            {
+                // Off the UI thread the removal is only queued, so the handler can still fire
+                // after this method returns.
+                Dispatcher.InvokeAsync(() => MouseEnter -= handler);
             }
         }
         public ResponseCurveBase AssociatedCurve => _associatedCurve;
-        /// <summary>
-        /// This only stores the flag; this class never reads it.
-        /// </summary>
-        public bool IsDragable { get => _isDragable; set => _isDragable = value; }
-        /// <summary>
-        /// This hides the inherited property, so code holding a UIElement or Control reference sets
-        /// base Visibility directly and skips this setter.
-        /// </summary>
+
+        public bool IsDragable
+        {
+            get => _isDragable;
+            set => _isDragable = value;
+        }
+
+        /// <inheritdoc cref="IDragHandleControl"></inheritdoc>
         public new Visibility Visibility
         {
             get => base.Visibility;
@@ -74,9 +88,12 @@ namespace Daltetia.Tune.Charting
                     Square.Visibility = value;
                     Circle.Visibility = value;
                 }
+                // SetStyle runs in every case, so the shape chosen by HandleShape is always left
+                // Visible; hiding relies on base.Visibility.
                 SetStyle();
                 base.Visibility = value;
             }
         }
+
     }
 }
