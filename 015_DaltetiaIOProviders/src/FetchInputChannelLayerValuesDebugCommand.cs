@@ -13,7 +13,7 @@ namespace Daltetia.IO.Providers
   [PartCreationPolicy(CreationPolicy.NonShared)]
   internal sealed class FetchInputChannelLayerValuesDebugCommand : IFetchInputChannelLayerValuesCommand
   {
-    private readonly DiagnosticEvent _evnter;
+    private readonly DiagnosticEvent _diagnosticEvent;
     private uint _method;
     private uint _object;
     /// <summary>
@@ -25,14 +25,14 @@ namespace Daltetia.IO.Providers
     [ImportingConstructor]
     public FetchInputChannelLayerValuesDebugCommand(IEventAggregator eventAggregator)
     {
-      _evnter = eventAggregator.GetEvent<DiagnosticEvent>();
+      _diagnosticEvent = eventAggregator.GetEvent<DiagnosticEvent>();
     }
 
     public void Execute(int deviceChannelNo, int layer)
     {
       // The event is published before the request is sent, so the diagnostic entry exists even if
       // SetState throws.
-      _evnter.Publish(new DiagnosticEventInfo
+      _diagnosticEvent.Publish(new DiagnosticEventInfo
                       {
                         Title = Properties.Resources.String8,
                         Details = string.Format("Chan/Layer {0} / {1}    Obj/Meth: {2} / {3}",

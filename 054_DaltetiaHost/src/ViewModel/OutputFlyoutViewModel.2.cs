@@ -46,8 +46,8 @@ namespace Daltetia.Host.ViewModel
 
         [ImportingConstructor]
         internal OutputFlyoutViewModel(IEventAggregator                                               eventAggregator,
-                                       ExportFactory<ZippedLogFileManager>                            zippy,
-                                       ExportFactory<DebugLogFileManager>                             dodar,
+                                       ExportFactory<ZippedLogFileManager>                            zippedLogFileManagerFactory,
+                                       ExportFactory<DebugLogFileManager>                             debugLogFileManagerFactory,
                                        ILoggingProvider                                               logging,
                                        ExportFactory<InstallExternalPresetLibrariesNotificationViewModelFactory> importReportVmFactory,
                                        ExportFactory<GotoFileLocationCommand>                         gotoFileLocationCommandFactory,
@@ -111,7 +111,7 @@ namespace Daltetia.Host.ViewModel
             // constructor has set it.
             _fileMgr = ((System.Diagnostics.Debugger.IsAttached) ||
                          (CurrentSessionConfiguration.IsDebugMode))
-                           ? (ILogFileManager)dodar.CreateExport().Value : zippy.CreateExport().Value;
+                           ? (ILogFileManager)debugLogFileManagerFactory.CreateExport().Value : zippedLogFileManagerFactory.CreateExport().Value;
 
             _gotoFileCommandLtc           = gotoFileLocationCommandFactory.CreateExport();
             _gotoFolderLocationCommandLtc = gotoFolderCommandFactory.CreateExport();
