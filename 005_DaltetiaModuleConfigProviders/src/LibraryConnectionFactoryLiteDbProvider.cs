@@ -9,7 +9,7 @@ using Daltetia.Diagnostics;
 using Daltetia.ModuleConfig.Providers.Properties;
 using Daltetia.Security;
 using FileInfo = System.IO.FileInfo;
-using SkyResources = Daltetia.ModuleConfig.Providers.Properties.Resources;
+using Resources = Daltetia.ModuleConfig.Providers.Properties.Resources;
 
 namespace Daltetia.ModuleConfig.Providers
 {
@@ -73,8 +73,8 @@ namespace Daltetia.ModuleConfig.Providers
 					// one written even if it later turns out to have no identity.
 					AssertRootFolderPresent(db, filename);
 
-					bool user = db.CollectionExists(SkyResources.UserLibraryInfo);
-					bool master = db.CollectionExists(SkyResources.MasterLibraryInfo);
+					bool user = db.CollectionExists(Resources.UserLibraryInfo);
+					bool master = db.CollectionExists(Resources.MasterLibraryInfo);
 
 					// A file holding both identity collections is ambiguous, so it is rejected and
 					// ends up logged by the catch block rather than opened.
@@ -116,9 +116,9 @@ namespace Daltetia.ModuleConfig.Providers
 
 				_eva.GetEvent<InsertExceptionEvent>().Publish(new LogExceptionInfo()
 				{
-					Title = SkyResources.OpeningPresetLibraryTitleExMsg,
+					Title = Resources.OpeningPresetLibraryTitleExMsg,
 					Exception = ex,
-					Details = string.Format(SkyResources.CannotOpenFileLogMsg, fi.Name),
+					Details = string.Format(Resources.CannotOpenFileLogMsg, fi.Name),
 					ExceptionMessage = ex.Message
 				});
 
@@ -132,15 +132,15 @@ namespace Daltetia.ModuleConfig.Providers
 		/// </summary>
 		private IDriveModulePresetLibraryConnection OpenUserRepo(LiteDB.ILiteDatabase db, string filename)
 		{
-			UserLibraryInfoLiteDb libInfo = db.GetCollection<UserLibraryInfoLiteDb>(SkyResources.UserLibraryInfo).FindById(1);
+			UserLibraryInfoLiteDb libInfo = db.GetCollection<UserLibraryInfoLiteDb>(Resources.UserLibraryInfo).FindById(1);
 			if (libInfo == null)
 			{
 				using (ExportLifetimeContext<Daltetia.Diagnostics.IAppendFileInfoToExceptionDataProvider> exportLifetimeContext = _fileInfoAppenderAutoFac.CreateExport())
                 {
-					var ex = new DriveModuleLibraryException(SkyResources.LibraryInfoDocMissing);
+					var ex = new DriveModuleLibraryException(Resources.LibraryInfoDocMissing);
 					var fi = new FileInfo(filename);
 					exportLifetimeContext.Value.Append(fi, ex, "file");
-					ex.Data.Add(SkyResources.CollectionName, SkyResources.UserLibraryInfo);
+					ex.Data.Add(Resources.CollectionName, Resources.UserLibraryInfo);
 					throw ex;
 				}
 			}
@@ -166,15 +166,15 @@ namespace Daltetia.ModuleConfig.Providers
 		/// </summary>
 		private IDriveModulePresetLibraryConnection OpenMasterRepo(LiteDB.ILiteDatabase db, string filename)
 		{
-			var info = db.GetCollection<MasterLibraryInfoLiteDb>(SkyResources.MasterLibraryInfo).FindById(1);
+			var info = db.GetCollection<MasterLibraryInfoLiteDb>(Resources.MasterLibraryInfo).FindById(1);
 			if (info == null)
 			{
 				using (ExportLifetimeContext<Daltetia.Diagnostics.IAppendFileInfoToExceptionDataProvider> exportLifetimeContext = _fileInfoAppenderAutoFac.CreateExport())
                 {
-					var ex = new DriveModuleLibraryException(SkyResources.LibraryInfoDocMissing);
+					var ex = new DriveModuleLibraryException(Resources.LibraryInfoDocMissing);
 					var fi = new FileInfo(filename);
 					exportLifetimeContext.Value.Append(fi, ex, "file");
-					ex.Data.Add(SkyResources.CollectionName, SkyResources.MasterLibraryInfo);
+					ex.Data.Add(Resources.CollectionName, Resources.MasterLibraryInfo);
 					throw ex;
 				}
 			}
@@ -212,7 +212,7 @@ namespace Daltetia.ModuleConfig.Providers
 		/// </summary>
 		internal void AssertRootFolderPresent(LiteDB.ILiteDatabase db, string filename)
 		{
-			var col = db.GetCollection<RootFolderLiteDb>(SkyResources.FolderStructureCollection);
+			var col = db.GetCollection<RootFolderLiteDb>(Resources.FolderStructureCollection);
 			var currentRoot = col.FindById(1);
 
 			if (currentRoot == null)
