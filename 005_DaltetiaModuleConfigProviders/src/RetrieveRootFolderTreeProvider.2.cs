@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 using LiteDB;
 using Daltetia.ModuleConfig.Providers.Properties;
 
@@ -114,7 +118,7 @@ namespace Daltetia.ModuleConfig.Providers
 
         public RootFolder Deserialize(RootFolderLiteDb match)
         {
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new FolderTreeBinder() };
             using (MemoryStream ms = new MemoryStream(match.Folders))
             {
                 RootFolder folders = (RootFolder) bf.Deserialize(ms);
@@ -122,6 +126,26 @@ namespace Daltetia.ModuleConfig.Providers
                 link.Parse(folders);
                 return folders;
             }
+        }
+
+        /// <summary>
+        ///     Binds only the types a stored folder tree holds; any other type makes Deserialize throw.
+        ///     The assembly version is not compared, so trees written by other builds still read.
+        /// </summary>
+        internal sealed class FolderTreeBinder : SerializationBinder
+        {
+            private static readonly Type[] Allowed =
+            {
+                typeof(RootFolder), typeof(Folder), typeof(DriveModulePresetInfo), typeof(NodeBase), typeof(NodeBase[]), typeof(List<NodeBase>)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return Allowed.FirstOrDefault(t => WithoutVersion(t.FullName) == WithoutVersion(typeName))
+                    ?? throw new SerializationException("Unexpected type in the folder tree: " + typeName);
+            }
+
+            private static string WithoutVersion(string typeName) => Regex.Replace(typeName, @", Version=[^\]]*", string.Empty);
         }
     }
 

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
 using LiteDB;
 using Daltetia.ModuleConfig.Providers.Properties;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -81,7 +86,7 @@ namespace Daltetia.ModuleConfig.Providers
 		/// <summary>Deserialize document.</summary>
 		public RootFolder Deserialize(RootFolderLiteDb match)
 		{
-			var formatter = new BinaryFormatter();
+			var formatter = new BinaryFormatter { Binder = new FolderTreeBinder() };
 			using (MemoryStream memoryStream = new MemoryStream(match.Folders))
 			{
 				var folders = (RootFolder) formatter.Deserialize(memoryStream);
@@ -89,6 +94,25 @@ namespace Daltetia.ModuleConfig.Providers
 				linker.Parse(folders);
 				return folders;
 			}
+		}
+
+		/// <summary>
+		/// Binds only the types a stored folder tree holds; any other type makes Deserialize throw.
+		/// The assembly version is not compared, so trees written by other builds still read.
+		/// </summary>
+		internal sealed class FolderTreeBinder : SerializationBinder
+		{
+			private static readonly Type[] Allowed = {
+				typeof(RootFolder), typeof(Folder), typeof(DriveModulePresetInfo), typeof(NodeBase), typeof(NodeBase[]), typeof(List<NodeBase>)
+			};
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				return Allowed.FirstOrDefault(t => WithoutVersion(t.FullName) == WithoutVersion(typeName))
+					?? throw new SerializationException("Unexpected type in the folder tree: " + typeName);
+			}
+
+			private static string WithoutVersion(string typeName) => Regex.Replace(typeName, @", Version=[^\]]*", string.Empty);
 		}
 	}
 }

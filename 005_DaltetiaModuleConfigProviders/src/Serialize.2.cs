@@ -7,7 +7,7 @@ namespace Daltetia.ModuleConfig.Providers
 {
     internal static class Serialize
     {
-        private static readonly BinaryFormatter _formatter = new BinaryFormatter();
+        private static readonly BinaryFormatter _formatter = new BinaryFormatter { Binder = new RetrieveRootFolderTreeProvider.FolderTreeBinder() };
 
         internal static byte[] SerializeRootFolder(RootFolder folder)
         {
