@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Daltetia.ModuleConfig
@@ -16,14 +17,14 @@ namespace Daltetia.ModuleConfig
         [XmlIgnore]
         public DateTime CreatedOn { get; set; }
         /// <summary>
-        /// Uses the long-date format "D": the time of day is dropped, and the date reads back as
-        /// midnight. Both directions follow the current culture.
+        /// Written in the round-trip format "o", independent of the culture, so the time of day is
+        /// kept. A value in the older long-date form "D" still reads, in the current culture.
         /// </summary>
         [XmlElement]
         public string ProxyCreatedOn
         {
-            get => CreatedOn.ToString("D");
-            set => CreatedOn = DateTime.Parse(value);
+            get => CreatedOn.ToString("o", CultureInfo.InvariantCulture);
+            set => CreatedOn = DateTime.TryParseExact(value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var createdOn) ? createdOn : DateTime.Parse(value);
         }
 
         [XmlAttribute]

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml.Serialization;
 using Daltetia.ModuleConfig;
 using Xunit;
 
@@ -203,6 +207,28 @@ namespace Daltetia.Tests
 
             root.AddFolder("B");
             Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void Repository_info_written_in_one_culture_reads_back_in_another_with_its_time_of_day()
+        {
+            var created = new DateTime(2024, 3, 5, 14, 30, 15);
+            var serializer = new XmlSerializer(typeof(UserModuleConfigurationRepositoryInfo));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                var text = new StringWriter();
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                serializer.Serialize(text, new UserModuleConfigurationRepositoryInfo { CreatedOn = created, CreatedBy = "me" });
+
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                var info = (UserModuleConfigurationRepositoryInfo)serializer.Deserialize(new StringReader(text.ToString()));
+                Assert.Equal(created, info.CreatedOn);
+
+                info.ProxyCreatedOn = created.ToString("D");
+                Assert.Equal(created.Date, info.CreatedOn);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }
