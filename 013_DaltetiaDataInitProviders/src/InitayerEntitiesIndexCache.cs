@@ -32,12 +32,12 @@ namespace Daltetia.Data.Init.Providers
             {
                 // First throws InvalidOperationException when no item matches, rather than
                 // returning null.
-                return ix.Items.First(i => i.ChannelNumber == channelNumber && i.InterfaceNo == layerNumber && i.InterfaceNo == i.InterfaceNo).ResourceKey;
+                return ix.Items.First(i => i.ChannelNumber == channelNumber && i.LayerNumber == layerNumber && i.InterfaceNo == interfaceNumber).ResourceKey;
             }
             else
             {
                 ix = LoadIndex(modelNumber);
-                return ix.Items.First(i => i.ChannelNumber == channelNumber && i.InterfaceNo == layerNumber && i.InterfaceNo == i.InterfaceNo).ResourceKey;
+                return ix.Items.First(i => i.ChannelNumber == channelNumber && i.LayerNumber == layerNumber && i.InterfaceNo == interfaceNumber).ResourceKey;
             }
         }
 
