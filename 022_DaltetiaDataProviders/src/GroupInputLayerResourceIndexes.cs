@@ -40,34 +40,22 @@ namespace Daltetia.Data.Providers
       Entry 
         entryX;
 
-      // On a cache hit, First throws InvalidOperationException when nothing matches, not the
-      // ResourceException thrown after a fresh load.
-      if (_entitiesIndex.TryGetValue(modelNumber, out entryX))
+      // A cached model skips the load, and its lookups below throw the same ResourceException
+      // as after a fresh load.
+      if (!_entitiesIndex.TryGetValue(modelNumber, out entryX))
       {
-        entitiesResourceName = "Daltetia.Data.Providers.Resources." + 
-          entryX.EntitiesIndex.Items.First(i => i.ChannelNumber == channelNumber &&
-                                                i.LayerNumber == layerNumber &&
-                                                i.InterfaceNo == interfaceNumber).ResourceKey;
-    
-        entitiesMapResourceName = "Daltetia.Data.Providers.Resources." +
-          entryX.EntitiesMapIndex.Items.First(i => i.ChannelNumber == channelNumber &&
-                                                   i.LayerNumber == layerNumber &&
-                                                   i.InterfaceNo == interfaceNumber).ResourceKey;
+        // Both indexes are loaded together; a missing resource for either throws from FetchIndex,
+        // and nothing is cached.
+        entryX = new Entry
+        {
+          EntitiesIndex = FetchIndex(modelNumber, "Daltetia.Data.Providers.Resources.device." + modelNumber + ".group.input.layer.entities.index.gz"),
+          EntitiesMapIndex = FetchIndex(modelNumber, "Daltetia.Data.Providers.Resources.device." + modelNumber + ".group.input.layer.entities.map.index.gz")
+        };
 
-        return;
+        // Two threads may load the same model at once. TryAdd keeps the first copy, and the other
+        // thread still uses its own copy for this call.
+        _entitiesIndex.TryAdd(modelNumber, entryX);
       }
-      
-      // Both indexes are loaded together; a missing resource for either throws from FetchIndex,
-      // and nothing is cached.
-      entryX = new Entry
-      {
-        EntitiesIndex = FetchIndex(modelNumber, "Daltetia.Data.Providers.Resources.device." + modelNumber + ".group.input.layer.entities.index.gz"),
-        EntitiesMapIndex = FetchIndex(modelNumber, "Daltetia.Data.Providers.Resources.device." + modelNumber + ".group.input.layer.entities.map.index.gz")
-      };
-
-      // Two threads may load the same model at once. TryAdd keeps the first copy, and the other
-      // thread still uses its own copy for this call.
-      _entitiesIndex.TryAdd(modelNumber, entryX);
 
 
       // The cache entry is already stored, so a failed lookup here does not force a reload on the

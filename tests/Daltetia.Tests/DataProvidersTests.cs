@@ -169,5 +169,17 @@ namespace Daltetia.Tests
             var limits = Assert.Throws<DeviceNotSupportedException>(() => models.FetchEntityValueLimits(9999, 3));
             Assert.Equal(9999, limits.Data["ModelNumberDataKey"]);
         }
+
+        [Fact]
+        public void Layer_model_of_a_channel_absent_from_the_index_is_refused_the_same_way_once_the_index_is_cached()
+        {
+            var layers = Get<ILayerModelFactory>();
+
+            foreach (var attempt in new[] { "first", "cached" })
+            {
+                var ex = Assert.Throws<ResourceException>(() => layers.Fetch(3548, 2, 99, 1));
+                Assert.Equal((3548, 2, 99, 1), (ex.Data["ModelNumberDataKey"], ex.Data["InterfaceNumberDataKey"], ex.Data["ChannelNumberDataKey"], ex.Data["LayerNumberDataKey"]));
+            }
+        }
     }
 }
