@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Daltetia.IO.Providers
 {
-    internal sealed class EntitySyncroniser : IEntitySynchroniser
+    internal sealed class EntitySyncroniser : IEntitySynchroniser, IDisposable
     {
 
         private TimeSpan _timeout;
@@ -112,13 +112,14 @@ namespace Daltetia.IO.Providers
             {
                 if (disposing)
                 {
-                    // Unhooking stops the auditor from calling back into a disposed object. It is
-                    // skipped when Start was never called.
+                    // Unhooking stops the auditor from calling back into a disposed object, and
+                    // disposing it releases its timer. Both are skipped when Start was never called.
                     if (_sap != null)
                     {
                         _sap.ProgressChanged -= ProgressChangedMethod;
                         _sap.Synchronized -= CompletedMethod;
                         _sap.TimedOut -= TimedOutMethod;
+                        _sap.Dispose();
                     }
                 }
 

@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
@@ -218,6 +219,27 @@ namespace Daltetia.Tests
             Assert.True(outcome.Task.Wait(10000), "neither synchronised nor timed out");
             Assert.True(outcome.Task.Result, "timed out");
             auditor.Dispose();
+        }
+
+        /// <summary>The older entity synchroniser, disposed after its sync completes, disposes the auditor it started.</summary>
+        [Fact]
+        public void The_entity_syncroniser_disposes_its_auditor_with_itself()
+        {
+            Assert.True(_link.Synced, "the device never came up");
+            var io = _link.Device.Connection.GetType().Assembly;
+            var syncroniserType = io.GetType("Daltetia.IO.Providers.EntitySyncroniser", true);
+            var wink = _link.Device.Layout.AllEntities.OfType<Wink>().First();
+            var syncroniser = (IEntitySynchroniser)Activator.CreateInstance(syncroniserType, BindingFlags.Public | BindingFlags.Instance, null,
+                new object[] { new EntityBase[] { wink }, TimeSpan.FromSeconds(2) }, null);
+            var done = new ManualResetEventSlim();
+            syncroniser.Completed += (s, e) => done.Set();
+
+            syncroniser.Start();
+
+            Assert.True(done.Wait(10000), "no answer from the device");
+            var auditor = syncroniserType.GetField("_sap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(syncroniser);
+            ((IDisposable)syncroniser).Dispose();
+            Assert.True((bool)auditor.GetType().GetField("_isDisposed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(auditor));
         }
 
         [Fact]
