@@ -96,6 +96,16 @@ namespace Daltetia.Tests
             SortToggles(command, f => command.TargetFolder = f, command.GetCurrentSortOrder);
         }
 
+        [Fact]
+        public void User_and_oem_preset_views_name_a_dante_direct_input_by_its_channel_description()
+        {
+            var dante = new Daltetia.Data.Providers.DirectDanteInputChannelModel { ChannelNo = 5, Description = "Dante 5", LogicalName = "5", DeviceChannelNo = 4 };
+            var module = new DriveModule(null, dante);
+
+            Assert.Equal("Dante 5", new DanteDirectInputChannelViewModel(module).Name);
+            Assert.Equal("Dante 5", new Daltetia.OemModulePreset.Features.Module.ViewModel.DanteDirectInputChannelViewModel(module).Name);
+        }
+
         // ---- J24 import ----------------------------------------------------------------------
 
         sealed class TempFile : ITemporaryFile

@@ -215,5 +215,17 @@ namespace Daltetia.Tests
             Assert.Equal(12.0, Of<LimitExcursionThreshold>(mf.LimiterValues).Value);
             Assert.Equal("tweeter.fir", Of<FirName>(stampMf.Outputs.Last().EqCurveParameters.OfType<OutputFirEqParameters>().Single().Values).Value);
         }
+
+        [Fact]
+        public void Dante_direct_input_of_a_drive_module_is_named_by_its_channel_description()
+        {
+            var dante = new DirectDanteInputChannelModel { ChannelNo = 5, Description = "Dante 5", LogicalName = "5", DeviceChannelNo = 4 };
+            var type = typeof(BasePresetConfigPolicy).Assembly.GetType("Daltetia.ModulePreset.Explorer.Module.ViewModel.DanteDirectInputChannelViewModel", true);
+
+            var input = Activator.CreateInstance(type, new DriveModule(null, dante));
+
+            Assert.Equal("Dante 5", type.GetProperty("Name").GetValue(input));
+            Assert.Equal("5", type.GetProperty("LogicalName").GetValue(input));
+        }
     }
 }

@@ -12,6 +12,7 @@ namespace Daltetia.ModulePreset.Explorer.Module.ViewModel
         {
             // Copied once at construction and not updated if the module's input changes later.
             this.LogicalName = module.Input.LogicalName;
+            this._name = ((Daltetia.Data.IDanteDirectInputModel)module.Input).Description;
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel {
             // Read once at construction. The getter has no setter, so later changes to the
             // module's input logical name are not shown.
             LogicalName = module.Input.LogicalName;
+            _name = ((Daltetia.Data.IDanteDirectInputModel)module.Input).Description;
         }
         public override string Name { get => _name; }
         public override string LogicalName { get; }

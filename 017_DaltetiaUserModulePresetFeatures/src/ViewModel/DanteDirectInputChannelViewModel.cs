@@ -12,6 +12,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
             // Read once at construction; later changes to the module's input name are not
             // reflected.
             LogicalName = module.Input.LogicalName;
+            _name = ((IDanteDirectInputModel)module.Input).Description;
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         public DanteDirectInputChannelViewModel(DriveModule module) : base(module)
         {
             LogicalName = module.Input.LogicalName;
+            _name = ((Daltetia.Data.IDanteDirectInputModel)module.Input).Description;
         }
 
         public override string Name
