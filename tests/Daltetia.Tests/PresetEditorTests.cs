@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System.Reflection;
 using Daltetia.Branding;
 using Daltetia.Data;
 using Daltetia.Host.Infrastructure;
@@ -190,6 +191,31 @@ namespace Daltetia.Tests
 
             command.Target = null;
             Assert.Equal((0, 0), (first.Hooks, second.Hooks));
+        }
+
+        [Fact]
+        public void A_user_above_the_oem_level_sees_own_account_subjects_whose_hide_level_is_at_or_below_theirs()
+        {
+            var principal = typeof(Daltetia.Security.CurrentUserSecuityPrincipal);
+            var hideLevel = principal.GetField("_hideLevel", BindingFlags.NonPublic | BindingFlags.Static);
+            var accountId = principal.GetField("_accountId", BindingFlags.NonPublic | BindingFlags.Static);
+            var (level, account) = (hideLevel.GetValue(null), accountId.GetValue(null));
+            var policy = Activator.CreateInstance(typeof(ExportPresetLibraryCommand).Assembly.GetType("Daltetia.ModulePreset.Infrastructure.Providers.HideIfAtLeast1SubjectIsHiddenPolicyProvider", true), true);
+            bool Parse(string oemId, params int[] hideLevels) => (bool)policy.GetType().GetMethod("Parse").Invoke(policy, new object[] { oemId, hideLevels });
+            try
+            {
+                hideLevel.SetValue(null, 3);
+                accountId.SetValue(null, "own");
+
+                Assert.True(Parse("own", 0, 2, 3));
+                Assert.False(Parse("own", 2, 4));
+                Assert.False(Parse("other", 0, 2));
+            }
+            finally
+            {
+                hideLevel.SetValue(null, level);
+                accountId.SetValue(null, account);
+            }
         }
     }
 }

@@ -19,8 +19,9 @@ internal sealed class HideIfAtLeast1SubjectIsHiddenPolicyProvider
 			if (CurrentUserSecuityPrincipal.HideLevel > OemLevel && oemId == CurrentUserSecuityPrincipal.AccountId)
 			{
 				// For a higher user level on their own account, any level above the user's level
-				// hides. Otherwise the check below still applies.
+				// hides; a level at or below it does not.
 				if (hideLevel > CurrentUserSecuityPrincipal.HideLevel) return false;
+				continue;
 			}
 
 			if (hideLevel > 0) return false;
