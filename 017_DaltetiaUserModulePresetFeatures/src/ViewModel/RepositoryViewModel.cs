@@ -240,7 +240,7 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                 });
             }
 
-            Levels.MoveCurrentTo(parentFolder);
+            Levels.MoveCurrentTo(lastCommon);
         }
 
         private bool _isDisposed;
