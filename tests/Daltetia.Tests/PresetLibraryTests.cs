@@ -35,7 +35,7 @@ namespace Daltetia.Tests
     /// Preset libraries: the sort commands of the user (017) and OEM (026) library views (J22/J23),
     /// the import of library files into the user library (J24), and the user library files of
     /// Daltetia.ModuleConfig.Providers (J21/J22) composed by MEF as the program does; the library screen's start after a
-    /// restart and a pasted preset's slot (J22) in the Host's catalogs.
+    /// restart and a pasted preset's slot (J22) in the Host's catalogs; the OEM library's EQ chart (J23).
     /// </summary>
     public class PresetLibraryTests : IDisposable
     {
@@ -455,6 +455,32 @@ namespace Daltetia.Tests
                 Assert.Throws<Daltetia.ModuleConfig.UnauthorizedAccessException>(() => container.GetExportedValue<ICreateMasterDriveModulePresetLibraryProvider>().Create("OEM"));
                 Assert.Empty(Directory.GetFiles(_dir, "*", SearchOption.AllDirectories));
             }
+        }
+
+        /// <summary>The explorer with nothing selected, the only state in which the OEM library shows a preset's channels.</summary>
+        sealed class NothingSelected : IDeviceModuleSelectionState
+        {
+            public List<Daltetia.IO.IDevice> SelectedDevices { get; } = new List<Daltetia.IO.IDevice>();
+            public List<DriveModule> SelectedModules { get; } = new List<DriveModule>();
+            public event EventHandler<IDeviceModuleSelectionState> SelectionChanged;
+            public SelectionMode CurrentSelectionMode => SelectionMode.None;
+        }
+
+        [Fact]
+        public void Oem_eq_chart_asked_for_from_the_all_channels_view_is_shown()
+        {
+            var events = new EventAggregator();
+            var eq = new Daltetia.OemModulePreset.Features.Module.ViewModel.SelectedEqViewModel(events, new NothingSelected(),
+                new Daltetia.OemModulePreset.Features.Module.Providers.PinnedDeviceMemoryState(events));
+            var input = new Daltetia.ModulePreset.Infrastructure.ViewModel.InputDspViewModel("oem");
+            input.Charts[Daltetia.Tune.Charting.ChartTypes.Eq] = new Daltetia.ModulePreset.Infrastructure.ViewModel.Chart();
+
+            // What the all-channels view's EQ button publishes.
+            events.GetEvent<Daltetia.OemModulePreset.Features.Module.Events.ShowInputChannelEqEvent>().Publish(input);
+
+            // Its subscriber runs on the aggregator's UI context.
+            Assert.True(SpinWait.SpinUntil(() => eq.Channel == input, 5000), "the chart was not set up");
+            Assert.True(eq.IsVisible);
         }
     }
 }

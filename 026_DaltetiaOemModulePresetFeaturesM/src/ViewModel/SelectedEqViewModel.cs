@@ -97,10 +97,11 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
         }
 
         /// <summary>
-        /// The chart is visible only in Device selection mode while no device memory is pinned.
+        /// The chart is visible only with no module selection while no device memory is pinned,
+        /// as is the all-channels view that opens it.
         /// </summary>
         private static bool GetVisibleState(IDeviceModuleSelectionState deviceModuleSelectionState, PinnedDeviceMemoryState pinnedDeviceMemoryState)
-            => deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.Device
+            => deviceModuleSelectionState.CurrentSelectionMode == SelectionMode.None
             && pinnedDeviceMemoryState.Model == null;
 
         #endregion
@@ -129,8 +130,8 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             this.Curves = channel.Charts[ChartTypes.Eq].Curves;
             this.Points = channel.Charts[ChartTypes.Eq].Points;
 
-            // _show is set even if the chart is hidden now, so a later selection change into
-            // Device mode can reveal it.
+            // _show is set even if the chart is hidden now, so a later selection change back to
+            // no selection can reveal it.
             _show = true;
             this.IsVisible = GetVisibleState(_deviceModuleSelectionState, _pinnedDeviceMemoryState);
         }
