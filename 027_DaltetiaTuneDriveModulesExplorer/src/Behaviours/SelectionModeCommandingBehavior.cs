@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Daltetia.Host.Infrastructure;
@@ -57,6 +58,15 @@ namespace Daltetia.TuneDriveModules.Explorer.Module.Behaviours
                     // A null command is skipped, but the click is still marked handled.
                     this.SingleSelectCommand?.Execute(this.CommandParameter);
                     e.Handled = true;
+                    // The Button runs its own Command after Click even when Click is handled, so
+                    // that Command is set aside until this click has finished.
+                    var button = this.AssociatedObject;
+                    var ownCommand = button.Command;
+                    if (ownCommand != null)
+                    {
+                        button.SetCurrentValue(Button.CommandProperty, null);
+                        button.Dispatcher.BeginInvoke(new Action(() => button.SetCurrentValue(Button.CommandProperty, ownCommand)));
+                    }
                     return;
             }
         }
