@@ -211,7 +211,7 @@ internal sealed class ActivatedGroupsObservableCollection : IDisposable
                         _itemsCollection.Remove(i);
                         // Group strips come from the dictionary given to Start and are added again
                         // on reactivation, so only per-activation strips are disposed.
-                        if (i is not GroupMixerStripViewModel)
+                        if (i is not GroupMixerStripViewModel && i != item)
                             i.DisposeOf();
                     });
                 }
