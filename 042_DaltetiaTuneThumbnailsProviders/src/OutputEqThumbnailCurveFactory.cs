@@ -79,7 +79,8 @@ namespace Daltetia.Tune.Thumbnails.Providers
       // The summed EQ curve is drawn with the sigma line brush.
       var curve = _curveBuilder.CreateThumbnailSumCurve("Tune/Output/Sum.curve", "Sum Curve", _brushFactory.CreateSigmaLineBrush(), summedFrq, -15, 15);
 
-      var output = new Result { Curve = curve, ChartStyle = _graphingConfig.EqChartStyle };
+      // The calculators go with the curve; the caller releases them with it.
+      var output = new Result { Curve = curve, Calculators = bellCalcs.Concat(new[] { hsc, lsc }).ToList(), ChartStyle = _graphingConfig.EqChartStyle };
       return output;
     }
 
@@ -202,6 +203,8 @@ namespace Daltetia.Tune.Thumbnails.Providers
     private class Result : IOutputEqThumbnailCurveResult
     {
       public SumEqThumbnailCurve Curve { get; internal set; }
+
+      public IReadOnlyList<IThumbnailFrequencyResponseCalculator> Calculators { get; internal set; }
 
       public ThumbnailChartStyleInfo ChartStyle { get; internal set; }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Daltetia.Host.Infrastructure;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -9,7 +10,8 @@ using Daltetia.Tune.Charting.Curves;
 namespace Daltetia.TuneDriveModule.Module.ViewModel
 {
     /// <summary>
-    /// Holds the single curve produced for one output channel's equaliser thumbnail.
+    /// Holds the single curve produced for one output channel's equaliser thumbnail, and owns the
+    /// calculators that feed it.
     /// </summary>
     public sealed class OutputChannelEqThumbnailCurveViewModel : IDisposable
     {
@@ -19,6 +21,7 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             {
                 thumbnail.Curve
             };
+            _calculators = thumbnail.Calculators;
 
             ChartStyle = thumbnail.ChartStyle;
         }
@@ -36,6 +39,7 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
         }
 
         bool _isDisposed;
+        private readonly IReadOnlyList<IThumbnailFrequencyResponseCalculator> _calculators;
 
         public void Dispose()
         {
@@ -43,6 +47,8 @@ namespace Daltetia.TuneDriveModule.Module.ViewModel
             if (_isDisposed) return;
             // Iterates a snapshot so disposal side effects cannot invalidate the enumeration.
             Curves.ToList().ForEach(i => i.DisposeOf());
+            // The calculators belong to this thumbnail and are released with it.
+            _calculators.ToList().ForEach(i => i.DisposeOf());
             _isDisposed = true;
         }
     }

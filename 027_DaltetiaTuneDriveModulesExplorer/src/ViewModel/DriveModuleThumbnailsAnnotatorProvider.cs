@@ -48,7 +48,7 @@ internal sealed class DriveModuleThumbnailsAnnotatorProvider
             {
                 var eq = _outputEqFactory.Create(channel.Subject);
                 channel.EqThumbnail = new OutputChannelEqThumbnailCurveViewModel(
-                    new ObservableCollection<ThumbnailResponseCurveBase> { eq.Curve }, eq.ChartStyle);
+                    new ObservableCollection<ThumbnailResponseCurveBase> { eq.Curve }, eq.ChartStyle, eq.Calculators);
             }
 
             if (channel.XoverThumbnail == null)

@@ -3,6 +3,7 @@ using Daltetia.Graphing.Services;
 using Daltetia.Host.Infrastructure;
 using Daltetia.Tune.Charting;
 using Daltetia.Tune.Charting.Curves;
+using System.Collections.Generic;
 
 // Shared thumbnail-curve contracts: implemented by 042 (Daltetia.Tune.Thumbnails.Providers, loaded by
 // MEF) and imported by 011 and 027. They name 036's DriveModule, so they live in a part that references
@@ -54,6 +55,12 @@ namespace Daltetia.Tune.Thumbnails
     public interface IOutputEqThumbnailCurveResult
     {
         SumEqThumbnailCurve Curve { get; }
+
+        /// <summary>
+        /// The bell and shelf calculators that feed the curve; the holder of the curve releases them
+        /// with it.
+        /// </summary>
+        IReadOnlyList<IThumbnailFrequencyResponseCalculator> Calculators { get; }
 
         ThumbnailChartStyleInfo ChartStyle { get; }
     }
