@@ -10,7 +10,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
   /// Crossover high-pass thumbnail. Every change recomputes synchronously on the raising thread,
   /// with no consolidation; hide changes re-evaluate visibility, and a hidden curve stays flat.
   /// </summary>
-  internal sealed class XOverHighShelfResponseCalculator : IThumbnailFrequencyResponseCalculator
+  internal sealed class XOverHighShelfResponseCalculator : IThumbnailFrequencyResponseCalculator, IDisposable
   {
     private readonly ResponseFreqRangeCollection _freqRange;
     private readonly double _outFrequency;

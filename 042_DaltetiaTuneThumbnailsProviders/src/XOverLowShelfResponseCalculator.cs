@@ -10,7 +10,7 @@ namespace Daltetia.Tune.Thumbnails.Providers
   /// Crossover low-pass thumbnail. Every change recomputes synchronously on the raising thread;
   /// hide changes re-evaluate visibility, and a hidden curve stays flat.
   /// </summary>
-  internal sealed class XOverLowShelfResponseCalculator : IThumbnailFrequencyResponseCalculator
+  internal sealed class XOverLowShelfResponseCalculator : IThumbnailFrequencyResponseCalculator, IDisposable
   {
     private readonly double _outFrequency;
     private readonly ResponseFreqRangeCollection _freqRange;
