@@ -479,8 +479,8 @@ namespace Daltetia.Tests
             events.GetEvent<Daltetia.OemModulePreset.Features.Module.Events.ShowInputChannelEqEvent>().Publish(input);
 
             // Its subscriber runs on the aggregator's UI context.
-            Assert.True(SpinWait.SpinUntil(() => eq.Channel == input, 5000), "the chart was not set up");
-            Assert.True(eq.IsVisible);
+            Assert.True(SpinWait.SpinUntil(() => eq.IsVisible, 5000), "the chart stayed hidden");
+            Assert.Same(input, eq.Channel);
         }
     }
 }
