@@ -185,11 +185,10 @@ namespace Daltetia.Tune.Charting.Curves
                 // not re-evaluate the response or raise EqPointAltered.
                 if (SetProperty(ref _isEnabled, value))
                 {
-                    if (value)
+                    if (value && _isVisible)
                     {
-                        // Enabling evaluates the response with the stored values and ignores
-                        // IsVisible. A hidden curve that gets enabled therefore shows a non-flat
-                        // response until the next ComputeResponse.
+                        // Enabling a visible curve evaluates the response with the stored values;
+                        // as in ComputeResponse, a hidden curve stays flat.
                         var coefficientPair = Calculator.Calc(RangePoint.Frequency, _gain.Value, _firSlope.Value);
                         Application
                                 .Current.Dispatcher
@@ -197,8 +196,8 @@ namespace Daltetia.Tune.Charting.Curves
                     }
                     else
                     {
-                        // Disabling flattens on the calling thread. Unlike the enabled branch,
-                        // this path is not marshalled to the dispatcher.
+                        // Disabling, or enabling a hidden curve, flattens on the calling thread.
+                        // Unlike the evaluating branch, this path is not marshalled to the dispatcher.
                         FrequencyResponse.Flatten();
                     }
 
