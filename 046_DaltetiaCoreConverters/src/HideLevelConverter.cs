@@ -22,8 +22,8 @@ namespace Daltetia.Core.Converters
 
             if (values.Length < 2)
             {
-                // A single value matches only when it is zero.
-                return ((int)values[0] == 0) ? MatchedValue : UnmatchedValue;
+                // A single value matches only when it is zero; one not yet available is unmatched.
+                return (values[0] != DependencyProperty.UnsetValue && (int)values[0] == 0) ? MatchedValue : UnmatchedValue;
             }
 
             // Any value not yet available counts as unmatched rather than failing the int casts.
