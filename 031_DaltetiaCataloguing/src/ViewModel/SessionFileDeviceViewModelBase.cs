@@ -157,9 +157,8 @@ namespace Daltetia.Cataloguing.ViewModel
 
         public MuteState MuteState
         {
-            // Reads _muteAll without a null check; it is meaningful only after a Device with a
-            // Muteall entity has been assigned.
-            get => _muteAll.Value ? MuteState.MuteAll : MuteState.StandardMuteOff;
+            // Reads as StandardMuteOff until a Device with a Muteall entity has been assigned.
+            get => _muteAll?.Value == true ? MuteState.MuteAll : MuteState.StandardMuteOff;
         }
 
         /// <summary>
