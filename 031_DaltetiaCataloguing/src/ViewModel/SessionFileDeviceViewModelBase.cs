@@ -115,9 +115,9 @@ namespace Daltetia.Cataloguing.ViewModel
         /// </summary>
         public string RackLocation
         {
-            // Reads the entity value first, so a bound view may see the NUL-padded form; the
-            // backing field is used only when no entity is attached.
-            get => _deviceIdRackLocationEntity?.Value ?? _rackLocation;
+            // Reads the entity value first, stripped of its NUL padding and trimmed as the Device
+            // setter keeps it; the backing field is used only when no entity is attached.
+            get => _deviceIdRackLocationEntity?.Value?.Replace("\0", "").Trim() ?? _rackLocation;
             set
             {
                 // Only a change of value reaches the entity, which stores the location padded with
