@@ -117,7 +117,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             // The formatter export is created per call and disposed straight after use.
             using (var ipFormatter = _ipFormatter.CreateExport())
             {
-                // Without a current IP entity this falls back to ipAddressString, which throws
+                // Without a current IP entity this falls back to ipAddressString, which is empty
                 // when no address is known.
                 currentIp = currentIpValue == null ? ipAddressString() : ipFormatter.Value.Format(currentIpValue);
             }
@@ -163,7 +163,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
         /// <summary>
         /// Returns the shown address, which may carry a " /prefix" suffix, or the connection
-        /// address; throws if neither is set.
+        /// address; empty if neither is set.
         /// </summary>
         internal string ipAddressString()
         {
@@ -171,7 +171,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
                 ? IPAddress
                 : TcpConnection()?.Address?.ToString();
             if (string.IsNullOrWhiteSpace(ipAddress))
-                throw new Exception($"Didn't get valid ip address for device {DeviceName} {ModelName} {Device.DeviceInfo.FirmwareVersion}");
+                return string.Empty;
 
             return ipAddress;
         }

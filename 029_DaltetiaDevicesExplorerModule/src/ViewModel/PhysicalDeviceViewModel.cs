@@ -160,7 +160,7 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
             string currentIp = string.Empty;
             using(var ipFormatter = _ipFormatter.CreateExport())
             { 
-                // With no CurrentIp value this falls back to ipAddressString, which throws when no
+                // With no CurrentIp value this falls back to ipAddressString, which is empty when no
                 // address is known at all.
                 currentIp = currentIpValValue is null
                     ? ipAddressString()
@@ -234,10 +234,9 @@ namespace Daltetia.Devices.Explorer.Module.ViewModel
 
             if (string.IsNullOrWhiteSpace(ipAddress))
             {
-                // Throws rather than returning empty. Device_Ready and the IP sort order both call
-                // this, so either can raise this exception.
-                throw new Exception(
-                    $"Didn't get valid ip address for device {DeviceName} {ModelName} {Device.DeviceInfo.FirmwareVersion}");
+                // Empty rather than throwing, so Device_Ready shows a blank address for a device
+                // with no known address.
+                return string.Empty;
             }
 
             return ipAddress;
