@@ -26,8 +26,8 @@ using Daltetia.ModulePreset.Infrastructure.ViewModel;
 namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 {
     /// <summary>
-    /// A single shared instance serves every show event, so the device list and selected folder
-    /// carry over between shows.
+    /// A single shared instance serves every show event, so the selected folder, and a device
+    /// list that holds the shown device, carry over between shows.
     /// </summary>
     [Export(typeof(RepositoryDeviceMemoryApplyViewModel))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -689,14 +689,14 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
             if (device is not null)
             {
-                // The single device is used only when no multi-device selection is already
-                // present.
-                if (Devices is null || !Devices.Any())
+                // A multi-device selection that holds the device is kept. Otherwise the device
+                // alone is used, so a device shown earlier is not copied in its place.
+                if (Devices is null || !Devices.Contains(device))
                 {
-                    Devices = new List<IDevice>()
+                    MultipleDevicesSelected(new List<IDevice>()
                     {
                         device
-                    };
+                    });
                 }
 
                 UpdateRepositoryFolder();
