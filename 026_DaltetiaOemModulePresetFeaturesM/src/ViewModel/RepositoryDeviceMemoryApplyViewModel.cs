@@ -602,11 +602,11 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
             RepositoryToDeviceDirection = false;
             if (device is not null)
             {
-                // An existing multi-device selection is kept. The single device is used only when
-                // nothing is selected.
-                if (Devices is null || Devices.Any() is false)
+                // An existing multi-device selection that holds the device is kept. Otherwise the
+                // device alone is used, so a device shown earlier is not copied in its place.
+                if (Devices is null || Devices.Contains(device) is false)
                 {
-                    Devices = new List<IDevice> { device };
+                    MultipleDevicesSelected(new List<IDevice> { device });
                 }
                 UpdateRepositoryFolder();
                 IsVisible = true;
