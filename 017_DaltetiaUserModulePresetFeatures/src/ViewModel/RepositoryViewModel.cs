@@ -118,17 +118,17 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
 
         private void Deleted(LibraryViewModel library)
         {
+            // Only the current library's levels are open, so only its deletion clears them.
             // Clearing this means a later selection of this library is not skipped as unchanged.
             if (_currentLibrary == library)
             {
                 _currentLibrary = null;
+                _currentLevels.RemoveLevelsAfter<AllLibrariesViewModel>(clearedLevels =>
+                {
+                });
             }
 
             _cachedLevels.Remove(library.PresetProvider);
-
-            _currentLevels.RemoveLevelsAfter<AllLibrariesViewModel>(clearedLevels =>
-            {
-            });
 
             library?.Dispose();
         }
