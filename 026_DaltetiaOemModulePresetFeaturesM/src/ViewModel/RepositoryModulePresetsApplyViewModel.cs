@@ -289,9 +289,13 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             foreach (var selectedModule in selectedModulesSnapshot)
                             {
                                 // Cancellation stops further modules. Those already applied are
-                                // still published below.
+                                // still published below, and the warning keeps the dialog open.
                                 if (_cancellationTokenSource.IsCancellationRequested)
                                 {
+                                    lock (_warningsLock)
+                                    {
+                                        Warnings.Add("Copy canceled before completion.");
+                                    }
                                     break;
                                 }
 
