@@ -302,8 +302,10 @@ namespace Daltetia.OemModulePreset.Features.Module.ViewModel
                             List<IDriveModule> provisionedPresets = new List<IDriveModule>();
                             foreach (var module in selectedModulesSnapshot)
                             {
+                                // The warning keeps the dialog open after a cancel.
                                 if (this._cancellationTokenSource.IsCancellationRequested)
                                 {
+                                    lock (_warningsLock) { Warnings.Add("Copy canceled before completion."); }
                                     break;
                                 }
                                 DriveModulePresetApplicationReason reason;
