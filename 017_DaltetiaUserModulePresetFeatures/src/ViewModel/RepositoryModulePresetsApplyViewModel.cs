@@ -286,9 +286,13 @@ namespace Daltetia.UserModulePreset.Features.Module.ViewModel
                         foreach (var driveModule in selectedModulesSnapshot)
                         {
                             // Checked only between modules, so the module already being applied
-                            // runs to its end.
+                            // runs to its end. The warning keeps the dialog open.
                             if (_cancellationTokenSource.IsCancellationRequested)
                             {
+                                lock (_warningsLock)
+                                {
+                                    Warnings.Add("Copy canceled before completion.");
+                                }
                                 break;
                             }
 
