@@ -35,10 +35,10 @@ namespace Daltetia.Math
             {
                 if (a == b)
                     return true;
-                // Magnitudes are truncated to sbyte before use. 1.5 vs 2.4 gives tolerance 2 and
-                // matches; 0.3 vs 0.5 gives tolerance 0 and does not.
-                var maxA = (sbyte)System.Math.Abs(a);
-                var maxB = (sbyte)System.Math.Abs(b);
+                // The tolerance is the larger magnitude, as in DoubleEpsilonService. 1.5 vs 2.4 and
+                // 0.3 vs 0.5 match; 1 vs -1 does not.
+                var maxA = System.Math.Abs(a);
+                var maxB = System.Math.Abs(b);
                 var maxAb = System.Math.Max(maxA, maxB);
 
                 var absAmB = System.Math.Abs(a - b);

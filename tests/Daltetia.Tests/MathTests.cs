@@ -80,5 +80,15 @@ namespace Daltetia.Tests
             Assert.Equal(0xBE, calc.Parse(data));
             Assert.Equal(0x25, calc.Parse(data, 2, 4));
         }
+
+        [Fact]
+        public void Default_double_comparer_takes_the_larger_magnitude_as_tolerance_below_one_and_above_127()
+        {
+            var comparer = new DoubleEqualityComparer();
+
+            Assert.True(comparer.Equals(0.3, 0.5));
+            Assert.True(comparer.Equals(200, 300));
+            Assert.False(comparer.Equals(1, -1));
+        }
     }
 }
