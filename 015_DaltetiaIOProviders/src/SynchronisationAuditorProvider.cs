@@ -199,7 +199,16 @@ namespace Daltetia.IO.Providers
         var t = DateTime.Now;
         // Send the FDL request that will start the send off
         // from the c program, routing to the garsanix as necessary
-        _sendFetchLayerRequest.Invoke ();
+        // A request that throws is written to the console, as in TimedOutHandler; the timer below
+        // is still armed, so the run ends in TimedOut, as for a device that never answers.
+        try
+         {
+          _sendFetchLayerRequest.Invoke ();
+         }
+       catch ( Exception e )
+         {
+          Console.WriteLine ( string.Format ( "SynchronisationAuditorProvider.Consumer fetch request failed: {0}", e ) );
+         }
         // If every item was excluded, this is 100.0 / 0, which gives infinity rather than an
         // exception. The first dequeue then exits at the empty check before any percentage is
         // computed.

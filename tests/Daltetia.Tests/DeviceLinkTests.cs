@@ -193,6 +193,31 @@ namespace Daltetia.Tests
             }
         }
 
+        /// <summary>The first sync's audit whose fetch request throws still ends: it times out and leaves the endpoint.</summary>
+        [Fact]
+        public void The_sync_auditor_times_out_and_unsubscribes_when_its_fetch_request_throws()
+        {
+            Assert.True(_link.Synced, "the device never came up");
+            var endpoint = _link.Device.Connection;
+            var io = endpoint.GetType().Assembly;
+            var auditorType = io.GetType("Daltetia.IO.Providers.SynchronisationAuditorProvider", true);
+            var itemType = io.GetType("Daltetia.IO.Providers.SyncTrackingItem", true);
+            var wink = _link.Device.Layout.AllEntities.OfType<Wink>().First();
+            Action request = () => throw new InvalidOperationException("the connection is closed");
+
+            var auditor = (IDisposable)Activator.CreateInstance(auditorType);
+            var timedOut = new ManualResetEventSlim();
+            auditorType.GetEvent("TimedOut").AddEventHandler(auditor, new EventHandler<TimeOutEventArgs>((s, e) => timedOut.Set()));
+            var items = Array.CreateInstance(itemType, 1);
+            items.SetValue(Activator.CreateInstance(itemType, wink.ObjectNumber, wink.MethodNumber), 0);
+
+            auditorType.GetMethod("Start").Invoke(auditor, new object[] { endpoint, items, TimeSpan.FromSeconds(1), request });
+
+            Assert.True(timedOut.Wait(10000), "the audit never ended");
+            Assert.Null(auditorType.GetField("_endPoint", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(auditor));
+            auditor.Dispose();
+        }
+
         /// <summary>The refresh's auditor, given the same entity twice (one object and method pair), still hears the answer.</summary>
         [Fact]
         public void The_refresh_auditor_completes_when_an_item_is_tracked_twice()
