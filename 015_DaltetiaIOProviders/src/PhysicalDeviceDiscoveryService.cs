@@ -319,16 +319,19 @@ namespace Daltetia.IO.Providers
             // Collects every model from every OEM whose number matches this node.
             _oemInfo.ForEach(oem => supportModels.AddRange(oem.SupportedModels.Where(m => m.ModelNumber == modelNo).Select(m => m)));
 
-            // Throws InvalidOperationException for an unsupported model that has no name of its
-            // own.
-            var modelDisplayName = string.IsNullOrWhiteSpace(modelName) ? supportModels.First().ModelName : modelName;
+            // An unsupported model that has no name of its own is named as unknown, as the Almevio
+            // discovery names it.
+            var modelDisplayName = string.IsNullOrWhiteSpace(modelName)
+                ? supportModels.FirstOrDefault()?.ModelName ?? $"Unknown model {modelNo} (not found for OEM(s): {string.Join(", ", _oemInfo.Select(o => o.OemName))})"
+                : modelName;
 
             var infos = supportModels
                 .Select(i => new { Architecture = i.Architecture, Inputs = i.Inputs, Outputs = i.Outputs })
                 .Distinct();
-            // Throws when no OEM supports the model. When several OEMs do, the first distinct
-            // hardware description wins.
-            var aux = infos.First();
+            // Null when no OEM supports the model: the device is then found unresolvable, without
+            // architecture or channel counts, and the supervisor refuses its model. When several
+            // OEMs do, the first distinct hardware description wins.
+            var aux = infos.FirstOrDefault();
 
             var device = new DeviceInfo
             {
@@ -343,9 +346,9 @@ namespace Daltetia.IO.Providers
                 OemModelName = modelDisplayName.Trim(),
                 
                 /// Manditory for all physical connected devices.
-                Architecture = aux.Architecture,
-                InputChannelCount = aux.Inputs,
-                OutputChannelCount = aux.Outputs
+                Architecture = aux?.Architecture ?? default,
+                InputChannelCount = aux?.Inputs ?? 0,
+                OutputChannelCount = aux?.Outputs ?? 0
             };
 
             // A connection is built on every call, but only the first one for each handle is
@@ -378,7 +381,7 @@ namespace Daltetia.IO.Providers
 
             // Found devices are offered as discovered info; RequestConnection then hands over the
             // stored connection for the handle.
-            var found = new DiscoveredAlmevioDevice { InterfaceVersion = interfaceVersion, DeviceInfo = device, LocalIpAddress = conn.Address, Port = conn.PortNo };
+            var found = new DiscoveredAlmevioDevice { InterfaceVersion = interfaceVersion, DeviceInfo = device, LocalIpAddress = conn.Address, Port = conn.PortNo, IsUnresolvable = aux == null };
             _discovered[netNode.DeviceHandle] = found;
             DeviceFound?.Invoke(this, found);
         }

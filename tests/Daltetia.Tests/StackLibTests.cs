@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,7 +10,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Daltetia.GarsanixLib;
+using Daltetia.IO;
 using Daltetia.StackLib;
+using Prism.Events;
 using Xunit;
 
 namespace Daltetia.Tests
@@ -106,6 +110,42 @@ namespace Daltetia.Tests
             Assert.Equal("9999", b.LocalHostName);
             Assert.Equal(new short[] { 3123, 1400, 4, 4, 50, 20, 1, -1 },
                 new[] { b.ModelNumber, b.FirmwareVersion, b.NumInputs, b.NumOutputs, b.NumDevicePresets, b.NumModulePresets, b.InterfaceVersion, b.LindexType });
+        }
+
+        /// <summary>
+        /// 015's discovery over this stack (retail.1, from the Host's catalogs): a device of a model no OEM lists is reported
+        /// found, unresolvable and without channels, for the supervisor's model check to refuse.
+        /// </summary>
+        [Fact]
+        public void Stack_discovery_reports_a_device_of_a_model_no_oem_lists_as_unresolvable()
+        {
+            using var container = new CompositionContainer(HostCatalog.Create(), true);
+            container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
+            var discovery = container.GetExports<IDeviceDiscoveryService, IDeviceDiscoveryServiceMetaData>()
+                .Single(s => s.Metadata.Name == "garsanix.physical.device.discovery.retail.1").Value;
+            IDeviceDiscoveredInfo found = null;
+            var heard = new ManualResetEventSlim();
+            discovery.DeviceFound += (s, e) => { found = e; heard.Set(); };
+            using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
+            device.Client.ReceiveTimeout = 5000;
+
+            discovery.Start();
+            try
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                var query = device.Receive(ref from);
+                var nic = query.Skip(7).Take(4).ToArray();
+                var reply = Reply("$DDP", "IAH", "PANEL0A1B", 0, 2, 3544, 1530, 2, 3, 1);
+                reply[9 + 3] = (byte)(nic[3] ^ 1);
+                Array.Copy(nic, 0, reply, 9, 3);   // node address: the NIC's neighbour
+                device.Send(reply, reply.Length, new IPEndPoint(new IPAddress(nic), DiscoveryPort));
+
+                Assert.True(heard.Wait(5000), "the device was not reported");
+                Assert.Equal(3544, found.ModelNo);
+                Assert.True(found.IsUnresolvable);
+                Assert.Equal(0, found.OutputChannelCount);
+            }
+            finally { discovery.Stop(); }
         }
 
         static int Poll(cLinkOip link, int result, out byte[] data, out uint address)
