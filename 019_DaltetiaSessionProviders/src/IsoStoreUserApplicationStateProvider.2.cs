@@ -38,8 +38,8 @@ namespace Daltetia.Session.Providers
 		}
 
 		/// <summary>
-		/// Returns null when the key has no file; otherwise a copy rewound to the start, which the
-		/// caller owns and must dispose.
+		/// Returns an empty stream when the key has no file; otherwise a copy rewound to the start,
+		/// which the caller owns and must dispose.
 		/// </summary>
 		public MemoryStream Fetch(string key)
 		{
@@ -58,7 +58,7 @@ namespace Daltetia.Session.Providers
 						}
 					}
 				}
-				return null;
+				return new MemoryStream();
 			}
 		}
 

@@ -42,8 +42,8 @@ namespace Daltetia.Session.Providers
         }
 
         /// <summary>
-        /// Returns null when the key has no file. The returned stream is rewound to 0, and the
-        /// caller owns it.
+        /// Returns an empty stream when the key has no file, as IUserSessionStateProvider promises.
+        /// The returned stream is rewound to 0, and the caller owns it.
         /// </summary>
         public MemoryStream Fetch(string key)
         {
@@ -63,7 +63,7 @@ namespace Daltetia.Session.Providers
                         }
                     }
                 }
-                return null;
+                return new MemoryStream();
             }
         }
 

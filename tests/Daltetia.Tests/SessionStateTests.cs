@@ -267,5 +267,12 @@ namespace Daltetia.Tests
 
             Assert.Equal(new[] { 1, 2, 3 }, provider.Fetch().Select(g => g.Number).OrderBy(n => n));
         }
+
+        [Fact]
+        public void The_user_state_store_fetches_a_name_never_stored_as_an_empty_stream()
+        {
+            using (var container = new CompositionContainer(HostCatalog.Create(), true))
+                Assert.Equal(0, container.GetExportedValue<IUserSessionStateProvider>("user.session.isolated.store").Fetch("never.stored." + Guid.NewGuid().ToString("N")).Length);
+        }
     }
 }
